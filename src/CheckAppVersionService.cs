@@ -1,0 +1,8 @@
+using Common.Message.CubeMessages.PayLink;
+
+namespace SOLRANEX.PayLinkManagement
+{
+    public class CheckAppVersionService : CheckAppVersionService<CheckAppVersionReq, CheckAppVersionRes>
+    {
+    }
+}

@@ -1,0 +1,48 @@
+using Common.Constants;
+using Common.Exceptions;
+using Common.Message.IntegrationMessages.Invoice;
+using Framework.Core;
+using Framework.Definitions;
+using Framework.Manager;
+using Common.Message.CubeMessages.PayLink;
+using Common.Message.MerchantMessages;
+using Common.DbPropertyLayer;
+using Common.Message.SupportTicketMessages;
+using MeezaDigitalIntegrationAdapter.QRParser;
+using Newtonsoft.Json;
+using SOLRANEX.HostsCommunicatorEngine;
+using SOLRANEX.SupportTicketManagement;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using Common.Message.LookupMessages;
+
+namespace SOLRANEX.PayLinkManagement
+{
+    public class OpenSupportTickeLookups<T, R> : PayLinkOperationBase<T, R>
+        where T : Common.Message.CubeMessages.PayLink.OpenSupportTicketLookupsReq, new()
+        where R : Common.Message.CubeMessages.PayLink.OpenSupportTicketLookupsRes, new()
+    {
+         protected override void ExecuteInternal(T requestParameter, R responseParameter)
+         {
+            SOLRANEX.LookupManagement.FetchLookup list = new SOLRANEX.LookupManagement.FetchLookup();
+            list.AllowAnonymous = true;
+            FetchLookupRes fetchLookupRes = list.ExecuteOperation(new FetchLookupReq()
+            {
+                Entity = LookupEntities.MerchantRequestType,
+                Language = RequestLanguage.ToString()
+            });
+            if (fetchLookupRes.Success == SuccessEnum.Success)
+                responseParameter.MerchantrequestTypesLookup = fetchLookupRes.Lookup.Where(x => x.DisplayName != "نسيت كلمة المرور" && x.DisplayName != "Forget Password" && x.DisplayName != "طلب لفات الورق" && x.DisplayName != "Paper rolls request" && x.DisplayName != "ماكينة مكسورة" && x.DisplayName != "Broken terminal" && x.DisplayName != "ماكينة غير متصلة" && x.DisplayName != "Offline POS Temrinal" && x.DisplayName != "مشكلة فى الماكينة" && x.DisplayName != "Terminal problem").ToList();
+            FetchLookupRes response = list.ExecuteOperation(new FetchLookupReq()
+            {
+                Entity = LookupEntities.ServeityType,
+                Language = RequestLanguage.ToString()
+            });
+            if (response.Success == SuccessEnum.Success)
+                responseParameter.ServerityListLookup = response.Lookup;
+
+            responseParameter.Success = true;
+        }
+
+    }
+}
