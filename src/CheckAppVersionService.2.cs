@@ -5,7 +5,6 @@ using Common.Message.CubeMessages.PayLink;
 using Framework.Core;
 using Newtonsoft.Json;
 using SOLRANEX.DBHelper;
-using SOLRANEX.Utilities;
 using System;
 using System.Web;
 

@@ -1,0 +1,58 @@
+namespace Common.DbPropertyLayer
+{
+    public class Country
+    {
+        public int Id { get; set; }
+        public string Iso { get; set; }
+        public string Name { get; set; }
+        public string PhoneCode { get; set; }
+    }
+
+    public class State
+    {
+        public int Id { get; set; }
+        public int CountryId { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class BankConfiguration
+    {
+        public int BankId { get; set; }
+        public bool IsEcommerce { get; set; }
+        public bool IsPos { get; set; }
+    }
+
+    public class ExchangeRate
+    {
+        public long Id { get; set; }
+        public string CurrencyCode { get; set; }
+        public decimal Rate { get; set; }
+    }
+
+    public class AppVersion
+    {
+        public string ProductId { get; set; }
+        public string VersionNo { get; set; }
+        public bool ForceUpdate { get; set; }
+    }
+
+    public class ProductInfo
+    {
+        public int SystemMode { get; set; }
+    }
+
+    /// <summary>A text shown to callers, by key, in English and Arabic.</summary>
+    public class ErrorMessage
+    {
+        public string Name { get; set; }
+        public string MessageEn { get; set; }
+        public string MessageAr { get; set; }
+    }
+
+    public class SysConfiguration
+    {
+        public string Name { get; set; }
+        public int? BankId { get; set; }
+        public string Value { get; set; }
+    }
+}

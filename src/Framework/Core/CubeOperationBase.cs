@@ -1,0 +1,175 @@
+using Common.Constants;
+using Common.DbPropertyLayer;
+using Common.Exceptions;
+using Common.Message.CubeMessages.PayLink;
+using Framework.Manager;
+using Newtonsoft.Json;
+using SOLRANEX.DBHelper;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+
+namespace Framework.Core
+{
+    /// <summary>
+    /// One operation: ExecuteOperation creates the response, then runs ValidateRequest, BeforeExecute,
+    /// Execute and AfterExecute. A failure becomes Success = false and a Message on the response, and
+    /// the communication log and exception logs are saved.
+    /// </summary>
+    public abstract class CubeOperationBase<T, R> where T : class where R : class, new()
+    {
+        private int savedExceptions;
+
+        public virtual bool AllowAnonymous { get; set; }
+
+        public CUBELang RequestLanguage { get; set; }
+
+        public string InternalRequest { get; set; }
+        public string InternalResponse { get; set; }
+        public string ExternalRequest { get; set; }
+        public string ExternalResponse { get; set; }
+
+        public long CurrCommunicationLog { get; set; }
+
+        public List<ExceptionDetails> ListExceptionDetails { get; } = new List<ExceptionDetails>();
+
+        public R ExecuteOperation(T requestParameter)
+        {
+            R responseParameter = new R();
+            try
+            {
+                var language = HttpContext.Current?.Request.Headers[MwServerConstants.AcceptLanguageHeader];
+                if (!string.IsNullOrWhiteSpace(language) && language.StartsWith(CUBELang.ar.ToString(), StringComparison.OrdinalIgnoreCase))
+                {
+                    RequestLanguage = CUBELang.ar;
+                }
+                if (requestParameter == null)
+                {
+                    throw new SOLRANEXSystemException(MwServerConstants.InvalidRequest);
+                }
+                ValidateRequest(requestParameter);
+                BeforeExecute(requestParameter, responseParameter);
+                Execute(requestParameter, responseParameter);
+            }
+            catch (Exception ex)
+            {
+                FillErrorResponse(responseParameter, ex);
+            }
+            try
+            {
+                AfterExecute(requestParameter, responseParameter);
+            }
+            catch (Exception ex)
+            {
+                LogManager.LogException(ex, CurrCommunicationLog);
+            }
+            return responseParameter;
+        }
+
+        protected virtual void ValidateRequest(T requestParameter)
+        {
+        }
+
+        protected virtual void BeforeExecute(T requestParameter, R responseParameter)
+        {
+        }
+
+        protected abstract void Execute(T requestParameter, R responseParameter);
+
+        protected virtual void AfterExecute(T requestParameter, R responseParameter)
+        {
+            if (InternalResponse == null)
+            {
+                InternalResponse = JsonConvert.SerializeObject(responseParameter);
+            }
+            long generatedLogId;
+            SaveCommunicationLogsAndExceptionLogs(FillCommunicationLogObj(requestParameter), out generatedLogId);
+        }
+
+        public virtual CommunicationLog FillCommunicationLogObj(T request)
+        {
+            return new CommunicationLog() { RequestDateTime = DateTime.Now.ToString() };
+        }
+
+        protected void FillInternalRequest(T requestParameter)
+        {
+            InternalRequest = JsonConvert.SerializeObject(requestParameter);
+        }
+
+        /// <summary>
+        /// Writes the communication log of this call (the first call inserts it, later ones update
+        /// it) and the exceptions kept in ListExceptionDetails since the last save.
+        /// </summary>
+        protected void SaveCommunicationLogsAndExceptionLogs(CommunicationLog log, out long generatedLogId)
+        {
+            log.ServiceName = log.ServiceName ?? GetType().Name;
+            log.InternalRequest = log.InternalRequest ?? InternalRequest;
+            log.InternalResponse = log.InternalResponse ?? InternalResponse;
+            log.ExternalRequest = log.ExternalRequest ?? ExternalRequest;
+            log.ExternalResponse = log.ExternalResponse ?? ExternalResponse;
+            log.ResponseDateTime = DateTime.Now.ToString();
+            var values = new { id = CurrCommunicationLog, log.ServiceName, log.RequestDateTime, log.ResponseDateTime, log.MerchantRefId, log.TerminalNodeId,
+                log.InternalRequest, log.InternalResponse, log.ExternalRequest, log.ExternalResponse };
+            if (CurrCommunicationLog > 0)
+            {
+                DataAccess.Execute("update \"CommunicationLog\" set \"ResponseDateTime\" = @ResponseDateTime, \"MerchantRefId\" = @MerchantRefId,"
+                    + " \"TerminalNodeId\" = @TerminalNodeId, \"InternalRequest\" = @InternalRequest, \"InternalResponse\" = @InternalResponse,"
+                    + " \"ExternalRequest\" = @ExternalRequest, \"ExternalResponse\" = @ExternalResponse where \"Id\" = @id", values);
+            }
+            else
+            {
+                CurrCommunicationLog = Convert.ToInt64(DataAccess.Scalar("insert into \"CommunicationLog\" (\"ServiceName\", \"RequestDateTime\","
+                    + " \"ResponseDateTime\", \"MerchantRefId\", \"TerminalNodeId\", \"InternalRequest\", \"InternalResponse\", \"ExternalRequest\","
+                    + " \"ExternalResponse\") values (@ServiceName, @RequestDateTime, @ResponseDateTime, @MerchantRefId, @TerminalNodeId,"
+                    + " @InternalRequest, @InternalResponse, @ExternalRequest, @ExternalResponse) returning \"Id\"", values));
+            }
+            foreach (var details in ListExceptionDetails.Skip(savedExceptions))
+            {
+                LogManager.LogException(details.Exception, CurrCommunicationLog);
+            }
+            savedExceptions = ListExceptionDetails.Count;
+            generatedLogId = CurrCommunicationLog;
+        }
+
+        public string GetErrorMessage(ErrorMessagesEnum errorMessage)
+        {
+            return GetErrorMessage(errorMessage, RequestLanguage);
+        }
+
+        public string GetErrorMessage(ErrorMessagesEnum errorMessage, CUBELang language)
+        {
+            var text = CacheManager.Instance.ErrorMessageList.FirstOrDefault(m => m.Name == errorMessage.ToString());
+            if (text == null)
+            {
+                return errorMessage.ToString();
+            }
+            return language == CUBELang.ar && !string.IsNullOrWhiteSpace(text.MessageAr) ? text.MessageAr : text.MessageEn;
+        }
+
+        /// <summary>
+        /// The caller sees the message of a SOLRANEX exception as it is; any other failure is logged
+        /// and shown as an internal error with its error ticket.
+        /// </summary>
+        protected virtual void FillErrorResponse(R responseParameter, Exception ex)
+        {
+            string message;
+            if (ex is SOLRANEXException)
+            {
+                ListExceptionDetails.Add(new ExceptionDetails(ex));
+                message = ex.Message;
+            }
+            else
+            {
+                long errorTicket = LogManager.LogException(ex, CurrCommunicationLog);
+                message = string.Format(MwServerConstants.ErrorTicketFormat, errorTicket) + ":" + GetErrorMessage(ErrorMessagesEnum.InternalServerError);
+            }
+            if (responseParameter is PayLinkResponseBase response)
+            {
+                response.Success = false;
+                response.Message = message;
+            }
+            InternalResponse = JsonConvert.SerializeObject(responseParameter);
+        }
+    }
+}

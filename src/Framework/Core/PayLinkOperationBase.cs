@@ -1,0 +1,289 @@
+using Common.Constants;
+using Common.DbPropertyLayer;
+using Common.Exceptions;
+using Common.Message.CubeMessages.PayLink;
+using Common.Message.Framework.core;
+using Framework.Manager;
+using Newtonsoft.Json;
+using SOLRANEX.DBHelper;
+using SOLRANEX.Security;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Web;
+using System.Web.Security;
+
+namespace Framework.Core
+{
+    /// <summary>
+    /// A PayLink service. BeforeExecute checks the replay, logs the request, authenticates the caller
+    /// (unless AllowAnonymous) and loads the merchant, terminal and merchant channel; Execute checks
+    /// the required fields and the request, then does the work in ExecuteInternal.
+    /// </summary>
+    public abstract class PayLinkOperationBase<T, R> : CubeOperationBase<T, R>
+        where T : PayLinkRequestBase, new()
+        where R : PayLinkResponseBase, new()
+    {
+        protected List<string> errors = new List<string>();
+        protected Merchant requestMerchant;
+        protected Terminal requestTerminal;
+        protected FetchMerchantChannelRes merchantChannel;
+        protected int? bankId;
+        protected Exception validationEx;
+        protected SystemMode systemMode;
+
+        public AuthType RequestAuthType { get; private set; }
+
+        public UserProfile RequestUser { get; private set; }
+
+        protected virtual bool LogRequest
+        {
+            get { return true; }
+        }
+
+        protected virtual bool CheckSystemMode
+        {
+            get { return false; }
+        }
+
+        protected override void BeforeExecute(T requestParameter, R responseParameter)
+        {
+            ValidateRequestReplay(requestParameter.TerminalId, requestParameter.DateTimeLocalTrxn, CurrCommunicationLog);
+            if (LogRequest)
+            {
+                FillInternalRequest(requestParameter);
+            }
+            if (!AllowAnonymous)
+            {
+                CheckRequestAuth(requestParameter);
+            }
+            if (!string.IsNullOrWhiteSpace(requestParameter.MerchantId) || !string.IsNullOrWhiteSpace(requestParameter.TerminalId))
+            {
+                ValidateTerminalWithMerchant(requestParameter, out bankId);
+            }
+            if (CheckSystemMode)
+            {
+                GetSystemMode();
+            }
+        }
+
+        protected override void Execute(T requestParameter, R responseParameter)
+        {
+            CheckRequiredFields(requestParameter);
+            if (errors.Any())
+            {
+                throw new SOLRANEXSystemException(string.Format(MwServerConstants.RequestFieldsRequiredError, string.Join(",", errors)));
+            }
+            ValidateRequestParam(requestParameter);
+            ExecuteInternal(requestParameter, responseParameter);
+        }
+
+        protected virtual void CheckRequiredFields(T requestParameter)
+        {
+        }
+
+        protected virtual void ValidateRequestParam(T requestParameter)
+        {
+        }
+
+        protected virtual void ExecuteInternal(T requestParameter, R responseParameter)
+        {
+        }
+
+        protected override void AfterExecute(T requestParameter, R responseParameter)
+        {
+            InternalResponse = GetResponseForLog(responseParameter);
+            base.AfterExecute(requestParameter, responseParameter);
+        }
+
+        protected virtual string GetResponseForLog(R responseParameter)
+        {
+            return JsonConvert.SerializeObject(responseParameter);
+        }
+
+        public override CommunicationLog FillCommunicationLogObj(T request)
+        {
+            var log = base.FillCommunicationLogObj(request);
+            log.MerchantRefId = requestMerchant?.MerchantRefId;
+            log.TerminalNodeId = requestTerminal?.NodeId;
+            return log;
+        }
+
+        /// <summary>
+        /// DateTimeLocalTrxn (yyyyMMddHHmmss) must lie within RequestReplayTimeLimit minutes of now,
+        /// and a terminal may send each DateTimeLocalTrxn only once.
+        /// </summary>
+        protected void ValidateRequestReplay(string terminalId, string dateTimeLocalTrxn, long communicationLogId)
+        {
+            DateTime requestTime;
+            if (string.IsNullOrWhiteSpace(dateTimeLocalTrxn))
+            {
+                throw new SOLRANEXSystemException(string.Format(MwServerConstants.RequestFieldsRequiredError, MwServerConstants.DateTimeLocalTrxn));
+            }
+            int limit;
+            if (!int.TryParse(SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.RequestReplayTimeLimit), out limit))
+            {
+                limit = 10;
+            }
+            if (!DateTime.TryParseExact(dateTimeLocalTrxn, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out requestTime)
+                || Math.Abs((DateTime.Now - requestTime).TotalMinutes) > limit)
+            {
+                throw new SOLRANEXSystemException(MwServerConstants.RequestReplayed);
+            }
+            if (!string.IsNullOrWhiteSpace(terminalId) && DataAccess.Execute(
+                "insert into \"RequestReplay\" (\"TerminalId\", \"DateTimeLocalTrxn\") values (@terminalId, @dateTimeLocalTrxn) on conflict do nothing",
+                new { terminalId, dateTimeLocalTrxn }) == 0)
+            {
+                throw new SOLRANEXSystemException(MwServerConstants.RequestReplayed);
+            }
+        }
+
+        /// <summary>
+        /// Bearer: the AuthToken given by LoginService, while it is valid. Basic: user and password,
+        /// checked by the membership provider. No Authorization header: the request is signed with the
+        /// merchant's secure key (ApiKey). A Bearer or Basic user acts for its own merchant and terminal.
+        /// </summary>
+        protected void CheckRequestAuth(T requestParameter)
+        {
+            string authorization = HttpContext.Current?.Request.Headers["Authorization"];
+            if (string.IsNullOrWhiteSpace(authorization))
+            {
+                CheckApiKey(requestParameter);
+                return;
+            }
+            string[] parts = authorization.Trim().Split(new[] { ' ' }, 2);
+            string scheme = parts[0];
+            string credentials = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+            if (scheme.Equals("Bearer", StringComparison.OrdinalIgnoreCase))
+            {
+                RequestAuthType = AuthType.LoginIntegrationSystem;
+                RequestUser = UserProfileDBHelper.GetUserProfileByAuthToken(credentials);
+                if (RequestUser == null)
+                {
+                    throw new SOLRANEXBusinessException(GetErrorMessage(ErrorMessagesEnum.invalidLoginSession));
+                }
+            }
+            else if (scheme.Equals("Basic", StringComparison.OrdinalIgnoreCase))
+            {
+                RequestAuthType = AuthType.BasicAuth;
+                string userAndPassword;
+                try
+                {
+                    userAndPassword = Encoding.UTF8.GetString(Convert.FromBase64String(credentials));
+                }
+                catch (FormatException)
+                {
+                    throw new SOLRANEXBusinessException(GetErrorMessage(ErrorMessagesEnum.LoginFailed));
+                }
+                int colon = userAndPassword.IndexOf(':');
+                if (colon < 0 || !Membership.ValidateUser(userAndPassword.Substring(0, colon), userAndPassword.Substring(colon + 1)))
+                {
+                    throw new SOLRANEXBusinessException(GetErrorMessage(ErrorMessagesEnum.LoginFailed));
+                }
+                RequestUser = UserProfileDBHelper.GetUserProfileByUserName(userAndPassword.Substring(0, colon));
+            }
+            else
+            {
+                throw new SOLRANEXBusinessException(MwServerConstants.NotAuthorized);
+            }
+            FillUserMerchantAndTerminal(requestParameter);
+        }
+
+        private void FillUserMerchantAndTerminal(T requestParameter)
+        {
+            if (RequestUser.MerchantRefId == null)
+            {
+                return;
+            }
+            var merchant = MerchantDBHelper.GetMerchant(RequestUser.MerchantRefId.Value);
+            if (merchant == null)
+            {
+                throw new SOLRANEXBusinessException(MwServerConstants.MerchantNotExistsError);
+            }
+            if (string.IsNullOrWhiteSpace(requestParameter.MerchantId))
+            {
+                requestParameter.MerchantId = merchant.MerchantId.ToString("0");
+            }
+            else if (requestParameter.MerchantId.Trim() != merchant.MerchantId.ToString("0"))
+            {
+                throw new SOLRANEXBusinessException(MwServerConstants.NotAuthorized);
+            }
+            var terminal = RequestUser.TerminalNodeId == null ? null : TerminalDBHelper.GetTerminal(RequestUser.TerminalNodeId.Value);
+            if (terminal != null && string.IsNullOrWhiteSpace(requestParameter.TerminalId))
+            {
+                requestParameter.TerminalId = terminal.TerminalId.ToString("0");
+            }
+            else if (terminal != null && requestParameter.TerminalId.Trim() != terminal.TerminalId.ToString("0"))
+            {
+                throw new SOLRANEXBusinessException(MwServerConstants.NotAuthorized);
+            }
+        }
+
+        private void CheckApiKey(T requestParameter)
+        {
+            RequestAuthType = AuthType.ApiKey;
+            var missing = new[]
+            {
+                new { Name = MwServerConstants.MerchantId, Value = requestParameter.MerchantId },
+                new { Name = MwServerConstants.TerminalId, Value = requestParameter.TerminalId },
+                new { Name = MwServerConstants.DateTimeLocalTrxn, Value = requestParameter.DateTimeLocalTrxn },
+                new { Name = MwServerConstants.SecureHash, Value = requestParameter.SecureHash }
+            }.Where(f => string.IsNullOrWhiteSpace(f.Value)).Select(f => f.Name).ToList();
+            if (missing.Any())
+            {
+                throw new SOLRANEXSystemException(string.Format(MwServerConstants.RequestFieldsRequiredError, string.Join(",", missing)));
+            }
+            ValidateTerminalWithMerchant(requestParameter, out bankId);
+            var data = GetSecureHashData(requestParameter) ?? new Dictionary<string, string>();
+            data[MwServerConstants.MerchantId] = requestParameter.MerchantId;
+            data[MwServerConstants.TerminalId] = requestParameter.TerminalId;
+            data[MwServerConstants.DateTimeLocalTrxn] = requestParameter.DateTimeLocalTrxn;
+            string secureHash = SecureHash.GenerateSecureHash(SecureHash.ComposeData(data), requestMerchant.MerchantSecureKey ?? string.Empty);
+            if (!secureHash.Equals(requestParameter.SecureHash, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new SOLRANEXBusinessException(GetErrorMessage(ErrorMessagesEnum.InvalidSecureHashValue));
+            }
+            RequestUser = UserProfileDBHelper.GetMerchantUserProfiles(requestMerchant.MerchantRefId).FirstOrDefault();
+        }
+
+        /// <summary>The fields of the request, besides MerchantId, TerminalId and DateTimeLocalTrxn, that its SecureHash signs.</summary>
+        protected virtual Dictionary<string, string> GetSecureHashData(T requestParameter)
+        {
+            return new Dictionary<string, string>();
+        }
+
+        /// <summary>Loads the merchant and terminal of the request and checks that the terminal is the merchant's.</summary>
+        protected void ValidateTerminalWithMerchant(T requestParameter, out int? merchantBankId)
+        {
+            decimal merchantId, terminalId;
+            if (!decimal.TryParse(requestParameter.MerchantId, out merchantId)
+                || (requestMerchant = MerchantDBHelper.GetMerchantByMerchantId(merchantId, false)) == null)
+            {
+                throw new SOLRANEXBusinessException(MwServerConstants.MerchantNotExistsError);
+            }
+            merchantChannel = new FetchMerchantChannel().ExecuteOperation(new FetchMerchantChannelReq { Merchant = requestMerchant });
+            if (!decimal.TryParse(requestParameter.TerminalId, out terminalId)
+                || (requestTerminal = TerminalDBHelper.GetTerminalByTerminalId(terminalId)) == null)
+            {
+                throw new SOLRANEXBusinessException(MwServerConstants.TerminalNotExistsError);
+            }
+            var terminalMerchant = TerminalMerchantDBHelper.GetTerminalMerchantByNodeId(requestTerminal.NodeId, requestMerchant.MerchantRefId);
+            if (terminalMerchant == null || !terminalMerchant.IsPrimary)
+            {
+                throw new SOLRANEXBusinessException(MwServerConstants.TerminalNotMerchant);
+            }
+            if (requestMerchant.BankId == null)
+            {
+                throw new SOLRANEXBusinessException(MwServerConstants.InvalidMerchantBank);
+            }
+            merchantBankId = requestMerchant.BankId;
+        }
+
+        protected void GetSystemMode()
+        {
+            systemMode = (SystemMode)CacheManager.Instance.ProductInfo.SystemMode;
+        }
+    }
+}

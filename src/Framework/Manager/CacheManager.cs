@@ -1,0 +1,47 @@
+using Common.DbPropertyLayer;
+using SOLRANEX.DBHelper;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Framework.Manager
+{
+    /// <summary>The reference tables, read once at start and kept in memory.</summary>
+    public class CacheManager
+    {
+        private static CacheManager instance;
+        private static readonly object syncRoot = new object();
+
+        public static CacheManager Instance
+        {
+            get
+            {
+                lock (syncRoot)
+                {
+                    return instance ?? (instance = new CacheManager());
+                }
+            }
+        }
+
+        private CacheManager()
+        {
+            CountryList = ReferenceDataDBHelper.GetAll<Country>("Country");
+            StateList = ReferenceDataDBHelper.GetAll<State>("State");
+            BankConfigurationList = ReferenceDataDBHelper.GetAll<BankConfiguration>("BankConfiguration");
+            ErrorMessageList = ReferenceDataDBHelper.GetAll<ErrorMessage>("ErrorMessage");
+            SysConfigurationList = ReferenceDataDBHelper.GetAll<SysConfiguration>("SysConfiguration");
+            ProductInfo = ReferenceDataDBHelper.GetAll<ProductInfo>("ProductInfo").FirstOrDefault() ?? new ProductInfo();
+        }
+
+        public List<Country> CountryList { get; private set; }
+        public List<State> StateList { get; private set; }
+        public List<BankConfiguration> BankConfigurationList { get; private set; }
+        public List<ErrorMessage> ErrorMessageList { get; private set; }
+        public List<SysConfiguration> SysConfigurationList { get; private set; }
+        public ProductInfo ProductInfo { get; private set; }
+
+        public BankConfiguration GetBankConfiguration(int bankId)
+        {
+            return BankConfigurationList.FirstOrDefault(b => b.BankId == bankId);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using Framework.Manager;
+using Hangfire;
+using Hangfire.InMemory;
+using System;
+using System.Web;
+
+namespace SOLRANEX.PayLinkManagement
+{
+    /// <summary>The class behind Global.asax: starts what the services expect to be running.</summary>
+    public class Global : HttpApplication
+    {
+        private static BackgroundJobServer backgroundJobServer;
+
+        protected void Application_Start(object sender, EventArgs e)
+        {
+            var cache = CacheManager.Instance;
+            GlobalConfiguration.Configuration.UseStorage(new InMemoryStorage());
+            backgroundJobServer = new BackgroundJobServer();
+        }
+
+        protected void Application_End(object sender, EventArgs e)
+        {
+            backgroundJobServer?.Dispose();
+        }
+    }
+}

@@ -1,0 +1,1 @@
+<%@ Application Inherits="SOLRANEX.PayLinkManagement.Global" Language="C#" %>
