@@ -15,6 +15,7 @@ namespace SOLRANEX.PayLinkManagement
             responseParameter.MobileNumber = requestMerchant.CreditorAccountNumber;
             responseParameter.CategoryCodeName = requestMerchant.CategoryCodeName;
             responseParameter.CategoryCodeId = requestMerchant.CategoryCodeId;
+            responseParameter.Success = true;
         }
     }
 }

@@ -1,0 +1,112 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Npgsql;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+
+namespace PayLinkManagement.Tests
+{
+    /// <summary>Calls the services the way a client does (POST /api/{Service}) and sets up test data in the database.</summary>
+    public static class TestClient
+    {
+        // "Passw0rd!" as stubs/WebMatrix.WebData stores it.
+        public const string Password = "Passw0rd!";
+        private const string PasswordHash = "AQIDBAUGBwgJCgsMDQ4PEAoHS/2I1JtnHtdWgSa5zPTq4CmOiNsxcz8eQqoPb16b";
+        private static readonly HttpClient http = new HttpClient { BaseAddress = new Uri(Environment.GetEnvironmentVariable("PAYLINK_URL") ?? "http://127.0.0.1:8080/") };
+        private static readonly string connectionString = Environment.GetEnvironmentVariable("PAYLINK_DB") ?? "Host=127.0.0.1;Port=5433;Database=paylink;Username=postgres";
+        private static int seconds;
+        private static int nextId = new Random().Next(1000000, 9000000);
+
+        /// <summary>A time within the replay window that no earlier call of this run has used.</summary>
+        public static string NewDateTimeLocalTrxn()
+        {
+            return DateTime.Now.AddSeconds(-Interlocked.Increment(ref seconds)).ToString("yyyyMMddHHmmss");
+        }
+
+        public static JObject Post(string service, object body, params (string Name, string Value)[] headers)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/" + service)
+            {
+                Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")
+            };
+            foreach (var header in headers)
+            {
+                request.Headers.TryAddWithoutValidation(header.Name, header.Value);
+            }
+            var response = http.SendAsync(request).Result;
+            return JObject.Parse(response.Content.ReadAsStringAsync().Result);
+        }
+
+        public static (string, string) Basic(string userName, string password = Password)
+        {
+            return ("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
+        }
+
+        public static string Sign(Dictionary<string, string> fields, string key)
+        {
+            string data = string.Join("&", fields.OrderBy(f => f.Key, StringComparer.Ordinal).Select(f => f.Key + "=" + f.Value));
+            using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(key)))
+            {
+                return string.Concat(hmac.ComputeHash(Encoding.UTF8.GetBytes(data)).Select(b => b.ToString("X2")));
+            }
+        }
+
+        public static object Scalar(string sql, params (string, object)[] args)
+        {
+            using (var connection = new NpgsqlConnection(connectionString))
+            {
+                connection.Open();
+                using (var command = new NpgsqlCommand(sql, connection))
+                {
+                    foreach (var arg in args)
+                    {
+                        command.Parameters.AddWithValue(arg.Item1, arg.Item2 ?? DBNull.Value);
+                    }
+                    return command.ExecuteScalar();
+                }
+            }
+        }
+
+        /// <summary>A merchant of the seeded bank with its primary terminal and a user on that terminal.</summary>
+        public static TestMerchant CreateMerchant(bool cardTerminal = true)
+        {
+            var m = new TestMerchant { MerchantId = Interlocked.Increment(ref nextId).ToString(), TerminalId = Interlocked.Increment(ref nextId).ToString(), SecureKey = Guid.NewGuid().ToString("N") };
+            m.UserName = "user" + m.MerchantId;
+            Scalar("insert into \"Merchant\" (\"MerchantId\", \"MerchantName\", \"BankId\", \"CountryId\", \"CreditorAccountNumber\", \"CategoryCodeId\", \"CategoryCodeName\", \"MerchantSecureKey\")"
+                + " values (@m::numeric, 'Test Merchant ' || @m, 1, 818, '2010' || @m, 5411, 'Grocery Stores', @k)", ("m", m.MerchantId), ("k", m.SecureKey));
+            Scalar("insert into \"Terminal\" (\"TerminalId\", \"IsCard\") values (@t::numeric, @c)", ("t", m.TerminalId), ("c", cardTerminal));
+            Scalar("insert into \"TerminalMerchant\" select t.\"NodeId\", m.\"MerchantRefId\", true from \"Terminal\" t, \"Merchant\" m where t.\"TerminalId\" = @t::numeric and m.\"MerchantId\" = @m::numeric",
+                ("t", m.TerminalId), ("m", m.MerchantId));
+            Scalar("insert into \"UserProfile\" (\"UserName\", \"MerchantRefId\", \"TerminalNodeId\", \"BankId\") select @u, m.\"MerchantRefId\", t.\"NodeId\", 1"
+                + " from \"Terminal\" t, \"Merchant\" m where t.\"TerminalId\" = @t::numeric and m.\"MerchantId\" = @m::numeric", ("u", m.UserName), ("t", m.TerminalId), ("m", m.MerchantId));
+            Scalar("insert into \"webpages_Membership\" select \"UserId\", @p, now(), now(), true from \"UserProfile\" where \"UserName\" = @u", ("p", PasswordHash), ("u", m.UserName));
+            return m;
+        }
+    }
+
+    public class TestMerchant
+    {
+        public string MerchantId { get; set; }
+        public string TerminalId { get; set; }
+        public string SecureKey { get; set; }
+        public string UserName { get; set; }
+
+        /// <summary>A request of the ApiKey scheme, signed with the merchant's key; fields added afterwards are not signed.</summary>
+        public JObject Signed()
+        {
+            var fields = new Dictionary<string, string>
+            {
+                ["MerchantId"] = MerchantId,
+                ["TerminalId"] = TerminalId,
+                ["DateTimeLocalTrxn"] = TestClient.NewDateTimeLocalTrxn()
+            };
+            fields["SecureHash"] = TestClient.Sign(fields, SecureKey);
+            return JObject.FromObject(fields);
+        }
+    }
+}
