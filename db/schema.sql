@@ -3,7 +3,8 @@
 CREATE TABLE "Country" ("Id" int PRIMARY KEY, "Iso" varchar(3) NOT NULL, "Name" varchar(100) NOT NULL, "PhoneCode" varchar(10));
 CREATE TABLE "State" ("Id" int PRIMARY KEY, "CountryId" int NOT NULL REFERENCES "Country", "Name" varchar(100) NOT NULL);
 
-CREATE TABLE "Bank" ("Id" int PRIMARY KEY, "Name" varchar(100) NOT NULL);
+CREATE TABLE "Bank" ("BankId" int PRIMARY KEY, "BankName" varchar(100) NOT NULL, "IsActive" boolean NOT NULL DEFAULT true);
+CREATE TABLE "Host" ("HostRefId" int PRIMARY KEY, "HostName" varchar(100) NOT NULL, "MessageFormat" int NOT NULL, "ServerIP" varchar(200));
 CREATE TABLE "BankConfiguration" ("BankId" int PRIMARY KEY REFERENCES "Bank", "IsEcommerce" boolean NOT NULL DEFAULT false,
   "IsPos" boolean NOT NULL DEFAULT false);
 

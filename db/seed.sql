@@ -3,7 +3,7 @@
 INSERT INTO "Country" VALUES (818, 'EG', 'Egypt', '20'), (434, 'LY', 'Libya', '218'), (48, 'BH', 'Bahrain', '973'), (288, 'GH', 'Ghana', '233');
 INSERT INTO "State" VALUES (1, 818, 'Cairo'), (2, 818, 'Giza'), (3, 818, 'Alexandria'), (4, 434, 'Tripoli'), (5, 48, 'Capital');
 
-INSERT INTO "Bank" VALUES (1, 'Demo Bank');
+INSERT INTO "Bank" VALUES (1, 'Demo Bank', true);
 INSERT INTO "BankConfiguration" VALUES (1, true, false);
 
 INSERT INTO "ExchangeRate" ("CurrencyCode", "Rate") VALUES ('USD', 48.250000), ('EUR', 52.100000);

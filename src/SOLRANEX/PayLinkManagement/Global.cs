@@ -1,3 +1,4 @@
+using Framework.Core;
 using Framework.Manager;
 using Hangfire;
 using Hangfire.InMemory;
@@ -13,6 +14,7 @@ namespace SOLRANEX.PayLinkManagement
 
         protected void Application_Start(object sender, EventArgs e)
         {
+            MWServer.Instance.Start();
             var cache = CacheManager.Instance;
             GlobalConfiguration.Configuration.UseStorage(new InMemoryStorage());
             backgroundJobServer = new BackgroundJobServer();

@@ -1,0 +1,11 @@
+namespace SOLRANEX.HostsCommunicatorEngine
+{
+    /// <summary>An outside host the middleware sends messages to, as its Host row describes it.</summary>
+    public class HostsCommunicator
+    {
+        public int HostRefId { get; set; }
+        public string HostName { get; set; }
+        public int MessageFormat { get; set; }
+        public string ServerIP { get; set; }
+    }
+}
