@@ -3,8 +3,12 @@
 INSERT INTO "Country" VALUES (818, 'EG', 'Egypt', '20'), (434, 'LY', 'Libya', '218'), (48, 'BH', 'Bahrain', '973'), (288, 'GH', 'Ghana', '233');
 INSERT INTO "State" VALUES (1, 818, 'Cairo'), (2, 818, 'Giza'), (3, 818, 'Alexandria'), (4, 434, 'Tripoli'), (5, 48, 'Capital');
 
+INSERT INTO "Currency" VALUES (818, 'EGP', 'Egyptian Pound', 'جنيه مصري', 2), (840, 'USD', 'US Dollar', 'دولار أمريكي', 2),
+  (978, 'EUR', 'Euro', 'يورو', 2), (434, 'LYD', 'Libyan Dinar', 'دينار ليبي', 3), (48, 'BHD', 'Bahraini Dinar', 'دينار بحريني', 3);
+INSERT INTO "TerminalType" VALUES (101, 'StandAloneTerminal'), (102, 'LinkedTerminal'), (105, 'VPOS');
+
 INSERT INTO "Bank" VALUES (1, 'Demo Bank', true);
-INSERT INTO "BankConfiguration" VALUES (1, true, false);
+INSERT INTO "BankConfiguration" ("BankId", "IsEcommerce", "IsPos", "IsMerchantApp") VALUES (1, true, false, true);
 
 INSERT INTO "ExchangeRate" ("CurrencyCode", "Rate") VALUES ('USD', 48.250000), ('EUR', 52.100000);
 INSERT INTO "AppVersion" ("ProductId", "VersionNo", "ForceUpdate") VALUES
@@ -13,16 +17,51 @@ INSERT INTO "ProductInfo" VALUES (1);
 
 INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES
   ('TokenExpirationTimeLimit', NULL, '30'),
-  ('RequestReplayTimeLimit', NULL, '10');
+  ('RequestReplayTimeLimit', NULL, '10'),
+  ('MisuseEnabledForAPI', NULL, 'true'),
+  ('BlockUserForMaxNumberOfSuccessLoginTrials', NULL, '20'),
+  ('TimeToBlockUserForMaxNumberOfSuccessLoginTrials', NULL, '5'),
+  ('UsersNotLoginForPastDays', NULL, '90'),
+  ('FirstTimeLoginDormantDuration', NULL, '30'),
+  ('LoginTrialsNumber', NULL, '3'),
+  ('TimeToVaildateUser', NULL, '30'),
+  ('IsCheckMerchantApp', NULL, 'true'),
+  ('MerchantAppName', 1, 'MerchantApp'),
+  ('BraroNiaRoot', NULL, 'http://127.0.0.1:8080'),
+  ('UserPasswordExpiryDay', NULL, '90'),
+  ('ServicePaymentsEnabled', NULL, 'true'),
+  ('CashEnabled', 1, 'true'),
+  ('DefaultCurrency', 1, '818'),
+  ('TahweelNetworkID', NULL, 'MEEZA');
+
+INSERT INTO "SurveyQuestion" ("QuestionEn", "QuestionAr") VALUES
+  ('How easy was it to take your first payment?', 'ما مدى سهولة تحصيل أول دفعة لك؟'),
+  ('How likely are you to recommend the app to another merchant?', 'ما مدى احتمال أن توصي بالتطبيق لتاجر آخر؟'),
+  ('Which payment method do your customers use most?', 'ما هي وسيلة الدفع الأكثر استخداما لدى عملائك؟');
 
 INSERT INTO "ErrorMessage" VALUES
   ('InvalidRequest', 'Invalid request', 'طلب غير صالح'),
   ('InternalServerError', 'An internal error occurred, please try again later', 'حدث خطأ داخلي، يرجى المحاولة لاحقا'),
   ('LoginFailed', 'Invalid user name or password', 'اسم المستخدم أو كلمة المرور غير صحيحة'),
   ('invalidLoginSession', 'Your session is invalid or has expired, please log in again', 'الجلسة غير صالحة أو منتهية، يرجى تسجيل الدخول مرة أخرى'),
-  ('InvalidSecureHashValue', 'Invalid secure hash', 'قيمة التوقيع الآمن غير صحيحة');
+  ('InvalidSecureHashValue', 'Invalid secure hash', 'قيمة التوقيع الآمن غير صحيحة'),
+  ('GeneralTechnicalError', 'A technical error occurred, please try again', 'حدث خطأ فني، يرجى المحاولة مرة أخرى'),
+  ('UserNameIsIncorrect', 'User name or password is incorrect', 'اسم المستخدم أو كلمة المرور غير صحيحة'),
+  ('UserBlocked', 'Your account is blocked, please contact your bank', 'تم إيقاف حسابك، يرجى التواصل مع البنك'),
+  ('UserExpired', 'Your account has expired', 'انتهت صلاحية حسابك'),
+  ('UserDormant', 'Your account is dormant, please contact your bank', 'حسابك خامل، يرجى التواصل مع البنك'),
+  ('UserLocked', 'Your account is locked', 'حسابك مقفل'),
+  ('LoginInvalidUserType', 'This user cannot log in to the merchant app', 'لا يمكن لهذا المستخدم الدخول إلى تطبيق التاجر'),
+  ('TerminalsActiveFalse', 'The merchant''s terminals are not active', 'أجهزة التاجر غير مفعلة'),
+  ('TerminalDisabled', 'The terminal is disabled', 'الجهاز معطل'),
+  ('TerminalNotLinked', 'The terminal is not linked to a merchant', 'الجهاز غير مرتبط بتاجر'),
+  ('NoTerminalAssigned', 'No terminal is assigned to this merchant', 'لا يوجد جهاز مخصص لهذا التاجر'),
+  ('UnAuthorized', 'You are not authorized to use the merchant app', 'غير مصرح لك باستخدام تطبيق التاجر'),
+  ('USER_IS_BLOCKED_MORE_THAN_NUUMBER_OF_TRIES', 'The user is blocked after too many failed tries', 'تم إيقاف المستخدم بعد محاولات فاشلة كثيرة'),
+  ('InvalidOldPassword', 'The old password is incorrect', 'كلمة المرور القديمة غير صحيحة'),
+  ('LoginFailedExceededTrialsNumber', 'Too many failed tries, your account is blocked', 'محاولات فاشلة كثيرة، تم إيقاف حسابك');
 
 -- The bank's admin user; password "Passw0rd!" (PBKDF2-SHA1, 1000 rounds, as stubs/WebMatrix.WebData stores it).
-INSERT INTO "UserProfile" ("UserName", "UserType", "BankId") VALUES ('bankadmin', 'BankAdmin', 1);
+INSERT INTO "UserProfile" ("UserName", "UserType", "BankId", "Email") VALUES ('bankadmin', 'BankAdmin', 1, 'admin@bank.example');
 INSERT INTO "webpages_Membership" VALUES ((SELECT "UserId" FROM "UserProfile" WHERE "UserName" = 'bankadmin'),
   'AQIDBAUGBwgJCgsMDQ4PEAoHS/2I1JtnHtdWgSa5zPTq4CmOiNsxcz8eQqoPb16b', now(), now(), true);

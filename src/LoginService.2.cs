@@ -11,7 +11,6 @@ using Common.Message.MerchantMessages;
 using Common.Message.SurveyManagement;
 using Framework.Core;
 using Framework.Definitions;
-using Framework.Definitions.Transform;
 using Framework.Manager;
 using Newtonsoft.Json;
 using SOLRANEX.Adapters;

@@ -34,6 +34,93 @@ namespace Common.Constants
         InternalServerError,
         LoginFailed,
         invalidLoginSession,
-        InvalidSecureHashValue
+        InvalidSecureHashValue,
+        GeneralTechnicalError,
+        UserNameIsIncorrect,
+        UserBlocked,
+        UserExpired,
+        UserDormant,
+        UserLocked,
+        LoginInvalidUserType,
+        TerminalsActiveFalse,
+        TerminalDisabled,
+        TerminalNotLinked,
+        NoTerminalAssigned,
+        UnAuthorized,
+        USER_IS_BLOCKED_MORE_THAN_NUUMBER_OF_TRIES,
+        InvalidOldPassword,
+        LoginFailedExceededTrialsNumber
+    }
+
+    public enum UserStatusEnum
+    {
+        Active = 1,
+        Blocked = 2,
+        Locked = 3,
+        Expired = 4,
+        Dormant = 5
+    }
+
+    public enum UserProfileStatus
+    {
+        Active = 1,
+        Blocked = 2
+    }
+
+    /// <summary>The kinds of users, as UserProfile.UserType names them.</summary>
+    public enum UserTypesEnum
+    {
+        Terminal,
+        Merchant,
+        AggregatorMerchantAdmin
+    }
+
+    public enum SystemUserType
+    {
+        Merchant,
+        MerchantAdmin,
+        MarketingUser,
+        MarketingAgent,
+        BankAdmin
+    }
+
+    public enum TerminalTypes
+    {
+        StandAloneTerminal = 101,
+        LinkedTerminal = 102,
+        VPOS = 105
+    }
+
+    public enum TerminalStatus
+    {
+        Enable = 0,
+        Active = 0,
+        Disable = 1
+    }
+
+    public enum EnvironmentName
+    {
+        Development,
+        Production
+    }
+
+    public enum TransactionChannel
+    {
+        Card = 1,
+        Tahweel = 2,
+        mVisa = 3,
+        Cash = 4,
+        Point = 6
+    }
+
+    public enum LookupEntities
+    {
+        TerminalList
+    }
+
+    /// <summary>The message a host adapter composes.</summary>
+    public enum MessageFormat
+    {
+        GetStaticQR
     }
 }

@@ -17,16 +17,60 @@ namespace Common.Constants
         public const string RequestReplayed = "Request is expired or replayed";
         public const string ErrorTicketFormat = "Error ticket {0}";
         public const string AcceptLanguageHeader = "Accept-Language";
+        public const string ProductId = "ProductId";
+        public const string UserName = "UserName";
+        public const string Password = "Password";
+        public const string UserId = "UserId";
+        public const string OldPassword = "OldPassword";
+        public const string NewPassword = "NewPassword";
+        public const string InvalidNewPassword = "NewPassword must be six digits with no running sequence";
+        public const string BankConfigurationMissing = "Bank configuration is missing";
+        public const string RequestError = "Request error";
+        public const string ServerErrorPleaseTryAgain = "Server error, please try again";
+        public const string ForgetPassword = "Forget password";
+        public const string ResetUserForMerchant = "Reset the password of merchant user {0}";
+        public const string ResetUserForTerminal = "Reset the password of terminal user {0}";
     }
 
     public static class GenericConstants
     {
         public const string ProductId = "ProductId";
+        public const string CardAr = "بطاقة";
+        public const string PointAr = "نقاط";
+        public const string TahweelAr = "ميزة ديجيتال";
+        public const string mVisaAr = "فيزا";
+        public const string CashAr = "نقدي";
     }
 
+    public static class UserModuleConstants
+    {
+        public const string BlockedAccountForMissUse = "Your account is blocked for misuse";
+    }
+
+    public static class UPGConstants
+    {
+        public const int UPGHost = 10;
+    }
+
+    /// <summary>Names of the rows of the SysConfiguration table.</summary>
     public static class ConfParameterConstants
     {
         public const string TokenExpirationTimeLimit = "TokenExpirationTimeLimit";
         public const string RequestReplayTimeLimit = "RequestReplayTimeLimit";
+        public const string MisuseEnabledForAPI = "MisuseEnabledForAPI";
+        public const string BlockUserForMaxNumberOfSuccessLoginTrials = "BlockUserForMaxNumberOfSuccessLoginTrials";
+        public const string TimeToBlockUserForMaxNumberOfSuccessLoginTrials = "TimeToBlockUserForMaxNumberOfSuccessLoginTrials";
+        public const string UsersNotLoginForPastDays = "UsersNotLoginForPastDays";
+        public const string FirstTimeLoginDormantDuration = "FirstTimeLoginDormantDuration";
+        public const string LoginTrialsNumber = "LoginTrialsNumber";
+        public const string TimeToVaildateUser = "TimeToVaildateUser";
+        public const string IsCheckMerchantApp = "IsCheckMerchantApp";
+        public const string MerchantAppName = "MerchantAppName";
+        public const string BraroNiaRoot = "BraroNiaRoot";
+        public const string UserPasswordExpiryDay = "UserPasswordExpiryDay";
+        public const string ServicePaymentsEnabled = "ServicePaymentsEnabled";
+        public const string CashEnabled = "CashEnabled";
+        public const string DefaultCurrency = "DefaultCurrency";
+        public const string TahweelNetworkID = "TahweelNetworkID";
     }
 }

@@ -15,11 +15,34 @@ namespace Common.DbPropertyLayer
         public string Name { get; set; }
     }
 
+    public class Bank
+    {
+        public int BankId { get; set; }
+        public string BankName { get; set; }
+        public bool IsActive { get; set; }
+    }
+
     public class BankConfiguration
     {
         public int BankId { get; set; }
         public bool IsEcommerce { get; set; }
         public bool IsPos { get; set; }
+        public bool IsMerchantApp { get; set; }
+        public bool IsBenefit { get; set; }
+        public bool VPOSEnabled { get; set; }
+        public int? HostRefIdForPoints { get; set; }
+        public bool IsDigQR { get; set; }
+        public bool DigQR_IsTahweel { get; set; }
+        public bool DigQR_IsmVisa { get; set; }
+    }
+
+    public class Currency
+    {
+        public int Id { get; set; }
+        public string Code { get; set; }
+        public string Describtion { get; set; }
+        public string DescriptionAr { get; set; }
+        public int DecimalPlace { get; set; }
     }
 
     public class ExchangeRate
@@ -54,5 +77,17 @@ namespace Common.DbPropertyLayer
         public string Name { get; set; }
         public int? BankId { get; set; }
         public string Value { get; set; }
+
+        public string ParamValue
+        {
+            get { return Value; }
+        }
+    }
+
+    public class SurveyQuestion
+    {
+        public int Id { get; set; }
+        public string QuestionEn { get; set; }
+        public string QuestionAr { get; set; }
     }
 }

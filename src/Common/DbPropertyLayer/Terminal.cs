@@ -2,17 +2,49 @@ namespace Common.DbPropertyLayer
 {
     public class Terminal
     {
-        public long NodeId { get; set; }
+        public int NodeId { get; set; }
         public decimal TerminalId { get; set; }
+        public string Name { get; set; }
+        public int? TerminalTypeId { get; set; }
+        public int? BankId { get; set; }
         public int Status { get; set; }
         public bool IsCard { get; set; }
+        public bool AllowRefund { get; set; }
+        public bool EnableMoto { get; set; }
+        public bool IsDigitalQR { get; set; }
+        public bool IsTahweel { get; set; }
+        public bool SuspendTahweel { get; set; }
+        public long? WalletAccountId { get; set; }
+        public bool IsMVisa { get; set; }
+        public bool SuspendmVisa { get; set; }
     }
 
     /// <summary>Links a terminal node to a merchant; the primary link is the terminal's owner.</summary>
     public class TerminalMerchant
     {
-        public long NodeId { get; set; }
-        public long MerchantRefId { get; set; }
+        public int NodeId { get; set; }
+        public int MerchantRefId { get; set; }
         public bool IsPrimary { get; set; }
+    }
+
+    public class TerminalMerchantDetails : TerminalMerchant
+    {
+    }
+
+    /// <summary>A merchant's terminal with the name of its type.</summary>
+    public class TerminalWithType
+    {
+        public string NodeId { get; set; }
+        public string TerminalId { get; set; }
+        public string Name { get; set; }
+        public int? TerminalTypeId { get; set; }
+        public string TerminalTypeName { get; set; }
+    }
+
+    public class VposTerminalConfig
+    {
+        public int NodeId { get; set; }
+        public string TerminalId { get; set; }
+        public bool RefundEnabled { get; set; }
     }
 }

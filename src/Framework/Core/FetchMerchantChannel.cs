@@ -1,4 +1,6 @@
 using Common.Message.Framework.core;
+using SOLRANEX.DBHelper;
+using SOLRANEX.Security;
 
 namespace Framework.Core
 {
@@ -12,6 +14,15 @@ namespace Framework.Core
             responseParameter.MerchantIdForSupportServices = merchant.MerchantId;
             responseParameter.MerchantSecureKey = merchant.MerchantSecureKey;
             responseParameter.CountryId = merchant.CountryId;
+            responseParameter.IsUPG = merchant.IsUPG;
+            responseParameter.UPGAccountId = merchant.UPGAccountId;
+            var upgAccount = merchant.IsUPG ? UPGAccountDataDBHelper.GetUPGAccountData(merchant.UPGAccountId) : null;
+            if (upgAccount != null)
+            {
+                responseParameter.UPGMerchantId = upgAccount.UPGMerchantId;
+                responseParameter.UPGSecretKey = RC4DataEncryption.DecryptData(upgAccount.UPGSecretKey);
+                responseParameter.DigitalQRTerminalId = upgAccount.DigitalQRTerminalId;
+            }
             responseParameter.Success = true;
         }
 

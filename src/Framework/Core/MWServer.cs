@@ -17,7 +17,7 @@ namespace Framework.Core
         public void Start()
         {
             BankFactory = new BankFactory { BankList = DataAccess.Query<BankCommunicator>("select * from \"Bank\" order by \"BankId\"") };
-            HostsFactory = new HostsFactory { HostsList = DataAccess.Query<HostsCommunicator>("select * from \"Host\" order by \"HostRefId\"") };
+            HostsFactory = new HostsFactory { HostsList = DataAccess.Query<HostsCommunicatorWithVariables>("select * from \"Host\" order by \"HostRefId\"") };
         }
     }
 
@@ -33,9 +33,9 @@ namespace Framework.Core
 
     public class HostsFactory
     {
-        public List<HostsCommunicator> HostsList { get; set; }
+        public List<HostsCommunicatorWithVariables> HostsList { get; set; }
 
-        public HostsCommunicator GetHost(int hostRefId)
+        public HostsCommunicatorWithVariables GetHost(int hostRefId)
         {
             return HostsList.FirstOrDefault(h => h.HostRefId == hostRefId);
         }

@@ -27,6 +27,7 @@ namespace Framework.Manager
             CountryList = ReferenceDataDBHelper.GetAll<Country>("Country");
             StateList = ReferenceDataDBHelper.GetAll<State>("State");
             BankConfigurationList = ReferenceDataDBHelper.GetAll<BankConfiguration>("BankConfiguration");
+            CurrencyList = ReferenceDataDBHelper.GetAll<Currency>("Currency");
             ErrorMessageList = ReferenceDataDBHelper.GetAll<ErrorMessage>("ErrorMessage");
             SysConfigurationList = ReferenceDataDBHelper.GetAll<SysConfiguration>("SysConfiguration");
             ProductInfo = ReferenceDataDBHelper.GetAll<ProductInfo>("ProductInfo").FirstOrDefault() ?? new ProductInfo();
@@ -35,11 +36,12 @@ namespace Framework.Manager
         public List<Country> CountryList { get; private set; }
         public List<State> StateList { get; private set; }
         public List<BankConfiguration> BankConfigurationList { get; private set; }
+        public List<Currency> CurrencyList { get; private set; }
         public List<ErrorMessage> ErrorMessageList { get; private set; }
         public List<SysConfiguration> SysConfigurationList { get; private set; }
         public ProductInfo ProductInfo { get; private set; }
 
-        public BankConfiguration GetBankConfiguration(int bankId)
+        public BankConfiguration GetBankConfiguration(long bankId)
         {
             return BankConfigurationList.FirstOrDefault(b => b.BankId == bankId);
         }

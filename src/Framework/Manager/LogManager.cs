@@ -1,5 +1,6 @@
 using SOLRANEX.DBHelper;
 using System;
+using System.Threading.Tasks;
 
 namespace Framework.Manager
 {
@@ -20,6 +21,26 @@ namespace Framework.Manager
             {
                 return 0;
             }
+        }
+
+        /// <summary>Stores, in the background, a message exchanged during the call of the given communication log.</summary>
+        public static void LogCommunicationMessageAsync(string message, string response, string reference1 = null, string reference2 = null,
+            long commRefId = 0, int? payData3 = null, int? payData4 = null, int? payData5 = null, int? payData6 = null, long payData7 = 0,
+            string methodName = null, long commLogDBRefId = 0, long? trxnRefNumber = null)
+        {
+            Task.Run(() =>
+            {
+                try
+                {
+                    DataAccess.Execute("insert into \"CommunicationMessage\" (\"CommunicationLogId\", \"Message\", \"Response\", \"MethodName\", \"LogDate\")"
+                        + " values (@commLogId, @message, @response, @methodName, now())",
+                        new { commLogId = commLogDBRefId > 0 ? (object)commLogDBRefId : (object)trxnRefNumber, message, response, methodName });
+                }
+                catch (Exception ex)
+                {
+                    LogException(ex, commLogDBRefId);
+                }
+            });
         }
     }
 }

@@ -1,3 +1,5 @@
+using Common.Constants;
+using Common.DbPropertyLayer;
 using System.Linq;
 
 namespace Framework.Manager
@@ -7,10 +9,26 @@ namespace Framework.Manager
     {
         public static string GetConfParameterValue(string name, long? bankId = null)
         {
+            return GetConfParameter(name, bankId)?.Value;
+        }
+
+        public static bool GetConfParamBool(string name, long? bankId = null)
+        {
+            bool value;
+            return bool.TryParse(GetConfParameterValue(name, bankId), out value) && value;
+        }
+
+        /// <summary>The bank's default currency; ParamValue is its numeric code.</summary>
+        public static SysConfiguration GetDefaultCurrency(long bankId)
+        {
+            return GetConfParameter(ConfParameterConstants.DefaultCurrency, bankId);
+        }
+
+        private static SysConfiguration GetConfParameter(string name, long? bankId)
+        {
             var parameters = CacheManager.Instance.SysConfigurationList.Where(p => p.Name == name).ToList();
-            var parameter = parameters.FirstOrDefault(p => bankId != null && p.BankId == bankId)
+            return parameters.FirstOrDefault(p => bankId != null && p.BankId == bankId)
                 ?? parameters.FirstOrDefault(p => p.BankId == null);
-            return parameter?.Value;
         }
     }
 }

@@ -1,4 +1,5 @@
 using Common.DbPropertyLayer;
+using System;
 using System.Collections.Generic;
 
 namespace SOLRANEX.DBHelper
@@ -25,18 +26,30 @@ namespace SOLRANEX.DBHelper
             return DataAccess.QueryFirst<Terminal>("select * from \"Terminal\" where \"TerminalId\" = @terminalId", new { terminalId });
         }
 
-        public static Terminal GetTerminal(long nodeId)
+        public static Terminal GetTerminal(int nodeId)
         {
             return DataAccess.QueryFirst<Terminal>("select * from \"Terminal\" where \"NodeId\" = @nodeId", new { nodeId });
+        }
+
+        /// <summary>The merchant's own digital-QR terminal.</summary>
+        public static Terminal GetMerchantDigitalQRTerminal(int merchantRefId)
+        {
+            return DataAccess.QueryFirst<Terminal>("select t.* from \"Terminal\" t join \"TerminalMerchant\" tm on tm.\"NodeId\" = t.\"NodeId\""
+                + " where tm.\"MerchantRefId\" = @merchantRefId and tm.\"IsPrimary\" and t.\"IsDigitalQR\" order by t.\"NodeId\" limit 1", new { merchantRefId });
         }
     }
 
     public static class TerminalMerchantDBHelper
     {
-        public static TerminalMerchant GetTerminalMerchantByNodeId(long nodeId, long merchantRefId)
+        public static TerminalMerchant GetTerminalMerchantByNodeId(int nodeId, int merchantRefId)
         {
             return DataAccess.QueryFirst<TerminalMerchant>(
                 "select * from \"TerminalMerchant\" where \"NodeId\" = @nodeId and \"MerchantRefId\" = @merchantRefId", new { nodeId, merchantRefId });
+        }
+
+        public static List<TerminalMerchantDetails> GetTerminalMerchantByNodeId(int nodeId)
+        {
+            return DataAccess.Query<TerminalMerchantDetails>("select * from \"TerminalMerchant\" where \"NodeId\" = @nodeId", new { nodeId });
         }
     }
 
@@ -52,6 +65,32 @@ namespace SOLRANEX.DBHelper
         {
             return DataAccess.QueryFirst<UserProfile>(
                 "select * from \"UserProfile\" where \"AuthToken\" = @authToken and \"AuthTokenExpiration\" > now()", new { authToken });
+        }
+
+        public static UserProfile GetUserProfile(int userId, bool includeDeleted)
+        {
+            return DataAccess.QueryFirst<UserProfile>("select * from \"UserProfile\" where \"UserId\" = @userId and (@includeDeleted or not \"IsDeleted\")",
+                new { userId, includeDeleted });
+        }
+
+        public static void SaveUserProfile(UserProfile user)
+        {
+            DataAccess.Execute("update \"UserProfile\" set \"Status\" = @Status, \"Lang\" = @Lang, \"Email\" = @Email, \"Phone\" = @Phone,"
+                + " \"ForceChangePassword\" = @ForceChangePassword, \"ExpirationDate\" = @ExpirationDate where \"UserId\" = @UserId", user);
+        }
+
+        /// <summary>Stores the token that the Bearer scheme accepts until it expires, and the user's secure-hash key.</summary>
+        public static void UserApiLogin(int userId, string token, DateTime tokenExpirationDate, string secureHashKey)
+        {
+            DataAccess.Execute("update \"UserProfile\" set \"AuthToken\" = @token, \"AuthTokenExpiration\" = @tokenExpirationDate, \"SecureHashKey\" = @secureHashKey"
+                + " where \"UserId\" = @userId", new { userId, token, tokenExpirationDate, secureHashKey });
+        }
+
+        /// <summary>Records a login: the user's last activity and address.</summary>
+        public static void SaveUserProfileLoginData(int userProfileId, string ipAddress, bool isLogin, string apiToken, bool isApiToken)
+        {
+            DataAccess.Execute("update \"UserProfile\" set \"LastActivityDate\" = now(), \"LastIpAddress\" = @ipAddress where \"UserId\" = @userProfileId",
+                new { userProfileId, ipAddress });
         }
 
         public static List<UserProfile> GetMerchantUserProfiles(long merchantRefId)

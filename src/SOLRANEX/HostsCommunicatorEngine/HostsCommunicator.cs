@@ -1,3 +1,5 @@
+using Common.Constants;
+
 namespace SOLRANEX.HostsCommunicatorEngine
 {
     /// <summary>An outside host the middleware sends messages to, as its Host row describes it.</summary>
@@ -5,7 +7,8 @@ namespace SOLRANEX.HostsCommunicatorEngine
     {
         public int HostRefId { get; set; }
         public string HostName { get; set; }
-        public int MessageFormat { get; set; }
+        public MessageFormat MessageFormat { get; set; }
         public string ServerIP { get; set; }
+        public string StoreId { get; set; }
     }
 }

@@ -12,9 +12,14 @@ namespace Common.Message.Framework.core
     /// that provides its support services.</summary>
     public class FetchMerchantChannelRes : PayLinkResponseBase
     {
-        public long MerchantRefIdForSupportServices { get; set; }
+        public int MerchantRefIdForSupportServices { get; set; }
         public decimal MerchantIdForSupportServices { get; set; }
         public string MerchantSecureKey { get; set; }
         public int? CountryId { get; set; }
+        public bool IsUPG { get; set; }
+        public long? UPGAccountId { get; set; }
+        public string UPGMerchantId { get; set; }
+        public string UPGSecretKey { get; set; }
+        public string DigitalQRTerminalId { get; set; }
     }
 }

@@ -1,0 +1,29 @@
+namespace Common.Message.IntegrationMessages
+{
+    /// <summary>A request sent to an outside host, posted as JSON.</summary>
+    public class ExternalRequestBase
+    {
+    }
+
+    /// <summary>A reply read back from an outside host.</summary>
+    public class ExternalResponseBase
+    {
+    }
+
+    /// <summary>A request to the UPG host; ServiceURl is the path it is posted to.</summary>
+    public class ExternalUPGRequestBase : ExternalRequestBase
+    {
+        public string ServiceURl { get; set; }
+        public string MerchantId { get; set; }
+        public string TerminalId { get; set; }
+        public string DateTimeLocalTrxn { get; set; }
+        public string SecureHash { get; set; }
+    }
+
+    public class ExternalUPGResponseBase : ExternalResponseBase
+    {
+        public string Success { get; set; }
+        public string Message { get; set; }
+        public string ISOQR { get; set; }
+    }
+}

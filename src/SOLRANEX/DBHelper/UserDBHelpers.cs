@@ -1,0 +1,47 @@
+using Common.DbPropertyLayer;
+using System;
+using System.Collections.Generic;
+
+namespace SOLRANEX.DBHelper
+{
+    public static class LoginTrialsDBHelper
+    {
+        public static bool CheckLoginTrialExists(int userId)
+        {
+            return DataAccess.Scalar("select 1 from \"LoginTrial\" where \"UserId\" = @userId", new { userId }) != null;
+        }
+
+        public static LoginTrial GetLoginTrialByUserId(int userId)
+        {
+            return DataAccess.QueryFirst<LoginTrial>("select * from \"LoginTrial\" where \"UserId\" = @userId", new { userId });
+        }
+
+        public static void SaveLoginTrial(LoginTrial loginTrial)
+        {
+            DataAccess.Execute("insert into \"LoginTrial\" (\"UserId\", \"TrialCount\", \"LastLoginDate\") values (@UserId, @TrialCount, @LastLoginDate)"
+                + " on conflict (\"UserId\") do update set \"TrialCount\" = excluded.\"TrialCount\", \"LastLoginDate\" = excluded.\"LastLoginDate\"", loginTrial);
+        }
+    }
+
+    public static class LoginTrialsDetailsDBHelper
+    {
+        public static List<LoginTrialsDetails> GetLoginTrialDetailsByUserLoginTrialForLastMinutes(int userId, int minutes)
+        {
+            return DataAccess.Query<LoginTrialsDetails>("select * from \"LoginTrialsDetails\" where \"UserId\" = @userId"
+                + " and \"DateTime\" > now() - make_interval(mins => @minutes)", new { userId, minutes });
+        }
+
+        public static void Save(LoginTrialsDetails details)
+        {
+            DataAccess.Execute("insert into \"LoginTrialsDetails\" (\"UserId\", \"DateTime\", \"IpAddress\", \"Notes\") values (@UserId, @DateTime, @IpAddress, @Notes)", details);
+        }
+    }
+
+    public static class webpages_MembershipDBHelper
+    {
+        public static WebPagesMembership Getwebpages_Membership(int userId)
+        {
+            return DataAccess.QueryFirst<WebPagesMembership>("select * from \"webpages_Membership\" where \"UserId\" = @userId", new { userId });
+        }
+    }
+}
