@@ -11,13 +11,15 @@ CREATE TABLE "Host" ("HostRefId" int PRIMARY KEY, "HostName" varchar(100) NOT NU
 CREATE TABLE "BankConfiguration" ("BankId" int PRIMARY KEY REFERENCES "Bank", "IsEcommerce" boolean NOT NULL DEFAULT false,
   "IsPos" boolean NOT NULL DEFAULT false, "IsMerchantApp" boolean NOT NULL DEFAULT false, "IsBenefit" boolean NOT NULL DEFAULT false,
   "VPOSEnabled" boolean NOT NULL DEFAULT false, "HostRefIdForPoints" int, "IsDigQR" boolean NOT NULL DEFAULT false,
-  "DigQR_IsTahweel" boolean NOT NULL DEFAULT false, "DigQR_IsmVisa" boolean NOT NULL DEFAULT false);
+  "DigQR_IsTahweel" boolean NOT NULL DEFAULT false, "DigQR_IsmVisa" boolean NOT NULL DEFAULT false,
+  "AutoResetPassword" boolean NOT NULL DEFAULT false);
 
 CREATE TABLE "ExchangeRate" ("Id" bigserial PRIMARY KEY, "CurrencyCode" varchar(3) NOT NULL, "Rate" numeric(18,6) NOT NULL);
 CREATE TABLE "AppVersion" ("Id" serial PRIMARY KEY, "ProductId" varchar(50) NOT NULL, "VersionNo" varchar(20) NOT NULL,
   "ForceUpdate" boolean NOT NULL DEFAULT false);
 CREATE TABLE "ProductInfo" ("SystemMode" int NOT NULL);
 CREATE TABLE "ErrorMessage" ("Name" varchar(100) PRIMARY KEY, "MessageEn" text NOT NULL, "MessageAr" text);
+CREATE TABLE "NotificationMessage" ("Name" varchar(100) PRIMARY KEY, "MessageEn" text NOT NULL, "MessageAr" text);
 CREATE TABLE "SysConfiguration" ("Id" serial PRIMARY KEY, "Name" varchar(100) NOT NULL, "BankId" int REFERENCES "Bank", "Value" text);
 CREATE TABLE "SurveyQuestion" ("Id" serial PRIMARY KEY, "QuestionEn" text NOT NULL, "QuestionAr" text);
 
@@ -55,15 +57,31 @@ CREATE TABLE "TerminalMerchant" ("NodeId" int NOT NULL REFERENCES "Terminal", "M
 CREATE TABLE "VposTerminalConfig" ("NodeId" int PRIMARY KEY REFERENCES "Terminal", "TerminalId" varchar(20), "RefundEnabled" boolean NOT NULL DEFAULT false);
 
 CREATE TABLE "UserProfile" ("UserId" serial PRIMARY KEY, "UserName" varchar(256) NOT NULL UNIQUE, "UserType" varchar(50),
-  "Status" int NOT NULL DEFAULT 1, "MerchantRefId" int REFERENCES "Merchant", "TerminalNodeId" int REFERENCES "Terminal",
+  "Status" int NOT NULL DEFAULT 0, "MerchantRefId" int REFERENCES "Merchant", "TerminalNodeId" int REFERENCES "Terminal",
   "BankId" int REFERENCES "Bank", "Email" varchar(256), "Phone" varchar(20), "Lang" varchar(10), "ForceChangePassword" boolean,
   "ExpirationDate" timestamp, "LastActivityDate" timestamp, "LastIpAddress" varchar(50), "IsDeleted" boolean NOT NULL DEFAULT false,
   "FBToken" text, "AuthToken" varchar(200), "AuthTokenExpiration" timestamp, "SecureHashKey" varchar(200));
 CREATE TABLE "webpages_Membership" ("UserId" int PRIMARY KEY REFERENCES "UserProfile", "Password" varchar(256) NOT NULL,
-  "PasswordChangedDate" timestamp, "CreateDate" timestamp, "IsConfirmed" boolean);
+  "PasswordChangedDate" timestamp, "CreateDate" timestamp, "IsConfirmed" boolean, "PasswordVerificationToken" varchar(128),
+  "PasswordVerificationTokenExpirationDate" timestamp);
 CREATE TABLE "LoginTrial" ("UserId" int PRIMARY KEY REFERENCES "UserProfile", "TrialCount" int NOT NULL DEFAULT 0, "LastLoginDate" timestamp NOT NULL);
 CREATE TABLE "LoginTrialsDetails" ("Id" bigserial PRIMARY KEY, "UserId" int NOT NULL REFERENCES "UserProfile", "DateTime" timestamp NOT NULL,
   "IpAddress" varchar(50), "Notes" text);
+
+CREATE TABLE "UserPasswordHistory" ("Id" bigserial PRIMARY KEY, "UserId" int NOT NULL REFERENCES "UserProfile", "PasswordHash" varchar(64) NOT NULL,
+  "ChangeDate" timestamp NOT NULL);
+CREATE TABLE "UserSurveyAnswer" ("UserId" int NOT NULL REFERENCES "UserProfile", "QuestionId" int NOT NULL REFERENCES "SurveyQuestion",
+  "Answer" text NOT NULL, "AnswerDate" timestamp NOT NULL, PRIMARY KEY ("UserId", "QuestionId"));
+CREATE TABLE "UserNotification" ("Id" bigserial PRIMARY KEY, "UserName" varchar(256) NOT NULL, "IsSeen" boolean NOT NULL DEFAULT false);
+CREATE TABLE "AMSBalance" ("MerchantRefId" int PRIMARY KEY REFERENCES "Merchant", "Balance" numeric(18,0) NOT NULL DEFAULT 0);
+
+CREATE TABLE "MerchantRequestType" ("Id" serial PRIMARY KEY, "RequestName" varchar(100) NOT NULL);
+CREATE TABLE "SupportTicketSeverityType" ("Id" serial PRIMARY KEY, "Name" varchar(50) NOT NULL);
+CREATE TABLE "MerchantRequest" ("Id" bigserial PRIMARY KEY, "RequestTypeId" int NOT NULL, "RequestDateTime" timestamp NOT NULL,
+  "MerchantRefId" int NOT NULL REFERENCES "Merchant", "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "SeverityTypeId" int NOT NULL,
+  "CreatorId" int NOT NULL REFERENCES "UserProfile", "IsHandled" boolean NOT NULL DEFAULT false);
+CREATE TABLE "MerchantRequestMessage" ("Id" bigserial PRIMARY KEY, "MerchantRequestId" bigint NOT NULL REFERENCES "MerchantRequest",
+  "UserId" int NOT NULL REFERENCES "UserProfile", "MessageDetails" text, "MessageDate" timestamp NOT NULL);
 
 CREATE TABLE "CommunicationLog" ("Id" bigserial PRIMARY KEY, "ServiceName" varchar(200), "RequestDateTime" varchar(50),
   "ResponseDateTime" varchar(50), "MerchantRefId" int, "TerminalNodeId" int, "InternalRequest" text, "InternalResponse" text,

@@ -8,7 +8,7 @@ INSERT INTO "Currency" VALUES (818, 'EGP', 'Egyptian Pound', 'جنيه مصري'
 INSERT INTO "TerminalType" VALUES (101, 'StandAloneTerminal'), (102, 'LinkedTerminal'), (105, 'VPOS');
 
 INSERT INTO "Bank" VALUES (1, 'Demo Bank', true);
-INSERT INTO "BankConfiguration" ("BankId", "IsEcommerce", "IsPos", "IsMerchantApp") VALUES (1, true, false, true);
+INSERT INTO "BankConfiguration" ("BankId", "IsEcommerce", "IsPos", "IsMerchantApp", "AutoResetPassword") VALUES (1, true, false, true, true);
 
 INSERT INTO "ExchangeRate" ("CurrencyCode", "Rate") VALUES ('USD', 48.250000), ('EUR', 52.100000);
 INSERT INTO "AppVersion" ("ProductId", "VersionNo", "ForceUpdate") VALUES
@@ -59,7 +59,28 @@ INSERT INTO "ErrorMessage" VALUES
   ('UnAuthorized', 'You are not authorized to use the merchant app', 'غير مصرح لك باستخدام تطبيق التاجر'),
   ('USER_IS_BLOCKED_MORE_THAN_NUUMBER_OF_TRIES', 'The user is blocked after too many failed tries', 'تم إيقاف المستخدم بعد محاولات فاشلة كثيرة'),
   ('InvalidOldPassword', 'The old password is incorrect', 'كلمة المرور القديمة غير صحيحة'),
-  ('LoginFailedExceededTrialsNumber', 'Too many failed tries, your account is blocked', 'محاولات فاشلة كثيرة، تم إيقاف حسابك');
+  ('LoginFailedExceededTrialsNumber', 'Too many failed tries, your account is blocked', 'محاولات فاشلة كثيرة، تم إيقاف حسابك'),
+  ('UserNotExist', 'The user does not exist', 'المستخدم غير موجود'),
+  ('PMUserLocked', 'The user is locked', 'المستخدم مقفل'),
+  ('PMUserInactive', 'The user is inactive', 'المستخدم غير مفعل'),
+  ('PMUserPending', 'The user is pending approval', 'المستخدم في انتظار الموافقة'),
+  ('PMUserDeleted', 'The user is deleted', 'المستخدم محذوف'),
+  ('NotSupported', 'This is not supported for this user', 'هذه العملية غير مدعومة لهذا المستخدم'),
+  ('TerminalsNotActve', 'The terminals are not active', 'الأجهزة غير مفعلة'),
+  ('NotMerchantTerminalAvaible', 'The terminal has no merchant', 'لا يوجد تاجر مرتبط بالجهاز'),
+  ('MerchantRequestAlreay_Exist', 'A request to reset your password is already open', 'يوجد طلب مفتوح لإعادة تعيين كلمة المرور'),
+  ('MerchantNotExist', 'The merchant does not exist', 'التاجر غير موجود'),
+  ('MerchantActiveTerminalNotFound', 'The merchant has no active terminal', 'لا يوجد جهاز مفعل للتاجر'),
+  ('EmailOrPhoneNotIsCorrect', 'The e-mail or mobile number is not correct', 'البريد الإلكتروني أو رقم الهاتف غير صحيح'),
+  ('CanOnlyResetEvery30Min', 'The password can only be reset once every 30 minutes', 'يمكن إعادة تعيين كلمة المرور مرة كل 30 دقيقة فقط'),
+  ('PasswordUsedBefore', 'This password was used before, choose another', 'تم استخدام كلمة المرور هذه من قبل، اختر غيرها');
+
+INSERT INTO "NotificationMessage" VALUES
+  ('ResetPasswordSubject', 'Your new password', 'كلمة المرور الجديدة'),
+  ('ResetPasswordText', 'Dear {0}, your new password is {1}. Please change it when you log in.', 'عزيزي {0}، كلمة المرور الجديدة هي {1}. يرجى تغييرها عند تسجيل الدخول.');
+
+INSERT INTO "MerchantRequestType" ("RequestName") VALUES ('Forget password');
+INSERT INTO "SupportTicketSeverityType" ("Name") VALUES ('Normal'), ('High');
 
 -- The bank's admin user; password "Passw0rd!" (PBKDF2-SHA1, 1000 rounds, as stubs/WebMatrix.WebData stores it).
 INSERT INTO "UserProfile" ("UserName", "UserType", "BankId", "Email") VALUES ('bankadmin', 'BankAdmin', 1, 'admin@bank.example');

@@ -5,7 +5,6 @@ using Common.Message.CubeMessages.PayLink;
 using Common.Message.SupportTicketMessages;
 using Common.Message.UserMessages;
 using Framework.Core;
-using Framework.Definitions.Transform;
 using Framework.Manager;
 using Newtonsoft.Json;
 using SOLRANEX.DBHelper;

@@ -1,7 +1,6 @@
 using Common.Constants;
 using Common.Exceptions;
 using Common.Message.CubeMessages.PayLink;
-using Common.Message.IntegrationMessages.Invoice;
 using Framework.Core;
 using Framework.Manager;
 using Newtonsoft.Json;

@@ -35,6 +35,17 @@ namespace WebMatrix.WebData
             }
         }
 
+        internal static int Execute(string connectionString, string sql, params (string Name, object Value)[] args)
+        {
+            using (var conn = new NpgsqlConnection(connectionString))
+            using (var cmd = new NpgsqlCommand(sql, conn))
+            {
+                foreach (var a in args) cmd.Parameters.Add(new NpgsqlParameter(a.Name, a.Value ?? DBNull.Value));
+                conn.Open();
+                return cmd.ExecuteNonQuery();
+            }
+        }
+
         /// <summary>Base64(salt(16) || PBKDF2-HMAC-SHA1(UTF-8 password, salt, 1000, 32)).</summary>
         internal static string HashPassword(string password, byte[] salt)
         {

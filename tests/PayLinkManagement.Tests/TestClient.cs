@@ -42,6 +42,17 @@ namespace PayLinkManagement.Tests
             return JObject.Parse(response.Content.ReadAsStringAsync().Result);
         }
 
+        /// <summary>A password as the merchant app sends it (Version 1): 3DES with the MD5 of the key.</summary>
+        public static string Encrypt3Des(string password, string key = "<3DES_KEY_PLACEHOLDER>")
+        {
+            using (var md5 = MD5.Create())
+            using (var des = new TripleDESCryptoServiceProvider { Key = md5.ComputeHash(Encoding.UTF8.GetBytes(key)), Mode = CipherMode.ECB, Padding = PaddingMode.PKCS7 })
+            {
+                byte[] data = Encoding.UTF8.GetBytes(password);
+                return Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(data, 0, data.Length));
+            }
+        }
+
         public static (string, string) Basic(string userName, string password = Password)
         {
             return ("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
@@ -79,10 +90,12 @@ namespace PayLinkManagement.Tests
             m.UserName = "user" + m.MerchantId;
             Scalar("insert into \"Merchant\" (\"MerchantId\", \"MerchantName\", \"BankId\", \"CountryId\", \"CreditorAccountNumber\", \"CategoryCodeId\", \"CategoryCodeName\", \"MerchantSecureKey\")"
                 + " values (@m::numeric, 'Test Merchant ' || @m, 1, 818, '2010' || @m, 5411, 'Grocery Stores', @k)", ("m", m.MerchantId), ("k", m.SecureKey));
-            Scalar("insert into \"Terminal\" (\"TerminalId\", \"IsCard\") values (@t::numeric, @c)", ("t", m.TerminalId), ("c", cardTerminal));
+            Scalar("insert into \"Terminal\" (\"TerminalId\", \"Name\", \"TerminalTypeId\", \"BankId\", \"IsCard\") values (@t::numeric, 'Till ' || @t, 101, 1, @c)",
+                ("t", m.TerminalId), ("c", cardTerminal));
             Scalar("insert into \"TerminalMerchant\" select t.\"NodeId\", m.\"MerchantRefId\", true from \"Terminal\" t, \"Merchant\" m where t.\"TerminalId\" = @t::numeric and m.\"MerchantId\" = @m::numeric",
                 ("t", m.TerminalId), ("m", m.MerchantId));
-            Scalar("insert into \"UserProfile\" (\"UserName\", \"MerchantRefId\", \"TerminalNodeId\", \"BankId\") select @u, m.\"MerchantRefId\", t.\"NodeId\", 1"
+            Scalar("insert into \"UserProfile\" (\"UserName\", \"UserType\", \"MerchantRefId\", \"TerminalNodeId\", \"BankId\", \"Email\", \"Phone\")"
+                + " select @u, 'Merchant', m.\"MerchantRefId\", t.\"NodeId\", 1, @u || '@shop.example', '2010' || @m"
                 + " from \"Terminal\" t, \"Merchant\" m where t.\"TerminalId\" = @t::numeric and m.\"MerchantId\" = @m::numeric", ("u", m.UserName), ("t", m.TerminalId), ("m", m.MerchantId));
             Scalar("insert into \"webpages_Membership\" select \"UserId\", @p, now(), now(), true from \"UserProfile\" where \"UserName\" = @u", ("p", PasswordHash), ("u", m.UserName));
             return m;

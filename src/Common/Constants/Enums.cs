@@ -49,12 +49,27 @@ namespace Common.Constants
         UnAuthorized,
         USER_IS_BLOCKED_MORE_THAN_NUUMBER_OF_TRIES,
         InvalidOldPassword,
-        LoginFailedExceededTrialsNumber
+        LoginFailedExceededTrialsNumber,
+        UserNotExist,
+        PMUserLocked,
+        PMUserInactive,
+        PMUserPending,
+        PMUserDeleted,
+        NotSupported,
+        TerminalsNotActve,
+        NotMerchantTerminalAvaible,
+        MerchantRequestAlreay_Exist,
+        MerchantNotExist,
+        MerchantActiveTerminalNotFound,
+        EmailOrPhoneNotIsCorrect,
+        CanOnlyResetEvery30Min,
+        PasswordUsedBefore
     }
 
+    /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
     public enum UserStatusEnum
     {
-        Active = 1,
+        Active = 0,
         Blocked = 2,
         Locked = 3,
         Expired = 4,
@@ -63,8 +78,36 @@ namespace Common.Constants
 
     public enum UserProfileStatus
     {
-        Active = 1,
+        Active = 0,
         Blocked = 2
+    }
+
+    /// <summary>The statuses of users and terminals.</summary>
+    public enum Status
+    {
+        Active = 0,
+        Locked = 3,
+        Inactive = 6,
+        Pending = 7,
+        Deleted = 8
+    }
+
+    public enum ETerminalType
+    {
+        TerminalManagementTypes = 101
+    }
+
+    public enum NotificationMethodTypes
+    {
+        SMS = 1,
+        EMail = 2
+    }
+
+    public enum ThreeState
+    {
+        False = 0,
+        True = 1,
+        Unknown = 2
     }
 
     /// <summary>The kinds of users, as UserProfile.UserType names them.</summary>

@@ -50,4 +50,11 @@ namespace Common.DbPropertyLayer
         public int Id { get; set; }
         public string SettCurrency { get; set; }
     }
+
+    /// <summary>A stored-value merchant's balance, in minor units.</summary>
+    public class AMSBalance
+    {
+        public int MerchantRefId { get; set; }
+        public decimal Balance { get; set; }
+    }
 }

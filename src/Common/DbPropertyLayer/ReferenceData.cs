@@ -34,6 +34,7 @@ namespace Common.DbPropertyLayer
         public bool IsDigQR { get; set; }
         public bool DigQR_IsTahweel { get; set; }
         public bool DigQR_IsmVisa { get; set; }
+        public bool AutoResetPassword { get; set; }
     }
 
     public class Currency
@@ -70,6 +71,11 @@ namespace Common.DbPropertyLayer
         public string Name { get; set; }
         public string MessageEn { get; set; }
         public string MessageAr { get; set; }
+    }
+
+    /// <summary>A text sent to users (SMS, e-mail, push), by key, in English and Arabic.</summary>
+    public class NotificationMessage : ErrorMessage
+    {
     }
 
     public class SysConfiguration

@@ -8,6 +8,7 @@ using SOLRANEX.DBHelper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Mail;
 using System.Web;
 
 namespace Framework.Core
@@ -145,6 +146,41 @@ namespace Framework.Core
                 return errorMessage.ToString();
             }
             return language == CUBELang.ar && !string.IsNullOrWhiteSpace(text.MessageAr) ? text.MessageAr : text.MessageEn;
+        }
+
+        /// <summary>A text sent to users (SMS, e-mail, push), by key, in the given language.</summary>
+        public string GetNotificationMessage(string key, CUBELang language)
+        {
+            var text = CacheManager.Instance.NotificationMessageList.FirstOrDefault(m => m.Name == key);
+            if (text == null)
+            {
+                return key;
+            }
+            return language == CUBELang.ar && !string.IsNullOrWhiteSpace(text.MessageAr) ? text.MessageAr : text.MessageEn;
+        }
+
+        /// <summary>Sends a mail through the SMTP server of Web.config's mailSettings; false when it could not be sent.</summary>
+        public bool SendEmail(string to, string subject, string body, bool isHtml, List<Attachment> attachments)
+        {
+            try
+            {
+                using (var message = new MailMessage())
+                using (var client = new SmtpClient())
+                {
+                    message.To.Add(to);
+                    message.Subject = subject;
+                    message.Body = body;
+                    message.IsBodyHtml = isHtml;
+                    attachments?.ForEach(message.Attachments.Add);
+                    client.Send(message);
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                ListExceptionDetails.Add(new ExceptionDetails(ex));
+                return false;
+            }
         }
 
         /// <summary>

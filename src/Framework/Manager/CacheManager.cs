@@ -29,6 +29,7 @@ namespace Framework.Manager
             BankConfigurationList = ReferenceDataDBHelper.GetAll<BankConfiguration>("BankConfiguration");
             CurrencyList = ReferenceDataDBHelper.GetAll<Currency>("Currency");
             ErrorMessageList = ReferenceDataDBHelper.GetAll<ErrorMessage>("ErrorMessage");
+            NotificationMessageList = ReferenceDataDBHelper.GetAll<NotificationMessage>("NotificationMessage");
             SysConfigurationList = ReferenceDataDBHelper.GetAll<SysConfiguration>("SysConfiguration");
             ProductInfo = ReferenceDataDBHelper.GetAll<ProductInfo>("ProductInfo").FirstOrDefault() ?? new ProductInfo();
         }
@@ -38,6 +39,7 @@ namespace Framework.Manager
         public List<BankConfiguration> BankConfigurationList { get; private set; }
         public List<Currency> CurrencyList { get; private set; }
         public List<ErrorMessage> ErrorMessageList { get; private set; }
+        public List<NotificationMessage> NotificationMessageList { get; private set; }
         public List<SysConfiguration> SysConfigurationList { get; private set; }
         public ProductInfo ProductInfo { get; private set; }
 

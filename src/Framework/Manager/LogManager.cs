@@ -24,9 +24,9 @@ namespace Framework.Manager
         }
 
         /// <summary>Stores, in the background, a message exchanged during the call of the given communication log.</summary>
-        public static void LogCommunicationMessageAsync(string message, string response, string reference1 = null, string reference2 = null,
+        public static void LogCommunicationMessageAsync(string message, string response = null, string reference1 = null, string reference2 = null,
             long commRefId = 0, int? payData3 = null, int? payData4 = null, int? payData5 = null, int? payData6 = null, long payData7 = 0,
-            string methodName = null, long commLogDBRefId = 0, long? trxnRefNumber = null)
+            string methodName = null, long commLogDBRefId = 0, long? trxnRefNumber = null, long communicationLogId = 0)
         {
             Task.Run(() =>
             {
@@ -34,7 +34,7 @@ namespace Framework.Manager
                 {
                     DataAccess.Execute("insert into \"CommunicationMessage\" (\"CommunicationLogId\", \"Message\", \"Response\", \"MethodName\", \"LogDate\")"
                         + " values (@commLogId, @message, @response, @methodName, now())",
-                        new { commLogId = commLogDBRefId > 0 ? (object)commLogDBRefId : (object)trxnRefNumber, message, response, methodName });
+                        new { commLogId = commLogDBRefId > 0 ? commLogDBRefId : communicationLogId > 0 ? communicationLogId : trxnRefNumber, message, response, methodName });
                 }
                 catch (Exception ex)
                 {

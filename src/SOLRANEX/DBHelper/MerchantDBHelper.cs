@@ -61,6 +61,13 @@ namespace SOLRANEX.DBHelper
                 "select * from \"UserProfile\" where lower(\"UserName\") = lower(@userName)", new { userName });
         }
 
+        /// <summary>The user asking for a new password; deleted users are not found.</summary>
+        public static UserProfile GetUserProfileByUserNameForgotPassword(string userName)
+        {
+            return DataAccess.QueryFirst<UserProfile>(
+                "select * from \"UserProfile\" where lower(\"UserName\") = lower(@userName) and not \"IsDeleted\"", new { userName });
+        }
+
         public static UserProfile GetUserProfileByAuthToken(string authToken)
         {
             return DataAccess.QueryFirst<UserProfile>(

@@ -44,4 +44,44 @@ namespace SOLRANEX.DBHelper
             return DataAccess.QueryFirst<WebPagesMembership>("select * from \"webpages_Membership\" where \"UserId\" = @userId", new { userId });
         }
     }
+
+    public static class UserPasswordHistoryDBHelper
+    {
+        public static DateTime? GetChangeDateForLastPasswordHistory(int userId)
+        {
+            var date = DataAccess.Scalar("select max(\"ChangeDate\") from \"UserPasswordHistory\" where \"UserId\" = @userId", new { userId });
+            return date is DateTime ? (DateTime?)date : null;
+        }
+
+        public static bool PasswordExists(int userId, string passwordHash)
+        {
+            return DataAccess.Scalar("select 1 from \"UserPasswordHistory\" where \"UserId\" = @userId and \"PasswordHash\" = @passwordHash",
+                new { userId, passwordHash }) != null;
+        }
+
+        public static void Save(int userId, string passwordHash)
+        {
+            DataAccess.Execute("insert into \"UserPasswordHistory\" (\"UserId\", \"PasswordHash\", \"ChangeDate\") values (@userId, @passwordHash, now())",
+                new { userId, passwordHash });
+        }
+    }
+
+    public static class UserNotificationDBHelper
+    {
+        /// <summary>The number of the user's notifications not seen yet.</summary>
+        public static int GetNotificationCount(string userName)
+        {
+            return Convert.ToInt32(DataAccess.Scalar("select count(*) from \"UserNotification\" where lower(\"UserName\") = lower(@userName) and not \"IsSeen\"",
+                new { userName }));
+        }
+    }
+
+    public static class AMSBalanceDBHelper
+    {
+        public static AMSBalance GetMerchantAMSBalance(int merchantRefId)
+        {
+            return DataAccess.QueryFirst<AMSBalance>("select * from \"AMSBalance\" where \"MerchantRefId\" = @merchantRefId", new { merchantRefId })
+                ?? new AMSBalance { MerchantRefId = merchantRefId };
+        }
+    }
 }

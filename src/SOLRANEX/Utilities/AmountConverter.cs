@@ -1,0 +1,13 @@
+using System;
+
+namespace SOLRANEX.Utilities
+{
+    public static class AmountConverter
+    {
+        /// <summary>An amount in minor units (piasters) as major units: 12345 with two decimals is 123.45.</summary>
+        public static decimal ConvertFromPiaster(decimal amount, int decimalFraction)
+        {
+            return amount / (decimal)Math.Pow(10, decimalFraction);
+        }
+    }
+}
