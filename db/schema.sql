@@ -6,8 +6,9 @@ CREATE TABLE "Currency" ("Id" int PRIMARY KEY, "Code" varchar(3) NOT NULL, "Desc
   "DecimalPlace" int NOT NULL DEFAULT 2);
 
 CREATE TABLE "Bank" ("BankId" int PRIMARY KEY, "BankName" varchar(100) NOT NULL, "IsActive" boolean NOT NULL DEFAULT true);
-CREATE TABLE "Host" ("HostRefId" int PRIMARY KEY, "HostName" varchar(100) NOT NULL, "MessageFormat" int NOT NULL, "ServerIP" varchar(200),
-  "StoreId" varchar(50));
+CREATE TABLE "Host" ("HostRefId" int PRIMARY KEY, "HostName" varchar(100) NOT NULL, "MessageType" int NOT NULL DEFAULT 0,
+  "MessageFormat" int NOT NULL, "ServerIP" varchar(200), "StoreId" varchar(50), "MoMoPayTargetEnvironment" varchar(50),
+  "APIUserId" varchar(100), "APIUserPassword" varchar(100));
 CREATE TABLE "BankConfiguration" ("BankId" int PRIMARY KEY REFERENCES "Bank", "IsEcommerce" boolean NOT NULL DEFAULT false,
   "IsPos" boolean NOT NULL DEFAULT false, "IsMerchantApp" boolean NOT NULL DEFAULT false, "IsBenefit" boolean NOT NULL DEFAULT false,
   "VPOSEnabled" boolean NOT NULL DEFAULT false, "HostRefIdForPoints" int, "IsDigQR" boolean NOT NULL DEFAULT false,
@@ -28,6 +29,7 @@ CREATE TABLE "mVisaAccount" ("Id" bigserial PRIMARY KEY, "AccountId" varchar(200
 CREATE TABLE "UPGAccountData" ("Id" bigserial PRIMARY KEY, "UPGMerchantId" varchar(50), "UPGSecretKey" varchar(200),
   "MerchantIdTahweel" varchar(50), "IsMeezaDigitalEnabled" boolean NOT NULL DEFAULT false, "IsmVisaEnabled" boolean NOT NULL DEFAULT false,
   "IsDigitalQR" boolean NOT NULL DEFAULT false, "DigitalQRTerminalId" varchar(50));
+CREATE TABLE "MomoPayAccount" ("Id" bigserial PRIMARY KEY, "MobileNumber" varchar(20) NOT NULL UNIQUE, "IsMaster" boolean NOT NULL DEFAULT false);
 CREATE TABLE "MerchantSettlement" ("Id" serial PRIMARY KEY, "SettCurrency" varchar(3) NOT NULL);
 
 CREATE TABLE "Merchant" ("MerchantRefId" serial PRIMARY KEY, "MerchantId" numeric(20) NOT NULL UNIQUE, "MerchantName" varchar(200) NOT NULL,
@@ -38,6 +40,7 @@ CREATE TABLE "Merchant" ("MerchantRefId" serial PRIMARY KEY, "MerchantId" numeri
   "AllowM2M" boolean NOT NULL DEFAULT false, "AllowCashOut" boolean NOT NULL DEFAULT false, "Enforce3DSecure" boolean NOT NULL DEFAULT false,
   "AmountEnforce3DS" numeric(18,2), "VPOSEnabled" boolean NOT NULL DEFAULT false, "IsTahweel" boolean NOT NULL DEFAULT false,
   "WalletAccountId" bigint REFERENCES "WalletAccount", "IsmVisa" boolean NOT NULL DEFAULT false, "mVisaAccountId" bigint REFERENCES "mVisaAccount",
+  "IsMoMoPay" boolean NOT NULL DEFAULT false, "MomoPayAccountId" bigint REFERENCES "MomoPayAccount",
   "IsUPG" boolean NOT NULL DEFAULT false, "UPGAccountId" bigint REFERENCES "UPGAccountData", "IsCyberSource" boolean NOT NULL DEFAULT false,
   "IsMPGS" boolean NOT NULL DEFAULT false, "IsBenefit" boolean NOT NULL DEFAULT false, "IsTouchPoint" boolean NOT NULL DEFAULT false,
   "TouchPointAccountId" bigint, "IsDeleted" boolean NOT NULL DEFAULT false);
@@ -49,7 +52,7 @@ CREATE TABLE "MPGSAccount" ("Id" serial PRIMARY KEY, "MerchantRefId" int NOT NUL
 CREATE TABLE "TerminalType" ("Id" int PRIMARY KEY, "Name" varchar(50) NOT NULL);
 CREATE TABLE "Terminal" ("NodeId" serial PRIMARY KEY, "TerminalId" numeric(20) NOT NULL UNIQUE, "Name" varchar(100),
   "TerminalTypeId" int REFERENCES "TerminalType", "BankId" int REFERENCES "Bank", "Status" int NOT NULL DEFAULT 0,
-  "IsCard" boolean NOT NULL DEFAULT false, "AllowRefund" boolean NOT NULL DEFAULT false, "EnableMoto" boolean NOT NULL DEFAULT false,
+  "IsCard" boolean NOT NULL DEFAULT false, "IsDefaultTerminal" boolean NOT NULL DEFAULT false, "AllowRefund" boolean NOT NULL DEFAULT false, "EnableMoto" boolean NOT NULL DEFAULT false,
   "IsDigitalQR" boolean NOT NULL DEFAULT false, "IsTahweel" boolean NOT NULL DEFAULT false, "SuspendTahweel" boolean NOT NULL DEFAULT false,
   "WalletAccountId" bigint REFERENCES "WalletAccount", "IsMVisa" boolean NOT NULL DEFAULT false, "SuspendmVisa" boolean NOT NULL DEFAULT false);
 CREATE TABLE "TerminalMerchant" ("NodeId" int NOT NULL REFERENCES "Terminal", "MerchantRefId" int NOT NULL REFERENCES "Merchant",
@@ -92,3 +95,5 @@ CREATE TABLE "ExceptionLog" ("Id" bigserial PRIMARY KEY, "CommunicationLogId" bi
   "StackTrace" text, "LogDate" timestamp NOT NULL);
 CREATE TABLE "RequestReplay" ("TerminalId" varchar(50) NOT NULL, "DateTimeLocalTrxn" varchar(20) NOT NULL,
   PRIMARY KEY ("TerminalId", "DateTimeLocalTrxn"));
+CREATE TABLE "MomoPayCallBackRequest" ("IdGuid" uuid PRIMARY KEY, "CallBackType" int NOT NULL, "CallBackStatus" int NOT NULL,
+  "MobileNumber" varchar(20), "HostRefId" int, "RequestStr" text, "ResponseStr" text);

@@ -8,6 +8,8 @@ INSERT INTO "Currency" VALUES (818, 'EGP', 'Egyptian Pound', 'جنيه مصري'
 INSERT INTO "TerminalType" VALUES (101, 'StandAloneTerminal'), (102, 'LinkedTerminal'), (105, 'VPOS');
 
 INSERT INTO "Bank" VALUES (1, 'Demo Bank', true);
+INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "ServerIP", "MoMoPayTargetEnvironment", "APIUserId", "APIUserPassword")
+  VALUES (20, 'MTN MoMo', 1, 2, 'http://127.0.0.1:8090/momo', 'sandbox', 'paylink-api-user', 'paylink-api-key');
 INSERT INTO "BankConfiguration" ("BankId", "IsEcommerce", "IsPos", "IsMerchantApp", "AutoResetPassword") VALUES (1, true, false, true, true);
 
 INSERT INTO "ExchangeRate" ("CurrencyCode", "Rate") VALUES ('USD', 48.250000), ('EUR', 52.100000);
@@ -73,7 +75,10 @@ INSERT INTO "ErrorMessage" VALUES
   ('MerchantActiveTerminalNotFound', 'The merchant has no active terminal', 'لا يوجد جهاز مفعل للتاجر'),
   ('EmailOrPhoneNotIsCorrect', 'The e-mail or mobile number is not correct', 'البريد الإلكتروني أو رقم الهاتف غير صحيح'),
   ('CanOnlyResetEvery30Min', 'The password can only be reset once every 30 minutes', 'يمكن إعادة تعيين كلمة المرور مرة كل 30 دقيقة فقط'),
-  ('PasswordUsedBefore', 'This password was used before, choose another', 'تم استخدام كلمة المرور هذه من قبل، اختر غيرها');
+  ('PasswordUsedBefore', 'This password was used before, choose another', 'تم استخدام كلمة المرور هذه من قبل، اختر غيرها'),
+  ('InvalidException', 'The request could not be completed', 'تعذر إتمام الطلب'),
+  ('MISSING_REQUIRED_FIELDS', 'Required fields are missing', 'توجد حقول مطلوبة غير مدخلة'),
+  ('BACKEND_ERROR', 'The service is not available now, please try again later', 'الخدمة غير متاحة الآن، يرجى المحاولة لاحقا');
 
 INSERT INTO "NotificationMessage" VALUES
   ('ResetPasswordSubject', 'Your new password', 'كلمة المرور الجديدة'),

@@ -4,7 +4,6 @@ using Common.Message.CubeMessages.PayLink;
 using Framework.Core;
 using Framework.Manager;
 using SOLRANEX.HostsCommunicatorEngine;
-using SOLRANEX.HostsCommunicatorEngine.Managers;
 using SOLRANEX.Security;
 using System;
 using System.Collections.Generic;

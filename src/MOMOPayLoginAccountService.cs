@@ -6,7 +6,6 @@ using Framework.Core;
 using Framework.Manager;
 using SOLRANEX.DBHelper;
 using SOLRANEX.HostsCommunicatorEngine;
-using SOLRANEX.HostsCommunicatorEngine.Managers;
 using SOLRANEX.Security;
 using System;
 using System.Collections.Generic;

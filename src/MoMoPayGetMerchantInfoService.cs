@@ -7,7 +7,6 @@ using Framework.Core;
 using Framework.Manager;
 using Newtonsoft.Json;
 using SOLRANEX.DBHelper;
-using SOLRANEX.HostsCommunicatorEngine.Managers;
 using SOLRANEX.Security;
 using System;
 using System.Collections.Generic;

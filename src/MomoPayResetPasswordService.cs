@@ -5,7 +5,6 @@ using Common.Message.CubeMessages.PayLink;
 using Framework.Core;
 using Framework.Manager;
 using SOLRANEX.DBHelper;
-using SOLRANEX.HostsCommunicatorEngine.Managers;
 using SOLRANEX.Security;
 using System;
 using System.Collections.Generic;

@@ -27,6 +27,7 @@ namespace Hosts
         public string Method;
         public string Path;               // rest of the path after the host segment, e.g. "/send"
         public NameValueCollection Query;
+        public NameValueCollection Headers;
         public JObject Body;              // empty object when there is no body
     }
 
@@ -58,6 +59,8 @@ namespace Hosts
         public static void Main()
         {
             Register(new SmsGateway());
+            Register(new IdentityServer());
+            Register(new MtnMoMo());
 
             var port = Environment.GetEnvironmentVariable("HOSTS_PORT");
             var prefix = "http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "8090" : port) + "/";
@@ -132,7 +135,7 @@ namespace Hosts
                 }
             }
 
-            var hostRequest = new HostRequest { Method = request.HttpMethod, Path = rest, Query = request.QueryString, Body = body };
+            var hostRequest = new HostRequest { Method = request.HttpMethod, Path = rest, Query = request.QueryString, Headers = request.Headers, Body = body };
             return host.Handle(hostRequest) ?? Reply.Error(404, "No route " + request.HttpMethod + " " + path);
         }
     }

@@ -63,7 +63,10 @@ namespace Common.Constants
         MerchantActiveTerminalNotFound,
         EmailOrPhoneNotIsCorrect,
         CanOnlyResetEvery30Min,
-        PasswordUsedBefore
+        PasswordUsedBefore,
+        InvalidException,
+        MISSING_REQUIRED_FIELDS,
+        BACKEND_ERROR
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -164,6 +167,8 @@ namespace Common.Constants
     /// <summary>The message a host adapter composes.</summary>
     public enum MessageFormat
     {
-        GetStaticQR
+        GetStaticQR = 1,
+        MoMoPay = 2,
+        MOMOPay = 2
     }
 }

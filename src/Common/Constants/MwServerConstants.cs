@@ -30,6 +30,14 @@ namespace Common.Constants
         public const string ForgetPassword = "Forget password";
         public const string ResetUserForMerchant = "Reset the password of merchant user {0}";
         public const string ResetUserForTerminal = "Reset the password of terminal user {0}";
+        public const string MobileNumber = "MobileNumber";
+        public const string ReferenceNumber = "ReferenceNumber";
+        public const string CallBackURL = "CallBackURL";
+        public const string RoleType = "RoleType";
+        public const string RequestTokenNotFound = "AuthToken";
+        public const string InvalidEnvironment = "Invalid environment";
+        public const string HostNotExist = "Host does not exist";
+        public const string MerchantIdAlreadyExist = "The merchant already exists";
     }
 
     public static class GenericConstants

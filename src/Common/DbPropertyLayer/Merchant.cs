@@ -29,6 +29,8 @@ namespace Common.DbPropertyLayer
         public long? WalletAccountId { get; set; }
         public bool IsmVisa { get; set; }
         public long? mVisaAccountId { get; set; }
+        public bool IsMoMoPay { get; set; }
+        public long? MomoPayAccountId { get; set; }
         public bool IsUPG { get; set; }
         public long? UPGAccountId { get; set; }
         public bool IsCyberSource { get; set; }

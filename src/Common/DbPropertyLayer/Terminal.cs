@@ -9,6 +9,7 @@ namespace Common.DbPropertyLayer
         public int? BankId { get; set; }
         public int Status { get; set; }
         public bool IsCard { get; set; }
+        public bool IsDefaultTerminal { get; set; }
         public bool AllowRefund { get; set; }
         public bool EnableMoto { get; set; }
         public bool IsDigitalQR { get; set; }

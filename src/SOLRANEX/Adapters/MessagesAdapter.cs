@@ -1,6 +1,10 @@
+using Common.Constants;
 using Common.DbPropertyLayer;
+using Common.Message.CubeMessages;
+using Common.Message.IntegrationMessages;
 using Common.Message.Framework.core;
 using SOLRANEX.HostsCommunicatorEngine;
+using System;
 
 namespace SOLRANEX.Adapters
 {
@@ -13,5 +17,23 @@ namespace SOLRANEX.Adapters
         public Terminal TransactionTerminal { get; set; }
         public FetchMerchantChannelRes MerchantChannel { get; set; }
         public string StoreId { get; set; }
+
+        /// <summary>The adapter for a host's message format.</summary>
+        public static MessagesAdapter CreateAdapter(int messageType, MessageFormat messageFormat)
+        {
+            switch (messageFormat)
+            {
+                case MessageFormat.MoMoPay:
+                    return new MoMoPayMessagesAdapter();
+                default:
+                    return new MessagesAdapter();
+            }
+        }
+
+        /// <summary>Reads a host's reply into the middleware's response.</summary>
+        public virtual void ConvertFromExternalResponse(ExternalResponseBase externalResponse, ExecuteTransactionRes response)
+        {
+            throw new NotSupportedException(GetType().Name);
+        }
     }
 }

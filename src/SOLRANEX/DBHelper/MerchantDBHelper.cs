@@ -6,6 +6,13 @@ namespace SOLRANEX.DBHelper
 {
     public static class MerchantDBHelper
     {
+        /// <summary>The merchant whose MoMo Pay account has this mobile number.</summary>
+        public static Merchant GetMerchantByMoMoPayNumber(string mobileNumber)
+        {
+            return DataAccess.QueryFirst<Merchant>("select m.* from \"Merchant\" m join \"MomoPayAccount\" a on a.\"Id\" = m.\"MomoPayAccountId\""
+                + " where a.\"MobileNumber\" = @mobileNumber and not m.\"IsDeleted\"", new { mobileNumber });
+        }
+
         public static Merchant GetMerchant(long merchantRefId, bool includeDeleted = false)
         {
             return DataAccess.QueryFirst<Merchant>(
@@ -21,6 +28,13 @@ namespace SOLRANEX.DBHelper
 
     public static class TerminalDBHelper
     {
+        /// <summary>The merchant's default terminal.</summary>
+        public static Terminal GetOneDefaultTerminalByMerchantRefId(int merchantRefId)
+        {
+            return DataAccess.QueryFirst<Terminal>("select t.* from \"Terminal\" t join \"TerminalMerchant\" tm on tm.\"NodeId\" = t.\"NodeId\""
+                + " where tm.\"MerchantRefId\" = @merchantRefId and tm.\"IsPrimary\" and t.\"IsDefaultTerminal\" order by t.\"NodeId\" limit 1", new { merchantRefId });
+        }
+
         public static Terminal GetTerminalByTerminalId(decimal terminalId)
         {
             return DataAccess.QueryFirst<Terminal>("select * from \"Terminal\" where \"TerminalId\" = @terminalId", new { terminalId });

@@ -1,5 +1,10 @@
+using Common.Constants;
 using Common.Message.IntegrationMessages;
+using Common.Message.IntegrationMessages.MOMOPay;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.IO;
 using System.Net;
 using System.Text;
 
@@ -11,6 +16,60 @@ namespace SOLRANEX.HostsCommunicatorEngine
         public ExternalUPGResponseBase SendMessage(ExternalUPGRequestBase request)
         {
             return Post<ExternalUPGResponseBase>(request.ServiceURl, request);
+        }
+
+        /// <summary>
+        /// An MTN MoMo call: a token for the host's API user, then the request the configuration names. The reply is
+        /// the HTTP status and body.
+        /// </summary>
+        public ExternalResponseBase SendMessage(ExternalRequestBase request, MOMOPayConfigurations configurations)
+        {
+            string credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes(APIUserId + ":" + APIUserPassword));
+            var token = JObject.Parse(Send("collection/token/", "{}", "Basic " + credentials, null).ResponseStr);
+            switch (configurations.TransactionType)
+            {
+                case MOMOPayConstants.MOMOPayTransactionType.AuthorizePaymentForResetPassword:
+                    return Send("collection/v1_0/bc-authorize", JsonConvert.SerializeObject(new
+                    {
+                        login_hint = "ID:" + configurations.MerchantLoginValue + "/MSISDN",
+                        scope = "profile",
+                        access_type = "offline"
+                    }), "Bearer " + token["access_token"], configurations.RequestReferenceId);
+                default:
+                    throw new NotSupportedException(configurations.TransactionType.ToString());
+            }
+        }
+
+        private MOMOPayExternalRes Send(string path, string body, string authorization, string referenceId)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(ServerIP.TrimEnd('/') + "/" + path);
+            request.Method = "POST";
+            request.ContentType = "application/json";
+            request.Headers[HttpRequestHeader.Authorization] = authorization;
+            request.Headers["X-Target-Environment"] = MoMoPayTargetEnvironment;
+            if (referenceId != null)
+            {
+                request.Headers["X-Reference-Id"] = referenceId;
+            }
+            byte[] data = Encoding.UTF8.GetBytes(body);
+            using (var stream = request.GetRequestStream())
+            {
+                stream.Write(data, 0, data.Length);
+            }
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException ex) when (ex.Response != null)
+            {
+                response = (HttpWebResponse)ex.Response;
+            }
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                return new MOMOPayExternalRes { ResponseCode = (int)response.StatusCode, ResponseStr = reader.ReadToEnd() };
+            }
         }
 
         protected TResponse Post<TResponse>(string path, object request)
