@@ -92,3 +92,21 @@ CREATE TABLE "ExceptionLog" ("Id" bigserial PRIMARY KEY, "CommunicationLogId" bi
   "StackTrace" text, "LogDate" timestamp NOT NULL);
 CREATE TABLE "RequestReplay" ("TerminalId" varchar(50) NOT NULL, "DateTimeLocalTrxn" varchar(20) NOT NULL,
   PRIMARY KEY ("TerminalId", "DateTimeLocalTrxn"));
+
+-- Payment-link orders (invoice cloud).
+ALTER TABLE "Merchant" ADD COLUMN "Address1" varchar(200), ADD COLUMN "Logo" bytea, ADD COLUMN "MerchantPayLinkUrl" varchar(300),
+  ADD COLUMN "IsInvoiceCloud" boolean NOT NULL DEFAULT false, ADD COLUMN "IsAllowCard" boolean NOT NULL DEFAULT true,
+  ADD COLUMN "YallaPay" boolean NOT NULL DEFAULT false, ADD COLUMN "IsPresentment" boolean NOT NULL DEFAULT false,
+  ADD COLUMN "TermsAndConditions" text, ADD COLUMN "TermsAndConditionsEnabled" boolean NOT NULL DEFAULT false;
+ALTER TABLE "Terminal" ADD COLUMN "DigQRNodeId" int REFERENCES "Terminal", ADD COLUMN "WT_PublicKey" text,
+  ADD COLUMN "IsPayOnDelivery" boolean NOT NULL DEFAULT false, ADD COLUMN "YallaPay" boolean NOT NULL DEFAULT false;
+ALTER TABLE "VposTerminalConfig" ADD COLUMN "PaylinkEnabled" boolean NOT NULL DEFAULT false;
+ALTER TABLE "BankConfiguration" ADD COLUMN "IsEcommerce_ICS" boolean NOT NULL DEFAULT false, ADD COLUMN "IsEcommerce_NPS" boolean NOT NULL DEFAULT false,
+  ADD COLUMN "IsEcommerce_NPG" boolean NOT NULL DEFAULT false, ADD COLUMN "YallaPay" boolean NOT NULL DEFAULT false;
+CREATE TABLE "QROrderDetails" ("OrderId" varchar(50) PRIMARY KEY, "MerchantID" varchar(20) NOT NULL, "TerminalID" varchar(20) NOT NULL);
+CREATE TABLE "OrderDocuments" ("OrderId" bigint PRIMARY KEY, "DocumentFilePath" varchar(500), "DocumentFileName" varchar(200), "FileDescription" text);
+CREATE TABLE "InstallmentBin" ("BankId" int NOT NULL REFERENCES "Bank", "Bin" varchar(10) NOT NULL, PRIMARY KEY ("BankId", "Bin"));
+CREATE TABLE "Transaction" ("ID" bigserial PRIMARY KEY, "MessageId" varchar(50), "MerchantRefId" int NOT NULL REFERENCES "Merchant",
+  "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "TxnTypeId" int NOT NULL, "TransactionMethodId" int NOT NULL, "Amount" numeric(18,0) NOT NULL,
+  "CurrencyId" int NOT NULL, "ResponseCode" int, "Mobile" varchar(20), "Email" varchar(256), "ExtraInformation" text, "InvoiceNumber" varchar(100),
+  "BillerId" varchar(50), "OrderId" varchar(50), "ExternalReceiptNo" varchar(100), "MerchantReference" varchar(100), "Date" timestamp NOT NULL);

@@ -86,3 +86,11 @@ INSERT INTO "SupportTicketSeverityType" ("Name") VALUES ('Normal'), ('High');
 INSERT INTO "UserProfile" ("UserName", "UserType", "BankId", "Email") VALUES ('bankadmin', 'BankAdmin', 1, 'admin@bank.example');
 INSERT INTO "webpages_Membership" VALUES ((SELECT "UserId" FROM "UserProfile" WHERE "UserName" = 'bankadmin'),
   'AQIDBAUGBwgJCgsMDQ4PEAoHS/2I1JtnHtdWgSa5zPTq4CmOiNsxcz8eQqoPb16b', now(), now(), true);
+
+-- Payment-link orders (invoice cloud).
+INSERT INTO "TerminalType" VALUES (103, 'PayLink'), (104, 'Static'), (106, 'PayLinkMOTO') ON CONFLICT DO NOTHING;
+UPDATE "BankConfiguration" SET "IsEcommerce_NPG" = true, "YallaPay" = true WHERE "BankId" = 1;
+INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES
+  ('BankURL', NULL, 'http://127.0.0.1:8080/PayLink'),
+  ('ForceSendOrderNotificationToConsumer', NULL, 'false'),
+  ('SendOrderNotificationToMerchant', NULL, 'true');

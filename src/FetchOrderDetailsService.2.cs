@@ -6,7 +6,6 @@ using Framework.Definitions;
 using Framework.Manager;
 using Common.Message.CubeMessages.PayLink;
 using Common.Message.MerchantMessages;
-using MeezaDigitalIntegrationAdapter.QRParser;
 using Newtonsoft.Json;
 using SOLRANEX.HostsCommunicatorEngine;
 using SOLRANEX.MerchantManagement;

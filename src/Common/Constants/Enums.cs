@@ -124,14 +124,18 @@ namespace Common.Constants
         MerchantAdmin,
         MarketingUser,
         MarketingAgent,
-        BankAdmin
+        BankAdmin,
+        Channels,
+        SuperMerchant,
+        SuperMerchantTerminal
     }
 
     public enum TerminalTypes
     {
         StandAloneTerminal = 101,
         LinkedTerminal = 102,
-        VPOS = 105
+        VPOS = 105,
+        STATIC = 104
     }
 
     public enum TerminalStatus
@@ -144,7 +148,8 @@ namespace Common.Constants
     public enum EnvironmentName
     {
         Development,
-        Production
+        Production,
+        Prod = Production
     }
 
     public enum TransactionChannel

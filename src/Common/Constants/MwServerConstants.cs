@@ -30,6 +30,12 @@ namespace Common.Constants
         public const string ForgetPassword = "Forget password";
         public const string ResetUserForMerchant = "Reset the password of merchant user {0}";
         public const string ResetUserForTerminal = "Reset the password of terminal user {0}";
+        public const string InvalidVPOSConfiguration = "Payment links are not enabled for this VPOS terminal";
+        public const string InvalidOrder = "Invalid order";
+        public const string POID = "POID";
+        public const string OrderId = "OrderId";
+        public const string ServerConnectionError = "Could not connect to the server, please try again";
+        public const string InvalidTerminal = "This terminal cannot do this";
     }
 
     public static class GenericConstants
@@ -72,5 +78,8 @@ namespace Common.Constants
         public const string CashEnabled = "CashEnabled";
         public const string DefaultCurrency = "DefaultCurrency";
         public const string TahweelNetworkID = "TahweelNetworkID";
+        public const string BankURL = "BankURL";
+        public const string ForceSendOrderNotificationToConsumer = "ForceSendOrderNotificationToConsumer";
+        public const string SendOrderNotificationToMerchant = "SendOrderNotificationToMerchant";
     }
 }

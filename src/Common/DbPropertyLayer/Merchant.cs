@@ -36,5 +36,14 @@ namespace Common.DbPropertyLayer
         public bool IsBenefit { get; set; }
         public bool IsTouchPoint { get; set; }
         public long? TouchPointAccountId { get; set; }
+        public string Address1 { get; set; }
+        public byte[] Logo { get; set; }
+        public string MerchantPayLinkUrl { get; set; }
+        public bool IsInvoiceCloud { get; set; }
+        public bool IsAllowCard { get; set; }
+        public bool YallaPay { get; set; }
+        public bool IsPresentment { get; set; }
+        public string TermsAndConditions { get; set; }
+        public bool TermsAndConditionsEnabled { get; set; }
     }
 }

@@ -35,6 +35,10 @@ namespace Common.DbPropertyLayer
         public bool DigQR_IsTahweel { get; set; }
         public bool DigQR_IsmVisa { get; set; }
         public bool AutoResetPassword { get; set; }
+        public bool IsEcommerce_ICS { get; set; }
+        public bool IsEcommerce_NPS { get; set; }
+        public bool IsEcommerce_NPG { get; set; }
+        public bool YallaPay { get; set; }
     }
 
     public class Currency

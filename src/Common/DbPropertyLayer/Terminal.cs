@@ -17,6 +17,10 @@ namespace Common.DbPropertyLayer
         public long? WalletAccountId { get; set; }
         public bool IsMVisa { get; set; }
         public bool SuspendmVisa { get; set; }
+        public int? DigQRNodeId { get; set; }
+        public string WT_PublicKey { get; set; }
+        public bool IsPayOnDelivery { get; set; }
+        public bool YallaPay { get; set; }
     }
 
     /// <summary>Links a terminal node to a merchant; the primary link is the terminal's owner.</summary>
@@ -46,5 +50,6 @@ namespace Common.DbPropertyLayer
         public int NodeId { get; set; }
         public string TerminalId { get; set; }
         public bool RefundEnabled { get; set; }
+        public bool PaylinkEnabled { get; set; }
     }
 }

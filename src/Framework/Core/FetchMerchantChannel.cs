@@ -16,6 +16,18 @@ namespace Framework.Core
             responseParameter.CountryId = merchant.CountryId;
             responseParameter.IsUPG = merchant.IsUPG;
             responseParameter.UPGAccountId = merchant.UPGAccountId;
+            responseParameter.IsTerminalsActive = merchant.IsTerminalsActive;
+            responseParameter.IsAllowCard = merchant.IsAllowCard;
+            responseParameter.IsTahweel = merchant.IsTahweel;
+            responseParameter.WalletAccountId = merchant.WalletAccountId;
+            responseParameter.IsmVisa = merchant.IsmVisa;
+            responseParameter.mVisaAccountId = merchant.mVisaAccountId;
+            responseParameter.Enforce3DSecure = merchant.Enforce3DSecure;
+            responseParameter.YallaPay = merchant.YallaPay;
+            responseParameter.IsBenefit = merchant.IsBenefit;
+            responseParameter.IsPresentment = merchant.IsPresentment;
+            responseParameter.TermsAndConditions = merchant.TermsAndConditions;
+            responseParameter.TermsAndConditionsEnabled = merchant.TermsAndConditionsEnabled;
             var upgAccount = merchant.IsUPG ? UPGAccountDataDBHelper.GetUPGAccountData(merchant.UPGAccountId) : null;
             if (upgAccount != null)
             {

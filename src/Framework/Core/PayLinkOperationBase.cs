@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Web;
 using System.Web.Security;
@@ -20,7 +21,8 @@ namespace Framework.Core
     /// <summary>
     /// A PayLink service. BeforeExecute checks the replay, logs the request, authenticates the caller
     /// (unless AllowAnonymous) and loads the merchant, terminal and merchant channel; Execute checks
-    /// the required fields and the request, then does the work in ExecuteInternal.
+    /// the required fields and the request, then does the work in ExecuteInternal, or in CallINVCHost
+    /// for a service of the invoice cloud (one with an INVC body only, or an invoice-cloud merchant).
     /// </summary>
     public abstract class PayLinkOperationBase<T, R> : CubeOperationBase<T, R>
         where T : PayLinkRequestBase, new()
@@ -37,6 +39,9 @@ namespace Framework.Core
         public AuthType RequestAuthType { get; private set; }
 
         public UserProfile RequestUser { get; private set; }
+
+        /// <summary>The ID of the transaction this call stored.</summary>
+        public long TransactionLogId { get; set; }
 
         protected virtual bool LogRequest
         {
@@ -77,7 +82,20 @@ namespace Framework.Core
                 throw new SOLRANEXSystemException(string.Format(MwServerConstants.RequestFieldsRequiredError, string.Join(",", errors)));
             }
             ValidateRequestParam(requestParameter);
-            ExecuteInternal(requestParameter, responseParameter);
+            if (Overrides(nameof(CallINVCHost)) && (!Overrides(nameof(ExecuteInternal)) || requestMerchant?.IsInvoiceCloud == true))
+            {
+                CallINVCHost(requestParameter, responseParameter);
+            }
+            else
+            {
+                ExecuteInternal(requestParameter, responseParameter);
+            }
+        }
+
+        private bool Overrides(string methodName)
+        {
+            var method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.NonPublic);
+            return method.DeclaringType != method.GetBaseDefinition().DeclaringType;
         }
 
         protected virtual void CheckRequiredFields(T requestParameter)
@@ -90,6 +108,45 @@ namespace Framework.Core
 
         protected virtual void ExecuteInternal(T requestParameter, R responseParameter)
         {
+        }
+
+        /// <summary>The work of a service done at the invoice cloud.</summary>
+        protected virtual void CallINVCHost(T requestParameter, R responseParameter)
+        {
+        }
+
+        /// <summary>
+        /// Stores an approved cash transaction of the merchant's terminal and returns its ID. The amount
+        /// is in minor units; a currency of 0 stands for the bank's default currency.
+        /// </summary>
+        protected long StoreCashTransaction(long amount, Merchant merchant, Terminal terminal, string messageId, string mobileNo, string extraInformation = null,
+            string invoiceNumber = null, string billerId = null, string orderId = null, string email = null, string externalReceiptNo = null,
+            TransactionTypeLookup transactionType = default(TransactionTypeLookup), string merchantReference = null, int currencyId = 0)
+        {
+            if (currencyId <= 0)
+            {
+                currencyId = Convert.ToInt32(SysConfigurationManager.GetDefaultCurrency(merchant.BankId.GetValueOrDefault()).ParamValue);
+            }
+            return TransactionDBHelper.SaveTransaction(new Transaction
+            {
+                MessageId = messageId,
+                MerchantRefId = merchant.MerchantRefId,
+                TerminalNodeId = terminal.NodeId,
+                TxnTypeId = (int)transactionType,
+                TransactionMethodId = (int)TransactionChannel.Cash,
+                Amount = amount,
+                CurrencyId = currencyId,
+                ResponseCode = (int)ResponseCode.SUCCESSFUL_TRANSACTION,
+                Mobile = mobileNo,
+                Email = email,
+                ExtraInformation = extraInformation,
+                InvoiceNumber = invoiceNumber,
+                BillerId = billerId,
+                OrderId = orderId,
+                ExternalReceiptNo = externalReceiptNo,
+                MerchantReference = merchantReference,
+                Date = DateTime.Now
+            });
         }
 
         protected override void AfterExecute(T requestParameter, R responseParameter)

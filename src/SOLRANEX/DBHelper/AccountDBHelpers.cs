@@ -63,7 +63,7 @@ namespace SOLRANEX.DBHelper
 
     public static class VposTerminalConfigDBHelper
     {
-        public static VposTerminalConfig GetVposTerminalConfig(int nodeId, decimal terminalId, int? merchantRefId, int? bankId)
+        public static VposTerminalConfig GetVposTerminalConfig(int nodeId, decimal terminalId = 0, int? merchantRefId = null, int? bankId = null)
         {
             return DataAccess.QueryFirst<VposTerminalConfig>("select * from \"VposTerminalConfig\" where \"NodeId\" = @nodeId", new { nodeId });
         }

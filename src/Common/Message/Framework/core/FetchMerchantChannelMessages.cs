@@ -21,5 +21,17 @@ namespace Common.Message.Framework.core
         public string UPGMerchantId { get; set; }
         public string UPGSecretKey { get; set; }
         public string DigitalQRTerminalId { get; set; }
+        public bool IsTerminalsActive { get; set; }
+        public bool IsAllowCard { get; set; }
+        public bool IsTahweel { get; set; }
+        public long? WalletAccountId { get; set; }
+        public bool IsmVisa { get; set; }
+        public long? mVisaAccountId { get; set; }
+        public bool Enforce3DSecure { get; set; }
+        public bool YallaPay { get; set; }
+        public bool IsBenefit { get; set; }
+        public bool IsPresentment { get; set; }
+        public string TermsAndConditions { get; set; }
+        public bool TermsAndConditionsEnabled { get; set; }
     }
 }

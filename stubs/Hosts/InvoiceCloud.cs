@@ -1,0 +1,437 @@
+// Stand-in for the invoice cloud (billing service of payment-link orders), under /invc: keeps the
+// orders created through it (POID, Yalla code, status, payments, mobile-pay OTPs) in memory and answers
+// each call from them. OTPs go to the payer through the SMS gateway stand-in. GET /invc/orders lists
+// the orders.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Hosts
+{
+    public class InvoiceCloud : IHost
+    {
+        // The key the middleware signs its calls with (InvoiceCloudCommunicatorConstants.INVSecretKey).
+        private const string SecretKey = "INVC_SECRET_KEY_PLACEHOLDER";
+        private static readonly string[] StatusNames = { "Pending", "Paid", "PartiallyPaid", "Cancelled", "Expired" };
+
+        private class Payment
+        {
+            public long OrderId { get; set; }
+            public string BillerRefNumber { get; set; }
+            public decimal Amount { get; set; }
+            public int Currency { get; set; }
+            public string PaymentRefNumber { get; set; }
+            public string BraroNiaTxnSource { get; set; }
+            public string MerchantEmail { get; set; }
+            public DateTime PaymentDateTime { get; set; }
+        }
+
+        private class Otp
+        {
+            public long Id { get; set; }
+            public string MobileNumber { get; set; }
+            public string Code { get; set; }
+            public DateTime Sent { get; set; }
+            public bool Used { get; set; }
+        }
+
+        private class Order
+        {
+            public long Id { get; set; }
+            public string POID { get; set; }
+            public string YallaCode { get; set; }
+            public int Status { get; set; }
+            public string OrderStatus => StatusNames[Status];
+            public string MerchantId { get; set; }
+            public string MerchantName { get; set; }
+            public string TerminalId { get; set; }
+            public string TerminalPublicKey { get; set; }
+            public decimal Amount { get; set; }
+            public int Currency { get; set; }
+            public string BillerRefNumber { get; set; }
+            public string CallBackURL { get; set; }
+            public string ExpiryDateTime { get; set; }
+            public int NotificationMethod { get; set; }
+            public string NotificationValue { get; set; }
+            public string PayerName { get; set; }
+            public string PayerAddress { get; set; }
+            public string PreferredDate { get; set; }
+            public int PaymentMethod { get; set; }
+            public int MaxNumberOfPayment { get; set; }
+            public string Description { get; set; }
+            public bool PayOnDelivery { get; set; }
+            public DateTime InsertionDateTime { get; set; }
+            public DateTime? DateTimeFirstlyOpened { get; set; }
+            public List<Payment> Payments { get; } = new List<Payment>();
+            public List<Otp> Otps { get; } = new List<Otp>();
+        }
+
+        private readonly List<Order> orders = new List<Order>();
+        private readonly object sync = new object();
+        private readonly Random random = new Random();
+        private long nextId = 1000;
+
+        public string Name => "invc";
+
+        public Reply Handle(HostRequest request)
+        {
+            if (request.Method == "GET" && request.Path == "/orders")
+            {
+                lock (sync)
+                {
+                    return Reply.Ok(orders);
+                }
+            }
+            if (request.Method != "POST")
+            {
+                return null;
+            }
+            var body = request.Body;
+            lock (sync)
+            {
+                switch (request.Path)
+                {
+                    case "/InitiateOrder": return InitiateOrder(body);
+                    case "/OrderDetailsInqExternal": return Details(orders.FirstOrDefault(o => o.POID == (string)body["POID"]));
+                    case "/OrderDetailsInquriy": return Details(orders.FirstOrDefault(o => o.YallaCode == (string)body["YallaCode"]));
+                    case "/GetOrderStatus": return GetOrderStatus(body);
+                    case "/CancelInvoiceOrder": return Cancel(body);
+                    case "/ConfirmPaymentOrder": return Confirm(body);
+                    case "/GetLastOrder": return GetLastOrder(body);
+                    case "/SearchOrdersEx": return SearchOrders(body);
+                    case "/SearchOrderPaymentsEx": return SearchPayments(body);
+                    case "/PayOnDeliveryVerifyTempCode": return PayOnDelivery(body);
+                    case "/SendMobilePayOTP": return SendOtp(body);
+                    case "/CheckMobilePayOTP": return CheckOtp(body);
+                    default: return null;
+                }
+            }
+        }
+
+        private static Reply Fail(string message)
+        {
+            return Reply.Ok(new { Success = false, Message = message });
+        }
+
+        private static string Hmac(params (string Name, string Value)[] fields)
+        {
+            var data = string.Join("&", fields.OrderBy(f => f.Name, StringComparer.Ordinal).Select(f => f.Name + "=" + f.Value));
+            using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(SecretKey)))
+            {
+                return string.Concat(hmac.ComputeHash(Encoding.UTF8.GetBytes(data)).Select(b => b.ToString("X2")));
+            }
+        }
+
+        private static string Id(JToken value)
+        {
+            return value == null || value.Type == JTokenType.Null ? null : ((decimal)value).ToString("0");
+        }
+
+        private Order Find(JToken orderId)
+        {
+            long id;
+            return long.TryParse((string)orderId, out id) ? orders.FirstOrDefault(o => o.Id == id) : null;
+        }
+
+        // An unpaid order past its expiry (yyyyMMddHHmm) becomes Expired.
+        private static Order Refresh(Order order)
+        {
+            DateTime expiry;
+            if (order != null && order.Status == 0 && DateTime.TryParseExact(order.ExpiryDateTime, "yyyyMMddHHmm", null, System.Globalization.DateTimeStyles.None, out expiry)
+                && expiry < DateTime.Now)
+            {
+                order.Status = 4;
+            }
+            return order;
+        }
+
+        private static string Tlv(string tag, string value)
+        {
+            return tag + value.Length.ToString("00") + value;
+        }
+
+        private Reply InitiateOrder(JObject body)
+        {
+            string merchantId = Id(body["MerchantId"]), terminalId = Id(body["TerminalId"]);
+            if (!string.Equals(Hmac(("TxnDateTime", (string)body["TxnDateTime"]), ("TerminalId", terminalId), ("MerchantId", merchantId)), (string)body["hmac"], StringComparison.OrdinalIgnoreCase))
+            {
+                return Fail("Invalid hmac");
+            }
+            if ((decimal?)body["Amount"] <= 0 || (decimal?)body["Amount"] == null)
+            {
+                return Fail("Invalid amount");
+            }
+            string yallaCode;
+            do
+            {
+                yallaCode = random.Next(10000000, 99999999).ToString();
+            }
+            while (orders.Any(o => o.YallaCode == yallaCode));
+            var order = new Order
+            {
+                Id = ++nextId,
+                POID = Guid.NewGuid().ToString("N").ToUpperInvariant(),
+                YallaCode = yallaCode,
+                MerchantId = merchantId,
+                MerchantName = (string)body["MerchantName"],
+                TerminalId = terminalId,
+                TerminalPublicKey = (string)body["TerminalPublicKey"],
+                Amount = (decimal)body["Amount"],
+                Currency = (int)body["Currency"],
+                BillerRefNumber = (string)body["BillerRefNumber"],
+                CallBackURL = (string)body["CallBackURL"],
+                ExpiryDateTime = (string)body["ExpiryDateTime"],
+                NotificationMethod = (int?)body["NotificationMethod"] ?? 0,
+                NotificationValue = (string)body["NotificationValue"],
+                PayerName = (string)body["PayerName"],
+                PayerAddress = (string)body["PayerAddress"],
+                PreferredDate = (string)body["PreferredDate"],
+                PaymentMethod = (int?)body["PaymentMethod"] ?? 0,
+                MaxNumberOfPayment = Math.Max((int?)body["MaxNumberOfPayment"] ?? 1, 1),
+                Description = (string)body["Description"],
+                InsertionDateTime = DateTime.Now
+            };
+            orders.Add(order);
+            var payLinkUrl = (string)body["MerchantPayLinkUrl"];
+            var url = (string.IsNullOrEmpty(payLinkUrl) ? (string)body["BankURL"] ?? "" : payLinkUrl).TrimEnd('/') + "?POID=" + order.POID;
+            string isoQr = null;
+            if ((bool?)body["IsmVisa"] == true || (bool?)body["IsTahweel"] == true)
+            {
+                isoQr = Tlv("00", "01") + Tlv("01", "12") + Tlv("26", Tlv("00", "INVC") + Tlv("01", order.POID)) + Tlv("53", order.Currency.ToString("000"))
+                    + Tlv("54", order.Amount.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)) + Tlv("59", order.MerchantName ?? "") + Tlv("62", Tlv("05", order.YallaCode));
+            }
+            return Reply.Ok(new { Success = true, OrderId = order.Id, OrderRefId = order.POID, OrderURL = url, ISOQR = isoQr });
+        }
+
+        private Reply Details(Order order)
+        {
+            if (Refresh(order) == null)
+            {
+                return Fail("Order not found");
+            }
+            order.DateTimeFirstlyOpened = order.DateTimeFirstlyOpened ?? DateTime.Now;
+            return Reply.Ok(new
+            {
+                Success = true,
+                order.Id,
+                order.OrderStatus,
+                IsPaid = order.Status == 1,
+                order.MerchantId,
+                order.MerchantName,
+                order.TerminalId,
+                order.TerminalPublicKey,
+                order.Amount,
+                order.Currency,
+                order.BillerRefNumber,
+                order.CallBackURL,
+                order.NotificationMethod,
+                order.NotificationValue,
+                order.PayerName,
+                order.PayerAddress,
+                order.PreferredDate,
+                order.PaymentMethod,
+                order.MaxNumberOfPayment,
+                order.ExpiryDateTime,
+                CreationTime = order.InsertionDateTime.ToString("yyyy-MM-dd HH:mm:ss"),
+                order.Description,
+                order.YallaCode
+            });
+        }
+
+        private Reply GetOrderStatus(JObject body)
+        {
+            if (!string.Equals(Hmac(("OrderId", (string)body["OrderId"]), ("TxnDateTime", (string)body["TxnDateTime"])), (string)body["hmac"], StringComparison.OrdinalIgnoreCase))
+            {
+                return Fail("Invalid hmac");
+            }
+            var order = Refresh(Find(body["OrderId"]));
+            if (order == null)
+            {
+                return Fail("Order not found");
+            }
+            var last = order.Payments.LastOrDefault();
+            return Reply.Ok(new { Success = true, order.OrderStatus, OrderStatusCode = order.Status, TransactionRefNo = last?.PaymentRefNumber, last?.BraroNiaTxnSource });
+        }
+
+        private Reply Cancel(JObject body)
+        {
+            var order = Refresh(Find(body["OrderId"]));
+            if (order == null)
+            {
+                return Fail("Order not found");
+            }
+            if (order.Status != 0)
+            {
+                return Fail("Order is " + order.OrderStatus);
+            }
+            order.Status = (int?)body["Status"] ?? 3;
+            return Reply.Ok(new { Success = true });
+        }
+
+        private Reply Confirm(JObject body)
+        {
+            var order = Refresh(Find(body["OrderId"]));
+            if (order == null)
+            {
+                return Fail("Order not found");
+            }
+            if (order.Status != 0 && order.Status != 2)
+            {
+                return Fail("Order is " + order.OrderStatus);
+            }
+            var reference = (string)body["PaymentRefNumber"];
+            if (order.Payments.Any(p => p.PaymentRefNumber == reference))
+            {
+                return Fail("Payment " + reference + " is already confirmed");
+            }
+            order.Payments.Add(new Payment
+            {
+                OrderId = order.Id,
+                BillerRefNumber = order.BillerRefNumber,
+                Amount = order.Amount,
+                Currency = order.Currency,
+                PaymentRefNumber = reference,
+                BraroNiaTxnSource = (string)body["BraroNiaTxnSource"],
+                MerchantEmail = (string)body["MerchantEmail"],
+                PaymentDateTime = DateTime.Now
+            });
+            order.Status = order.Payments.Count >= order.MaxNumberOfPayment ? 1 : 2;
+            return Reply.Ok(new { Success = true });
+        }
+
+        private Reply GetLastOrder(JObject body)
+        {
+            var terminalId = Id(body["TerminalId"]);
+            var order = orders.Where(o => o.TerminalId == terminalId && Refresh(o).Status == 0).OrderByDescending(o => o.Id).FirstOrDefault();
+            if (order == null)
+            {
+                return Fail("The terminal has no open order");
+            }
+            return Reply.Ok(new { Success = true, OrderId = order.Id, order.Amount, order.Currency, order.BillerRefNumber, order.PayerName,
+                TxnDateTime = order.InsertionDateTime.ToString("yyyyMMddHHmmss") });
+        }
+
+        private static IEnumerable<T> Page<T>(IEnumerable<T> items, JObject body)
+        {
+            int size = (int?)body["PageSize"] ?? 0, page = Math.Max((int?)body["CurrentPage"] ?? 1, 1);
+            return size > 0 ? items.Skip((page - 1) * size).Take(size) : items;
+        }
+
+        private Reply SearchOrders(JObject body)
+        {
+            string merchantId = Id(body["MerchantId"]), terminalId = Id(body["TerminalId"]), reference = (string)body["MerchantReference"];
+            DateTime? from = (DateTime?)body["InsertionDateFrom"], to = (DateTime?)body["InsertionDateTo"];
+            int? status = (int?)body["PaymentStatus"];
+            var found = orders.Where(o => o.MerchantId == merchantId && (terminalId == null || o.TerminalId == terminalId) && Refresh(o) != null
+                && (from == null || o.InsertionDateTime >= from) && (to == null || o.InsertionDateTime <= to) && (status == null || o.Status == status)
+                && (string.IsNullOrEmpty(reference) || (o.BillerRefNumber ?? "").Contains(reference))).ToList();
+            Func<Order, object> key = o => (string)body["SortCol"] == "Amount" ? (object)o.Amount : o.Id;
+            var sorted = "asc".Equals((string)body["SortDir"], StringComparison.OrdinalIgnoreCase) ? found.OrderBy(key) : found.OrderByDescending(key);
+            return Reply.Ok(new
+            {
+                Success = true,
+                TotalCount = found.Count,
+                TotalPaidCount = found.Count(o => o.Status == 1),
+                TotalPaidAmount = found.Where(o => o.Status == 1).Sum(o => o.Payments.Sum(p => p.Amount)),
+                TotalPartiallyPaidCount = found.Count(o => o.Status == 2),
+                TotalPartiallyPaidAmount = found.Where(o => o.Status == 2).Sum(o => o.Payments.Sum(p => p.Amount)),
+                TotalDueCount = found.Count(o => o.Status == 0),
+                TotalDueAmount = found.Where(o => o.Status == 0).Sum(o => o.Amount),
+                OrdersList = Page(sorted, body).Select(o => new
+                {
+                    o.Id,
+                    OrderKey = o.POID,
+                    o.Amount,
+                    FormatedAmount = o.Amount.ToString("N2", System.Globalization.CultureInfo.InvariantCulture),
+                    o.Currency,
+                    o.BillerRefNumber,
+                    o.PayerName,
+                    o.PaymentMethod,
+                    TerminalId = long.Parse(o.TerminalId),
+                    o.OrderStatus,
+                    o.MaxNumberOfPayment,
+                    NumberOfPayment = o.Payments.Count,
+                    o.InsertionDateTime,
+                    o.DateTimeFirstlyOpened
+                })
+            });
+        }
+
+        private Reply SearchPayments(JObject body)
+        {
+            string merchantId = Id(body["MerchantId"]), terminalId = Id(body["TerminalId"]);
+            long? orderId = (long?)body["OrderId"];
+            DateTime? from = (DateTime?)body["PaymentDateFrom"], to = (DateTime?)body["PaymentDateTo"];
+            var found = orders.Where(o => o.MerchantId == merchantId && o.TerminalId == terminalId && (orderId == null || o.Id == orderId))
+                .SelectMany(o => o.Payments).Where(p => (from == null || p.PaymentDateTime >= from) && (to == null || p.PaymentDateTime <= to))
+                .OrderByDescending(p => p.PaymentDateTime).ToList();
+            return Reply.Ok(new { Success = true, TotalCount = found.Count, TotalAmount = found.Sum(p => p.Amount), PaymentsList = Page(found, body) });
+        }
+
+        private Reply PayOnDelivery(JObject body)
+        {
+            var order = Refresh(Find(body["OrderId"]));
+            if (order == null)
+            {
+                return Fail("Order not found");
+            }
+            if (order.Status != 0)
+            {
+                return Fail("Order is " + order.OrderStatus);
+            }
+            order.PayOnDelivery = true;
+            order.PayerName = (string)body["PayerName"] ?? order.PayerName;
+            order.PayerAddress = (string)body["PayerAddress"] ?? order.PayerAddress;
+            order.PreferredDate = (string)body["PreferredDate"] ?? order.PreferredDate;
+            order.NotificationValue = (string)body["NotificationValue"] ?? order.NotificationValue;
+            return Reply.Ok(new { Success = true, order.Id, order.PayerName, order.PayerAddress });
+        }
+
+        private Reply SendOtp(JObject body)
+        {
+            var order = Refresh(orders.FirstOrDefault(o => o.POID == (string)body["POID"]));
+            var mobile = (string)body["MobileNumber"];
+            if (order == null)
+            {
+                return Fail("Order not found");
+            }
+            if (order.Status != 0 && order.Status != 2)
+            {
+                return Fail("Order is " + order.OrderStatus);
+            }
+            if (string.IsNullOrWhiteSpace(mobile))
+            {
+                return Fail("Mobile number is required");
+            }
+            var otp = new Otp { Id = ++nextId, MobileNumber = mobile, Code = random.Next(100000, 999999).ToString(), Sent = DateTime.Now };
+            var text = string.Format("Your code to pay {0} {1} to {2} is {3}", body["Amount"], body["Currency"], body["MerchantName"], otp.Code);
+            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                var port = Environment.GetEnvironmentVariable("HOSTS_PORT");
+                client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                client.UploadString("http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "8090" : port) + "/sms/send",
+                    JsonConvert.SerializeObject(new { Mobile = mobile, Text = text, Sender = "Invoice Cloud" }));
+            }
+            order.Otps.Add(otp);
+            return Reply.Ok(new { Success = true, otp.Id });
+        }
+
+        // An OTP is good once, for five minutes, for the order and mobile number it was sent for.
+        private Reply CheckOtp(JObject body)
+        {
+            var order = orders.FirstOrDefault(o => o.POID == (string)body["POID"]);
+            var otp = order?.Otps.FirstOrDefault(o => o.Id == ((long?)body["Id"] ?? 0) && o.MobileNumber == (string)body["MobileNumber"]);
+            if (otp == null || otp.Used || otp.Sent.AddMinutes(5) < DateTime.Now || otp.Code != (string)body["OTP"])
+            {
+                return Fail("Invalid or expired OTP");
+            }
+            otp.Used = true;
+            return Reply.Ok(new { Success = true });
+        }
+    }
+}
