@@ -22,10 +22,12 @@ namespace PayLinkManagement.Tests
         private static int seconds;
         private static int nextId = new Random().Next(1000000, 9000000);
 
+        private static readonly DateTime start = DateTime.Now.AddMinutes(-5);
+
         /// <summary>A time within the replay window that no earlier call of this run has used.</summary>
         public static string NewDateTimeLocalTrxn()
         {
-            return DateTime.Now.AddSeconds(-Interlocked.Increment(ref seconds)).ToString("yyyyMMddHHmmss");
+            return start.AddSeconds(Interlocked.Increment(ref seconds)).ToString("yyyyMMddHHmmss");
         }
 
         public static JObject Post(string service, object body, params (string Name, string Value)[] headers)
