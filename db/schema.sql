@@ -92,3 +92,16 @@ CREATE TABLE "ExceptionLog" ("Id" bigserial PRIMARY KEY, "CommunicationLogId" bi
   "StackTrace" text, "LogDate" timestamp NOT NULL);
 CREATE TABLE "RequestReplay" ("TerminalId" varchar(50) NOT NULL, "DateTimeLocalTrxn" varchar(20) NOT NULL,
   PRIMARY KEY ("TerminalId", "DateTimeLocalTrxn"));
+
+-- Merchants and terminals (issue 5)
+ALTER TABLE "Merchant" ADD "ContactPersonPhone" varchar(20), ADD "Lat" numeric(10,6), ADD "Lang" numeric(10,6),
+  ADD "IsLBAnonymousSecureHashVersionTwo" boolean NOT NULL DEFAULT false;
+CREATE TABLE "MerchantCategoryCode" ("Id" int PRIMARY KEY, "CatName" varchar(100) NOT NULL);
+CREATE TABLE "GroupCategoryCodeAccounts" ("Id" serial PRIMARY KEY, "BankId" int NOT NULL REFERENCES "Bank", "GroupName" varchar(100) NOT NULL,
+  "SettlementCurrency" int, "IsTokenized" boolean NOT NULL DEFAULT false, "TokenizationType" int, "MomopayEnable" boolean NOT NULL DEFAULT false,
+  "NotifyURL" varchar(300), "CyberSourceAccountId" bigint, "InvoiceCloudEnable" boolean NOT NULL DEFAULT false,
+  "PayLinkEnabled" boolean NOT NULL DEFAULT false, "EnForce3DS" boolean NOT NULL DEFAULT false);
+CREATE TABLE "GroupCategoryCodeRelation" ("GroupId" int NOT NULL REFERENCES "GroupCategoryCodeAccounts",
+  "CategoryCodeId" int NOT NULL REFERENCES "MerchantCategoryCode", PRIMARY KEY ("GroupId", "CategoryCodeId"));
+CREATE TABLE "AnonymousSecureHash" ("SecureHash" varchar(200) NOT NULL, "MerchantRefId" int NOT NULL REFERENCES "Merchant",
+  "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "CreationDate" timestamp NOT NULL, PRIMARY KEY ("SecureHash", "MerchantRefId", "TerminalNodeId"));

@@ -86,3 +86,27 @@ INSERT INTO "SupportTicketSeverityType" ("Name") VALUES ('Normal'), ('High');
 INSERT INTO "UserProfile" ("UserName", "UserType", "BankId", "Email") VALUES ('bankadmin', 'BankAdmin', 1, 'admin@bank.example');
 INSERT INTO "webpages_Membership" VALUES ((SELECT "UserId" FROM "UserProfile" WHERE "UserName" = 'bankadmin'),
   'AQIDBAUGBwgJCgsMDQ4PEAoHS/2I1JtnHtdWgSa5zPTq4CmOiNsxcz8eQqoPb16b', now(), now(), true);
+
+-- Merchants and terminals (issue 5): category codes, the bank's merchant groups, signing settings, texts.
+INSERT INTO "MerchantCategoryCode" VALUES (4121, 'Taxicabs and Limousines'), (5411, 'Grocery Stores'), (5812, 'Eating Places and Restaurants'),
+  (5999, 'Miscellaneous Retail Stores'), (8062, 'Hospitals');
+INSERT INTO "GroupCategoryCodeAccounts" ("BankId", "GroupName", "SettlementCurrency", "InvoiceCloudEnable", "PayLinkEnabled") VALUES
+  (1, 'Retail', 818, true, true), (1, 'Services', 818, false, false);
+INSERT INTO "GroupCategoryCodeRelation" VALUES (1, 5411), (1, 5812), (1, 5999), (2, 4121), (2, 8062);
+INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES
+  ('SecureHashEnabled', NULL, 'true'),
+  ('BankSecretKey', 1, 'demo-bank-secret-key'),
+  ('MailFrom', NULL, 'no-reply@paylink.example');
+INSERT INTO "ErrorMessage" VALUES
+  ('inavlidRequestFormat', 'The request format is invalid', 'صيغة الطلب غير صحيحة'),
+  ('OperationFailure', 'The operation failed, please try again', 'فشلت العملية، يرجى المحاولة مرة أخرى'),
+  ('InvalidRequestPayLink', 'Invalid PayLink request', 'طلب PayLink غير صالح'),
+  ('INTERNAL_ERROR', 'An internal error occurred, please try again later', 'حدث خطأ داخلي، يرجى المحاولة لاحقا'),
+  ('INVALID_PAYLINK_REQUEST', 'Invalid PayLink request', 'طلب PayLink غير صالح'),
+  ('INVALID_REQUEST_USER_NOT_ALLOWED', 'Invalid request, or the user is not allowed', 'طلب غير صالح أو المستخدم غير مسموح له'),
+  ('InvalidJSONPayLinkFormat', 'The request format is invalid', 'صيغة الطلب غير صحيحة'),
+  ('RegisterTerminalUnhandledException', 'The terminal could not be registered', 'تعذر تسجيل الجهاز');
+INSERT INTO "NotificationMessage" VALUES
+  ('NewMerchantMailSubject', 'New merchant inquiry', 'طلب تاجر جديد'),
+  ('NewMerchantThankMailSubject', 'Thank you for your interest', 'شكرا لاهتمامك'),
+  ('NewMerchantThankMailBody', 'Thank you for your interest in PayLink. Our team will contact you soon.', 'شكرا لاهتمامك بخدمة PayLink. سيتواصل معك فريقنا قريبا.');

@@ -1,13 +1,11 @@
 using Common.Constants;
 using Common.DbPropertyLayer;
 using Common.Exceptions;
-using Common.Message.BankNotificationManagement;
 using Common.Message.CubeMessages.PayLink;
 using Framework.Core;
 using Framework.Manager;
 using SOLRANEX.MerchantManagement;
 using SOLRANEX.Security;
-using SOLRANEX.SupportTicketManagement;
 using SOLRANEX.UserManagement;
 using System;
 using System.Collections.Generic;

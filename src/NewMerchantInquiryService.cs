@@ -1,14 +1,12 @@
 using Common.Constants;
 using Common.DbPropertyLayer;
 using Common.Exceptions;
-using Common.Message.CubeMessages.User;
 using Newtonsoft.Json;
 using SOLRANEX.DBHelper;
 using SOLRANEX.Security;
 using SOLRANEX.Utilities;
 using Framework.Manager;
 using SOLRANEX.HostsCommunicatorEngine;
-using SOLRANEX.SupportTicketManagement;
 using SOLRANEX.UserManagement;
 using System.Web;
 using Common.Message.CubeMessages.PayLink;

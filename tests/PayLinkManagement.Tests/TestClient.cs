@@ -67,6 +67,25 @@ namespace PayLinkManagement.Tests
             }
         }
 
+        /// <summary>The merchant's secure key as the service stores it: RC4 with the RC4Key setting of web/Web.config, as base64.</summary>
+        public static string Rc4(string text)
+        {
+            byte[] key = Encoding.UTF8.GetBytes("rc4-demo-key"), data = Encoding.UTF8.GetBytes(text), s = Enumerable.Range(0, 256).Select(x => (byte)x).ToArray();
+            for (int i = 0, j = 0; i < 256; i++)
+            {
+                j = (j + s[i] + key[i % key.Length]) & 255;
+                (s[i], s[j]) = (s[j], s[i]);
+            }
+            for (int n = 0, i = 0, j = 0; n < data.Length; n++)
+            {
+                i = (i + 1) & 255;
+                j = (j + s[i]) & 255;
+                (s[i], s[j]) = (s[j], s[i]);
+                data[n] ^= s[(s[i] + s[j]) & 255];
+            }
+            return Convert.ToBase64String(data);
+        }
+
         public static object Scalar(string sql, params (string, object)[] args)
         {
             using (var connection = new NpgsqlConnection(connectionString))
@@ -89,7 +108,7 @@ namespace PayLinkManagement.Tests
             var m = new TestMerchant { MerchantId = Interlocked.Increment(ref nextId).ToString(), TerminalId = Interlocked.Increment(ref nextId).ToString(), SecureKey = Guid.NewGuid().ToString("N") };
             m.UserName = "user" + m.MerchantId;
             Scalar("insert into \"Merchant\" (\"MerchantId\", \"MerchantName\", \"BankId\", \"CountryId\", \"CreditorAccountNumber\", \"CategoryCodeId\", \"CategoryCodeName\", \"MerchantSecureKey\")"
-                + " values (@m::numeric, 'Test Merchant ' || @m, 1, 818, '2010' || @m, 5411, 'Grocery Stores', @k)", ("m", m.MerchantId), ("k", m.SecureKey));
+                + " values (@m::numeric, 'Test Merchant ' || @m, 1, 818, '2010' || @m, 5411, 'Grocery Stores', @k)", ("m", m.MerchantId), ("k", Rc4(m.SecureKey)));
             Scalar("insert into \"Terminal\" (\"TerminalId\", \"Name\", \"TerminalTypeId\", \"BankId\", \"IsCard\") values (@t::numeric, 'Till ' || @t, 101, 1, @c)",
                 ("t", m.TerminalId), ("c", cardTerminal));
             Scalar("insert into \"TerminalMerchant\" select t.\"NodeId\", m.\"MerchantRefId\", true from \"Terminal\" t, \"Merchant\" m where t.\"TerminalId\" = @t::numeric and m.\"MerchantId\" = @m::numeric",

@@ -63,7 +63,15 @@ namespace Common.Constants
         MerchantActiveTerminalNotFound,
         EmailOrPhoneNotIsCorrect,
         CanOnlyResetEvery30Min,
-        PasswordUsedBefore
+        PasswordUsedBefore,
+        inavlidRequestFormat,
+        OperationFailure,
+        InvalidRequestPayLink,
+        INTERNAL_ERROR,
+        INVALID_PAYLINK_REQUEST,
+        INVALID_REQUEST_USER_NOT_ALLOWED,
+        InvalidJSONPayLinkFormat,
+        RegisterTerminalUnhandledException
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>

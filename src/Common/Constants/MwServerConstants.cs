@@ -1,6 +1,6 @@
 namespace Common.Constants
 {
-    public static class MwServerConstants
+    public static partial class MwServerConstants
     {
         public const string InvalidRequest = "Invalid request";
         public const string RequestFieldsRequiredError = "Request fields required: {0}";
@@ -53,7 +53,7 @@ namespace Common.Constants
     }
 
     /// <summary>Names of the rows of the SysConfiguration table.</summary>
-    public static class ConfParameterConstants
+    public static partial class ConfParameterConstants
     {
         public const string TokenExpirationTimeLimit = "TokenExpirationTimeLimit";
         public const string RequestReplayTimeLimit = "RequestReplayTimeLimit";

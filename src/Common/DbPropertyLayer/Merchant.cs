@@ -36,5 +36,9 @@ namespace Common.DbPropertyLayer
         public bool IsBenefit { get; set; }
         public bool IsTouchPoint { get; set; }
         public long? TouchPointAccountId { get; set; }
+        public string ContactPersonPhone { get; set; }
+        public decimal? Lat { get; set; }
+        public decimal? Lang { get; set; }
+        public bool IsLBAnonymousSecureHashVersionTwo { get; set; }
     }
 }

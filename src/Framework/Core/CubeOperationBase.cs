@@ -183,6 +183,18 @@ namespace Framework.Core
             }
         }
 
+        /// <summary>Sends a mail in the background; a failure is logged against this call.</summary>
+        public void SendEmailAsync(string to, string subject, string body, bool isHtml)
+        {
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                if (!SendEmail(to, subject, body, isHtml, null))
+                {
+                    LogManager.LogException(ListExceptionDetails.Last().Exception, CurrCommunicationLog);
+                }
+            });
+        }
+
         /// <summary>
         /// The caller sees the message of a SOLRANEX exception as it is; any other failure is logged
         /// and shown as an internal error with its error ticket.

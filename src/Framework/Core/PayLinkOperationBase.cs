@@ -240,7 +240,7 @@ namespace Framework.Core
             data[MwServerConstants.MerchantId] = requestParameter.MerchantId;
             data[MwServerConstants.TerminalId] = requestParameter.TerminalId;
             data[MwServerConstants.DateTimeLocalTrxn] = requestParameter.DateTimeLocalTrxn;
-            string secureHash = SecureHash.GenerateSecureHash(SecureHash.ComposeData(data), requestMerchant.MerchantSecureKey ?? string.Empty);
+            string secureHash = SecureHash.GenerateSecureHash(SecureHash.ComposeData(data), RC4DataEncryption.DecryptData(requestMerchant.MerchantSecureKey) ?? string.Empty);
             if (!secureHash.Equals(requestParameter.SecureHash, StringComparison.OrdinalIgnoreCase))
             {
                 throw new SOLRANEXBusinessException(GetErrorMessage(ErrorMessagesEnum.InvalidSecureHashValue));

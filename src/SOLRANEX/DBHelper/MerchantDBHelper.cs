@@ -17,6 +17,11 @@ namespace SOLRANEX.DBHelper
             return DataAccess.QueryFirst<Merchant>(
                 "select * from \"Merchant\" where \"MerchantId\" = @merchantId and (@includeDeleted or not \"IsDeleted\")", new { merchantId, includeDeleted });
         }
+
+        public static List<Merchant> GetAllMerchants(bool includeDeleted)
+        {
+            return DataAccess.Query<Merchant>("select * from \"Merchant\" where @includeDeleted or not \"IsDeleted\" order by \"MerchantRefId\"", new { includeDeleted });
+        }
     }
 
     public static class TerminalDBHelper

@@ -1,4 +1,4 @@
-namespace SOLRANEX.HostsCommunicatorEngine
+namespace Framework.Core
 {
     /// <summary>A bank the middleware serves, as its Bank row describes it.</summary>
     public class BankCommunicator
@@ -6,5 +6,10 @@ namespace SOLRANEX.HostsCommunicatorEngine
         public int BankId { get; set; }
         public string BankName { get; set; }
         public bool IsActive { get; set; }
+
+        public int Id
+        {
+            get { return BankId; }
+        }
     }
 }
