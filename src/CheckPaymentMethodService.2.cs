@@ -12,7 +12,6 @@ using SOLRANEX.UserManagement;
 using Framework.Manager;
 using Common.Exceptions;
 using SOLRANEX.MerchantManagement;
-using SOLRANEX.Utilities.Util.Provider;
 using SOLRANEX.Security;
 using Common.DbPropertyLayer;
 

@@ -152,7 +152,9 @@ namespace Common.Constants
     public enum EnvironmentName
     {
         Development,
-        Production
+        Production,
+        DEV,
+        LocalForServer
     }
 
     public enum TransactionChannel

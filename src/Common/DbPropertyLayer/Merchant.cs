@@ -40,5 +40,23 @@ namespace Common.DbPropertyLayer
         public decimal? Lat { get; set; }
         public decimal? Lang { get; set; }
         public bool IsLBAnonymousSecureHashVersionTwo { get; set; }
+        public bool IsLBAnonymousSecureHash { get; set; }
+        public bool IsMIGS { get; set; }
+        public bool IsTokenized { get; set; }
+        public bool IsApplePay { get; set; }
+        public int? ApplePayAccountId { get; set; }
+        public string Address1 { get; set; }
+        public string Address2 { get; set; }
+        public string MerchantPayLinkUrl { get; set; }
+        public bool IsMoMoPay { get; set; }
+        public long? MomoPayAccountId { get; set; }
+        public byte[] Logo { get; set; }
+        public bool IsMeeza { get; set; }
+        public bool IsNPG { get; set; }
+        public bool IsEPG { get; set; }
+        public long? EPGAccountId { get; set; }
+        public bool IsPayLink { get; set; }
+        public string TermsAndConditions { get; set; }
+        public bool TermsAndConditionsEnabled { get; set; }
     }
 }

@@ -20,6 +20,7 @@ namespace Common.DbPropertyLayer
         public int BankId { get; set; }
         public string BankName { get; set; }
         public bool IsActive { get; set; }
+        public byte[] Logo { get; set; }
     }
 
     public class BankConfiguration
@@ -35,6 +36,16 @@ namespace Common.DbPropertyLayer
         public bool DigQR_IsTahweel { get; set; }
         public bool DigQR_IsmVisa { get; set; }
         public bool AutoResetPassword { get; set; }
+        public string USSD { get; set; }
+        public byte[] LightBoxLogo { get; set; }
+        public string mVisaBin { get; set; }
+        public bool IsRegisterMerchantWithoutApprovalPipeline { get; set; }
+        public bool Ecommerce_ICS_IsMiGS { get; set; }
+        public bool Ecommerce_ICS_IsBankHost { get; set; }
+        public bool IsEcommerce_ICS { get; set; }
+        public bool Pos_ICS_IsMiGS { get; set; }
+        public bool Pos_ICS_IsBankHost { get; set; }
+        public bool IsPos_ICS { get; set; }
     }
 
     public class Currency

@@ -17,6 +17,11 @@ namespace Common.DbPropertyLayer
         public long? WalletAccountId { get; set; }
         public bool IsMVisa { get; set; }
         public bool SuspendmVisa { get; set; }
+        public string WT_PublicKey { get; set; }
+        public string WT_Domain { get; set; }
+        public int? DigQRNodeId { get; set; }
+        public bool IsDefaultTerminal { get; set; }
+        public bool IsPayOnDelivery { get; set; }
     }
 
     /// <summary>Links a terminal node to a merchant; the primary link is the terminal's owner.</summary>

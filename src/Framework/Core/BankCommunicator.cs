@@ -6,6 +6,8 @@ namespace Framework.Core
         public int BankId { get; set; }
         public string BankName { get; set; }
         public bool IsActive { get; set; }
+        /// <summary>The hosts that take e-commerce card payments, in the order they are tried.</summary>
+        public int[] HostsOrderEcommerce { get; set; }
 
         public int Id
         {

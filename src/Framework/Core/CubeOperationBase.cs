@@ -183,6 +183,13 @@ namespace Framework.Core
             }
         }
 
+        /// <summary>Whether the host serves this bank's e-commerce (or POS) channel and, when asked, the merchant's CyberSource account.</summary>
+        public bool ValidateHostWithBankConfg(int hostRefId, bool isEcommerce, BankConfiguration bankConfiguration, Merchant merchant, bool isCyberSource)
+        {
+            return MWServer.Instance.HostsFactory.GetHost(hostRefId) != null && bankConfiguration != null
+                && (isEcommerce ? bankConfiguration.IsEcommerce : bankConfiguration.IsPos) && (!isCyberSource || merchant.IsCyberSource);
+        }
+
         /// <summary>Sends a mail in the background; a failure is logged against this call.</summary>
         public void SendEmailAsync(string to, string subject, string body, bool isHtml)
         {

@@ -1,6 +1,7 @@
 using Common.Message.Framework.core;
 using SOLRANEX.DBHelper;
 using SOLRANEX.Security;
+using System.Linq;
 
 namespace Framework.Core
 {
@@ -23,6 +24,23 @@ namespace Framework.Core
                 responseParameter.UPGSecretKey = RC4DataEncryption.DecryptData(upgAccount.UPGSecretKey);
                 responseParameter.DigitalQRTerminalId = upgAccount.DigitalQRTerminalId;
             }
+            responseParameter.TouchPointAccountId = merchant.IsTouchPoint ? merchant.TouchPointAccountId : null;
+            responseParameter.IsMeeza = merchant.IsMeeza;
+            responseParameter.IsNPG = merchant.IsNPG;
+            responseParameter.MiGSAccountId = MiGSAccountDBHelper.GetMiGSAccountByMerchantRefId(merchant.MerchantRefId).Select(a => a.Id).ToList();
+            responseParameter.MPGSAccountId = MPGSAccountDBHelper.GetMPGSAccountByMerchantRefId(merchant.MerchantRefId, merchant.BankId ?? 0).Select(a => a.Id).ToList();
+            responseParameter.CyberSourceAccountId = CyberSourceAccountDBHelper.GetCyberSourceAccountByMerchantRefId(merchant.MerchantRefId, merchant.BankId ?? 0);
+            responseParameter.EPGAccountId = merchant.IsEPG ? merchant.EPGAccountId : null;
+            responseParameter.IsPayLink = merchant.IsPayLink;
+            responseParameter.Enforce3DSecure = merchant.Enforce3DSecure;
+            responseParameter.TermsAndConditions = merchant.TermsAndConditions;
+            responseParameter.TermsAndConditionsEnabled = merchant.TermsAndConditionsEnabled;
+            responseParameter.WalletAccountId = merchant.WalletAccountId;
+            responseParameter.IsTahweel = merchant.IsTahweel;
+            responseParameter.mVisaAccountId = merchant.mVisaAccountId;
+            responseParameter.IsmVisa = merchant.IsmVisa;
+            responseParameter.IsTerminalsActive = merchant.IsTerminalsActive;
+            responseParameter.IsBenefit = merchant.IsBenefit;
             responseParameter.Success = true;
         }
 

@@ -25,7 +25,7 @@ namespace Framework.Core
     {
         public List<BankCommunicator> BankList { get; set; }
 
-        public BankCommunicator GetBank(int? bankId)
+        public BankCommunicator GetBank(long? bankId)
         {
             return BankList.FirstOrDefault(b => b.BankId == bankId);
         }

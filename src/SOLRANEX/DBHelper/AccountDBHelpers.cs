@@ -36,6 +36,14 @@ namespace SOLRANEX.DBHelper
         }
     }
 
+    public static class MiGSAccountDBHelper
+    {
+        public static List<MiGSAccountVM> GetMiGSAccountByMerchantRefId(int merchantRefId)
+        {
+            return DataAccess.Query<MiGSAccountVM>("select * from \"MiGSAccount\" where \"MerchantRefId\" = @merchantRefId and not \"IsDeleted\"", new { merchantRefId });
+        }
+    }
+
     public static class MPGSAccountDBHelper
     {
         public static List<MPGSAccountVM> GetMPGSAccountByMerchantRefId(int merchantRefId, int bankId)
@@ -55,7 +63,7 @@ namespace SOLRANEX.DBHelper
 
     public static class BankDBHelper
     {
-        public static Bank GetBank(int bankId)
+        public static Bank GetBank(long bankId)
         {
             return DataAccess.QueryFirst<Bank>("select * from \"Bank\" where \"BankId\" = @bankId", new { bankId });
         }
@@ -82,6 +90,31 @@ namespace SOLRANEX.DBHelper
             return DataAccess.Query<TerminalWithType>("select t.\"NodeId\"::text as \"NodeId\", t.\"TerminalId\"::text as \"TerminalId\", t.\"Name\", t.\"TerminalTypeId\", tt.\"Name\" as \"TerminalTypeName\""
                 + " from \"Terminal\" t join \"TerminalMerchant\" tm on tm.\"NodeId\" = t.\"NodeId\" left join \"TerminalType\" tt on tt.\"Id\" = t.\"TerminalTypeId\""
                 + " where tm.\"MerchantRefId\" = @merchantRefId and tm.\"IsPrimary\" order by t.\"NodeId\"", new { merchantRefId });
+        }
+    }
+}
+
+namespace SOLRANEX.DBHelper
+{
+    public static class ApplePayAccountDBHelper
+    {
+        public static ApplePayAccount GetApplePayAccount(int id)
+        {
+            return DataAccess.QueryFirst<ApplePayAccount>("select * from \"ApplePayAccount\" where \"Id\" = @id", new { id });
+        }
+    }
+
+    public static class MomoPayAccountDbHelper
+    {
+        public static MomoPayAccount GetMomoPayAccount(long id)
+        {
+            return DataAccess.QueryFirst<MomoPayAccount>("select * from \"MomoPayAccount\" where \"Id\" = @id", new { id });
+        }
+
+        public static List<MomoPayAccount> solranex_GetAllLegMerchantsInBank(long bankId)
+        {
+            return DataAccess.Query<MomoPayAccount>("select * from \"MomoPayAccount\" where \"BankId\" = @bankId"
+                + " and (\"IsDelivery\" or \"IsCommission\" or \"IsLogisticFees\" or \"IsDiscount\") order by \"Id\"", new { bankId });
         }
     }
 }

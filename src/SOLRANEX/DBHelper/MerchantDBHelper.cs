@@ -26,6 +26,12 @@ namespace SOLRANEX.DBHelper
 
     public static class TerminalDBHelper
     {
+        public static List<Terminal> GetAllTerminalsByMerchantRefId(int merchantRefId)
+        {
+            return DataAccess.Query<Terminal>("select t.* from \"Terminal\" t join \"TerminalMerchant\" tm on tm.\"NodeId\" = t.\"NodeId\""
+                + " where tm.\"MerchantRefId\" = @merchantRefId order by t.\"NodeId\"", new { merchantRefId });
+        }
+
         public static Terminal GetTerminalByTerminalId(decimal terminalId)
         {
             return DataAccess.QueryFirst<Terminal>("select * from \"Terminal\" where \"TerminalId\" = @terminalId", new { terminalId });
@@ -46,6 +52,14 @@ namespace SOLRANEX.DBHelper
 
     public static class TerminalMerchantDBHelper
     {
+        /// <summary>Whether the sub-merchant is a MoMo Pay merchant of the bank and the terminal is its own.</summary>
+        public static bool MomoPayValidateMerchantWithMasterMerchant(long merchantId, long terminalId, long bankId)
+        {
+            return DataAccess.Scalar("select 1 from \"Merchant\" m join \"TerminalMerchant\" tm on tm.\"MerchantRefId\" = m.\"MerchantRefId\" and tm.\"IsPrimary\""
+                + " join \"Terminal\" t on t.\"NodeId\" = tm.\"NodeId\" where m.\"MerchantId\" = @merchantId and t.\"TerminalId\" = @terminalId and m.\"BankId\" = @bankId"
+                + " and m.\"IsMoMoPay\" and m.\"MomoPayAccountId\" is not null and not m.\"IsDeleted\"", new { merchantId, terminalId, bankId }) != null;
+        }
+
         public static TerminalMerchant GetTerminalMerchantByNodeId(int nodeId, int merchantRefId)
         {
             return DataAccess.QueryFirst<TerminalMerchant>(

@@ -1,5 +1,6 @@
 using Common.DbPropertyLayer;
 using Common.Message.CubeMessages.PayLink;
+using System.Collections.Generic;
 
 namespace Common.Message.Framework.core
 {
@@ -21,5 +22,22 @@ namespace Common.Message.Framework.core
         public string UPGMerchantId { get; set; }
         public string UPGSecretKey { get; set; }
         public string DigitalQRTerminalId { get; set; }
+        public long? TouchPointAccountId { get; set; }
+        public bool IsMeeza { get; set; }
+        public bool IsNPG { get; set; }
+        public List<long> MiGSAccountId { get; set; }
+        public List<long> MPGSAccountId { get; set; }
+        public List<CyberSourceAccount> CyberSourceAccountId { get; set; }
+        public long? EPGAccountId { get; set; }
+        public bool IsPayLink { get; set; }
+        public bool Enforce3DSecure { get; set; }
+        public string TermsAndConditions { get; set; }
+        public bool TermsAndConditionsEnabled { get; set; }
+        public long? WalletAccountId { get; set; }
+        public bool IsTahweel { get; set; }
+        public long? mVisaAccountId { get; set; }
+        public bool IsmVisa { get; set; }
+        public bool IsTerminalsActive { get; set; }
+        public bool IsBenefit { get; set; }
     }
 }
