@@ -105,3 +105,57 @@ CREATE TABLE "GroupCategoryCodeRelation" ("GroupId" int NOT NULL REFERENCES "Gro
   "CategoryCodeId" int NOT NULL REFERENCES "MerchantCategoryCode", PRIMARY KEY ("GroupId", "CategoryCodeId"));
 CREATE TABLE "AnonymousSecureHash" ("SecureHash" varchar(200) NOT NULL, "MerchantRefId" int NOT NULL REFERENCES "Merchant",
   "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "CreationDate" timestamp NOT NULL, PRIMARY KEY ("SecureHash", "MerchantRefId", "TerminalNodeId"));
+ALTER TABLE "Merchant" ADD "IsLBAnonymousSecureHash" boolean NOT NULL DEFAULT false, ADD "IsMIGS" boolean NOT NULL DEFAULT false,
+  ADD "IsTokenized" boolean NOT NULL DEFAULT false, ADD "IsApplePay" boolean NOT NULL DEFAULT false, ADD "ApplePayAccountId" int,
+  ADD "Address1" varchar(200), ADD "Address2" varchar(200), ADD "MerchantPayLinkUrl" varchar(300), ADD "IsMoMoPay" boolean NOT NULL DEFAULT false,
+  ADD "MomoPayAccountId" bigint, ADD "Logo" bytea, ADD "IsMeeza" boolean NOT NULL DEFAULT false, ADD "IsNPG" boolean NOT NULL DEFAULT false,
+  ADD "IsEPG" boolean NOT NULL DEFAULT false, ADD "EPGAccountId" bigint, ADD "IsPayLink" boolean NOT NULL DEFAULT false, ADD "TermsAndConditions" text,
+  ADD "TermsAndConditionsEnabled" boolean NOT NULL DEFAULT false, ADD "ContactPersonName" varchar(100), ADD "IsAggregator" boolean NOT NULL DEFAULT false,
+  ADD "MerchantParentId" int, ADD "AcquirerId" varchar(50), ADD "CommercialRegNo" varchar(50), ADD "IsAuthCapture" boolean NOT NULL DEFAULT false,
+  ADD "IsAuthCaptureMPGS" boolean NOT NULL DEFAULT false, ADD "IsAuthCaptureEPG" boolean NOT NULL DEFAULT false,
+  ADD "IsSetmVisaBinRange" boolean NOT NULL DEFAULT false, ADD "NotifyURL" varchar(300), ADD "NotifySecretKey" varchar(200),
+  ADD "IsInvoiceCloud" boolean NOT NULL DEFAULT false, ADD "IsDeclineNot3DS" boolean NOT NULL DEFAULT false, ADD "YallaPay" boolean NOT NULL DEFAULT false,
+  ADD "IsManualSettlement" boolean NOT NULL DEFAULT false, ADD "IsMobileSDK" boolean NOT NULL DEFAULT false;
+ALTER TABLE "Terminal" ADD "WT_PublicKey" text, ADD "WT_Domain" varchar(200), ADD "DigQRNodeId" int, ADD "IsDefaultTerminal" boolean NOT NULL DEFAULT false,
+  ADD "IsPayOnDelivery" boolean NOT NULL DEFAULT false, ADD "AcquirerTerminalId" varchar(50), ADD "DeployDate" timestamp, ADD "mVisaAccountId" bigint,
+  ADD "TerminalTemplateId" int, ADD "ApplicationVersionId" int, ADD "MerchantBranchId" int;
+ALTER TABLE "Bank" ADD "Logo" bytea, ADD "HostsOrderEcommerce" int[];
+ALTER TABLE "BankConfiguration" ADD "USSD" varchar(50), ADD "LightBoxLogo" bytea, ADD "mVisaBin" varchar(10),
+  ADD "IsRegisterMerchantWithoutApprovalPipeline" boolean NOT NULL DEFAULT false, ADD "Ecommerce_ICS_IsMiGS" boolean NOT NULL DEFAULT false,
+  ADD "Ecommerce_ICS_IsBankHost" boolean NOT NULL DEFAULT false, ADD "IsEcommerce_ICS" boolean NOT NULL DEFAULT false,
+  ADD "Pos_ICS_IsMiGS" boolean NOT NULL DEFAULT false, ADD "Pos_ICS_IsBankHost" boolean NOT NULL DEFAULT false, ADD "IsPos_ICS" boolean NOT NULL DEFAULT false;
+ALTER TABLE "CyberSourceAccount" ADD "KeyId" varchar(200), ADD "SecretKey" varchar(300), ADD "OrgUnitId" varchar(100), ADD "SamsungPayServiceId" varchar(100),
+  ADD "BankHostId" int, ADD "IsDeleted" boolean NOT NULL DEFAULT false, ADD "IsSubMerchant" boolean NOT NULL DEFAULT false, ADD "AggregatorId" varchar(50);
+ALTER TABLE "MPGSAccount" ADD "UserName" varchar(200), ADD "Password" varchar(200), ADD "URL" varchar(300), ADD "BankHostId" int;
+ALTER TABLE "MerchantSettlement" ADD "SettlementAccountType" int NOT NULL DEFAULT 1, ADD "SettBankAccName" varchar(100), ADD "SettBankAccNumber" varchar(200);
+ALTER TABLE "UPGAccountData" ALTER "UPGMerchantId" TYPE bigint USING "UPGMerchantId"::bigint, ADD "SecretKey" varchar(200),
+  ADD "SecureKeyForUPG" varchar(200), ADD "WebTerminalId" varchar(50), ADD "CreationDate" timestamp;
+ALTER TABLE "mVisaAccount" ADD "BankId" int, ADD "IsTemp" boolean NOT NULL DEFAULT false, ADD "IsMerchant" boolean NOT NULL DEFAULT false;
+ALTER TABLE "VposTerminalConfig" ADD "AvailableTabs" varchar(20), ADD "DefaultTab" varchar(5), ADD "LangaugeOption" varchar(20), ADD "DefaultLanguage" varchar(5),
+  ADD "ManualEntry" boolean NOT NULL DEFAULT false, ADD "Force3DS" boolean NOT NULL DEFAULT false, ADD "NFCEnabled" boolean NOT NULL DEFAULT false,
+  ADD "PaylinkEnabled" boolean NOT NULL DEFAULT false, ADD "QREnable" boolean NOT NULL DEFAULT false, ADD "VASEnabled" boolean NOT NULL DEFAULT false,
+  ADD "VoidEnabled" boolean NOT NULL DEFAULT false, ADD "YallaServicesEnabled" boolean NOT NULL DEFAULT false, ADD "IsPresent" boolean NOT NULL DEFAULT false,
+  ADD "LinkedAppName" varchar(100);
+ALTER TABLE "AMSBalance" ADD "MaxBalanceLimit" numeric(18,2);
+CREATE SEQUENCE "MerchantIdSeq" START 10000000001;
+CREATE SEQUENCE "TerminalIdSeq" START 20000000001;
+CREATE TABLE "MiGSAccount" ("Id" bigserial PRIMARY KEY, "MerchantRefId" int NOT NULL REFERENCES "Merchant", "BankId" int NOT NULL, "AMAUser" varchar(200),
+  "AMAAccessCode" varchar(200), "AMAMerchantId" varchar(200), "AMAPassword" varchar(200), "AMASecretHashKey" varchar(300), "BankHostId" int,
+  "IsDeleted" boolean NOT NULL DEFAULT false);
+CREATE TABLE "ApplePayAccount" ("Id" serial PRIMARY KEY, "InternalMerchantIdentifier" varchar(200));
+CREATE TABLE "MomoPayAccount" ("Id" bigserial PRIMARY KEY, "BankId" int, "MomoPayMobileNumber" varchar(20), "IsMaster" boolean NOT NULL DEFAULT false,
+  "IsDelivery" boolean NOT NULL DEFAULT false, "IsCommission" boolean NOT NULL DEFAULT false, "IsLogisticFees" boolean NOT NULL DEFAULT false,
+  "IsDiscount" boolean NOT NULL DEFAULT false);
+CREATE TABLE "EPGAccount" ("Id" bigserial PRIMARY KEY, "Customer" varchar(100), "UserName" varchar(100), "Password" varchar(200));
+CREATE TABLE "TokenizationAccount" ("Id" bigserial PRIMARY KEY, "MerchantRefId" int NOT NULL REFERENCES "Merchant", "TokenizationType" int NOT NULL);
+CREATE TABLE "TransactionLimit" ("MerchantRefId" int PRIMARY KEY REFERENCES "Merchant", "MinTxnAmount" numeric(18,2), "MaxTxnLimit" numeric(18,2),
+  "DailyLimitAmount" numeric(18,2), "MonthlyLimitAmount" numeric(18,2), "MaxTxnCountDay" int);
+CREATE TABLE "BankHost" ("Id" serial PRIMARY KEY, "BankId" int NOT NULL REFERENCES "Bank", "HostType" int NOT NULL, "IsMaster" boolean NOT NULL DEFAULT false);
+CREATE TABLE "MerchantApprovalPipeline" ("Id" bigserial PRIMARY KEY, "BankId" int NOT NULL, "CreatorId" int, "Request" text NOT NULL,
+  "Status" varchar(20) NOT NULL DEFAULT 'Waiting', "CreationDate" timestamp NOT NULL DEFAULT now());
+CREATE TABLE "MerchantBranch" ("Id" serial PRIMARY KEY, "MerchantRefId" int NOT NULL REFERENCES "Merchant", "Code" varchar(50), "Name" varchar(100),
+  "IsDeleted" boolean NOT NULL DEFAULT false);
+CREATE TABLE "InventoryTerminal" ("Id" serial PRIMARY KEY, "SerialNumber" varchar(50) NOT NULL UNIQUE, "BankId" int, "TerminalTypeId" int NOT NULL,
+  "StatusId" int NOT NULL DEFAULT 1, "NodeId" int);
+CREATE TABLE "TerminalTemplate" ("Id" serial PRIMARY KEY, "Name" varchar(100) NOT NULL, "BankId" int, "TerminalType_Id" int NOT NULL);
+CREATE TABLE "ApplicationVersion" ("Id" serial PRIMARY KEY, "BankId" int NOT NULL, "VersionNo" varchar(20) NOT NULL, "TerminalType_Id" int NOT NULL);

@@ -110,3 +110,15 @@ INSERT INTO "NotificationMessage" VALUES
   ('NewMerchantMailSubject', 'New merchant inquiry', 'طلب تاجر جديد'),
   ('NewMerchantThankMailSubject', 'Thank you for your interest', 'شكرا لاهتمامك'),
   ('NewMerchantThankMailBody', 'Thank you for your interest in PayLink. Our team will contact you soon.', 'شكرا لاهتمامك بخدمة PayLink. سيتواصل معك فريقنا قريبا.');
+INSERT INTO "TerminalType" VALUES (103, 'WebTerminal'), (104, 'DigitalQR'), (106, 'MobileShop');
+UPDATE "BankConfiguration" SET "IsRegisterMerchantWithoutApprovalPipeline" = true, "Ecommerce_ICS_IsMiGS" = true, "IsDigQR" = true,
+  "DigQR_IsTahweel" = true, "DigQR_IsmVisa" = true, "mVisaBin" = '412345', "VPOSEnabled" = true, "USSD" = '*777#' WHERE "BankId" = 1;
+INSERT INTO "BankHost" ("BankId", "HostType", "IsMaster") VALUES (1, 1, true), (1, 2, true), (1, 3, true);
+-- The bank's merchant admin, who registers merchants and terminals; password "Passw0rd!".
+INSERT INTO "UserProfile" ("UserName", "UserType", "BankId", "Email") VALUES ('merchantadmin', 'BankMerchantAdmin', 1, 'merchants@bank.example');
+INSERT INTO "webpages_Membership" VALUES ((SELECT "UserId" FROM "UserProfile" WHERE "UserName" = 'merchantadmin'),
+  'AQIDBAUGBwgJCgsMDQ4PEAoHS/2I1JtnHtdWgSa5zPTq4CmOiNsxcz8eQqoPb16b', now(), now(), true);
+INSERT INTO "NotificationMessage" VALUES
+  ('NewUserMailSubject', 'Your PayLink user', 'مستخدم PayLink الخاص بك'),
+  ('NewUserMailBody', 'Dear {0}, your user name is {1} and your password is {2}. Please change it when you log in.',
+   'عزيزي {0}، اسم المستخدم {1} وكلمة المرور {2}. يرجى تغييرها عند تسجيل الدخول.');

@@ -96,8 +96,8 @@ namespace SOLRANEX.PayLinkManagement
             try
             {
                 BankConfiguration bankConfiguration = null;
-                bankConfiguration = CacheManager.Instance.GetBankConfiguration(requestMerchant.BankId.GetValueOrDefault());
                 if (!isRequestValid) throw new SOLRANEXSystemException(MwServerConstants.InvalidRequestPayLink, validationEx);
+                bankConfiguration = CacheManager.Instance.GetBankConfiguration(requestMerchant.BankId.GetValueOrDefault());
                 responseParameter.IsAllowPayByPoint = (!bankConfiguration.HostRefIdForPoints.HasValue || !merchantChannel.TouchPointAccountId.HasValue) ? false : true;
                 responseParameter.IsMeeza = merchantChannel.IsMeeza;
                 responseParameter.IsNPG = merchantChannel.IsNPG;

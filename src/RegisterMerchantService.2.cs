@@ -94,6 +94,7 @@ namespace SOLRANEX.PayLinkManagement
             try
             {
                 base.FillInternalRequest(requestParameter);
+                responseParameter.Message = isRequestValid ? null : validationEx.Message;
                 if (isRequestValid)
                 {
                     if (SysConfigurationManager.GetConfParamBool(ConfParameterConstants.SecureHashEnabled))
@@ -474,6 +475,7 @@ namespace SOLRANEX.PayLinkManagement
             merchantReq.MerchantSettlementData.SettlementAccountType = requestParameter.SettlementAccountType == NormalSettlementAccount ? NormalSettlementAccount : SvaSettlementAccount;
             merchantReq.MerchantSettlementData.SettBankAccName = requestParameter.SettlementAccountType == NormalSettlementAccount ? GetStringSafe(requestParameter.AccountNumber) : string.Empty;
             merchantReq.MerchantSettlementData.SettBankAccNumber = requestParameter.SettlementAccountType == NormalSettlementAccount ? RC4DataEncryption.EncryptData(GetStringSafe(requestParameter.AccountNumber)) : string.Empty;
+            merchantReq.MerchantSettlementData.SettCurrency = merchantReq.MerchantSettlementData.SettCurrency ?? requestParameter.SettlementCurrency.ToString();
             if (requestParameter.SettlementAccountType == SvaSettlementAccount)
             {
                 merchantReq.MaxBalanceLimit =

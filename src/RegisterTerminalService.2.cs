@@ -22,7 +22,6 @@ namespace SOLRANEX.PayLinkManagement
     using Merchant = Common.DbPropertyLayer.Merchant;
     using MerchantBranch = Common.DbPropertyLayer.MerchantBranch;
     using Terminal = Common.DbPropertyLayer.Terminal;
-    using TransformOperationBase1 = Framework.Core.TransformOperationBase<Common.Message.TerminalMessages.NewTerminalIdReq, Common.Message.TerminalMessages.NewTerminalIdRes>;
     using UserProfile = Common.DbPropertyLayer.UserProfile;
 
     public class RegisterTerminalService<T, R> : PayLinkOperationBase<T, R> where T : RegisterTerminalReq, new()

@@ -113,5 +113,103 @@ namespace PayLinkManagement.Tests
             }
             Assert.Equal("Request already executed", (string)Check(hash)["Message"]);
         }
+    
+        private static readonly Random random = new Random();
+
+        private static string NewMobile()
+        {
+            lock (random)
+            {
+                return "+2010" + random.Next(10000000, 99999999);
+            }
+        }
+
+        /// <summary>RegisterMerchantService as the bank's back office calls it, signed with the bank's secret key.</summary>
+        private static JObject RegisterMerchant(Action<JObject> change = null, string admin = "merchantadmin", string bankKey = BankSecretKey)
+        {
+            var fields = new Dictionary<string, string> { ["BankId"] = "1", ["BankMerchantAdminUserName"] = admin, ["DateTimeLocalTrxn"] = NewDateTimeLocalTrxn(), ["MerchantName"] = "Nile Bakery" };
+            var req = JObject.FromObject(fields);
+            req["SecureHash"] = Sign(fields, bankKey);
+            req.Merge(JObject.FromObject(new
+            {
+                FullName = "Omar Said", Address1 = "12 Tahrir Street", ContactPersonMobile = NewMobile(), Email = "owner@nile.example", CategoryCodeId = 5411,
+                StateId = 1, CountryId = 818, SettlementAccountType = 1, AccountNumber = "EG120001", SettlementCurrency = 818, IsmVisaEnabled = true,
+                MPGSEnabled = true, MPGSMerchantName = "nilebakery", MPGSUserName = "api", MPGSPassword = "s3cret", MPGSURL = "https://mpgs.example/api"
+            }));
+            change?.Invoke(req);
+            return Post("RegisterMerchantService", req);
+        }
+
+        private static TestMerchant Registered(JObject res)
+        {
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            return new TestMerchant { MerchantId = (string)res["MerchantId"], TerminalId = (string)res["TerminalId"], SecureKey = (string)res["DecryptedMerchantSecureKey"] };
+        }
+
+        [Fact]
+        public void RegisterMerchant_stores_the_merchant_with_its_encrypted_gateway_account_and_web_terminal()
+        {
+            var merchant = Registered(RegisterMerchant());
+            Assert.Equal(Rc4(merchant.SecureKey), Scalar("select \"MerchantSecureKey\" from \"Merchant\" where \"MerchantId\" = @m::numeric", ("m", merchant.MerchantId)));
+            Assert.Equal(Rc4("s3cret"), Scalar("select a.\"Password\" from \"MPGSAccount\" a join \"Merchant\" m using (\"MerchantRefId\") where m.\"MerchantId\" = @m::numeric", ("m", merchant.MerchantId)));
+            Assert.Equal(103, Scalar("select t.\"TerminalTypeId\" from \"Terminal\" t where t.\"TerminalId\" = @t::numeric", ("t", merchant.TerminalId)));
+            Assert.NotEmpty(WaitForMails("your user name is " + merchant.MerchantId, 1));
+        }
+
+        [Fact]
+        public void RegisterMerchant_refuses_an_unknown_admin_a_bad_hash_and_a_missing_field()
+        {
+            Assert.Equal("User not found", (string)RegisterMerchant(admin: "nobody")["Message"]);
+            Assert.Equal("Invalid request", (string)RegisterMerchant(bankKey: "wrong-key")["Message"]);
+            Assert.Equal("User role is not allowed to do this action", (string)RegisterMerchant(admin: "bankadmin")["Message"]);
+            var missing = RegisterMerchant(r => r.Remove("FullName"));
+            Assert.False((bool)missing["Success"]);
+            Assert.Equal("Request fields required: FullName", (string)missing["Message"]);
+        }
+
+        [Fact]
+        public void RegisterTerminal_registers_a_digital_QR_terminal_with_its_user()
+        {
+            var merchant = Registered(RegisterMerchant());
+            string mobile = NewMobile(), date = NewDateTimeLocalTrxn();
+            var fields = new Dictionary<string, string> { ["BankMerchantAdminUserName"] = "merchantadmin", ["DateTimeLocalTrxn"] = date, ["TerminalName"] = "QR " + mobile, ["TerminalType"] = "2", ["ClientId"] = "" };
+            var res = Post("RegisterTerminalService", new
+            {
+                BankMerchantAdminUserName = "merchantadmin", DateTimeLocalTrxn = date, TerminalName = "QR " + mobile, TerminalType = 2, SecureHash = Sign(fields, "SECURE_HASH_KEY_PLACEHOLDER"),
+                merchant.MerchantId, mVisaEnabled = true, UserNameType = "1", UserFullName = "Sara Ali", UserMobileNumber = mobile, UserEmail = "sara@nile.example", NotificationMethod = "2"
+            });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            Assert.Equal(merchant.MerchantId, (string)res["PrimaryMerchantId"]);
+            Assert.Equal(mobile.TrimStart('+'), (string)res["TerminalUserName"]);
+            Assert.Equal(104, Scalar("select \"TerminalTypeId\" from \"Terminal\" where \"TerminalId\" = @t", ("t", (decimal)res["TerminalId"])));
+            Assert.NotEmpty(WaitForMails("your user name is " + mobile.TrimStart('+'), 1));
+        }
+
+        [Fact]
+        public void FetchMerchantDetails_gives_the_pay_page_a_registered_merchants_capabilities()
+        {
+            var merchant = Registered(RegisterMerchant());
+            var fields = new Dictionary<string, string> { ["CardAcceptorIDcode"] = merchant.MerchantId, ["CardAcceptorTerminalID"] = merchant.TerminalId };
+            var res = Post("FetchMerchantDetailsService", new { merchant.MerchantId, merchant.TerminalId, SecureHash = Sign(fields, TerminalSecretKey) });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            Assert.Equal("Nile Bakery", (string)res["MerchantName"]);
+            Assert.True((bool)res["IsCard"]);
+            Assert.True((bool)res["IsMPGS"]);
+            Assert.Equal("12 Tahrir Street-Cairo", (string)res["Address"]);
+            Assert.Equal(818, (int)res["DefaultCurrency"]);
+            Assert.EndsWith(":Invalid PayLink request", (string)Post("FetchMerchantDetailsService", new { merchant.MerchantId, merchant.TerminalId, SecureHash = "00" })["Message"]);
+        }
+
+        [Fact]
+        public void CheckPaymentMethod_answers_a_registered_merchant_signing_with_its_returned_key()
+        {
+            var merchant = Registered(RegisterMerchant());
+            var res = Post("CheckPaymentMethodService", merchant.Signed());
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            Assert.Equal(3, (int)res["PaymentMethod"]);
+            Assert.Equal(merchant.SecureKey, (string)res["MerchantSecureKey"]);
+            Assert.Equal("818", (string)res["MerchantCurrency"]);
+            Assert.True((bool)res["IsValidPayByCardFromWeb"]);
+        }
     }
 }

@@ -132,7 +132,8 @@ namespace Common.Constants
         MerchantAdmin,
         MarketingUser,
         MarketingAgent,
-        BankAdmin
+        BankAdmin,
+        BankMerchantAdmin
     }
 
     public enum TerminalTypes

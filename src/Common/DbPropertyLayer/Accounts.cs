@@ -1,3 +1,5 @@
+using System;
+
 namespace Common.DbPropertyLayer
 {
     /// <summary>A merchant's or terminal's Meeza Digital (Tahweel) wallet.</summary>
@@ -13,14 +15,21 @@ namespace Common.DbPropertyLayer
     {
         public long Id { get; set; }
         public string AccountId { get; set; }
+        public int? BankId { get; set; }
+        public bool IsTemp { get; set; }
+        public bool IsMerchant { get; set; }
     }
 
     /// <summary>A merchant's UPG account; UPGSecretKey is stored RC4-encrypted.</summary>
     public class UPGAccountData
     {
         public long Id { get; set; }
-        public string UPGMerchantId { get; set; }
+        public long UPGMerchantId { get; set; }
         public string UPGSecretKey { get; set; }
+        public string SecretKey { get; set; }
+        public string SecureKeyForUPG { get; set; }
+        public string WebTerminalId { get; set; }
+        public DateTime? CreationDate { get; set; }
         public string MerchantIdTahweel { get; set; }
         public bool IsMeezaDigitalEnabled { get; set; }
         public bool IsmVisaEnabled { get; set; }
@@ -31,6 +40,7 @@ namespace Common.DbPropertyLayer
     /// <summary>A merchant's CyberSource account; MerchantId is stored RC4-encrypted.</summary>
     public class CyberSourceAccount
     {
+        public long Id { get; set; }
         public int MerchantRefId { get; set; }
         public int BankId { get; set; }
         public string MerchantId { get; set; }
@@ -100,6 +110,9 @@ namespace Common.DbPropertyLayer
     {
         public int Id { get; set; }
         public string SettCurrency { get; set; }
+        public int SettlementAccountType { get; set; }
+        public string SettBankAccName { get; set; }
+        public string SettBankAccNumber { get; set; }
     }
 
     /// <summary>A stored-value merchant's balance, in minor units.</summary>

@@ -58,5 +58,21 @@ namespace Common.DbPropertyLayer
         public bool IsPayLink { get; set; }
         public string TermsAndConditions { get; set; }
         public bool TermsAndConditionsEnabled { get; set; }
+        public string ContactPersonName { get; set; }
+        public bool IsAggregator { get; set; }
+        public int? MerchantParentId { get; set; }
+        public string AcquirerId { get; set; }
+        public string CommercialRegNo { get; set; }
+        public bool IsAuthCapture { get; set; }
+        public bool IsAuthCaptureMPGS { get; set; }
+        public bool IsAuthCaptureEPG { get; set; }
+        public bool IsSetmVisaBinRange { get; set; }
+        public string NotifyURL { get; set; }
+        public string NotifySecretKey { get; set; }
+        public bool IsInvoiceCloud { get; set; }
+        public bool IsDeclineNot3DS { get; set; }
+        public bool YallaPay { get; set; }
+        public bool IsManualSettlement { get; set; }
+        public bool IsMobileSDK { get; set; }
     }
 }

@@ -99,6 +99,11 @@ namespace Common.DbPropertyLayer
         {
             get { return Value; }
         }
+
+        public string ParamKey
+        {
+            get { return Name; }
+        }
     }
 
     public class SurveyQuestion

@@ -1,3 +1,5 @@
+using System;
+
 namespace Common.DbPropertyLayer
 {
     public class Terminal
@@ -22,6 +24,12 @@ namespace Common.DbPropertyLayer
         public int? DigQRNodeId { get; set; }
         public bool IsDefaultTerminal { get; set; }
         public bool IsPayOnDelivery { get; set; }
+        public string AcquirerTerminalId { get; set; }
+        public DateTime? DeployDate { get; set; }
+        public long? mVisaAccountId { get; set; }
+        public int? TerminalTemplateId { get; set; }
+        public int? ApplicationVersionId { get; set; }
+        public int? MerchantBranchId { get; set; }
     }
 
     /// <summary>Links a terminal node to a merchant; the primary link is the terminal's owner.</summary>
@@ -51,5 +59,19 @@ namespace Common.DbPropertyLayer
         public int NodeId { get; set; }
         public string TerminalId { get; set; }
         public bool RefundEnabled { get; set; }
+        public string AvailableTabs { get; set; }
+        public string DefaultTab { get; set; }
+        public string LangaugeOption { get; set; }
+        public string DefaultLanguage { get; set; }
+        public bool ManualEntry { get; set; }
+        public bool Force3DS { get; set; }
+        public bool NFCEnabled { get; set; }
+        public bool PaylinkEnabled { get; set; }
+        public bool QREnable { get; set; }
+        public bool VASEnabled { get; set; }
+        public bool VoidEnabled { get; set; }
+        public bool YallaServicesEnabled { get; set; }
+        public bool IsPresent { get; set; }
+        public string LinkedAppName { get; set; }
     }
 }

@@ -22,6 +22,7 @@ namespace Common.DbPropertyLayer
         public string AuthToken { get; set; }
         public DateTime? AuthTokenExpiration { get; set; }
         public string SecureHashKey { get; set; }
+        public bool IsDeleted { get; set; }
     }
 
     /// <summary>The failed-login counter of a user.</summary>

@@ -236,16 +236,33 @@ namespace Framework.Core
                 throw new SOLRANEXSystemException(string.Format(MwServerConstants.RequestFieldsRequiredError, string.Join(",", missing)));
             }
             ValidateTerminalWithMerchant(requestParameter, out bankId);
-            var data = GetSecureHashData(requestParameter) ?? new Dictionary<string, string>();
+            ValidateRequestSecureHash(requestParameter, requestParameter.SecureHash, CurrCommunicationLog, null);
+            RequestUser = UserProfileDBHelper.GetMerchantUserProfiles(requestMerchant.MerchantRefId).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Checks a hash signed with the merchant's secure key (the request's merchant, or the one its
+        /// MerchantId names) over the given fields, or GetSecureHashData, plus MerchantId, TerminalId and DateTimeLocalTrxn.
+        /// </summary>
+        protected void ValidateRequestSecureHash(T requestParameter, string secureHash, long communicationLogId, Dictionary<string, string> secureHashData)
+        {
+            decimal merchantId;
+            var merchant = requestMerchant ?? (decimal.TryParse(requestParameter.MerchantId, out merchantId) ? MerchantDBHelper.GetMerchantByMerchantId(merchantId, false) : null);
+            var data = secureHashData ?? GetSecureHashData(requestParameter) ?? new Dictionary<string, string>();
             data[MwServerConstants.MerchantId] = requestParameter.MerchantId;
             data[MwServerConstants.TerminalId] = requestParameter.TerminalId;
             data[MwServerConstants.DateTimeLocalTrxn] = requestParameter.DateTimeLocalTrxn;
-            string secureHash = SecureHash.GenerateSecureHash(SecureHash.ComposeData(data), RC4DataEncryption.DecryptData(requestMerchant.MerchantSecureKey) ?? string.Empty);
-            if (!secureHash.Equals(requestParameter.SecureHash, StringComparison.OrdinalIgnoreCase))
+            if (merchant == null || !SecureHash.GenerateSecureHash(SecureHash.ComposeData(data), RC4DataEncryption.DecryptData(merchant.MerchantSecureKey) ?? string.Empty)
+                .Equals(secureHash, StringComparison.OrdinalIgnoreCase))
             {
                 throw new SOLRANEXBusinessException(GetErrorMessage(ErrorMessagesEnum.InvalidSecureHashValue));
             }
-            RequestUser = UserProfileDBHelper.GetMerchantUserProfiles(requestMerchant.MerchantRefId).FirstOrDefault();
+        }
+
+        /// <summary>The text trimmed; null becomes empty.</summary>
+        protected string GetStringSafe(string value)
+        {
+            return value?.Trim() ?? string.Empty;
         }
 
         /// <summary>The fields of the request, besides MerchantId, TerminalId and DateTimeLocalTrxn, that its SecureHash signs.</summary>

@@ -28,6 +28,7 @@ namespace Framework.Manager
             StateList = ReferenceDataDBHelper.GetAll<State>("State");
             BankConfigurationList = ReferenceDataDBHelper.GetAll<BankConfiguration>("BankConfiguration");
             CurrencyList = ReferenceDataDBHelper.GetAll<Currency>("Currency");
+            MerchantCategoryCodeList = ReferenceDataDBHelper.GetAll<MerchantCategoryCode>("MerchantCategoryCode");
             ErrorMessageList = ReferenceDataDBHelper.GetAll<ErrorMessage>("ErrorMessage");
             NotificationMessageList = ReferenceDataDBHelper.GetAll<NotificationMessage>("NotificationMessage");
             SysConfigurationList = ReferenceDataDBHelper.GetAll<SysConfiguration>("SysConfiguration");
@@ -38,6 +39,7 @@ namespace Framework.Manager
         public List<State> StateList { get; private set; }
         public List<BankConfiguration> BankConfigurationList { get; private set; }
         public List<Currency> CurrencyList { get; private set; }
+        public List<MerchantCategoryCode> MerchantCategoryCodeList { get; private set; }
         public List<ErrorMessage> ErrorMessageList { get; private set; }
         public List<NotificationMessage> NotificationMessageList { get; private set; }
         public List<SysConfiguration> SysConfigurationList { get; private set; }

@@ -1,5 +1,6 @@
 using Common.Constants;
 using Common.DbPropertyLayer;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace Framework.Manager
@@ -22,6 +23,12 @@ namespace Framework.Manager
         public static SysConfiguration GetDefaultCurrency(long bankId)
         {
             return GetConfParameter(ConfParameterConstants.DefaultCurrency, bankId);
+        }
+
+        /// <summary>The parameters as they apply to the bank: its own values and the general ones it does not override.</summary>
+        public static List<SysConfiguration> GetConfParametersByBank(long bankId)
+        {
+            return CacheManager.Instance.SysConfigurationList.Select(p => p.Name).Distinct().Select(name => GetConfParameter(name, bankId)).ToList();
         }
 
         private static SysConfiguration GetConfParameter(string name, long? bankId)

@@ -17,6 +17,11 @@ namespace SOLRANEX.DBHelper
         {
             return DataAccess.QueryFirst<mVisaAccount>("select * from \"mVisaAccount\" where \"Id\" = @id", new { id });
         }
+
+        public static void SavemVisaAccount(mVisaAccount account)
+        {
+            DataAccess.Execute("update \"mVisaAccount\" set \"IsTemp\" = @IsTemp, \"IsMerchant\" = @IsMerchant where \"Id\" = @Id", account);
+        }
     }
 
     public static class UPGAccountDataDBHelper
@@ -29,6 +34,11 @@ namespace SOLRANEX.DBHelper
 
     public static class CyberSourceAccountDBHelper
     {
+        public static CyberSourceAccount GetCyberSourceAccount(long id)
+        {
+            return DataAccess.QueryFirst<CyberSourceAccount>("select * from \"CyberSourceAccount\" where \"Id\" = @id", new { id });
+        }
+
         public static List<CyberSourceAccount> GetCyberSourceAccountByMerchantRefId(int merchantRefId, long bankId)
         {
             return DataAccess.Query<CyberSourceAccount>(

@@ -18,6 +18,11 @@ namespace SOLRANEX.DBHelper
                 "select * from \"Merchant\" where \"MerchantId\" = @merchantId and (@includeDeleted or not \"IsDeleted\")", new { merchantId, includeDeleted });
         }
 
+        public static Merchant GetMerchantByAcquirerId(string acquirerId, long bankId)
+        {
+            return DataAccess.QueryFirst<Merchant>("select * from \"Merchant\" where \"AcquirerId\" = @acquirerId and \"BankId\" = @bankId and not \"IsDeleted\"", new { acquirerId, bankId });
+        }
+
         public static List<Merchant> GetAllMerchants(bool includeDeleted)
         {
             return DataAccess.Query<Merchant>("select * from \"Merchant\" where @includeDeleted or not \"IsDeleted\" order by \"MerchantRefId\"", new { includeDeleted });
@@ -26,6 +31,22 @@ namespace SOLRANEX.DBHelper
 
     public static class TerminalDBHelper
     {
+        public static bool IsExistTerminalByTerminalName(string name, long bankId)
+        {
+            return DataAccess.Scalar("select 1 from \"Terminal\" where \"Name\" = @name and \"BankId\" = @bankId", new { name, bankId }) != null;
+        }
+
+        public static Terminal GetMerchantDigitalQRTerminalByTerminalID(long merchantRefId, decimal terminalId)
+        {
+            return DataAccess.QueryFirst<Terminal>("select t.* from \"Terminal\" t join \"TerminalMerchant\" tm on tm.\"NodeId\" = t.\"NodeId\" and tm.\"IsPrimary\""
+                + " where tm.\"MerchantRefId\" = @merchantRefId and t.\"TerminalId\" = @terminalId and t.\"TerminalTypeId\" = 104", new { merchantRefId, terminalId });
+        }
+
+        public static Terminal GetTerminalByAcquirerTerminalId(string acquirerTerminalId, int bankId)
+        {
+            return DataAccess.QueryFirst<Terminal>("select * from \"Terminal\" where \"AcquirerTerminalId\" = @acquirerTerminalId and \"BankId\" = @bankId", new { acquirerTerminalId, bankId });
+        }
+
         public static List<Terminal> GetAllTerminalsByMerchantRefId(int merchantRefId)
         {
             return DataAccess.Query<Terminal>("select t.* from \"Terminal\" t join \"TerminalMerchant\" tm on tm.\"NodeId\" = t.\"NodeId\""

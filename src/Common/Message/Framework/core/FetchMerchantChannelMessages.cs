@@ -19,7 +19,7 @@ namespace Common.Message.Framework.core
         public int? CountryId { get; set; }
         public bool IsUPG { get; set; }
         public long? UPGAccountId { get; set; }
-        public string UPGMerchantId { get; set; }
+        public long UPGMerchantId { get; set; }
         public string UPGSecretKey { get; set; }
         public string DigitalQRTerminalId { get; set; }
         public long? TouchPointAccountId { get; set; }
