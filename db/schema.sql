@@ -29,7 +29,9 @@ CREATE TABLE "mVisaAccount" ("Id" bigserial PRIMARY KEY, "AccountId" varchar(200
 CREATE TABLE "UPGAccountData" ("Id" bigserial PRIMARY KEY, "UPGMerchantId" varchar(50), "UPGSecretKey" varchar(200),
   "MerchantIdTahweel" varchar(50), "IsMeezaDigitalEnabled" boolean NOT NULL DEFAULT false, "IsmVisaEnabled" boolean NOT NULL DEFAULT false,
   "IsDigitalQR" boolean NOT NULL DEFAULT false, "DigitalQRTerminalId" varchar(50));
-CREATE TABLE "MomoPayAccount" ("Id" bigserial PRIMARY KEY, "MobileNumber" varchar(20) NOT NULL UNIQUE, "IsMaster" boolean NOT NULL DEFAULT false);
+CREATE TABLE "MomoPayAccount" ("Id" bigserial PRIMARY KEY, "BankId" int, "MomoPayMobileNumber" varchar(20), "IsMaster" boolean NOT NULL DEFAULT false,
+  "IsDelivery" boolean NOT NULL DEFAULT false, "IsCommission" boolean NOT NULL DEFAULT false, "IsLogisticFees" boolean NOT NULL DEFAULT false,
+  "IsDiscount" boolean NOT NULL DEFAULT false);
 CREATE TABLE "MerchantSettlement" ("Id" serial PRIMARY KEY, "SettCurrency" varchar(3) NOT NULL);
 
 CREATE TABLE "Merchant" ("MerchantRefId" serial PRIMARY KEY, "MerchantId" numeric(20) NOT NULL UNIQUE, "MerchantName" varchar(200) NOT NULL,
@@ -115,3 +117,67 @@ CREATE TABLE "Transaction" ("ID" bigserial PRIMARY KEY, "MessageId" varchar(50),
   "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "TxnTypeId" int NOT NULL, "TransactionMethodId" int NOT NULL, "Amount" numeric(18,0) NOT NULL,
   "CurrencyId" int NOT NULL, "ResponseCode" int, "Mobile" varchar(20), "Email" varchar(256), "ExtraInformation" text, "InvoiceNumber" varchar(100),
   "BillerId" varchar(50), "OrderId" varchar(50), "ExternalReceiptNo" varchar(100), "MerchantReference" varchar(100), "Date" timestamp NOT NULL);
+
+-- Merchants and terminals (issue 5)
+ALTER TABLE "Merchant" ADD COLUMN IF NOT EXISTS "ContactPersonPhone" varchar(20), ADD COLUMN IF NOT EXISTS "Lat" numeric(10,6), ADD COLUMN IF NOT EXISTS "Lang" numeric(10,6),
+  ADD COLUMN IF NOT EXISTS "IsLBAnonymousSecureHashVersionTwo" boolean NOT NULL DEFAULT false;
+CREATE TABLE "MerchantCategoryCode" ("Id" int PRIMARY KEY, "CatName" varchar(100) NOT NULL);
+CREATE TABLE "GroupCategoryCodeAccounts" ("Id" serial PRIMARY KEY, "BankId" int NOT NULL REFERENCES "Bank", "GroupName" varchar(100) NOT NULL,
+  "SettlementCurrency" int, "IsTokenized" boolean NOT NULL DEFAULT false, "TokenizationType" int, "MomopayEnable" boolean NOT NULL DEFAULT false,
+  "NotifyURL" varchar(300), "CyberSourceAccountId" bigint, "InvoiceCloudEnable" boolean NOT NULL DEFAULT false,
+  "PayLinkEnabled" boolean NOT NULL DEFAULT false, "EnForce3DS" boolean NOT NULL DEFAULT false);
+CREATE TABLE "GroupCategoryCodeRelation" ("GroupId" int NOT NULL REFERENCES "GroupCategoryCodeAccounts",
+  "CategoryCodeId" int NOT NULL REFERENCES "MerchantCategoryCode", PRIMARY KEY ("GroupId", "CategoryCodeId"));
+CREATE TABLE "AnonymousSecureHash" ("SecureHash" varchar(200) NOT NULL, "MerchantRefId" int NOT NULL REFERENCES "Merchant",
+  "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "CreationDate" timestamp NOT NULL, PRIMARY KEY ("SecureHash", "MerchantRefId", "TerminalNodeId"));
+ALTER TABLE "Merchant" ADD COLUMN IF NOT EXISTS "IsLBAnonymousSecureHash" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsMIGS" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "IsTokenized" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsApplePay" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "ApplePayAccountId" int,
+  ADD COLUMN IF NOT EXISTS "Address1" varchar(200), ADD COLUMN IF NOT EXISTS "Address2" varchar(200), ADD COLUMN IF NOT EXISTS "MerchantPayLinkUrl" varchar(300), ADD COLUMN IF NOT EXISTS "IsMoMoPay" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "MomoPayAccountId" bigint, ADD COLUMN IF NOT EXISTS "Logo" bytea, ADD COLUMN IF NOT EXISTS "IsMeeza" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsNPG" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "IsEPG" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "EPGAccountId" bigint, ADD COLUMN IF NOT EXISTS "IsPayLink" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "TermsAndConditions" text,
+  ADD COLUMN IF NOT EXISTS "TermsAndConditionsEnabled" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "ContactPersonName" varchar(100), ADD COLUMN IF NOT EXISTS "IsAggregator" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "MerchantParentId" int, ADD COLUMN IF NOT EXISTS "AcquirerId" varchar(50), ADD COLUMN IF NOT EXISTS "CommercialRegNo" varchar(50), ADD COLUMN IF NOT EXISTS "IsAuthCapture" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "IsAuthCaptureMPGS" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsAuthCaptureEPG" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "IsSetmVisaBinRange" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "NotifyURL" varchar(300), ADD COLUMN IF NOT EXISTS "NotifySecretKey" varchar(200),
+  ADD COLUMN IF NOT EXISTS "IsInvoiceCloud" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsDeclineNot3DS" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "YallaPay" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "IsManualSettlement" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsMobileSDK" boolean NOT NULL DEFAULT false;
+ALTER TABLE "Terminal" ADD COLUMN IF NOT EXISTS "WT_PublicKey" text, ADD COLUMN IF NOT EXISTS "WT_Domain" varchar(200), ADD COLUMN IF NOT EXISTS "DigQRNodeId" int, ADD COLUMN IF NOT EXISTS "IsDefaultTerminal" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "IsPayOnDelivery" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "AcquirerTerminalId" varchar(50), ADD COLUMN IF NOT EXISTS "DeployDate" timestamp, ADD COLUMN IF NOT EXISTS "mVisaAccountId" bigint,
+  ADD COLUMN IF NOT EXISTS "TerminalTemplateId" int, ADD COLUMN IF NOT EXISTS "ApplicationVersionId" int, ADD COLUMN IF NOT EXISTS "MerchantBranchId" int;
+ALTER TABLE "Bank" ADD COLUMN IF NOT EXISTS "Logo" bytea, ADD COLUMN IF NOT EXISTS "HostsOrderEcommerce" int[];
+ALTER TABLE "BankConfiguration" ADD COLUMN IF NOT EXISTS "USSD" varchar(50), ADD COLUMN IF NOT EXISTS "LightBoxLogo" bytea, ADD COLUMN IF NOT EXISTS "mVisaBin" varchar(10),
+  ADD COLUMN IF NOT EXISTS "IsRegisterMerchantWithoutApprovalPipeline" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "Ecommerce_ICS_IsMiGS" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "Ecommerce_ICS_IsBankHost" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsEcommerce_ICS" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "Pos_ICS_IsMiGS" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "Pos_ICS_IsBankHost" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsPos_ICS" boolean NOT NULL DEFAULT false;
+ALTER TABLE "CyberSourceAccount" ADD COLUMN IF NOT EXISTS "KeyId" varchar(200), ADD COLUMN IF NOT EXISTS "SecretKey" varchar(300), ADD COLUMN IF NOT EXISTS "OrgUnitId" varchar(100), ADD COLUMN IF NOT EXISTS "SamsungPayServiceId" varchar(100),
+  ADD COLUMN IF NOT EXISTS "BankHostId" int, ADD COLUMN IF NOT EXISTS "IsDeleted" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsSubMerchant" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "AggregatorId" varchar(50);
+ALTER TABLE "MPGSAccount" ADD COLUMN IF NOT EXISTS "UserName" varchar(200), ADD COLUMN IF NOT EXISTS "Password" varchar(200), ADD COLUMN IF NOT EXISTS "URL" varchar(300), ADD COLUMN IF NOT EXISTS "BankHostId" int;
+ALTER TABLE "MerchantSettlement" ADD COLUMN IF NOT EXISTS "SettlementAccountType" int NOT NULL DEFAULT 1, ADD COLUMN IF NOT EXISTS "SettBankAccName" varchar(100), ADD COLUMN IF NOT EXISTS "SettBankAccNumber" varchar(200);
+ALTER TABLE "UPGAccountData" ALTER "UPGMerchantId" TYPE bigint USING "UPGMerchantId"::bigint, ADD COLUMN IF NOT EXISTS "SecretKey" varchar(200),
+  ADD COLUMN IF NOT EXISTS "SecureKeyForUPG" varchar(200), ADD COLUMN IF NOT EXISTS "WebTerminalId" varchar(50), ADD COLUMN IF NOT EXISTS "CreationDate" timestamp;
+ALTER TABLE "mVisaAccount" ADD COLUMN IF NOT EXISTS "BankId" int, ADD COLUMN IF NOT EXISTS "IsTemp" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsMerchant" boolean NOT NULL DEFAULT false;
+ALTER TABLE "VposTerminalConfig" ADD COLUMN IF NOT EXISTS "AvailableTabs" varchar(20), ADD COLUMN IF NOT EXISTS "DefaultTab" varchar(5), ADD COLUMN IF NOT EXISTS "LangaugeOption" varchar(20), ADD COLUMN IF NOT EXISTS "DefaultLanguage" varchar(5),
+  ADD COLUMN IF NOT EXISTS "ManualEntry" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "Force3DS" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "NFCEnabled" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "PaylinkEnabled" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "QREnable" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "VASEnabled" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "VoidEnabled" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "YallaServicesEnabled" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsPresent" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "LinkedAppName" varchar(100);
+ALTER TABLE "AMSBalance" ADD COLUMN IF NOT EXISTS "MaxBalanceLimit" numeric(18,2);
+CREATE SEQUENCE "MerchantIdSeq" START 10000000001;
+CREATE SEQUENCE "TerminalIdSeq" START 20000000001;
+CREATE TABLE "MiGSAccount" ("Id" bigserial PRIMARY KEY, "MerchantRefId" int NOT NULL REFERENCES "Merchant", "BankId" int NOT NULL, "AMAUser" varchar(200),
+  "AMAAccessCode" varchar(200), "AMAMerchantId" varchar(200), "AMAPassword" varchar(200), "AMASecretHashKey" varchar(300), "BankHostId" int,
+  "IsDeleted" boolean NOT NULL DEFAULT false);
+CREATE TABLE "ApplePayAccount" ("Id" serial PRIMARY KEY, "InternalMerchantIdentifier" varchar(200));
+CREATE TABLE "EPGAccount" ("Id" bigserial PRIMARY KEY, "Customer" varchar(100), "UserName" varchar(100), "Password" varchar(200));
+CREATE TABLE "TokenizationAccount" ("Id" bigserial PRIMARY KEY, "MerchantRefId" int NOT NULL REFERENCES "Merchant", "TokenizationType" int NOT NULL);
+CREATE TABLE "TransactionLimit" ("MerchantRefId" int PRIMARY KEY REFERENCES "Merchant", "MinTxnAmount" numeric(18,2), "MaxTxnLimit" numeric(18,2),
+  "DailyLimitAmount" numeric(18,2), "MonthlyLimitAmount" numeric(18,2), "MaxTxnCountDay" int);
+CREATE TABLE "BankHost" ("Id" serial PRIMARY KEY, "BankId" int NOT NULL REFERENCES "Bank", "HostType" int NOT NULL, "IsMaster" boolean NOT NULL DEFAULT false);
+CREATE TABLE "MerchantApprovalPipeline" ("Id" bigserial PRIMARY KEY, "BankId" int NOT NULL, "CreatorId" int, "Request" text NOT NULL,
+  "Status" varchar(20) NOT NULL DEFAULT 'Waiting', "CreationDate" timestamp NOT NULL DEFAULT now());
+CREATE TABLE "MerchantBranch" ("Id" serial PRIMARY KEY, "MerchantRefId" int NOT NULL REFERENCES "Merchant", "Code" varchar(50), "Name" varchar(100),
+  "IsDeleted" boolean NOT NULL DEFAULT false);
+CREATE TABLE "InventoryTerminal" ("Id" serial PRIMARY KEY, "SerialNumber" varchar(50) NOT NULL UNIQUE, "BankId" int, "TerminalTypeId" int NOT NULL,
+  "StatusId" int NOT NULL DEFAULT 1, "NodeId" int);
+CREATE TABLE "TerminalTemplate" ("Id" serial PRIMARY KEY, "Name" varchar(100) NOT NULL, "BankId" int, "TerminalType_Id" int NOT NULL);
+CREATE TABLE "ApplicationVersion" ("Id" serial PRIMARY KEY, "BankId" int NOT NULL, "VersionNo" varchar(20) NOT NULL, "TerminalType_Id" int NOT NULL);

@@ -66,7 +66,15 @@ namespace Common.Constants
         PasswordUsedBefore,
         InvalidException,
         MISSING_REQUIRED_FIELDS,
-        BACKEND_ERROR
+        BACKEND_ERROR,
+        inavlidRequestFormat,
+        OperationFailure,
+        InvalidRequestPayLink,
+        INTERNAL_ERROR,
+        INVALID_PAYLINK_REQUEST,
+        INVALID_REQUEST_USER_NOT_ALLOWED,
+        InvalidJSONPayLinkFormat,
+        RegisterTerminalUnhandledException
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -130,7 +138,8 @@ namespace Common.Constants
         BankAdmin,
         Channels,
         SuperMerchant,
-        SuperMerchantTerminal
+        SuperMerchantTerminal,
+        BankMerchantAdmin
     }
 
     public enum TerminalTypes
@@ -148,11 +157,18 @@ namespace Common.Constants
         Disable = 1
     }
 
+    /// <summary>
+    /// The environments the EnvironmentName setting names. Members naming one environment share its value; the code
+    /// compares the setting with ToString(), which under Mono gives "Development" and "Production" for these members
+    /// (check it again when a member is added).
+    /// </summary>
     public enum EnvironmentName
     {
         Development,
         Production,
-        Prod = Production
+        Prod = Production,
+        DEV = Development,
+        LocalForServer
     }
 
     public enum TransactionChannel

@@ -54,13 +54,6 @@ namespace Common.Constants
         TahweelPayLink = 3
     }
 
-    /// <summary>Terminal types, as the TerminalType table numbers them.</summary>
-    public enum TerminalType
-    {
-        PayLink = 103,
-        PayLinkMOTO = 106
-    }
-
     /// <summary>The payment status of an invoice-cloud order.</summary>
     public enum OrderPaymentStatus
     {

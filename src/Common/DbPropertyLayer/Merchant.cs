@@ -47,5 +47,34 @@ namespace Common.DbPropertyLayer
         public bool IsPresentment { get; set; }
         public string TermsAndConditions { get; set; }
         public bool TermsAndConditionsEnabled { get; set; }
+        public string ContactPersonPhone { get; set; }
+        public decimal? Lat { get; set; }
+        public decimal? Lang { get; set; }
+        public bool IsLBAnonymousSecureHashVersionTwo { get; set; }
+        public bool IsLBAnonymousSecureHash { get; set; }
+        public bool IsMIGS { get; set; }
+        public bool IsTokenized { get; set; }
+        public bool IsApplePay { get; set; }
+        public int? ApplePayAccountId { get; set; }
+        public string Address2 { get; set; }
+        public bool IsMeeza { get; set; }
+        public bool IsNPG { get; set; }
+        public bool IsEPG { get; set; }
+        public long? EPGAccountId { get; set; }
+        public bool IsPayLink { get; set; }
+        public string ContactPersonName { get; set; }
+        public bool IsAggregator { get; set; }
+        public int? MerchantParentId { get; set; }
+        public string AcquirerId { get; set; }
+        public string CommercialRegNo { get; set; }
+        public bool IsAuthCapture { get; set; }
+        public bool IsAuthCaptureMPGS { get; set; }
+        public bool IsAuthCaptureEPG { get; set; }
+        public bool IsSetmVisaBinRange { get; set; }
+        public string NotifyURL { get; set; }
+        public string NotifySecretKey { get; set; }
+        public bool IsDeclineNot3DS { get; set; }
+        public bool IsManualSettlement { get; set; }
+        public bool IsMobileSDK { get; set; }
     }
 }

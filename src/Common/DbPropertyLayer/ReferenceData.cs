@@ -20,6 +20,7 @@ namespace Common.DbPropertyLayer
         public int BankId { get; set; }
         public string BankName { get; set; }
         public bool IsActive { get; set; }
+        public byte[] Logo { get; set; }
     }
 
     public class BankConfiguration
@@ -39,6 +40,15 @@ namespace Common.DbPropertyLayer
         public bool IsEcommerce_NPS { get; set; }
         public bool IsEcommerce_NPG { get; set; }
         public bool YallaPay { get; set; }
+        public string USSD { get; set; }
+        public byte[] LightBoxLogo { get; set; }
+        public string mVisaBin { get; set; }
+        public bool IsRegisterMerchantWithoutApprovalPipeline { get; set; }
+        public bool Ecommerce_ICS_IsMiGS { get; set; }
+        public bool Ecommerce_ICS_IsBankHost { get; set; }
+        public bool Pos_ICS_IsMiGS { get; set; }
+        public bool Pos_ICS_IsBankHost { get; set; }
+        public bool IsPos_ICS { get; set; }
     }
 
     public class Currency
@@ -91,6 +101,11 @@ namespace Common.DbPropertyLayer
         public string ParamValue
         {
             get { return Value; }
+        }
+
+        public string ParamKey
+        {
+            get { return Name; }
         }
     }
 

@@ -183,6 +183,25 @@ namespace Framework.Core
             }
         }
 
+        /// <summary>Whether the host serves this bank's e-commerce (or POS) channel and, when asked, the merchant's CyberSource account.</summary>
+        public bool ValidateHostWithBankConfg(int hostRefId, bool isEcommerce, BankConfiguration bankConfiguration, Merchant merchant, bool isCyberSource)
+        {
+            return MWServer.Instance.HostsFactory.GetHost(hostRefId) != null && bankConfiguration != null
+                && (isEcommerce ? bankConfiguration.IsEcommerce : bankConfiguration.IsPos) && (!isCyberSource || merchant.IsCyberSource);
+        }
+
+        /// <summary>Sends a mail in the background; a failure is logged against this call.</summary>
+        public void SendEmailAsync(string to, string subject, string body, bool isHtml)
+        {
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                if (!SendEmail(to, subject, body, isHtml, null))
+                {
+                    LogManager.LogException(ListExceptionDetails.Last().Exception, CurrCommunicationLog);
+                }
+            });
+        }
+
         /// <summary>
         /// The caller sees the message of a SOLRANEX exception as it is; any other failure is logged
         /// and shown as an internal error with its error ticket.

@@ -17,6 +17,11 @@ namespace SOLRANEX.DBHelper
         {
             return DataAccess.QueryFirst<mVisaAccount>("select * from \"mVisaAccount\" where \"Id\" = @id", new { id });
         }
+
+        public static void SavemVisaAccount(mVisaAccount account)
+        {
+            DataAccess.Execute("update \"mVisaAccount\" set \"IsTemp\" = @IsTemp, \"IsMerchant\" = @IsMerchant where \"Id\" = @Id", account);
+        }
     }
 
     public static class UPGAccountDataDBHelper
@@ -29,10 +34,23 @@ namespace SOLRANEX.DBHelper
 
     public static class CyberSourceAccountDBHelper
     {
+        public static CyberSourceAccount GetCyberSourceAccount(long id)
+        {
+            return DataAccess.QueryFirst<CyberSourceAccount>("select * from \"CyberSourceAccount\" where \"Id\" = @id", new { id });
+        }
+
         public static List<CyberSourceAccount> GetCyberSourceAccountByMerchantRefId(int merchantRefId, long bankId)
         {
             return DataAccess.Query<CyberSourceAccount>(
                 "select * from \"CyberSourceAccount\" where \"MerchantRefId\" = @merchantRefId and \"BankId\" = @bankId", new { merchantRefId, bankId });
+        }
+    }
+
+    public static class MiGSAccountDBHelper
+    {
+        public static List<MiGSAccountVM> GetMiGSAccountByMerchantRefId(int merchantRefId)
+        {
+            return DataAccess.Query<MiGSAccountVM>("select * from \"MiGSAccount\" where \"MerchantRefId\" = @merchantRefId and not \"IsDeleted\"", new { merchantRefId });
         }
     }
 
@@ -55,7 +73,7 @@ namespace SOLRANEX.DBHelper
 
     public static class BankDBHelper
     {
-        public static Bank GetBank(int bankId)
+        public static Bank GetBank(long bankId)
         {
             return DataAccess.QueryFirst<Bank>("select * from \"Bank\" where \"BankId\" = @bankId", new { bankId });
         }
@@ -82,6 +100,31 @@ namespace SOLRANEX.DBHelper
             return DataAccess.Query<TerminalWithType>("select t.\"NodeId\"::text as \"NodeId\", t.\"TerminalId\"::text as \"TerminalId\", t.\"Name\", t.\"TerminalTypeId\", tt.\"Name\" as \"TerminalTypeName\""
                 + " from \"Terminal\" t join \"TerminalMerchant\" tm on tm.\"NodeId\" = t.\"NodeId\" left join \"TerminalType\" tt on tt.\"Id\" = t.\"TerminalTypeId\""
                 + " where tm.\"MerchantRefId\" = @merchantRefId and tm.\"IsPrimary\" order by t.\"NodeId\"", new { merchantRefId });
+        }
+    }
+}
+
+namespace SOLRANEX.DBHelper
+{
+    public static class ApplePayAccountDBHelper
+    {
+        public static ApplePayAccount GetApplePayAccount(int id)
+        {
+            return DataAccess.QueryFirst<ApplePayAccount>("select * from \"ApplePayAccount\" where \"Id\" = @id", new { id });
+        }
+    }
+
+    public static class MomoPayAccountDbHelper
+    {
+        public static MomoPayAccount GetMomoPayAccount(long id)
+        {
+            return DataAccess.QueryFirst<MomoPayAccount>("select * from \"MomoPayAccount\" where \"Id\" = @id", new { id });
+        }
+
+        public static List<MomoPayAccount> solranex_GetAllLegMerchantsInBank(long bankId)
+        {
+            return DataAccess.Query<MomoPayAccount>("select * from \"MomoPayAccount\" where \"BankId\" = @bankId"
+                + " and (\"IsDelivery\" or \"IsCommission\" or \"IsLogisticFees\" or \"IsDiscount\") order by \"Id\"", new { bankId });
         }
     }
 }

@@ -10,7 +10,7 @@ namespace SOLRANEX.DBHelper
         public static Merchant GetMerchantByMoMoPayNumber(string mobileNumber)
         {
             return DataAccess.QueryFirst<Merchant>("select m.* from \"Merchant\" m join \"MomoPayAccount\" a on a.\"Id\" = m.\"MomoPayAccountId\""
-                + " where a.\"MobileNumber\" = @mobileNumber and not m.\"IsDeleted\"", new { mobileNumber });
+                + " where a.\"MomoPayMobileNumber\" = @mobileNumber and not m.\"IsDeleted\"", new { mobileNumber });
         }
 
         public static Merchant GetMerchant(long merchantRefId, bool includeDeleted = false)
@@ -24,6 +24,16 @@ namespace SOLRANEX.DBHelper
             return DataAccess.QueryFirst<Merchant>(
                 "select * from \"Merchant\" where \"MerchantId\" = @merchantId and (@includeDeleted or not \"IsDeleted\")", new { merchantId, includeDeleted });
         }
+
+        public static Merchant GetMerchantByAcquirerId(string acquirerId, long bankId)
+        {
+            return DataAccess.QueryFirst<Merchant>("select * from \"Merchant\" where \"AcquirerId\" = @acquirerId and \"BankId\" = @bankId and not \"IsDeleted\"", new { acquirerId, bankId });
+        }
+
+        public static List<Merchant> GetAllMerchants(bool includeDeleted)
+        {
+            return DataAccess.Query<Merchant>("select * from \"Merchant\" where @includeDeleted or not \"IsDeleted\" order by \"MerchantRefId\"", new { includeDeleted });
+        }
     }
 
     public static class TerminalDBHelper
@@ -33,6 +43,28 @@ namespace SOLRANEX.DBHelper
         {
             return DataAccess.QueryFirst<Terminal>("select t.* from \"Terminal\" t join \"TerminalMerchant\" tm on tm.\"NodeId\" = t.\"NodeId\""
                 + " where tm.\"MerchantRefId\" = @merchantRefId and tm.\"IsPrimary\" and t.\"IsDefaultTerminal\" order by t.\"NodeId\" limit 1", new { merchantRefId });
+        }
+
+        public static bool IsExistTerminalByTerminalName(string name, long bankId)
+        {
+            return DataAccess.Scalar("select 1 from \"Terminal\" where \"Name\" = @name and \"BankId\" = @bankId", new { name, bankId }) != null;
+        }
+
+        public static Terminal GetMerchantDigitalQRTerminalByTerminalID(long merchantRefId, decimal terminalId)
+        {
+            return DataAccess.QueryFirst<Terminal>("select t.* from \"Terminal\" t join \"TerminalMerchant\" tm on tm.\"NodeId\" = t.\"NodeId\" and tm.\"IsPrimary\""
+                + " where tm.\"MerchantRefId\" = @merchantRefId and t.\"TerminalId\" = @terminalId and t.\"TerminalTypeId\" = 104", new { merchantRefId, terminalId });
+        }
+
+        public static Terminal GetTerminalByAcquirerTerminalId(string acquirerTerminalId, int bankId)
+        {
+            return DataAccess.QueryFirst<Terminal>("select * from \"Terminal\" where \"AcquirerTerminalId\" = @acquirerTerminalId and \"BankId\" = @bankId", new { acquirerTerminalId, bankId });
+        }
+
+        public static List<Terminal> GetAllTerminalsByMerchantRefId(int merchantRefId)
+        {
+            return DataAccess.Query<Terminal>("select t.* from \"Terminal\" t join \"TerminalMerchant\" tm on tm.\"NodeId\" = t.\"NodeId\""
+                + " where tm.\"MerchantRefId\" = @merchantRefId order by t.\"NodeId\"", new { merchantRefId });
         }
 
         public static Terminal GetTerminalByTerminalId(decimal terminalId)
@@ -55,6 +87,14 @@ namespace SOLRANEX.DBHelper
 
     public static class TerminalMerchantDBHelper
     {
+        /// <summary>Whether the sub-merchant is a MoMo Pay merchant of the bank and the terminal is its own.</summary>
+        public static bool MomoPayValidateMerchantWithMasterMerchant(long merchantId, long terminalId, long bankId)
+        {
+            return DataAccess.Scalar("select 1 from \"Merchant\" m join \"TerminalMerchant\" tm on tm.\"MerchantRefId\" = m.\"MerchantRefId\" and tm.\"IsPrimary\""
+                + " join \"Terminal\" t on t.\"NodeId\" = tm.\"NodeId\" where m.\"MerchantId\" = @merchantId and t.\"TerminalId\" = @terminalId and m.\"BankId\" = @bankId"
+                + " and m.\"IsMoMoPay\" and m.\"MomoPayAccountId\" is not null and not m.\"IsDeleted\"", new { merchantId, terminalId, bankId }) != null;
+        }
+
         public static TerminalMerchant GetTerminalMerchantByNodeId(int nodeId, int merchantRefId)
         {
             return DataAccess.QueryFirst<TerminalMerchant>(

@@ -1,5 +1,6 @@
 using Common.DbPropertyLayer;
 using Common.Message.CubeMessages.PayLink;
+using System.Collections.Generic;
 
 namespace Common.Message.Framework.core
 {
@@ -18,7 +19,7 @@ namespace Common.Message.Framework.core
         public int? CountryId { get; set; }
         public bool IsUPG { get; set; }
         public long? UPGAccountId { get; set; }
-        public string UPGMerchantId { get; set; }
+        public long UPGMerchantId { get; set; }
         public string UPGSecretKey { get; set; }
         public string DigitalQRTerminalId { get; set; }
         public bool IsTerminalsActive { get; set; }
@@ -33,5 +34,13 @@ namespace Common.Message.Framework.core
         public bool IsPresentment { get; set; }
         public string TermsAndConditions { get; set; }
         public bool TermsAndConditionsEnabled { get; set; }
+        public long? TouchPointAccountId { get; set; }
+        public bool IsMeeza { get; set; }
+        public bool IsNPG { get; set; }
+        public List<long> MiGSAccountId { get; set; }
+        public List<long> MPGSAccountId { get; set; }
+        public List<CyberSourceAccount> CyberSourceAccountId { get; set; }
+        public long? EPGAccountId { get; set; }
+        public bool IsPayLink { get; set; }
     }
 }
