@@ -72,14 +72,16 @@ CREATE TABLE "UserPasswordHistory" ("Id" bigserial PRIMARY KEY, "UserId" int NOT
   "ChangeDate" timestamp NOT NULL);
 CREATE TABLE "UserSurveyAnswer" ("UserId" int NOT NULL REFERENCES "UserProfile", "QuestionId" int NOT NULL REFERENCES "SurveyQuestion",
   "Answer" text NOT NULL, "AnswerDate" timestamp NOT NULL, PRIMARY KEY ("UserId", "QuestionId"));
-CREATE TABLE "UserNotification" ("Id" bigserial PRIMARY KEY, "UserName" varchar(256) NOT NULL, "IsSeen" boolean NOT NULL DEFAULT false);
+CREATE TABLE "UserNotification" ("Id" bigserial PRIMARY KEY, "UserName" varchar(256) NOT NULL, "IsSeen" boolean NOT NULL DEFAULT false,
+  "Date" timestamp NOT NULL DEFAULT now(), "MerchantRefId" int REFERENCES "Merchant", "Message" text, "MessageAr" text, "From" varchar(100),
+  "FromName" varchar(200), "To" varchar(100), "ToName" varchar(200), "IsPaid" boolean NOT NULL DEFAULT false, "TransId" bigint);
 CREATE TABLE "AMSBalance" ("MerchantRefId" int PRIMARY KEY REFERENCES "Merchant", "Balance" numeric(18,0) NOT NULL DEFAULT 0);
 
-CREATE TABLE "MerchantRequestType" ("Id" serial PRIMARY KEY, "RequestName" varchar(100) NOT NULL);
-CREATE TABLE "SupportTicketSeverityType" ("Id" serial PRIMARY KEY, "Name" varchar(50) NOT NULL);
+CREATE TABLE "MerchantRequestType" ("Id" serial PRIMARY KEY, "RequestName" varchar(100) NOT NULL, "RequestNameAr" varchar(100));
+CREATE TABLE "SupportTicketSeverityType" ("Id" serial PRIMARY KEY, "Name" varchar(50) NOT NULL, "NameAr" varchar(50));
 CREATE TABLE "MerchantRequest" ("Id" bigserial PRIMARY KEY, "RequestTypeId" int NOT NULL, "RequestDateTime" timestamp NOT NULL,
   "MerchantRefId" int NOT NULL REFERENCES "Merchant", "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "SeverityTypeId" int NOT NULL,
-  "CreatorId" int NOT NULL REFERENCES "UserProfile", "IsHandled" boolean NOT NULL DEFAULT false);
+  "CreatorId" int NOT NULL REFERENCES "UserProfile", "IsHandled" boolean NOT NULL DEFAULT false, "Comments" text, "Details" text);
 CREATE TABLE "MerchantRequestMessage" ("Id" bigserial PRIMARY KEY, "MerchantRequestId" bigint NOT NULL REFERENCES "MerchantRequest",
   "UserId" int NOT NULL REFERENCES "UserProfile", "MessageDetails" text, "MessageDate" timestamp NOT NULL);
 
@@ -92,3 +94,13 @@ CREATE TABLE "ExceptionLog" ("Id" bigserial PRIMARY KEY, "CommunicationLogId" bi
   "StackTrace" text, "LogDate" timestamp NOT NULL);
 CREATE TABLE "RequestReplay" ("TerminalId" varchar(50) NOT NULL, "DateTimeLocalTrxn" varchar(20) NOT NULL,
   PRIMARY KEY ("TerminalId", "DateTimeLocalTrxn"));
+
+CREATE TABLE "TransactionTypes" ("TransactionTypeId" int PRIMARY KEY, "Name" varchar(100) NOT NULL, "NameAr" varchar(100),
+  "TransactionChannel" int NOT NULL, "IsRefund" boolean NOT NULL DEFAULT false);
+CREATE TABLE "Transaction" ("ID" bigserial PRIMARY KEY, "MerchantRefId" int NOT NULL REFERENCES "Merchant",
+  "TxnTypeId" int NOT NULL REFERENCES "TransactionTypes", "Amount" numeric(18,0) NOT NULL, "CurrencyId" int REFERENCES "Currency",
+  "ExternalReceiptNo" varchar(50));
+CREATE TABLE "PushPaymentOrder" ("Id" bigserial PRIMARY KEY, "Amount" numeric(18,3) NOT NULL, "Currency" int NOT NULL REFERENCES "Currency",
+  "Email" varchar(256), "MerchantReference" varchar(100), "MobileNumber" varchar(20), "OriginalTxnId" bigint, "TxnType" int NOT NULL,
+  "Status" int NOT NULL, "TxnId" bigint, "ExpiryDateTime" timestamp NOT NULL, "TerminalNodeId" int NOT NULL REFERENCES "Terminal",
+  "MerchantRefId" int NOT NULL REFERENCES "Merchant", "CreationTime" timestamp, "UpdateTime" timestamp);

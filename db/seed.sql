@@ -79,10 +79,20 @@ INSERT INTO "NotificationMessage" VALUES
   ('ResetPasswordSubject', 'Your new password', 'كلمة المرور الجديدة'),
   ('ResetPasswordText', 'Dear {0}, your new password is {1}. Please change it when you log in.', 'عزيزي {0}، كلمة المرور الجديدة هي {1}. يرجى تغييرها عند تسجيل الدخول.');
 
-INSERT INTO "MerchantRequestType" ("RequestName") VALUES ('Forget password');
-INSERT INTO "SupportTicketSeverityType" ("Name") VALUES ('Normal'), ('High');
+INSERT INTO "MerchantRequestType" ("RequestName", "RequestNameAr") VALUES ('Forget Password', 'نسيت كلمة المرور'),
+  ('Paper rolls request', 'طلب لفات الورق'), ('Broken terminal', 'ماكينة مكسورة'), ('Offline POS Temrinal', 'ماكينة غير متصلة'),
+  ('Terminal problem', 'مشكلة فى الماكينة'), ('Payment problem', 'مشكلة في الدفع'), ('Settlement inquiry', 'استفسار عن التسوية'), ('Other', 'أخرى');
+INSERT INTO "SupportTicketSeverityType" ("Name", "NameAr") VALUES ('Normal', 'عادي'), ('High', 'عالي');
 
 -- The bank's admin user; password "Passw0rd!" (PBKDF2-SHA1, 1000 rounds, as stubs/WebMatrix.WebData stores it).
 INSERT INTO "UserProfile" ("UserName", "UserType", "BankId", "Email") VALUES ('bankadmin', 'BankAdmin', 1, 'admin@bank.example');
 INSERT INTO "webpages_Membership" VALUES ((SELECT "UserId" FROM "UserProfile" WHERE "UserName" = 'bankadmin'),
   'AQIDBAUGBwgJCgsMDQ4PEAoHS/2I1JtnHtdWgSa5zPTq4CmOiNsxcz8eQqoPb16b', now(), now(), true);
+
+INSERT INTO "TransactionTypes" VALUES (1, 'Card Sale', 'بيع بالبطاقة', 1, false), (2, 'Card Refund', 'استرداد بالبطاقة', 1, true);
+INSERT INTO "ErrorMessage" VALUES
+  ('PushedOrderIdNotFound', 'The pushed order was not found', 'لم يتم العثور على الطلب المرسل'),
+  ('PushOrderExpired', 'The order has expired', 'انتهت صلاحية الطلب'),
+  ('OrderNotExist', 'The order does not exist', 'الطلب غير موجود');
+INSERT INTO "NotificationMessage" VALUES
+  ('PushOrderCreated', 'You have a new payment order no. {0}', 'لديك طلب دفع جديد رقم {0}');

@@ -1,6 +1,5 @@
 using Common.Constants;
 using Common.Exceptions;
-using Common.Message.IntegrationMessages.Invoice;
 using Framework.Core;
 using Framework.Definitions;
 using Framework.Manager;
@@ -8,7 +7,6 @@ using Common.Message.CubeMessages.PayLink;
 using Common.Message.MerchantMessages;
 using Common.DbPropertyLayer;
 using Common.Message.SupportTicketMessages;
-using MeezaDigitalIntegrationAdapter.QRParser;
 using Newtonsoft.Json;
 using SOLRANEX.HostsCommunicatorEngine;
 using SOLRANEX.SupportTicketManagement;

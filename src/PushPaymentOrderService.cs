@@ -2,17 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Framework.Core;
-using Common.Message.CubeMessages.Login;
 using Common.Message.CubeMessages.PayLink;
 using Common.Exceptions;
 using SOLRANEX.DBHelper;
 using System.Globalization;
-using Common.Entities;
 using Common.Constants;
 using Common.DbPropertyLayer;
 using Newtonsoft.Json;
 using Framework.Manager;
-using MeezaDigitalIntegrationAdapter.QRParser;
 using SOLRANEX.UserManagement;
 
 namespace SOLRANEX.PayLinkManagement
@@ -65,7 +62,7 @@ namespace SOLRANEX.PayLinkManagement
            
             // Refunds and inquiries must point at an earlier transaction; a null id also fails
             // this check.
-            if (requestParameter.OriginalTxnId <= 0 && (requestParameter.TxnType == PushPaymentOrderEnums.PushOrderTxnType.Refund || requestParameter.TxnType == PushPaymentOrderEnums.PushOrderTxnType.Inquiry))
+            if ((requestParameter.OriginalTxnId ?? 0) <= 0 && (requestParameter.TxnType == PushPaymentOrderEnums.PushOrderTxnType.Refund || requestParameter.TxnType == PushPaymentOrderEnums.PushOrderTxnType.Inquiry))
             {
                 throw new SOLRANEXSystemException(MwServerConstants.InvalidOriginalTxnId);
             }

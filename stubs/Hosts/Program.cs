@@ -58,6 +58,7 @@ namespace Hosts
         public static void Main()
         {
             Register(new SmsGateway());
+            Register(new PushService());
 
             var port = Environment.GetEnvironmentVariable("HOSTS_PORT");
             var prefix = "http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "8090" : port) + "/";

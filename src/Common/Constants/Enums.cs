@@ -63,7 +63,10 @@ namespace Common.Constants
         MerchantActiveTerminalNotFound,
         EmailOrPhoneNotIsCorrect,
         CanOnlyResetEvery30Min,
-        PasswordUsedBefore
+        PasswordUsedBefore,
+        PushedOrderIdNotFound,
+        PushOrderExpired,
+        OrderNotExist
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -158,7 +161,9 @@ namespace Common.Constants
 
     public enum LookupEntities
     {
-        TerminalList
+        TerminalList,
+        MerchantRequestType,
+        ServeityType
     }
 
     /// <summary>The message a host adapter composes.</summary>

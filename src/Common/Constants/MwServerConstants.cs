@@ -27,9 +27,16 @@ namespace Common.Constants
         public const string BankConfigurationMissing = "Bank configuration is missing";
         public const string RequestError = "Request error";
         public const string ServerErrorPleaseTryAgain = "Server error, please try again";
-        public const string ForgetPassword = "Forget password";
+        public const string ForgetPassword = "Forget Password";
         public const string ResetUserForMerchant = "Reset the password of merchant user {0}";
         public const string ResetUserForTerminal = "Reset the password of terminal user {0}";
+        public const string InvalidAmount = "Invalid amount";
+        public const string InvalidCurrency = "Invalid currency";
+        public const string CurrencyCodeNotValid = "Currency code is not valid";
+        public const string InvalidDateExpiration = "Invalid expiry date";
+        public const string InvalidOriginalTxnId = "Invalid original transaction id";
+        public const string TransactionNotFound = "Transaction not found";
+        public const string InvalidTransaction = "Invalid transaction";
     }
 
     public static class GenericConstants

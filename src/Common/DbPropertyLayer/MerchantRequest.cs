@@ -13,6 +13,8 @@ namespace Common.DbPropertyLayer
         public int SeverityTypeId { get; set; }
         public int CreatorId { get; set; }
         public bool IsHandled { get; set; }
+        public string Comments { get; set; }
+        public string Details { get; set; }
     }
 
     public class MerchantRequestMessage
@@ -27,12 +29,14 @@ namespace Common.DbPropertyLayer
     {
         public int Id { get; set; }
         public string RequestName { get; set; }
+        public string RequestNameAr { get; set; }
     }
 
     public class SupportTicketSeverityType
     {
         public int Id { get; set; }
         public string Name { get; set; }
+        public string NameAr { get; set; }
     }
 
     /// <summary>A row of a support-ticket search.</summary>

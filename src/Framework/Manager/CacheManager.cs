@@ -1,3 +1,4 @@
+using Common.Constants;
 using Common.DbPropertyLayer;
 using SOLRANEX.DBHelper;
 using System.Collections.Generic;
@@ -32,6 +33,7 @@ namespace Framework.Manager
             NotificationMessageList = ReferenceDataDBHelper.GetAll<NotificationMessage>("NotificationMessage");
             SysConfigurationList = ReferenceDataDBHelper.GetAll<SysConfiguration>("SysConfiguration");
             ProductInfo = ReferenceDataDBHelper.GetAll<ProductInfo>("ProductInfo").FirstOrDefault() ?? new ProductInfo();
+            TransactionTypesList = ReferenceDataDBHelper.GetAll<TransactionTypes>("TransactionTypes");
         }
 
         public List<Country> CountryList { get; private set; }
@@ -42,10 +44,18 @@ namespace Framework.Manager
         public List<NotificationMessage> NotificationMessageList { get; private set; }
         public List<SysConfiguration> SysConfigurationList { get; private set; }
         public ProductInfo ProductInfo { get; private set; }
+        public List<TransactionTypes> TransactionTypesList { get; private set; }
 
         public BankConfiguration GetBankConfiguration(long bankId)
         {
             return BankConfigurationList.FirstOrDefault(b => b.BankId == bankId);
+        }
+
+        /// <summary>The name of a transaction type in the language asked for; empty for an unknown type.</summary>
+        public string WrapTransactionTypeName(int transactionTypeId, CUBELang language)
+        {
+            var type = TransactionTypesList.FirstOrDefault(t => t.TransactionTypeId == transactionTypeId);
+            return type == null ? string.Empty : language == CUBELang.ar && !string.IsNullOrWhiteSpace(type.NameAr) ? type.NameAr : type.Name;
         }
     }
 }

@@ -9,7 +9,7 @@ namespace SOLRANEX.DBHelper
 {
     /// <summary>
     /// Opens a connection, runs one parameterised statement and maps the columns of each row to the
-    /// properties of the same name. Parameters are the properties of <c>args</c>, named @Name.
+    /// properties of the same name. Parameters are the properties of <c>args</c>, named @Name; enums go as their numbers.
     /// </summary>
     public static class DataAccess
     {
@@ -85,7 +85,8 @@ namespace SOLRANEX.DBHelper
             {
                 foreach (var property in args.GetType().GetProperties())
                 {
-                    command.Parameters.AddWithValue(property.Name, property.GetValue(args) ?? DBNull.Value);
+                    var value = property.GetValue(args);
+                    command.Parameters.AddWithValue(property.Name, value is Enum ? Convert.ToInt32(value) : value ?? DBNull.Value);
                 }
             }
             return command;

@@ -34,17 +34,17 @@ namespace SOLRANEX.DBHelper
         public static long SaveMerchantRequest(MerchantRequest request)
         {
             return Convert.ToInt64(DataAccess.Scalar("insert into \"MerchantRequest\" (\"RequestTypeId\", \"RequestDateTime\", \"MerchantRefId\", \"TerminalNodeId\","
-                + " \"SeverityTypeId\", \"CreatorId\", \"IsHandled\") values (@RequestTypeId, @RequestDateTime, @MerchantRefId, @TerminalNodeId, @SeverityTypeId,"
-                + " @CreatorId, @IsHandled) returning \"Id\"", request));
+                + " \"SeverityTypeId\", \"CreatorId\", \"IsHandled\", \"Comments\", \"Details\") values (@RequestTypeId, @RequestDateTime, @MerchantRefId, @TerminalNodeId,"
+                + " @SeverityTypeId, @CreatorId, @IsHandled, @Comments, @Details) returning \"Id\"", request));
         }
     }
 
     public static class MerchantRequestMessageDBHelper
     {
-        public static void SaveMerchantRequestMessage(MerchantRequestMessage message)
+        public static long SaveMerchantRequestMessage(MerchantRequestMessage message)
         {
-            DataAccess.Execute("insert into \"MerchantRequestMessage\" (\"MerchantRequestId\", \"UserId\", \"MessageDetails\", \"MessageDate\")"
-                + " values (@MerchantRequestId, @UserId, @MessageDetails, @MessageDate)", message);
+            return Convert.ToInt64(DataAccess.Scalar("insert into \"MerchantRequestMessage\" (\"MerchantRequestId\", \"UserId\", \"MessageDetails\", \"MessageDate\")"
+                + " values (@MerchantRequestId, @UserId, @MessageDetails, @MessageDate) returning \"Id\"", message));
         }
     }
 }

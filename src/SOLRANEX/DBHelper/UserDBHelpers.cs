@@ -74,6 +74,27 @@ namespace SOLRANEX.DBHelper
             return Convert.ToInt32(DataAccess.Scalar("select count(*) from \"UserNotification\" where lower(\"UserName\") = lower(@userName) and not \"IsSeen\"",
                 new { userName }));
         }
+
+        /// <summary>A page (from 1, ten a page) of the user's notifications, newest first, with their transactions.</summary>
+        public static List<UserMobileNotification> GetNotificationList(string userName, int page)
+        {
+            return DataAccess.Query<UserMobileNotification>("select n.*, t.\"ExternalReceiptNo\" as \"ExternalTxnId\", t.\"Amount\", t.\"TxnTypeId\", t.\"CurrencyId\","
+                + " c.\"Code\" as \"CurrencyName\", coalesce(c.\"DecimalPlace\", 2) as \"DecimalPlace\" from \"UserNotification\" n"
+                + " left join \"Transaction\" t on t.\"ID\" = n.\"TransId\" left join \"Currency\" c on c.\"Id\" = t.\"CurrencyId\""
+                + " where lower(n.\"UserName\") = lower(@userName) order by n.\"Date\" desc, n.\"Id\" desc offset @offset limit 10",
+                new { userName, offset = Math.Max(page - 1, 0) * 10 });
+        }
+
+        public static UserNotification GetUserNotification(long id)
+        {
+            return DataAccess.QueryFirst<UserNotification>("select * from \"UserNotification\" where \"Id\" = @id", new { id });
+        }
+
+        /// <summary>Marks the notification seen; returns the number of rows changed.</summary>
+        public static int ChangeNotification(int id)
+        {
+            return DataAccess.Execute("update \"UserNotification\" set \"IsSeen\" = true where \"Id\" = @id", new { id });
+        }
     }
 
     public static class AMSBalanceDBHelper

@@ -9,5 +9,10 @@ namespace SOLRANEX.Utilities
         {
             return amount / (decimal)Math.Pow(10, decimalFraction);
         }
+
+        public static decimal FormatToDecimalAmount(decimal amount, int decimalFraction)
+        {
+            return ConvertFromPiaster(amount, decimalFraction);
+        }
     }
 }

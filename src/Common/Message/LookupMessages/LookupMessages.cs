@@ -14,6 +14,7 @@ namespace Common.Message.LookupMessages
         public LookupEntities Entity { get; set; }
         public int BankId { get; set; }
         public int? MerchantRefId { get; set; }
+        public string Language { get; set; }
     }
 
     public class FetchLookupRes : ResponseBase

@@ -1,0 +1,11 @@
+namespace Common.Constants
+{
+    /// <summary>The message types of transactions.</summary>
+    public static class MessageTypeConstants
+    {
+        public const int MT200 = 200;
+        public const int MT220 = 220;
+        public const int MT600 = 600;
+        public const int MT700 = 700;
+    }
+}
