@@ -62,6 +62,7 @@ namespace Hosts
             Register(new IdentityServer());
             Register(new MtnMoMo());
             Register(new InvoiceCloud());
+            Register(new PushService());
 
             var port = Environment.GetEnvironmentVariable("HOSTS_PORT");
             var prefix = "http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "8090" : port) + "/";

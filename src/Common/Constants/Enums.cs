@@ -74,7 +74,10 @@ namespace Common.Constants
         INVALID_PAYLINK_REQUEST,
         INVALID_REQUEST_USER_NOT_ALLOWED,
         InvalidJSONPayLinkFormat,
-        RegisterTerminalUnhandledException
+        RegisterTerminalUnhandledException,
+        PushedOrderIdNotFound,
+        PushOrderExpired,
+        OrderNotExist
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -182,7 +185,9 @@ namespace Common.Constants
 
     public enum LookupEntities
     {
-        TerminalList
+        TerminalList,
+        MerchantRequestType,
+        ServeityType
     }
 
     /// <summary>The message a host adapter composes.</summary>

@@ -19,7 +19,6 @@ namespace Common.Constants
         public const string RequestAlreadyExecuted = "Request already executed";
         public const string InvalidEmailTo = "Email";
         public const string BraroNiaSignupMail = "signup@paylink.example";
-        public const string InvalidAmount = "Invalid amount";
         public const string InvalidCommissionAmount = "Invalid commission amount";
         public const string InvalidLogisticFees = "Invalid logistic fees";
         public const string InvalidDiscounts = "Invalid discounts";

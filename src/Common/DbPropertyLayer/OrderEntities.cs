@@ -25,27 +25,4 @@ namespace Common.DbPropertyLayer
         public int BankId { get; set; }
         public string Bin { get; set; }
     }
-
-    /// <summary>A transaction stored by the middleware; ResponseCode 0 is approved.</summary>
-    public class Transaction
-    {
-        public long ID { get; set; }
-        public string MessageId { get; set; }
-        public int MerchantRefId { get; set; }
-        public int TerminalNodeId { get; set; }
-        public int TxnTypeId { get; set; }
-        public int TransactionMethodId { get; set; }
-        public decimal Amount { get; set; }
-        public int CurrencyId { get; set; }
-        public int? ResponseCode { get; set; }
-        public string Mobile { get; set; }
-        public string Email { get; set; }
-        public string ExtraInformation { get; set; }
-        public string InvoiceNumber { get; set; }
-        public string BillerId { get; set; }
-        public string OrderId { get; set; }
-        public string ExternalReceiptNo { get; set; }
-        public string MerchantReference { get; set; }
-        public DateTime Date { get; set; }
-    }
 }

@@ -127,7 +127,7 @@ namespace Framework.Core
             {
                 currencyId = Convert.ToInt32(SysConfigurationManager.GetDefaultCurrency(merchant.BankId.GetValueOrDefault()).ParamValue);
             }
-            return TransactionDBHelper.SaveTransaction(new Transaction
+            return TransactionDBHelper.SaveTransaction(new Common.DbPropertyLayer.Transaction
             {
                 MessageId = messageId,
                 MerchantRefId = merchant.MerchantRefId,

@@ -26,17 +26,4 @@ namespace SOLRANEX.DBHelper
             return DataAccess.Query<InstallmentBin>("select * from \"InstallmentBin\" where \"BankId\" = @bankId", new { bankId });
         }
     }
-
-    public static class TransactionDBHelper
-    {
-        /// <summary>Inserts the transaction and returns its ID.</summary>
-        public static long SaveTransaction(Transaction transaction)
-        {
-            return (long)DataAccess.Scalar("insert into \"Transaction\" (\"MessageId\", \"MerchantRefId\", \"TerminalNodeId\", \"TxnTypeId\","
-                + " \"TransactionMethodId\", \"Amount\", \"CurrencyId\", \"ResponseCode\", \"Mobile\", \"Email\", \"ExtraInformation\", \"InvoiceNumber\","
-                + " \"BillerId\", \"OrderId\", \"ExternalReceiptNo\", \"MerchantReference\", \"Date\") values (@MessageId, @MerchantRefId, @TerminalNodeId,"
-                + " @TxnTypeId, @TransactionMethodId, @Amount, @CurrencyId, @ResponseCode, @Mobile, @Email, @ExtraInformation, @InvoiceNumber,"
-                + " @BillerId, @OrderId, @ExternalReceiptNo, @MerchantReference, @Date) returning \"ID\"", transaction);
-        }
-    }
 }
