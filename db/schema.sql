@@ -97,3 +97,14 @@ CREATE TABLE "RequestReplay" ("TerminalId" varchar(50) NOT NULL, "DateTimeLocalT
   PRIMARY KEY ("TerminalId", "DateTimeLocalTrxn"));
 CREATE TABLE "MomoPayCallBackRequest" ("IdGuid" uuid PRIMARY KEY, "CallBackType" int NOT NULL, "CallBackStatus" int NOT NULL,
   "MobileNumber" varchar(20), "HostRefId" int, "RequestStr" text, "ResponseStr" text);
+
+-- Other payment methods: card tokenization, Apple Pay, Samsung Pay, loyalty points.
+CREATE TABLE "TokenizationAccount" ("Id" serial PRIMARY KEY, "ApiKey" varchar(200));
+ALTER TABLE "Merchant" ADD COLUMN "IsTokenized" boolean NOT NULL DEFAULT false, ADD COLUMN "TokenizationAccountId" int REFERENCES "TokenizationAccount";
+CREATE TABLE "ApplePayAccount" ("Id" serial PRIMARY KEY, "InternalMerchantIdentifier" varchar(200));
+CREATE TABLE "TouchPointAccount" ("Id" bigserial PRIMARY KEY, "SubMerchantId" varchar(50), "SubMerchantName" varchar(200));
+ALTER TABLE "Merchant" ADD COLUMN "IsApplePay" boolean NOT NULL DEFAULT false, ADD COLUMN "ApplePayAccountId" int REFERENCES "ApplePayAccount";
+ALTER TABLE "BankConfiguration" ADD COLUMN "IsApplePay" boolean NOT NULL DEFAULT false, ADD COLUMN "DomainNames" text,
+  ADD COLUMN "EncryptTo" varchar(200), ADD COLUMN "PartnerMerchantName" varchar(200);
+ALTER TABLE "Host" ADD COLUMN "TPEncryptionKey" varchar(200), ADD COLUMN "TPMerchantId" varchar(50), ADD COLUMN "TPMerchantName" varchar(200),
+  ADD COLUMN "SamsungPaySDKJS" varchar(300);

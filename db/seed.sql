@@ -91,3 +91,10 @@ INSERT INTO "SupportTicketSeverityType" ("Name") VALUES ('Normal'), ('High');
 INSERT INTO "UserProfile" ("UserName", "UserType", "BankId", "Email") VALUES ('bankadmin', 'BankAdmin', 1, 'admin@bank.example');
 INSERT INTO "webpages_Membership" VALUES ((SELECT "UserId" FROM "UserProfile" WHERE "UserName" = 'bankadmin'),
   'AQIDBAUGBwgJCgsMDQ4PEAoHS/2I1JtnHtdWgSa5zPTq4CmOiNsxcz8eQqoPb16b', now(), now(), true);
+
+-- Other payment methods: the Apple Pay and loyalty-points hosts, and the bank's Apple Pay domains and points host.
+INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "ServerIP", "TPEncryptionKey", "TPMerchantId", "TPMerchantName") VALUES
+  (111, 'Apple Pay', 1, 111, 'http://127.0.0.1:8090/applepay', NULL, NULL, NULL),
+  (113, 'Touch Points', 1, 113, 'http://127.0.0.1:8090/points', 'tp-demo-key', 'DEMOBANK01', 'Demo Bank Rewards');
+UPDATE "BankConfiguration" SET "IsApplePay" = true, "DomainNames" = 'pay.demobank.example,checkout.demobank.example',
+  "EncryptTo" = 'merchant.example.demobank.paylink', "PartnerMerchantName" = 'Demo Bank PayLink', "HostRefIdForPoints" = 113 WHERE "BankId" = 1;

@@ -73,6 +73,7 @@ namespace SOLRANEX.PayLinkManagement
                     DisplayName = s.DisplayName
                 }));
             }
+            responseParameter.Success = true;
         }
     }
 }

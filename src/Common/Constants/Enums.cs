@@ -169,6 +169,10 @@ namespace Common.Constants
     {
         GetStaticQR = 1,
         MoMoPay = 2,
-        MOMOPay = 2
+        MOMOPay = 2,
+        ApplePay = 111,
+        Generic = 112,
+        RENMETECTouchPoints = 113,
+        CyberSource = 114
     }
 }

@@ -38,6 +38,18 @@ namespace Common.Constants
         public const string InvalidEnvironment = "Invalid environment";
         public const string HostNotExist = "Host does not exist";
         public const string MerchantIdAlreadyExist = "The merchant already exists";
+        public const string PAN = "PAN";
+        public const string CardHolderName = "CardHolderName";
+        public const string DateExpiration = "DateExpiration";
+        public const string AmountTrxn = "AmountTrxn";
+        public const string PointNotConfigureInBank = "Points are not configured for the bank";
+        public const string InValidHostForPoint = "The merchant has no points account";
+        public const string ErrorInReadingMessageFromServer = "Error in reading the message from the server";
+        public const string InValidHostForApplePay = "The host is not an Apple Pay host";
+        public const string MissingBankConfigurationForApplePay = "Apple Pay is not configured for the bank";
+        public const string ApplePayIsNotEnable = "Apple Pay is not enabled for the merchant";
+        public const string InvalidAmount = "Invalid amount";
+        public const string DefaultWebTerminalCurrencyCode = "818";
     }
 
     public static class GenericConstants
@@ -80,5 +92,6 @@ namespace Common.Constants
         public const string CashEnabled = "CashEnabled";
         public const string DefaultCurrency = "DefaultCurrency";
         public const string TahweelNetworkID = "TahweelNetworkID";
+        public const string LightboxURL = "LightboxURL";
     }
 }

@@ -38,5 +38,9 @@ namespace Common.DbPropertyLayer
         public bool IsBenefit { get; set; }
         public bool IsTouchPoint { get; set; }
         public long? TouchPointAccountId { get; set; }
+        public bool IsTokenized { get; set; }
+        public int? TokenizationAccountId { get; set; }
+        public bool IsApplePay { get; set; }
+        public int? ApplePayAccountId { get; set; }
     }
 }

@@ -35,6 +35,10 @@ namespace Common.DbPropertyLayer
         public bool DigQR_IsTahweel { get; set; }
         public bool DigQR_IsmVisa { get; set; }
         public bool AutoResetPassword { get; set; }
+        public bool IsApplePay { get; set; }
+        public string DomainNames { get; set; }
+        public string EncryptTo { get; set; }
+        public string PartnerMerchantName { get; set; }
     }
 
     public class Currency

@@ -95,7 +95,13 @@ namespace Framework.Core
 
         protected void FillInternalRequest(T requestParameter)
         {
-            InternalRequest = JsonConvert.SerializeObject(requestParameter);
+            InternalRequest = GetRequestForLog(requestParameter);
+        }
+
+        /// <summary>The request as it is logged; services that take card data mask it here.</summary>
+        protected virtual string GetRequestForLog(T requestParameter)
+        {
+            return JsonConvert.SerializeObject(requestParameter);
         }
 
         /// <summary>

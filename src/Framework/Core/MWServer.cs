@@ -1,3 +1,4 @@
+using Common.Constants;
 using SOLRANEX.HostsCommunicatorEngine;
 using SOLRANEX.DBHelper;
 using System.Collections.Generic;
@@ -38,6 +39,11 @@ namespace Framework.Core
         public HostsCommunicatorWithVariables GetHost(int hostRefId)
         {
             return HostsList.FirstOrDefault(h => h.HostRefId == hostRefId);
+        }
+
+        public HostsCommunicatorWithVariables GetHostByMessageFormat(MessageFormat messageFormat)
+        {
+            return HostsList.FirstOrDefault(h => h.MessageFormat == messageFormat);
         }
     }
 }

@@ -48,6 +48,17 @@ namespace Framework.Core
             get { return false; }
         }
 
+        /// <summary>True for a service that only the merchant's website may call: a signed request, no Authorization header.</summary>
+        public virtual bool OnlyFromClientId
+        {
+            get { return false; }
+        }
+
+        protected MWServer Server
+        {
+            get { return MWServer.Instance; }
+        }
+
         protected override void BeforeExecute(T requestParameter, R responseParameter)
         {
             ValidateRequestReplay(requestParameter.TerminalId, requestParameter.DateTimeLocalTrxn, CurrCommunicationLog);
@@ -152,6 +163,10 @@ namespace Framework.Core
             {
                 CheckApiKey(requestParameter);
                 return;
+            }
+            if (OnlyFromClientId)
+            {
+                throw new SOLRANEXBusinessException(MwServerConstants.NotAuthorized);
             }
             string[] parts = authorization.Trim().Split(new[] { ' ' }, 2);
             string scheme = parts[0];

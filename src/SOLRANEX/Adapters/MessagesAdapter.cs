@@ -17,6 +17,11 @@ namespace SOLRANEX.Adapters
         public Terminal TransactionTerminal { get; set; }
         public FetchMerchantChannelRes MerchantChannel { get; set; }
         public string StoreId { get; set; }
+        public bool IsWebRequest { get; set; }
+        public int TransactionTypeId { get; set; }
+        public object AdditionalData { get; set; }
+        public SamsungConstants.TrasnactionType SamsungTxnTypeId { get; set; }
+        public string SamsungServiceId { get; set; }
 
         /// <summary>The adapter for a host's message format.</summary>
         public static MessagesAdapter CreateAdapter(int messageType, MessageFormat messageFormat)
@@ -25,9 +30,21 @@ namespace SOLRANEX.Adapters
             {
                 case MessageFormat.MoMoPay:
                     return new MoMoPayMessagesAdapter();
+                case MessageFormat.ApplePay:
+                    return new ApplePayMessagesAdapter();
+                case MessageFormat.Generic:
+                    return new GenericMessagesAdapter();
+                case MessageFormat.RENMETECTouchPoints:
+                    return new TouchPointsMessagesAdapter();
                 default:
                     return new MessagesAdapter();
             }
+        }
+
+        /// <summary>The message the host expects for a transaction.</summary>
+        public virtual ExternalRequestBase ConvertToExternalRequest(ExecuteTransactionReq request, MessageFormat messageFormat)
+        {
+            throw new NotSupportedException(GetType().Name);
         }
 
         /// <summary>Reads a host's reply into the middleware's response.</summary>

@@ -1,4 +1,9 @@
 using Common.Constants;
+using Common.Message.IntegrationMessages;
+using Newtonsoft.Json;
+using System.IO;
+using System.Net;
+using System.Text;
 
 namespace SOLRANEX.HostsCommunicatorEngine
 {
@@ -14,10 +19,48 @@ namespace SOLRANEX.HostsCommunicatorEngine
         public string MoMoPayTargetEnvironment { get; set; }
         public string APIUserId { get; set; }
         public string APIUserPassword { get; set; }
+        public string TPEncryptionKey { get; set; }
+        public string TPMerchantId { get; set; }
+        public string TPMerchantName { get; set; }
+        public string SamsungPaySDKJS { get; set; }
 
         public int HostID
         {
             get { return HostRefId; }
+        }
+
+        /// <summary>A loyalty-points call, posted to {ServerIP}/{transaction type}.</summary>
+        public ExternalResponseBase SendMessage(ExternalRequestBase request, RENMETECTouchPointsConfigurations configurations)
+        {
+            string reply;
+            var routingResult = Exchange(configurations.RENMETECTouchPointsTransactionType, request, out reply);
+            return new Common.Message.IntegrationMessages.RENMETECTouchPoints.SharedRes<object> { RoutingResult = routingResult, ResponseStr = reply };
+        }
+
+        /// <summary>Posts the request as JSON; the reply is the body, also of an error status. Failed when the host was not reached or refused.</summary>
+        protected RoutingResult Exchange(string path, object request, out string reply)
+        {
+            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                try
+                {
+                    reply = client.UploadString(ServerIP.TrimEnd('/') + "/" + path, JsonConvert.SerializeObject(request));
+                    return RoutingResult.Success;
+                }
+                catch (WebException ex)
+                {
+                    reply = null;
+                    if (ex.Response != null)
+                    {
+                        using (var reader = new StreamReader(ex.Response.GetResponseStream()))
+                        {
+                            reply = reader.ReadToEnd();
+                        }
+                    }
+                    return RoutingResult.Failed;
+                }
+            }
         }
     }
 }

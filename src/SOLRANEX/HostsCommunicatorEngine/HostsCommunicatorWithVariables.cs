@@ -40,6 +40,34 @@ namespace SOLRANEX.HostsCommunicatorEngine
             }
         }
 
+        /// <summary>An Apple Pay call: StartAttempt asks for a merchant session at {ServerIP}/paymentSession.</summary>
+        public ExternalResponseBase SendMessage(ExternalRequestBase request, ApplePayConfigurations configurations)
+        {
+            switch (configurations.ApplePayTransactionType)
+            {
+                case ApplePayConstants.TrasnactionType.StartAttempt:
+                    string reply;
+                    var routingResult = Exchange("paymentSession", request, out reply);
+                    return new Common.Message.IntegrationMessages.ApplePay.SharedRes { RoutingResult = routingResult, Response = reply };
+                default:
+                    throw new NotSupportedException(configurations.ApplePayTransactionType.ToString());
+            }
+        }
+
+        /// <summary>A Samsung Pay call: WEB creates a web-checkout transaction at {ServerIP}/transactions.</summary>
+        public ExternalResponseBase SendMessage(ExternalRequestBase request, SamsungConfigurations configurations)
+        {
+            switch (configurations.SamsungTransactionType)
+            {
+                case SamsungConstants.TrasnactionType.WEB:
+                    string reply;
+                    var routingResult = Exchange("transactions", request, out reply);
+                    return new Common.Message.IntegrationMessages.Samsung.SharedRes { RoutingResult = routingResult, Response = reply };
+                default:
+                    throw new NotSupportedException(configurations.SamsungTransactionType.ToString());
+            }
+        }
+
         private MOMOPayExternalRes Send(string path, string body, string authorization, string referenceId)
         {
             var request = (HttpWebRequest)WebRequest.Create(ServerIP.TrimEnd('/') + "/" + path);

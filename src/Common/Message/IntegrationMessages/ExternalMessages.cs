@@ -1,3 +1,5 @@
+using Common.Constants;
+
 namespace Common.Message.IntegrationMessages
 {
     /// <summary>A request sent to an outside host, posted as JSON.</summary>
@@ -8,6 +10,7 @@ namespace Common.Message.IntegrationMessages
     /// <summary>A reply read back from an outside host.</summary>
     public class ExternalResponseBase
     {
+        public RoutingResult RoutingResult { get; set; }
     }
 
     /// <summary>A request to the UPG host; ServiceURl is the path it is posted to.</summary>
