@@ -108,3 +108,9 @@ ALTER TABLE "BankConfiguration" ADD COLUMN "IsApplePay" boolean NOT NULL DEFAULT
   ADD COLUMN "EncryptTo" varchar(200), ADD COLUMN "PartnerMerchantName" varchar(200);
 ALTER TABLE "Host" ADD COLUMN "TPEncryptionKey" varchar(200), ADD COLUMN "TPMerchantId" varchar(50), ADD COLUMN "TPMerchantName" varchar(200),
   ADD COLUMN "SamsungPaySDKJS" varchar(300);
+ALTER TABLE "Bank" ADD COLUMN "HostsOrderEcommerceIds" varchar(200);
+ALTER TABLE "CyberSourceAccount" ADD COLUMN "SamsungPayServiceId" varchar(100);
+CREATE TABLE "ThreeDSTrxn" ("ThreeDSTxnGuid" uuid PRIMARY KEY, "TxnStatus" int NOT NULL, "MerchantRefId" int NOT NULL REFERENCES "Merchant",
+  "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "ReturnURL" varchar(500), "ResponseURL" varchar(500), "GatewayType" varchar(50),
+  "Currency" varchar(3), "Amount" numeric(18,3) NOT NULL, "PaymentServerURL" varchar(500), "MerchTxnRef" varchar(100), "OrderInfo" varchar(100),
+  "Command" text, "OriginalRequest" text, "CreateDate" timestamp NOT NULL);

@@ -98,3 +98,10 @@ INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "Se
   (113, 'Touch Points', 1, 113, 'http://127.0.0.1:8090/points', 'tp-demo-key', 'DEMOBANK01', 'Demo Bank Rewards');
 UPDATE "BankConfiguration" SET "IsApplePay" = true, "DomainNames" = 'pay.demobank.example,checkout.demobank.example',
   "EncryptTo" = 'merchant.example.demobank.paylink', "PartnerMerchantName" = 'Demo Bank PayLink', "HostRefIdForPoints" = 113 WHERE "BankId" = 1;
+-- Samsung Pay: the wallet host, and the CyberSource host of the bank's e-commerce order that serves it.
+INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "ServerIP", "SamsungPaySDKJS") VALUES
+  (112, 'Samsung Pay', 1, 112, 'http://127.0.0.1:8090/samsungpay', NULL),
+  (114, 'CyberSource', 1, 114, 'http://127.0.0.1:8090/cybersource', 'http://127.0.0.1:8090/samsungpay/sdk/samsungpay_web_sdk.js');
+UPDATE "Bank" SET "HostsOrderEcommerceIds" = '114' WHERE "BankId" = 1;
+INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('LightboxURL', NULL, 'http://127.0.0.1:8080/Lightbox');
+INSERT INTO "ErrorMessage" VALUES ('HostNotDefaultForBank', 'No payment host is set up for this merchant at the bank', 'لا توجد جهة دفع معرفة لهذا التاجر لدى البنك');

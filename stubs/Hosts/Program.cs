@@ -64,6 +64,7 @@ namespace Hosts
             Register(new BraroniaTokenization());
             Register(new ApplePay());
             Register(new TouchPoints());
+            Register(new SamsungPay());
 
             var port = Environment.GetEnvironmentVariable("HOSTS_PORT");
             var prefix = "http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "8090" : port) + "/";

@@ -103,5 +103,28 @@ namespace PayLinkManagement.Tests
             Assert.Equal((string)first["merchantIdentifier"], (string)second["merchantIdentifier"]);
             Assert.NotEqual((string)first["merchantSessionIdentifier"], (string)second["merchantSessionIdentifier"]);
         }
+
+        [Fact]
+        public void Samsung_Pay_transaction_is_created_and_kept_pending_for_the_wallet_page()
+        {
+            var merchant = CreateMerchant();
+            var request = new { AmountTrxn = 150.5m, ReturnURL = "http://shop.example/done" };
+            Assert.Equal("Invalid amount", (string)Post("InitiateSamsungPayService", Signed(merchant, new { AmountTrxn = 0 }))["Message"]);
+            Assert.Equal("No payment host is set up for this merchant at the bank", (string)Post("InitiateSamsungPayService", Signed(merchant, request))["Message"]);
+
+            Scalar("update \"Merchant\" set \"IsCyberSource\" = true where \"MerchantId\" = @m::numeric", ("m", merchant.MerchantId));
+            Scalar("insert into \"CyberSourceAccount\" (\"MerchantRefId\", \"BankId\", \"SamsungPayServiceId\") select \"MerchantRefId\", 1, 'svc-' || @m from \"Merchant\" where \"MerchantId\" = @m::numeric",
+                ("m", merchant.MerchantId));
+            var res = Post("InitiateSamsungPayService", Signed(merchant, request));
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            string url = (string)res["ThreeDSUrl"];
+            Assert.StartsWith("http://127.0.0.1:8080/Lightbox/ThreeDSChecker/CheckWallet?token=", url);
+            var token = Guid.Parse(url.Substring(url.IndexOf("token=") + 6, 36));
+            string command = (string)Scalar("select \"Command\" from \"ThreeDSTrxn\" where \"ThreeDSTxnGuid\" = @g and \"GatewayType\" = 'CyberSourceSamsung' and \"Currency\" = '818'", ("g", token));
+            var transaction = JObject.Parse(new HttpClient().GetStringAsync("http://127.0.0.1:8090/samsungpay/transactions/" + JObject.Parse(command)["id"]).Result);
+            Assert.Equal("svc-" + merchant.MerchantId, (string)transaction["serviceId"]);
+            Assert.Equal("EGP", (string)transaction["currency"]);
+            Assert.Equal(150.5m, (decimal)transaction["total"]);
+        }
     }
 }

@@ -66,7 +66,8 @@ namespace Common.Constants
         PasswordUsedBefore,
         InvalidException,
         MISSING_REQUIRED_FIELDS,
-        BACKEND_ERROR
+        BACKEND_ERROR,
+        HostNotDefaultForBank
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>

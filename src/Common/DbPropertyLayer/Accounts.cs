@@ -35,6 +35,7 @@ namespace Common.DbPropertyLayer
         public int BankId { get; set; }
         public string MerchantId { get; set; }
         public string FingerPrintOrgId { get; set; }
+        public string SamsungPayServiceId { get; set; }
     }
 
     /// <summary>A merchant's MPGS account; MerchantName is stored RC4-encrypted.</summary>

@@ -296,6 +296,34 @@ namespace Framework.Core
             merchantBankId = requestMerchant.BankId;
         }
 
+        /// <summary>
+        /// Whether the merchant may be served through the host: the host exists, the bank takes e-commerce when
+        /// isEcommerce is asked, and for Samsung Pay it is the CyberSource host of a CyberSource merchant.
+        /// </summary>
+        protected bool ValidateHostWithBankConfg(int hostRefId, bool isEcommerce, BankConfiguration bankConfiguration, Merchant merchant, bool isSamsungPay = false)
+        {
+            var host = Server.HostsFactory.GetHost(hostRefId);
+            if (host == null || bankConfiguration == null || (isEcommerce && !bankConfiguration.IsEcommerce))
+            {
+                return false;
+            }
+            return !isSamsungPay || (host.MessageFormat == MessageFormat.CyberSource && merchant.IsCyberSource);
+        }
+
+        /// <summary>Stores a 3-D Secure transaction of the request's merchant and terminal under its token.</summary>
+        protected void Create3DSTxn(T requestParameter, ThreeDSTrxn threeDSTrxn, Guid token, ThreeDSTxnStatus status)
+        {
+            threeDSTrxn.ThreeDSTxnGuid = token;
+            threeDSTrxn.TxnStatus = (int)status;
+            threeDSTrxn.MerchantRefId = requestMerchant.MerchantRefId;
+            threeDSTrxn.TerminalNodeId = requestTerminal.NodeId;
+            threeDSTrxn.OriginalRequest = GetRequestForLog(requestParameter);
+            DataAccess.Execute("insert into \"ThreeDSTrxn\" (\"ThreeDSTxnGuid\", \"TxnStatus\", \"MerchantRefId\", \"TerminalNodeId\", \"ReturnURL\", \"ResponseURL\","
+                + " \"GatewayType\", \"Currency\", \"Amount\", \"PaymentServerURL\", \"MerchTxnRef\", \"OrderInfo\", \"Command\", \"OriginalRequest\", \"CreateDate\")"
+                + " values (@ThreeDSTxnGuid, @TxnStatus, @MerchantRefId, @TerminalNodeId, @ReturnURL, @ResponseURL, @GatewayType, @Currency, @Amount,"
+                + " @PaymentServerURL, @MerchTxnRef, @OrderInfo, @Command, @OriginalRequest, now())", threeDSTrxn);
+        }
+
         protected void GetSystemMode()
         {
             systemMode = (SystemMode)CacheManager.Instance.ProductInfo.SystemMode;
