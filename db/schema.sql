@@ -103,15 +103,15 @@ CREATE TABLE "MomoPayCallBackRequest" ("IdGuid" uuid PRIMARY KEY, "CallBackType"
   "MobileNumber" varchar(20), "HostRefId" int, "RequestStr" text, "ResponseStr" text);
 
 -- Payment-link orders (invoice cloud).
-ALTER TABLE "Merchant" ADD COLUMN "Address1" varchar(200), ADD COLUMN "Logo" bytea, ADD COLUMN "MerchantPayLinkUrl" varchar(300),
-  ADD COLUMN "IsInvoiceCloud" boolean NOT NULL DEFAULT false, ADD COLUMN "IsAllowCard" boolean NOT NULL DEFAULT true,
-  ADD COLUMN "YallaPay" boolean NOT NULL DEFAULT false, ADD COLUMN "IsPresentment" boolean NOT NULL DEFAULT false,
-  ADD COLUMN "TermsAndConditions" text, ADD COLUMN "TermsAndConditionsEnabled" boolean NOT NULL DEFAULT false;
-ALTER TABLE "Terminal" ADD COLUMN "DigQRNodeId" int REFERENCES "Terminal", ADD COLUMN "WT_PublicKey" text,
-  ADD COLUMN "IsPayOnDelivery" boolean NOT NULL DEFAULT false, ADD COLUMN "YallaPay" boolean NOT NULL DEFAULT false;
-ALTER TABLE "VposTerminalConfig" ADD COLUMN "PaylinkEnabled" boolean NOT NULL DEFAULT false;
-ALTER TABLE "BankConfiguration" ADD COLUMN "IsEcommerce_ICS" boolean NOT NULL DEFAULT false, ADD COLUMN "IsEcommerce_NPS" boolean NOT NULL DEFAULT false,
-  ADD COLUMN "IsEcommerce_NPG" boolean NOT NULL DEFAULT false, ADD COLUMN "YallaPay" boolean NOT NULL DEFAULT false;
+ALTER TABLE "Merchant" ADD COLUMN IF NOT EXISTS "Address1" varchar(200), ADD COLUMN IF NOT EXISTS "Logo" bytea, ADD COLUMN IF NOT EXISTS "MerchantPayLinkUrl" varchar(300),
+  ADD COLUMN IF NOT EXISTS "IsInvoiceCloud" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsAllowCard" boolean NOT NULL DEFAULT true,
+  ADD COLUMN IF NOT EXISTS "YallaPay" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsPresentment" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "TermsAndConditions" text, ADD COLUMN IF NOT EXISTS "TermsAndConditionsEnabled" boolean NOT NULL DEFAULT false;
+ALTER TABLE "Terminal" ADD COLUMN IF NOT EXISTS "DigQRNodeId" int REFERENCES "Terminal", ADD COLUMN IF NOT EXISTS "WT_PublicKey" text,
+  ADD COLUMN IF NOT EXISTS "IsPayOnDelivery" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "YallaPay" boolean NOT NULL DEFAULT false;
+ALTER TABLE "VposTerminalConfig" ADD COLUMN IF NOT EXISTS "PaylinkEnabled" boolean NOT NULL DEFAULT false;
+ALTER TABLE "BankConfiguration" ADD COLUMN IF NOT EXISTS "IsEcommerce_ICS" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsEcommerce_NPS" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "IsEcommerce_NPG" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "YallaPay" boolean NOT NULL DEFAULT false;
 CREATE TABLE "QROrderDetails" ("OrderId" varchar(50) PRIMARY KEY, "MerchantID" varchar(20) NOT NULL, "TerminalID" varchar(20) NOT NULL);
 CREATE TABLE "OrderDocuments" ("OrderId" bigint PRIMARY KEY, "DocumentFilePath" varchar(500), "DocumentFileName" varchar(200), "FileDescription" text);
 CREATE TABLE "InstallmentBin" ("BankId" int NOT NULL REFERENCES "Bank", "Bin" varchar(10) NOT NULL, PRIMARY KEY ("BankId", "Bin"));
@@ -171,7 +171,8 @@ CREATE TABLE "MiGSAccount" ("Id" bigserial PRIMARY KEY, "MerchantRefId" int NOT 
   "IsDeleted" boolean NOT NULL DEFAULT false);
 CREATE TABLE "ApplePayAccount" ("Id" serial PRIMARY KEY, "InternalMerchantIdentifier" varchar(200));
 CREATE TABLE "EPGAccount" ("Id" bigserial PRIMARY KEY, "Customer" varchar(100), "UserName" varchar(100), "Password" varchar(200));
-CREATE TABLE "TokenizationAccount" ("Id" bigserial PRIMARY KEY, "MerchantRefId" int NOT NULL REFERENCES "Merchant", "TokenizationType" int NOT NULL);
+CREATE TABLE "TokenizationAccount" ("Id" bigserial PRIMARY KEY, "MerchantRefId" int REFERENCES "Merchant", "TokenizationType" int NOT NULL DEFAULT 0,
+  "ApiKey" varchar(200));
 CREATE TABLE "TransactionLimit" ("MerchantRefId" int PRIMARY KEY REFERENCES "Merchant", "MinTxnAmount" numeric(18,2), "MaxTxnLimit" numeric(18,2),
   "DailyLimitAmount" numeric(18,2), "MonthlyLimitAmount" numeric(18,2), "MaxTxnCountDay" int);
 CREATE TABLE "BankHost" ("Id" serial PRIMARY KEY, "BankId" int NOT NULL REFERENCES "Bank", "HostType" int NOT NULL, "IsMaster" boolean NOT NULL DEFAULT false);
@@ -190,3 +191,16 @@ CREATE TABLE "PushPaymentOrder" ("Id" bigserial PRIMARY KEY, "Amount" numeric(18
   "Email" varchar(256), "MerchantReference" varchar(100), "MobileNumber" varchar(20), "OriginalTxnId" bigint, "TxnType" int NOT NULL,
   "Status" int NOT NULL, "TxnId" bigint, "ExpiryDateTime" timestamp NOT NULL, "TerminalNodeId" int NOT NULL REFERENCES "Terminal",
   "MerchantRefId" int NOT NULL REFERENCES "Merchant", "CreationTime" timestamp, "UpdateTime" timestamp);
+-- Other payment methods: card tokenization, Apple Pay, Samsung Pay, loyalty points.
+ALTER TABLE "Merchant" ADD COLUMN IF NOT EXISTS "IsTokenized" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "TokenizationAccountId" int REFERENCES "TokenizationAccount";
+CREATE TABLE "TouchPointAccount" ("Id" bigserial PRIMARY KEY, "SubMerchantId" varchar(50), "SubMerchantName" varchar(200));
+ALTER TABLE "Merchant" ADD COLUMN IF NOT EXISTS "IsApplePay" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "ApplePayAccountId" int REFERENCES "ApplePayAccount";
+ALTER TABLE "BankConfiguration" ADD COLUMN IF NOT EXISTS "IsApplePay" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "DomainNames" text,
+  ADD COLUMN IF NOT EXISTS "EncryptTo" varchar(200), ADD COLUMN IF NOT EXISTS "PartnerMerchantName" varchar(200);
+ALTER TABLE "Host" ADD COLUMN IF NOT EXISTS "TPEncryptionKey" varchar(200), ADD COLUMN IF NOT EXISTS "TPMerchantId" varchar(50), ADD COLUMN IF NOT EXISTS "TPMerchantName" varchar(200),
+  ADD COLUMN IF NOT EXISTS "SamsungPaySDKJS" varchar(300);
+ALTER TABLE "CyberSourceAccount" ADD COLUMN IF NOT EXISTS "SamsungPayServiceId" varchar(100);
+CREATE TABLE "ThreeDSTrxn" ("ThreeDSTxnGuid" uuid PRIMARY KEY, "TxnStatus" int NOT NULL, "MerchantRefId" int NOT NULL REFERENCES "Merchant",
+  "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "ReturnURL" varchar(500), "ResponseURL" varchar(500), "GatewayType" varchar(50),
+  "Currency" varchar(3), "Amount" numeric(18,3) NOT NULL, "PaymentServerURL" varchar(500), "MerchTxnRef" varchar(100), "OrderInfo" varchar(100),
+  "Command" text, "OriginalRequest" text, "CreateDate" timestamp NOT NULL);

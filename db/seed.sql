@@ -142,3 +142,16 @@ INSERT INTO "ErrorMessage" VALUES
   ('OrderNotExist', 'The order does not exist', 'الطلب غير موجود');
 INSERT INTO "NotificationMessage" VALUES
   ('PushOrderCreated', 'You have a new payment order no. {0}', 'لديك طلب دفع جديد رقم {0}');
+-- Other payment methods: the Apple Pay and loyalty-points hosts, and the bank's Apple Pay domains and points host.
+INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "ServerIP", "TPEncryptionKey", "TPMerchantId", "TPMerchantName") VALUES
+  (111, 'Apple Pay', 1, 111, 'http://127.0.0.1:8090/applepay', NULL, NULL, NULL),
+  (113, 'Touch Points', 1, 113, 'http://127.0.0.1:8090/points', 'tp-demo-key', 'DEMOBANK01', 'Demo Bank Rewards');
+UPDATE "BankConfiguration" SET "IsApplePay" = true, "DomainNames" = 'pay.demobank.example,checkout.demobank.example',
+  "EncryptTo" = 'merchant.example.demobank.paylink', "PartnerMerchantName" = 'Demo Bank PayLink', "HostRefIdForPoints" = 113 WHERE "BankId" = 1;
+-- Samsung Pay: the wallet host, and the CyberSource host of the bank's e-commerce order that serves it.
+INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "ServerIP", "SamsungPaySDKJS") VALUES
+  (112, 'Samsung Pay', 1, 112, 'http://127.0.0.1:8090/samsungpay', NULL),
+  (114, 'CyberSource', 1, 114, 'http://127.0.0.1:8090/cybersource', 'http://127.0.0.1:8090/samsungpay/sdk/samsungpay_web_sdk.js');
+UPDATE "Bank" SET "HostsOrderEcommerce" = '{114}' WHERE "BankId" = 1;
+INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('LightboxURL', NULL, 'http://127.0.0.1:8080/Lightbox');
+INSERT INTO "ErrorMessage" VALUES ('HostNotDefaultForBank', 'No payment host is set up for this merchant at the bank', 'لا توجد جهة دفع معرفة لهذا التاجر لدى البنك');

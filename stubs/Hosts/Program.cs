@@ -63,6 +63,10 @@ namespace Hosts
             Register(new MtnMoMo());
             Register(new InvoiceCloud());
             Register(new PushService());
+            Register(new BraroniaTokenization());
+            Register(new ApplePay());
+            Register(new TouchPoints());
+            Register(new SamsungPay());
 
             var port = Environment.GetEnvironmentVariable("HOSTS_PORT");
             var prefix = "http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "8090" : port) + "/";

@@ -77,7 +77,8 @@ namespace Common.Constants
         RegisterTerminalUnhandledException,
         PushedOrderIdNotFound,
         PushOrderExpired,
-        OrderNotExist
+        OrderNotExist,
+        HostNotDefaultForBank
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -195,6 +196,10 @@ namespace Common.Constants
     {
         GetStaticQR = 1,
         MoMoPay = 2,
-        MOMOPay = 2
+        MOMOPay = 2,
+        ApplePay = 111,
+        Generic = 112,
+        RENMETECTouchPoints = 113,
+        CyberSource = 114
     }
 }

@@ -38,6 +38,9 @@ namespace Common.Constants
         public const string InvalidConfirmPaymentReferenceNumber = "PaymentRefNumber";
         public const string InvalidConfirmPaymentOrderId = "OrderId";
         public const string InvalidConfirmPaymentOrderYallaCode = "YallaCode";
+        public const string InvalidCustomerAccountId = "CustomerId";
+        public const string InvalidAmount = "Amount";
+        public const string InvalidSessionId = "SessionId";
     }
 
     /// <summary>The statuses of merchants and terminals.</summary>

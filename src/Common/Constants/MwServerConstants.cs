@@ -51,6 +51,17 @@ namespace Common.Constants
         public const string InvalidOriginalTxnId = "Invalid original transaction id";
         public const string TransactionNotFound = "Transaction not found";
         public const string InvalidTransaction = "Invalid transaction";
+        public const string PAN = "PAN";
+        public const string CardHolderName = "CardHolderName";
+        public const string DateExpiration = "DateExpiration";
+        public const string AmountTrxn = "AmountTrxn";
+        public const string PointNotConfigureInBank = "Points are not configured for the bank";
+        public const string InValidHostForPoint = "The merchant has no points account";
+        public const string ErrorInReadingMessageFromServer = "Error in reading the message from the server";
+        public const string InValidHostForApplePay = "The host is not an Apple Pay host";
+        public const string MissingBankConfigurationForApplePay = "Apple Pay is not configured for the bank";
+        public const string ApplePayIsNotEnable = "Apple Pay is not enabled for the merchant";
+        public const string DefaultWebTerminalCurrencyCode = "818";
     }
 
     public static class GenericConstants
@@ -96,5 +107,6 @@ namespace Common.Constants
         public const string BankURL = "BankURL";
         public const string ForceSendOrderNotificationToConsumer = "ForceSendOrderNotificationToConsumer";
         public const string SendOrderNotificationToMerchant = "SendOrderNotificationToMerchant";
+        public const string LightboxURL = "LightboxURL";
     }
 }

@@ -76,5 +76,6 @@ namespace Common.DbPropertyLayer
         public bool IsDeclineNot3DS { get; set; }
         public bool IsManualSettlement { get; set; }
         public bool IsMobileSDK { get; set; }
+        public int? TokenizationAccountId { get; set; }
     }
 }

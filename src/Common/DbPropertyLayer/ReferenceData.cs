@@ -49,6 +49,10 @@ namespace Common.DbPropertyLayer
         public bool Pos_ICS_IsMiGS { get; set; }
         public bool Pos_ICS_IsBankHost { get; set; }
         public bool IsPos_ICS { get; set; }
+        public bool IsApplePay { get; set; }
+        public string DomainNames { get; set; }
+        public string EncryptTo { get; set; }
+        public string PartnerMerchantName { get; set; }
     }
 
     public class Currency

@@ -24,11 +24,6 @@ namespace Common.DbPropertyLayer
         public string Password { get; set; }
     }
 
-    public class TokenizationAccount
-    {
-        public int TokenizationType { get; set; }
-    }
-
     /// <summary>The master account of a gateway type (BankHostTypes) at a bank, under which merchants' accounts are opened.</summary>
     public class BankHost
     {

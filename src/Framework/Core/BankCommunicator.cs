@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Framework.Core
 {
     /// <summary>A bank the middleware serves, as its Bank row describes it.</summary>
@@ -7,7 +9,7 @@ namespace Framework.Core
         public string BankName { get; set; }
         public bool IsActive { get; set; }
         /// <summary>The hosts that take e-commerce card payments, in the order they are tried.</summary>
-        public int[] HostsOrderEcommerce { get; set; }
+        public List<int> HostsOrderEcommerce { get; set; }
 
         public int Id
         {

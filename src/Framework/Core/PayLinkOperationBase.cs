@@ -53,6 +53,17 @@ namespace Framework.Core
             get { return false; }
         }
 
+        /// <summary>True for a service that only the merchant's website may call: a signed request, no Authorization header.</summary>
+        public virtual bool OnlyFromClientId
+        {
+            get { return false; }
+        }
+
+        protected MWServer Server
+        {
+            get { return MWServer.Instance; }
+        }
+
         protected override void BeforeExecute(T requestParameter, R responseParameter)
         {
             ValidateRequestReplay(requestParameter.TerminalId, requestParameter.DateTimeLocalTrxn, CurrCommunicationLog);
@@ -210,6 +221,10 @@ namespace Framework.Core
                 CheckApiKey(requestParameter);
                 return;
             }
+            if (OnlyFromClientId)
+            {
+                throw new SOLRANEXBusinessException(MwServerConstants.NotAuthorized);
+            }
             string[] parts = authorization.Trim().Split(new[] { ' ' }, 2);
             string scheme = parts[0];
             string credentials = parts.Length > 1 ? parts[1].Trim() : string.Empty;
@@ -353,6 +368,34 @@ namespace Framework.Core
                 throw new SOLRANEXBusinessException(MwServerConstants.InvalidMerchantBank);
             }
             merchantBankId = requestMerchant.BankId;
+        }
+
+        /// <summary>
+        /// Whether the merchant may be served through the host: the host exists, the bank takes e-commerce when
+        /// isEcommerce is asked, and for Samsung Pay it is the CyberSource host of a CyberSource merchant.
+        /// </summary>
+        protected bool ValidateHostWithBankConfg(int hostRefId, bool isEcommerce, BankConfiguration bankConfiguration, Merchant merchant, bool isSamsungPay = false)
+        {
+            var host = Server.HostsFactory.GetHost(hostRefId);
+            if (host == null || bankConfiguration == null || (isEcommerce && !bankConfiguration.IsEcommerce))
+            {
+                return false;
+            }
+            return !isSamsungPay || (host.MessageFormat == MessageFormat.CyberSource && merchant.IsCyberSource);
+        }
+
+        /// <summary>Stores a 3-D Secure transaction of the request's merchant and terminal under its token.</summary>
+        protected void Create3DSTxn(T requestParameter, ThreeDSTrxn threeDSTrxn, Guid token, ThreeDSTxnStatus status)
+        {
+            threeDSTrxn.ThreeDSTxnGuid = token;
+            threeDSTrxn.TxnStatus = (int)status;
+            threeDSTrxn.MerchantRefId = requestMerchant.MerchantRefId;
+            threeDSTrxn.TerminalNodeId = requestTerminal.NodeId;
+            threeDSTrxn.OriginalRequest = GetRequestForLog(requestParameter);
+            DataAccess.Execute("insert into \"ThreeDSTrxn\" (\"ThreeDSTxnGuid\", \"TxnStatus\", \"MerchantRefId\", \"TerminalNodeId\", \"ReturnURL\", \"ResponseURL\","
+                + " \"GatewayType\", \"Currency\", \"Amount\", \"PaymentServerURL\", \"MerchTxnRef\", \"OrderInfo\", \"Command\", \"OriginalRequest\", \"CreateDate\")"
+                + " values (@ThreeDSTxnGuid, @TxnStatus, @MerchantRefId, @TerminalNodeId, @ReturnURL, @ResponseURL, @GatewayType, @Currency, @Amount,"
+                + " @PaymentServerURL, @MerchTxnRef, @OrderInfo, @Command, @OriginalRequest, now())", threeDSTrxn);
         }
 
         protected void GetSystemMode()

@@ -99,6 +99,10 @@ namespace SOLRANEX.DBHelper
             {
                 return Enum.ToObject(type, value);
             }
+            if (value is Array && type.IsGenericType)
+            {
+                return Activator.CreateInstance(type, value);
+            }
             return type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type);
         }
     }
