@@ -97,3 +97,24 @@ CREATE TABLE "RequestReplay" ("TerminalId" varchar(50) NOT NULL, "DateTimeLocalT
   PRIMARY KEY ("TerminalId", "DateTimeLocalTrxn"));
 CREATE TABLE "MomoPayCallBackRequest" ("IdGuid" uuid PRIMARY KEY, "CallBackType" int NOT NULL, "CallBackStatus" int NOT NULL,
   "MobileNumber" varchar(20), "HostRefId" int, "RequestStr" text, "ResponseStr" text);
+
+-- Card payments and 3-D Secure.
+ALTER TABLE "Bank" ADD COLUMN "HostsOrderEcommerce" int[];
+ALTER TABLE "BankConfiguration" ADD COLUMN IF NOT EXISTS "IsEcommerce_ICS" boolean NOT NULL DEFAULT false,
+  ADD COLUMN "NPGECommerceAcquirerCode" varchar(20);
+ALTER TABLE "Merchant" ADD COLUMN "AcquirerId" varchar(20);
+ALTER TABLE "Terminal" ADD COLUMN "AcquirerTerminalId" varchar(20);
+CREATE TABLE IF NOT EXISTS "Transaction" ("ID" bigserial PRIMARY KEY, "MerchantRefId" int NOT NULL REFERENCES "Merchant",
+  "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "TxnTypeId" int NOT NULL, "TransactionMethodId" int NOT NULL, "Amount" numeric(18,0) NOT NULL,
+  "CurrencyId" int NOT NULL, "ResponseCode" int, "ExternalReceiptNo" varchar(100), "MerchantReference" varchar(100), "Date" timestamp NOT NULL);
+ALTER TABLE "Transaction" ADD COLUMN IF NOT EXISTS "MessageTypeId" int, ADD COLUMN IF NOT EXISTS "CardNo" varchar(30),
+  ADD COLUMN IF NOT EXISTS "CardHolderName" varchar(100), ADD COLUMN IF NOT EXISTS "HostRefId" int, ADD COLUMN IF NOT EXISTS "RRN" varchar(20),
+  ADD COLUMN IF NOT EXISTS "STAN" varchar(10), ADD COLUMN IF NOT EXISTS "AuthCode" varchar(10),
+  ADD COLUMN IF NOT EXISTS "IsCaptured" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsVoided" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "OriginalTxnId" bigint;
+CREATE TABLE "TransactionRoute" ("Id" serial PRIMARY KEY, "BankId" int NOT NULL REFERENCES "Bank", "IIN" varchar(6) NOT NULL,
+  "MerchantRefId" int REFERENCES "Merchant", "HostId" int REFERENCES "Host");
+CREATE TABLE "MiGSAccount" ("Id" serial PRIMARY KEY, "MerchantRefId" int NOT NULL REFERENCES "Merchant", "BankId" int NOT NULL,
+  "HostRefId" int NOT NULL REFERENCES "Host", "AMAMerchantId" varchar(200), "AMAAccessCode" varchar(200), "AMASecretHashKey" varchar(200));
+CREATE TABLE "ShadowBalance" ("MerchantRefId" int PRIMARY KEY REFERENCES "Merchant", "MaxLimit" numeric(18,2) NOT NULL,
+  "Consumed" numeric(18,2) NOT NULL DEFAULT 0);

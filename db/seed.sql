@@ -91,3 +91,19 @@ INSERT INTO "SupportTicketSeverityType" ("Name") VALUES ('Normal'), ('High');
 INSERT INTO "UserProfile" ("UserName", "UserType", "BankId", "Email") VALUES ('bankadmin', 'BankAdmin', 1, 'admin@bank.example');
 INSERT INTO "webpages_Membership" VALUES ((SELECT "UserId" FROM "UserProfile" WHERE "UserName" = 'bankadmin'),
   'AQIDBAUGBwgJCgsMDQ4PEAoHS/2I1JtnHtdWgSa5zPTq4CmOiNsxcz8eQqoPb16b', now(), now(), true);
+
+-- Card payments and 3-D Secure: the card switch, the Meeza gateway (NPS) and the 3-D Secure server (VPC3DS).
+INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "ServerIP") VALUES
+  (30, 'Card switch (NPG)', 1, 3, 'http://127.0.0.1:8090/npg'), (31, 'Meeza IPG', 1, 4, 'http://127.0.0.1:8090/meeza'),
+  (32, '3-D Secure server', 1, 5, 'http://127.0.0.1:8090/3ds');
+UPDATE "Bank" SET "HostsOrderEcommerce" = '{31,32}' WHERE "BankId" = 1;
+UPDATE "BankConfiguration" SET "IsEcommerce_ICS" = true, "NPGECommerceAcquirerCode" = '600001' WHERE "BankId" = 1;
+INSERT INTO "TransactionRoute" ("BankId", "IIN", "HostId") VALUES (1, '512345', 32);
+INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES
+  ('Meeza3DSServerURL', NULL, 'http://127.0.0.1:8090/meeza/pay'),
+  ('Meeza3DSSecretKey', NULL, 'meeza-demo-secret'),
+  ('Meeza3DSClientId', NULL, 'paylink-client');
+INSERT INTO "ErrorMessage" VALUES
+  ('Meeza3DSSecureHashEmpty', 'The 3-D Secure result is not signed', 'نتيجة التحقق الآمن غير موقعة'),
+  ('Meeza3DSSecureHashWrong', 'The signature of the 3-D Secure result is wrong', 'توقيع نتيجة التحقق الآمن غير صحيح'),
+  ('Meeza3DSVerificationStatusFailed', 'The cardholder could not be verified', 'تعذر التحقق من حامل البطاقة');

@@ -46,9 +46,12 @@ namespace SOLRANEX.PayLinkManagement
             var mesResponse = HostsCommunicatorEngine.NPGCommunicator.Instance.SendMessage(request);
             var response = new ExecuteTransactionRes();
             mesAdapter.ConvertFromExternalResponse(mesResponse, response);
+            if (response.ActionCode != MiGSConstants.SuccessActionCode)
+            {
+                throw new SOLRANEXSystemException(response.Message);
+            }
             int deciamlFraction = CurrencyManagement.GetDecimalFraction(Convert.ToInt32(requestParameter.CurrencyCode));
             // The host amount is in minor units and is scaled by the currency's decimal fraction.
-            // Success is set without checking the host's response code.
             responseParameter.Amount = SOLRANEX.Utilities.AmountConverter.ConvertFromPiaster(Convert.ToDecimal(response.AmountTrxn), deciamlFraction);
             responseParameter.Success = true;
         }

@@ -6,15 +6,12 @@ using Common.Constants;
 using Common.Exceptions;
 using Common.Message.CubeMessages;
 using Common.Message.Framework.core;
-using puckcache.message;
 using System.Linq;
 using System.Web;
 using System.Collections.Generic;
-using Common.Logger;
 using Common.Message.IntegrationMessages;
 using Newtonsoft.Json;
 using Framework.Manager;
-using Framework.Definitions.Controller;
 using SOLRANEX.Utilities;
 using SOLRANEX.HostsCommunicatorEngine;
 

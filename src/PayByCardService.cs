@@ -1,15 +1,12 @@
 using Common.Constants;
 using Common.DbPropertyLayer;
 using Common.Exceptions;
-using Common.Message.BankNotificationManagement;
 using Common.Message.CubeMessages.PayLink;
 using Framework.Core;
 using Framework.Manager;
-using MeezaDigitalIntegrationAdapter.QRParser;
 using Newtonsoft.Json;
 using SOLRANEX.MerchantManagement;
 using SOLRANEX.Security;
-using SOLRANEX.SupportTicketManagement;
 using SOLRANEX.UserManagement;
 using SOLRANEX.Utilities;
 using System.Net.Mail;

@@ -77,6 +77,10 @@ namespace SOLRANEX.PayLinkManagement
                     DateTimeLocalTrxn = DateTime.Now.ToString("yyyyMMddhhmmss"),
                     SecureHash = requestParameter.SecureHash,
                 });
+                if (response.Success != Framework.Definitions.SuccessEnum.Success)
+                {
+                    throw new SOLRANEXSystemException(response.Errors.FirstOrDefault());
+                }
 
                 responseParameter.ThreeDSECI = response.AcsEci;
                 responseParameter.VerToken = response.AuthenticationToken;

@@ -66,7 +66,10 @@ namespace Common.Constants
         PasswordUsedBefore,
         InvalidException,
         MISSING_REQUIRED_FIELDS,
-        BACKEND_ERROR
+        BACKEND_ERROR,
+        Meeza3DSSecureHashEmpty,
+        Meeza3DSSecureHashWrong,
+        Meeza3DSVerificationStatusFailed
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -169,6 +172,10 @@ namespace Common.Constants
     {
         GetStaticQR = 1,
         MoMoPay = 2,
-        MOMOPay = 2
+        MOMOPay = 2,
+        NPG = 3,
+        NPS = 4,
+        VPC3DS = 5,
+        VPC = 6
     }
 }

@@ -41,6 +41,41 @@ namespace Common.Constants
     public static class MiGSConstants
     {
         public const string SuccessActionCode = "00";
+        public const string MerchantNotMiGS = "The merchant has no MiGS account";
+        public const string _3DSPaymentServerURLFormat = "{0}/vpcpay";
+        public const string MiGS_Version = "1";
+        public const string MiGS_SecureHashType = "SHA256";
+        public const string pay = "pay";
+        public const string threeDSecure = "threeDSecure";
+        public const string strVpc = "vpc_";
+        public const string strUser = "user_";
+        public const string vpc_Version = "vpc_Version";
+        public const string vpc_Command = "vpc_Command";
+        public const string vpc_AccessCode = "vpc_AccessCode";
+        public const string vpc_MerchTxnRef = "vpc_MerchTxnRef";
+        public const string vpc_Merchant = "vpc_Merchant";
+        public const string vpc_OrderInfo = "vpc_OrderInfo";
+        public const string vpc_Amount = "vpc_Amount";
+        public const string vpc_CardNum = "vpc_CardNum";
+        public const string vpc_CardExp = "vpc_CardExp";
+        public const string vpc_Currency = "vpc_Currency";
+        public const string vpc_SecureHash = "vpc_SecureHash";
+        public const string vpc_SecureHashType = "vpc_SecureHashType";
+        public const string vpc_ReturnAuthResponseData = "vpc_ReturnAuthResponseData";
+        public const string vpc_TransNo = "vpc_TransNo";
+        public const string vpc_TxSource = "vpc_TxSource";
+        public const string vpc_CardSecurityCode = "vpc_CardSecurityCode";
+        public const string vpc_Card = "vpc_Card";
+        public const string vpc_Gateway = "vpc_Gateway";
+        public const string vpc_ReturnURL = "vpc_ReturnURL";
+        public const string vpc_TxnResponseCode = "vpc_TxnResponseCode";
+        public const string vpc_VerStatus = "vpc_VerStatus";
+        public const string vpc_VerType = "vpc_VerType";
+        public const string vpc_VerToken = "vpc_VerToken";
+        public const string vpc_3DSXID = "vpc_3DSXID";
+        public const string vpc_3DSECI = "vpc_3DSECI";
+        public const string vpc_3DSenrolled = "vpc_3DSenrolled";
+        public const string vpc_3DSstatus = "vpc_3DSstatus";
     }
 
     public static class BusinessExceptionConstants

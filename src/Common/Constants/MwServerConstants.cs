@@ -38,6 +38,19 @@ namespace Common.Constants
         public const string InvalidEnvironment = "Invalid environment";
         public const string HostNotExist = "Host does not exist";
         public const string MerchantIdAlreadyExist = "The merchant already exists";
+        public const string AmountTrxn = "AmountTrxn";
+        public const string PAN = "PAN";
+        public const string DateExpiration = "DateExpiration";
+        public const string CardSecurityCode = "CVV2";
+        public const string ThreeDSResponseData = "ThreeDSResponseData";
+        public const string GatewayType = "GatewayType";
+        public const string Currency = "Currency is not supported";
+        public const string BalanceViolation = "The amount exceeds the merchant's balance limit";
+        public const string _3DSHostNotExist = "No 3-D Secure host is set up for this card";
+        public const string GateayNotResponding = "The gateway is not responding";
+        public const string TransactionNotFound = "Transaction not found";
+        public const string TransactionNotOpen = "The transaction is already captured or voided";
+        public const string ThreeDSSecretKey = "paylink-3ds-server-key";
     }
 
     public static class GenericConstants
@@ -80,5 +93,8 @@ namespace Common.Constants
         public const string CashEnabled = "CashEnabled";
         public const string DefaultCurrency = "DefaultCurrency";
         public const string TahweelNetworkID = "TahweelNetworkID";
+        public const string Meeza3DSServerURL = "Meeza3DSServerURL";
+        public const string Meeza3DSSecretKey = "Meeza3DSSecretKey";
+        public const string Meeza3DSClientId = "Meeza3DSClientId";
     }
 }

@@ -40,6 +40,7 @@ namespace Common.DbPropertyLayer
     /// <summary>A merchant's MPGS account; MerchantName is stored RC4-encrypted.</summary>
     public class MPGSAccountVM
     {
+        public int Id { get; set; }
         public int MerchantRefId { get; set; }
         public int BankId { get; set; }
         public string MerchantName { get; set; }

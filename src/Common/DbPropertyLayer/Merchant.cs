@@ -38,5 +38,6 @@ namespace Common.DbPropertyLayer
         public bool IsBenefit { get; set; }
         public bool IsTouchPoint { get; set; }
         public long? TouchPointAccountId { get; set; }
+        public string AcquirerId { get; set; }
     }
 }

@@ -18,6 +18,7 @@ namespace Common.DbPropertyLayer
         public long? WalletAccountId { get; set; }
         public bool IsMVisa { get; set; }
         public bool SuspendmVisa { get; set; }
+        public string AcquirerTerminalId { get; set; }
     }
 
     /// <summary>Links a terminal node to a merchant; the primary link is the terminal's owner.</summary>

@@ -95,7 +95,13 @@ namespace Framework.Core
 
         protected void FillInternalRequest(T requestParameter)
         {
-            InternalRequest = JsonConvert.SerializeObject(requestParameter);
+            InternalRequest = GetRequestForLog(requestParameter);
+        }
+
+        /// <summary>The request as the communication log keeps it.</summary>
+        protected virtual string GetRequestForLog(T requestParameter)
+        {
+            return JsonConvert.SerializeObject(requestParameter);
         }
 
         /// <summary>
@@ -204,6 +210,10 @@ namespace Framework.Core
             {
                 response.Success = false;
                 response.Message = message;
+            }
+            else if (responseParameter is Common.Message.ResponseBase internalResponse)
+            {
+                internalResponse.Errors.Add(message);
             }
             InternalResponse = JsonConvert.SerializeObject(responseParameter);
         }

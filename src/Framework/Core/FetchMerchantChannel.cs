@@ -1,6 +1,7 @@
 using Common.Message.Framework.core;
 using SOLRANEX.DBHelper;
 using SOLRANEX.Security;
+using System.Linq;
 
 namespace Framework.Core
 {
@@ -23,6 +24,8 @@ namespace Framework.Core
                 responseParameter.UPGSecretKey = RC4DataEncryption.DecryptData(upgAccount.UPGSecretKey);
                 responseParameter.DigitalQRTerminalId = upgAccount.DigitalQRTerminalId;
             }
+            responseParameter.MiGSAccountId = MiGSAccountDBHelper.GetMiGSAccountByMerchantRefId(merchant.MerchantRefId, merchant.BankId.GetValueOrDefault()).Select(a => a.Id).ToList();
+            responseParameter.MPGSAccountId = MPGSAccountDBHelper.GetMPGSAccountByMerchantRefId(merchant.MerchantRefId, merchant.BankId.GetValueOrDefault()).Select(a => a.Id).ToList();
             responseParameter.Success = true;
         }
 

@@ -14,6 +14,11 @@ namespace Framework.Core
 
         public HostsFactory HostsFactory { get; private set; }
 
+        public HostsFactory HostFactory
+        {
+            get { return HostsFactory; }
+        }
+
         public void Start()
         {
             BankFactory = new BankFactory { BankList = DataAccess.Query<BankCommunicator>("select * from \"Bank\" order by \"BankId\"") };

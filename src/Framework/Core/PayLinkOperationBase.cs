@@ -281,6 +281,12 @@ namespace Framework.Core
             merchantBankId = requestMerchant.BankId;
         }
 
+        /// <summary>The host can serve the bank's merchant: it is known and, for e-commerce, the bank takes e-commerce.</summary>
+        protected bool ValidateHostWithBankConfg(int hostId, bool isEcommerce, BankConfiguration bankConfig, Merchant merchant)
+        {
+            return MWServer.Instance.HostsFactory.GetHost(hostId) != null && bankConfig.BankId == merchant.BankId && (!isEcommerce || bankConfig.IsEcommerce);
+        }
+
         protected void GetSystemMode()
         {
             systemMode = (SystemMode)CacheManager.Instance.ProductInfo.SystemMode;

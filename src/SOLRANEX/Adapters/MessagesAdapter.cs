@@ -25,6 +25,8 @@ namespace SOLRANEX.Adapters
             {
                 case MessageFormat.MoMoPay:
                     return new MoMoPayMessagesAdapter();
+                case MessageFormat.NPG:
+                    return new NPGMessagesAdapter();
                 default:
                     return new MessagesAdapter();
             }

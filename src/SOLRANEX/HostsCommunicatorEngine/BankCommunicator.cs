@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace SOLRANEX.HostsCommunicatorEngine
 {
     /// <summary>A bank the middleware serves, as its Bank row describes it.</summary>
@@ -6,5 +8,6 @@ namespace SOLRANEX.HostsCommunicatorEngine
         public int BankId { get; set; }
         public string BankName { get; set; }
         public bool IsActive { get; set; }
+        public IEnumerable<int> HostsOrderEcommerce { get; set; }
     }
 }

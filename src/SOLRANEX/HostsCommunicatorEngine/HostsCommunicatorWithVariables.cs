@@ -1,6 +1,7 @@
 using Common.Constants;
 using Common.Message.IntegrationMessages;
 using Common.Message.IntegrationMessages.MOMOPay;
+using Common.Message.IntegrationMessages.NPG;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -16,6 +17,12 @@ namespace SOLRANEX.HostsCommunicatorEngine
         public ExternalUPGResponseBase SendMessage(ExternalUPGRequestBase request)
         {
             return Post<ExternalUPGResponseBase>(request.ServiceURl, request);
+        }
+
+        /// <summary>A card switch message, posted to {ServerIP}/transaction.</summary>
+        public NPGResponse SendMessage(NPGRequest request)
+        {
+            return Post<NPGResponse>("transaction", request);
         }
 
         /// <summary>

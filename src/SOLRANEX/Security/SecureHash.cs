@@ -17,6 +17,11 @@ namespace SOLRANEX.Security
             return string.Join("&", requestParameters.OrderBy(p => p.Key, System.StringComparer.Ordinal).Select(p => p.Key + "=" + p.Value));
         }
 
+        public static string ComposeData(SortedList<string, string> requestParameters)
+        {
+            return ComposeData(requestParameters == null ? null : new Dictionary<string, string>(requestParameters));
+        }
+
         /// <summary>HMAC-SHA256 of the data under the key, as upper-case hex.</summary>
         public static string GenerateSecureHash(string data, string key)
         {

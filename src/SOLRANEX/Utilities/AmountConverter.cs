@@ -9,5 +9,11 @@ namespace SOLRANEX.Utilities
         {
             return amount / (decimal)Math.Pow(10, decimalFraction);
         }
+
+        /// <summary>An amount in major units as minor units (piasters): 123.45 with two decimals is 12345.</summary>
+        public static long ConvertToPiaster(decimal amount, int decimalFraction)
+        {
+            return (long)Math.Round(amount * (decimal)Math.Pow(10, decimalFraction));
+        }
     }
 }

@@ -6,5 +6,7 @@ namespace Common.Message.CubeMessages
         public string ActionCode { get; set; }
         public string Message { get; set; }
         public string UniqueReferenceNumber { get; set; }
+        public decimal? AmountTrxn { get; set; }
+        public string AuthCode { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using Common.DbPropertyLayer;
 using Common.Message.CubeMessages.PayLink;
+using System.Collections.Generic;
 
 namespace Common.Message.Framework.core
 {
@@ -21,5 +22,7 @@ namespace Common.Message.Framework.core
         public string UPGMerchantId { get; set; }
         public string UPGSecretKey { get; set; }
         public string DigitalQRTerminalId { get; set; }
+        public List<int> MiGSAccountId { get; set; }
+        public List<int> MPGSAccountId { get; set; }
     }
 }

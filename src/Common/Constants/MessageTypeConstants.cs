@@ -1,0 +1,12 @@
+namespace Common.Constants
+{
+    /// <summary>The message types of transactions.</summary>
+    public static class MessageTypeConstants
+    {
+        public const int MT100 = 100;
+        public const int MT200 = 200;
+        public const int MT220 = 220;
+        public const int MT400 = 400;
+        public const int MT1100 = 1100;
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+
+namespace Common.DbPropertyLayer
+{
+    /// <summary>A payment taken for a merchant; Amount is in minor units of CurrencyId.</summary>
+    public class Transaction
+    {
+        public long ID { get; set; }
+        public int MerchantRefId { get; set; }
+        public int TerminalNodeId { get; set; }
+        public int TxnTypeId { get; set; }
+        public int TransactionMethodId { get; set; }
+        public int MessageTypeId { get; set; }
+        public decimal Amount { get; set; }
+        public int CurrencyId { get; set; }
+        public int? ResponseCode { get; set; }
+        public string CardNo { get; set; }
+        public string CardHolderName { get; set; }
+        public int? HostRefId { get; set; }
+        public string RRN { get; set; }
+        public string STAN { get; set; }
+        public string AuthCode { get; set; }
+        public string ExternalReceiptNo { get; set; }
+        public string MerchantReference { get; set; }
+        public bool IsCaptured { get; set; }
+        public bool IsVoided { get; set; }
+        public long? OriginalTxnId { get; set; }
+        public DateTime Date { get; set; }
+    }
+
+    /// <summary>The host that takes the cards of an IIN (the first six digits) for a bank, or for one merchant of it.</summary>
+    public class TransactionRoute
+    {
+        public int BankId { get; set; }
+        public string IIN { get; set; }
+        public int? MerchantRefId { get; set; }
+        public int? HostId { get; set; }
+    }
+
+    /// <summary>A merchant's MiGS gateway account; the three credentials are stored RC4-encrypted.</summary>
+    public class MiGSAccountVM
+    {
+        public int Id { get; set; }
+        public int MerchantRefId { get; set; }
+        public int BankId { get; set; }
+        public int HostRefId { get; set; }
+        public string AMAMerchantId { get; set; }
+        public string AMAAccessCode { get; set; }
+        public string AMASecretHashKey { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+namespace Common.Message.CubeMessages
+{
+    /// <summary>A card transaction as the middleware sends it to a host; AmountTrxn is in minor units.</summary>
+    public class ExecuteTransactionReq
+    {
+        public int MessageTypeID { get; set; }
+        public string PAN { get; set; }
+        public string DateExpiration { get; set; }
+        public string CVV2 { get; set; }
+        public long? AmountTrxn { get; set; }
+        public string CurrencyCodeTrxn { get; set; }
+        public string SystemTraceNr { get; set; }
+        public string AcquirerTerminalId { get; set; }
+        public string CardAcceptorBusinessCode { get; set; }
+        public string MerchantName { get; set; }
+        public string AcquiringInstID { get; set; }
+        public string BankId { get; set; }
+        public string NPGAcquirerCode { get; set; }
+        public string OriginalNetworkReference { get; set; }
+    }
+}
