@@ -167,7 +167,7 @@ ALTER TABLE "AMSBalance" ADD COLUMN IF NOT EXISTS "MaxBalanceLimit" numeric(18,2
 CREATE SEQUENCE "MerchantIdSeq" START 10000000001;
 CREATE SEQUENCE "TerminalIdSeq" START 20000000001;
 CREATE TABLE "MiGSAccount" ("Id" bigserial PRIMARY KEY, "MerchantRefId" int NOT NULL REFERENCES "Merchant", "BankId" int NOT NULL, "AMAUser" varchar(200),
-  "AMAAccessCode" varchar(200), "AMAMerchantId" varchar(200), "AMAPassword" varchar(200), "AMASecretHashKey" varchar(300), "BankHostId" int,
+  "AMAAccessCode" varchar(200), "AMAMerchantId" varchar(200), "AMAPassword" varchar(200), "AMASecretHashKey" varchar(300), "HostRefId" int, "BankHostId" int,
   "IsDeleted" boolean NOT NULL DEFAULT false);
 CREATE TABLE "ApplePayAccount" ("Id" serial PRIMARY KEY, "InternalMerchantIdentifier" varchar(200));
 CREATE TABLE "EPGAccount" ("Id" bigserial PRIMARY KEY, "Customer" varchar(100), "UserName" varchar(100), "Password" varchar(200));
@@ -204,3 +204,21 @@ CREATE TABLE "ThreeDSTrxn" ("ThreeDSTxnGuid" uuid PRIMARY KEY, "TxnStatus" int N
   "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "ReturnURL" varchar(500), "ResponseURL" varchar(500), "GatewayType" varchar(50),
   "Currency" varchar(3), "Amount" numeric(18,3) NOT NULL, "PaymentServerURL" varchar(500), "MerchTxnRef" varchar(100), "OrderInfo" varchar(100),
   "Command" text, "OriginalRequest" text, "CreateDate" timestamp NOT NULL);
+-- Card payments and 3-D Secure.
+ALTER TABLE "Bank" ADD COLUMN IF NOT EXISTS "HostsOrderEcommerce" int[];
+ALTER TABLE "BankConfiguration" ADD COLUMN IF NOT EXISTS "IsEcommerce_ICS" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "NPGECommerceAcquirerCode" varchar(20);
+ALTER TABLE "Merchant" ADD COLUMN IF NOT EXISTS "AcquirerId" varchar(20);
+ALTER TABLE "Terminal" ADD COLUMN IF NOT EXISTS "AcquirerTerminalId" varchar(20);
+CREATE TABLE IF NOT EXISTS "Transaction" ("ID" bigserial PRIMARY KEY, "MerchantRefId" int NOT NULL REFERENCES "Merchant",
+  "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "TxnTypeId" int NOT NULL, "TransactionMethodId" int NOT NULL, "Amount" numeric(18,0) NOT NULL,
+  "CurrencyId" int NOT NULL, "ResponseCode" int, "ExternalReceiptNo" varchar(100), "MerchantReference" varchar(100), "Date" timestamp NOT NULL);
+ALTER TABLE "Transaction" ADD COLUMN IF NOT EXISTS "MessageTypeId" int, ADD COLUMN IF NOT EXISTS "CardNo" varchar(30),
+  ADD COLUMN IF NOT EXISTS "CardHolderName" varchar(100), ADD COLUMN IF NOT EXISTS "HostRefId" int, ADD COLUMN IF NOT EXISTS "RRN" varchar(20),
+  ADD COLUMN IF NOT EXISTS "STAN" varchar(10), ADD COLUMN IF NOT EXISTS "AuthCode" varchar(10),
+  ADD COLUMN IF NOT EXISTS "IsCaptured" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsVoided" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "OriginalTxnId" bigint;
+CREATE TABLE "TransactionRoute" ("Id" serial PRIMARY KEY, "BankId" int NOT NULL REFERENCES "Bank", "IIN" varchar(6) NOT NULL,
+  "MerchantRefId" int REFERENCES "Merchant", "HostId" int REFERENCES "Host");
+CREATE TABLE "ShadowBalance" ("MerchantRefId" int PRIMARY KEY REFERENCES "Merchant", "MaxLimit" numeric(18,2) NOT NULL,
+  "Consumed" numeric(18,2) NOT NULL DEFAULT 0);

@@ -152,6 +152,20 @@ UPDATE "BankConfiguration" SET "IsApplePay" = true, "DomainNames" = 'pay.demoban
 INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "ServerIP", "SamsungPaySDKJS") VALUES
   (112, 'Samsung Pay', 1, 112, 'http://127.0.0.1:8090/samsungpay', NULL),
   (114, 'CyberSource', 1, 114, 'http://127.0.0.1:8090/cybersource', 'http://127.0.0.1:8090/samsungpay/sdk/samsungpay_web_sdk.js');
-UPDATE "Bank" SET "HostsOrderEcommerce" = '{114}' WHERE "BankId" = 1;
 INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('LightboxURL', NULL, 'http://127.0.0.1:8080/Lightbox');
 INSERT INTO "ErrorMessage" VALUES ('HostNotDefaultForBank', 'No payment host is set up for this merchant at the bank', 'لا توجد جهة دفع معرفة لهذا التاجر لدى البنك');
+-- Card payments and 3-D Secure: the card switch, the Meeza gateway (NPS) and the 3-D Secure server (VPC3DS).
+INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "ServerIP") VALUES
+  (30, 'Card switch (NPG)', 1, 3, 'http://127.0.0.1:8090/npg'), (31, 'Meeza IPG', 1, 4, 'http://127.0.0.1:8090/meeza'),
+  (32, '3-D Secure server', 1, 5, 'http://127.0.0.1:8090/3ds');
+UPDATE "Bank" SET "HostsOrderEcommerce" = '{31,32,114}' WHERE "BankId" = 1;
+UPDATE "BankConfiguration" SET "IsEcommerce_ICS" = true, "NPGECommerceAcquirerCode" = '600001' WHERE "BankId" = 1;
+INSERT INTO "TransactionRoute" ("BankId", "IIN", "HostId") VALUES (1, '512345', 32);
+INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES
+  ('Meeza3DSServerURL', NULL, 'http://127.0.0.1:8090/meeza/pay'),
+  ('Meeza3DSSecretKey', NULL, 'meeza-demo-secret'),
+  ('Meeza3DSClientId', NULL, 'paylink-client');
+INSERT INTO "ErrorMessage" VALUES
+  ('Meeza3DSSecureHashEmpty', 'The 3-D Secure result is not signed', 'نتيجة التحقق الآمن غير موقعة'),
+  ('Meeza3DSSecureHashWrong', 'The signature of the 3-D Secure result is wrong', 'توقيع نتيجة التحقق الآمن غير صحيح'),
+  ('Meeza3DSVerificationStatusFailed', 'The cardholder could not be verified', 'تعذر التحقق من حامل البطاقة');

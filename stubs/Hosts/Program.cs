@@ -67,6 +67,9 @@ namespace Hosts
             Register(new ApplePay());
             Register(new TouchPoints());
             Register(new SamsungPay());
+            Register(new CardSwitch());
+            Register(new ThreeDSServer());
+            Register(new MeezaGateway());
 
             var port = Environment.GetEnvironmentVariable("HOSTS_PORT");
             var prefix = "http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "8090" : port) + "/";

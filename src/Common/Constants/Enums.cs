@@ -78,7 +78,10 @@ namespace Common.Constants
         PushedOrderIdNotFound,
         PushOrderExpired,
         OrderNotExist,
-        HostNotDefaultForBank
+        HostNotDefaultForBank,
+        Meeza3DSSecureHashEmpty,
+        Meeza3DSSecureHashWrong,
+        Meeza3DSVerificationStatusFailed
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -200,6 +203,10 @@ namespace Common.Constants
         ApplePay = 111,
         Generic = 112,
         RENMETECTouchPoints = 113,
-        CyberSource = 114
+        CyberSource = 114,
+        NPG = 3,
+        NPS = 4,
+        VPC3DS = 5,
+        VPC = 6
     }
 }

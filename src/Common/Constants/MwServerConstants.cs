@@ -62,6 +62,15 @@ namespace Common.Constants
         public const string MissingBankConfigurationForApplePay = "Apple Pay is not configured for the bank";
         public const string ApplePayIsNotEnable = "Apple Pay is not enabled for the merchant";
         public const string DefaultWebTerminalCurrencyCode = "818";
+        public const string CardSecurityCode = "CVV2";
+        public const string ThreeDSResponseData = "ThreeDSResponseData";
+        public const string GatewayType = "GatewayType";
+        public const string Currency = "Currency is not supported";
+        public const string BalanceViolation = "The amount exceeds the merchant's balance limit";
+        public const string _3DSHostNotExist = "No 3-D Secure host is set up for this card";
+        public const string GateayNotResponding = "The gateway is not responding";
+        public const string TransactionNotOpen = "The transaction is already captured or voided";
+        public const string ThreeDSSecretKey = "paylink-3ds-server-key";
     }
 
     public static class GenericConstants
@@ -108,5 +117,8 @@ namespace Common.Constants
         public const string ForceSendOrderNotificationToConsumer = "ForceSendOrderNotificationToConsumer";
         public const string SendOrderNotificationToMerchant = "SendOrderNotificationToMerchant";
         public const string LightboxURL = "LightboxURL";
+        public const string Meeza3DSServerURL = "Meeza3DSServerURL";
+        public const string Meeza3DSSecretKey = "Meeza3DSSecretKey";
+        public const string Meeza3DSClientId = "Meeza3DSClientId";
     }
 }

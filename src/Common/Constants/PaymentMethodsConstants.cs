@@ -28,11 +28,6 @@ namespace Common.Constants
         Failed
     }
 
-    public enum ThreeDSGatewayType
-    {
-        CyberSourceSamsung
-    }
-
     /// <summary>The statuses of a stored 3-D Secure transaction.</summary>
     public enum ThreeDSTxnStatus
     {

@@ -102,6 +102,7 @@ namespace Common.DbPropertyLayer
         public string AMAMerchantId { get; set; }
         public string AMAPassword { get; set; }
         public string AMASecretHashKey { get; set; }
+        public int HostRefId { get; set; }
         public int BankHostId { get; set; }
         public bool IsDeleted { get; set; }
     }

@@ -53,6 +53,7 @@ namespace Common.DbPropertyLayer
         public string DomainNames { get; set; }
         public string EncryptTo { get; set; }
         public string PartnerMerchantName { get; set; }
+        public string NPGECommerceAcquirerCode { get; set; }
     }
 
     public class Currency

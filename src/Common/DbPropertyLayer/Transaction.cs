@@ -11,9 +11,16 @@ namespace Common.DbPropertyLayer
         public int TerminalNodeId { get; set; }
         public int TxnTypeId { get; set; }
         public int TransactionMethodId { get; set; }
+        public int MessageTypeId { get; set; }
         public decimal Amount { get; set; }
         public int CurrencyId { get; set; }
         public int? ResponseCode { get; set; }
+        public string CardNo { get; set; }
+        public string CardHolderName { get; set; }
+        public int? HostRefId { get; set; }
+        public string RRN { get; set; }
+        public string STAN { get; set; }
+        public string AuthCode { get; set; }
         public string Mobile { get; set; }
         public string Email { get; set; }
         public string ExtraInformation { get; set; }
@@ -22,6 +29,9 @@ namespace Common.DbPropertyLayer
         public string OrderId { get; set; }
         public string ExternalReceiptNo { get; set; }
         public string MerchantReference { get; set; }
+        public bool IsCaptured { get; set; }
+        public bool IsVoided { get; set; }
+        public long? OriginalTxnId { get; set; }
         public DateTime Date { get; set; }
     }
 
@@ -32,5 +42,14 @@ namespace Common.DbPropertyLayer
         public string NameAr { get; set; }
         public int TransactionChannel { get; set; }
         public bool IsRefund { get; set; }
+    }
+
+    /// <summary>The host that takes the cards of an IIN (the first six digits) for a bank, or for one merchant of it.</summary>
+    public class TransactionRoute
+    {
+        public int BankId { get; set; }
+        public string IIN { get; set; }
+        public int? MerchantRefId { get; set; }
+        public int? HostId { get; set; }
     }
 }

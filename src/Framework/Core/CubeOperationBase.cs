@@ -235,6 +235,10 @@ namespace Framework.Core
                 response.Success = false;
                 response.Message = message;
             }
+            else if (responseParameter is Common.Message.ResponseBase internalResponse)
+            {
+                internalResponse.Errors.Add(message);
+            }
             InternalResponse = JsonConvert.SerializeObject(responseParameter);
         }
     }

@@ -39,7 +39,7 @@ namespace Framework.Core
             responseParameter.TouchPointAccountId = merchant.IsTouchPoint ? merchant.TouchPointAccountId : null;
             responseParameter.IsMeeza = merchant.IsMeeza;
             responseParameter.IsNPG = merchant.IsNPG;
-            responseParameter.MiGSAccountId = MiGSAccountDBHelper.GetMiGSAccountByMerchantRefId(merchant.MerchantRefId).Select(a => a.Id).ToList();
+            responseParameter.MiGSAccountId = MiGSAccountDBHelper.GetMiGSAccountByMerchantRefId(merchant.MerchantRefId, merchant.BankId ?? 0).Select(a => a.Id).ToList();
             responseParameter.MPGSAccountId = MPGSAccountDBHelper.GetMPGSAccountByMerchantRefId(merchant.MerchantRefId, merchant.BankId ?? 0).Select(a => a.Id).ToList();
             responseParameter.CyberSourceAccountId = CyberSourceAccountDBHelper.GetCyberSourceAccountByMerchantRefId(merchant.MerchantRefId, merchant.BankId ?? 0);
             responseParameter.EPGAccountId = merchant.IsEPG ? merchant.EPGAccountId : null;

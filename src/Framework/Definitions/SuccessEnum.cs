@@ -1,10 +1,13 @@
 namespace Framework.Definitions
 {
-    /// <summary>The outcome of an internal operation; Success and Yes name the same value.</summary>
+    /// <summary>
+    /// The outcome of an internal operation; Success and Yes name the same value. Yes comes first so that
+    /// ToString() gives "Success" under Mono.
+    /// </summary>
     public enum SuccessEnum
     {
-        Success = 0,
         Yes = 0,
+        Success = 0,
         Fail = 1
     }
 }

@@ -36,6 +36,8 @@ namespace SOLRANEX.Adapters
                     return new GenericMessagesAdapter();
                 case MessageFormat.RENMETECTouchPoints:
                     return new TouchPointsMessagesAdapter();
+                case MessageFormat.NPG:
+                    return new NPGMessagesAdapter();
                 default:
                     return new MessagesAdapter();
             }

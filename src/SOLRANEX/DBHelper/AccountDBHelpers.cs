@@ -46,14 +46,6 @@ namespace SOLRANEX.DBHelper
         }
     }
 
-    public static class MiGSAccountDBHelper
-    {
-        public static List<MiGSAccountVM> GetMiGSAccountByMerchantRefId(int merchantRefId)
-        {
-            return DataAccess.Query<MiGSAccountVM>("select * from \"MiGSAccount\" where \"MerchantRefId\" = @merchantRefId and not \"IsDeleted\"", new { merchantRefId });
-        }
-    }
-
     public static class MPGSAccountDBHelper
     {
         public static List<MPGSAccountVM> GetMPGSAccountByMerchantRefId(int merchantRefId, int bankId)

@@ -11,9 +11,9 @@ namespace SOLRANEX.Utilities
         }
 
         /// <summary>An amount in major units as minor units (piasters): 123.45 with two decimals is 12345.</summary>
-        public static decimal ConvertToPiaster(decimal amount, int decimalFraction)
+        public static long ConvertToPiaster(decimal amount, int decimalFraction)
         {
-            return amount * (decimal)Math.Pow(10, decimalFraction);
+            return (long)Math.Round(amount * (decimal)Math.Pow(10, decimalFraction));
         }
 
         public static decimal FormatToDecimalAmount(decimal amount, int decimalFraction)

@@ -11,5 +11,12 @@ namespace SOLRANEX.Utilities
             }
             return pan.Substring(0, 6) + new string('*', pan.Length - 10) + pan.Substring(pan.Length - 4);
         }
+
+        /// <summary>The text cut or padded with blanks to exactly this length.</summary>
+        public static string PadRightExact(this string text, int length)
+        {
+            text = text ?? string.Empty;
+            return text.Length > length ? text.Substring(0, length) : text.PadRight(length);
+        }
     }
 }
