@@ -204,3 +204,6 @@ CREATE TABLE "ThreeDSTrxn" ("ThreeDSTxnGuid" uuid PRIMARY KEY, "TxnStatus" int N
   "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "ReturnURL" varchar(500), "ResponseURL" varchar(500), "GatewayType" varchar(50),
   "Currency" varchar(3), "Amount" numeric(18,3) NOT NULL, "PaymentServerURL" varchar(500), "MerchTxnRef" varchar(100), "OrderInfo" varchar(100),
   "Command" text, "OriginalRequest" text, "CreateDate" timestamp NOT NULL);
+-- Bills and invoices: the short receipt links and the bank's notification host.
+CREATE TABLE "ShortUrl" ("Code" varchar(20) PRIMARY KEY, "LongUrl" varchar(1000) NOT NULL);
+ALTER TABLE "BankConfiguration" ADD COLUMN IF NOT EXISTS "HostRefIdForNotification" int;

@@ -155,3 +155,4 @@ INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "Se
 UPDATE "Bank" SET "HostsOrderEcommerce" = '{114}' WHERE "BankId" = 1;
 INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('LightboxURL', NULL, 'http://127.0.0.1:8080/Lightbox');
 INSERT INTO "ErrorMessage" VALUES ('HostNotDefaultForBank', 'No payment host is set up for this merchant at the bank', 'لا توجد جهة دفع معرفة لهذا التاجر لدى البنك');
+INSERT INTO "TransactionTypes" VALUES (41, 'Cash Payment', 'دفع نقدي', 4, false);

@@ -1,7 +1,5 @@
 using Common.DbPropertyLayer;
 using Common.Exceptions;
-using Common.Extensions;
-using Common.Message.Models;
 using Common.Message.CubeMessages.PayLink;
 using Common.Message.IntegrationMessages.Invoice;
 using Framework.Core;

@@ -1,7 +1,10 @@
 // Stand-in for the invoice cloud (billing service of payment-link orders), under /invc: keeps the
 // orders created through it (POID, Yalla code, status, payments, mobile-pay OTPs) in memory and answers
 // each call from them. OTPs go to the payer through the SMS gateway stand-in. GET /invc/orders lists
-// the orders.
+// the orders. Bills: the billers, their services and customers' invoices are set up through
+// POST /invc/setup/service and /invc/setup/invoice, a merchant's account (balance, credit limit)
+// through POST /invc/setup/merchant; paying an invoice draws on that account and marks the invoice
+// paid.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,6 +79,48 @@ namespace Hosts
         private readonly Random random = new Random();
         private long nextId = 1000;
 
+        private class BillMerchant
+        {
+            public decimal Balance { get; set; }
+            public decimal CreditLimit { get; set; }
+            public decimal CreditDue { get; set; }
+            public bool AllowMultiService { get; set; }
+            public string DefaultCountry { get; set; }
+        }
+
+        private class BillService
+        {
+            public int Id { get; set; }
+            public string Name { get; set; }
+            public string Category { get; set; }
+            public string Biller { get; set; }
+            public string Country { get; set; }
+            public bool IsCashOut { get; set; }
+            public decimal Commission { get; set; }
+            public List<string> Fields { get; set; }
+        }
+
+        private class Invoice
+        {
+            public string InvoiceNo { get; set; }
+            public int ServiceId { get; set; }
+            public string Account { get; set; }
+            public string AccountName { get; set; }
+            public string Title { get; set; }
+            public decimal InvoiceAmount { get; set; }
+            public decimal InvoiceFees { get; set; }
+            public decimal Paid { get; set; }
+            public bool AllowPartialPayment { get; set; }
+            public DateTime IssueDate { get; set; }
+            public DateTime? DueDate { get; set; }
+            public decimal Left => InvoiceAmount + InvoiceFees - Paid;
+        }
+
+        private readonly Dictionary<string, BillMerchant> billMerchants = new Dictionary<string, BillMerchant>();
+        private readonly List<BillService> services = new List<BillService>();
+        private readonly List<Invoice> invoices = new List<Invoice>();
+        private int catalogueVersion;
+
         public string Name => "invc";
 
         public Reply Handle(HostRequest request)
@@ -108,6 +153,13 @@ namespace Hosts
                     case "/PayOnDeliveryVerifyTempCode": return PayOnDelivery(body);
                     case "/SendMobilePayOTP": return SendOtp(body);
                     case "/CheckMobilePayOTP": return CheckOtp(body);
+                    case "/setup/merchant": return SetupMerchant(body);
+                    case "/setup/service": return SetupService(body);
+                    case "/setup/invoice": return SetupInvoice(body);
+                    case "/BillersInq": return BillersInq(body);
+                    case "/FetchInvoice": return FetchInvoice(body);
+                    case "/PayInvoice": return PayInvoice(body);
+                    case "/GetMerchantInvoiceBalance": return Balance(body);
                     default: return null;
                 }
             }
@@ -432,6 +484,209 @@ namespace Hosts
             }
             otp.Used = true;
             return Reply.Ok(new { Success = true });
+        }
+
+        // A failed bill call carries an error ticket the caller can quote.
+        private Reply Ticket(string message)
+        {
+            return Reply.Ok(new { Success = false, Message = message, ErrorTicket = "INVC-" + ++nextId });
+        }
+
+        private Reply SetupMerchant(JObject body)
+        {
+            var merchantId = Id(body["MerchantId"]);
+            billMerchants[merchantId] = new BillMerchant
+            {
+                Balance = (decimal?)body["Balance"] ?? 0,
+                CreditLimit = (decimal?)body["CreditLimit"] ?? 0,
+                AllowMultiService = (bool?)body["AllowMultiService"] ?? false,
+                DefaultCountry = (string)body["DefaultCountry"] ?? "EG"
+            };
+            return Reply.Ok(new { Success = true });
+        }
+
+        private Reply SetupService(JObject body)
+        {
+            var service = new BillService
+            {
+                Id = services.Count + 1,
+                Name = (string)body["Name"],
+                Category = (string)body["Category"],
+                Biller = (string)body["Biller"],
+                Country = (string)body["Country"] ?? "EG",
+                IsCashOut = (bool?)body["IsCashOut"] ?? false,
+                Commission = (decimal?)body["Commission"] ?? 0,
+                Fields = body["Fields"]?.ToObject<List<string>>() ?? new List<string> { "Account" }
+            };
+            services.Add(service);
+            catalogueVersion++;
+            return Reply.Ok(new { Success = true, ServiceId = service.Id });
+        }
+
+        private Reply SetupInvoice(JObject body)
+        {
+            var service = services.FirstOrDefault(s => s.Id == ((int?)body["ServiceId"] ?? 0));
+            if (service == null)
+            {
+                return Fail("Service not found");
+            }
+            var invoice = new Invoice
+            {
+                InvoiceNo = (string)body["InvoiceNo"] ?? "INV" + ++nextId,
+                ServiceId = service.Id,
+                Account = (string)body["Account"],
+                AccountName = (string)body["AccountName"],
+                Title = (string)body["Title"] ?? service.Name,
+                InvoiceAmount = (decimal)body["InvoiceAmount"],
+                InvoiceFees = (decimal?)body["InvoiceFees"] ?? 0,
+                AllowPartialPayment = (bool?)body["AllowPartialPayment"] ?? false,
+                IssueDate = DateTime.Today,
+                DueDate = (DateTime?)body["DueDate"]
+            };
+            invoices.Add(invoice);
+            return Reply.Ok(new { Success = true, invoice.InvoiceNo });
+        }
+
+        private Reply BillersInq(JObject body)
+        {
+            BillMerchant merchant;
+            if (!billMerchants.TryGetValue(Id(body["MerchantId"]) ?? "", out merchant))
+            {
+                return Ticket("The merchant has no account at the invoice cloud");
+            }
+            bool cashOut = (bool?)body["GetCashOutServices"] ?? false;
+            var open = services.Where(s => s.IsCashOut == cashOut).ToList();
+            var billers = services.Select(s => s.Biller).Distinct().ToList();
+            var categories = services.Select(s => s.Category).Distinct().ToList();
+            return Reply.Ok(new
+            {
+                Success = true,
+                Version = catalogueVersion,
+                Categories = open.GroupBy(s => s.Category).Select(g => new
+                {
+                    Id = categories.IndexOf(g.Key) + 1,
+                    Name = g.Key,
+                    Billers = g.GroupBy(s => s.Biller).Select(b => new { Id = billers.IndexOf(b.Key) + 1, Name = b.Key, b.First().Country })
+                }),
+                Payments = open.Select(s => new
+                {
+                    s.Id,
+                    s.Name,
+                    BillerId = billers.IndexOf(s.Biller) + 1,
+                    s.IsCashOut,
+                    Fields = s.Fields.Select((f, i) => new { Id = i + 1, FieldName = f })
+                }),
+                merchant.AllowMultiService,
+                IsCashOutServices = cashOut,
+                GlobalCountries = services.Select(s => s.Country).Distinct(),
+                merchant.DefaultCountry
+            });
+        }
+
+        // The customer's account is the value of the service's first field (Id 1).
+        private Reply FetchInvoice(JObject body)
+        {
+            if (!billMerchants.ContainsKey(Id(body["MerchantId"]) ?? ""))
+            {
+                return Ticket("The merchant has no account at the invoice cloud");
+            }
+            var service = services.FirstOrDefault(s => s.Id == ((int?)body["ServiceId"] ?? 0));
+            if (service == null)
+            {
+                return Ticket("Service not found");
+            }
+            var account = (string)body["Fields"]?.FirstOrDefault(f => (int?)f["Id"] == 1)?["Value"];
+            var all = invoices.Where(i => i.ServiceId == service.Id && i.Account == account).ToList();
+            if (!all.Any())
+            {
+                return Ticket("No account " + account + " at " + service.Biller);
+            }
+            var due = all.Where(i => i.Left > 0).ToList();
+            return Reply.Ok(new
+            {
+                Success = true,
+                all[0].AccountName,
+                AggregatorCommission = service.Commission,
+                AccountDisplayInfo = service.Biller + " " + service.Fields[0] + " " + account,
+                TotalCount = due.Count,
+                Invoices = Page(due, body).Select(i => new
+                {
+                    Amount = i.Left,
+                    i.InvoiceNo,
+                    i.AllowPartialPayment,
+                    DisplayInfo = i.Title + " " + i.InvoiceNo,
+                    i.Title,
+                    ValidationMsg = i.AllowPartialPayment ? "Pay up to " + i.Left.ToString("0.00") : "Pay " + i.Left.ToString("0.00") + " in full",
+                    i.InvoiceFees,
+                    i.InvoiceAmount,
+                    i.DueDate,
+                    i.IssueDate
+                })
+            });
+        }
+
+        // The amount is drawn from the merchant's balance, then from its credit.
+        private Reply PayInvoice(JObject body)
+        {
+            BillMerchant merchant;
+            if (!billMerchants.TryGetValue(Id(body["MerchantId"]) ?? "", out merchant))
+            {
+                return Ticket("The merchant has no account at the invoice cloud");
+            }
+            var invoice = invoices.FirstOrDefault(i => i.InvoiceNo == (string)body["InvoiceNumber"]);
+            decimal amount = (decimal?)body["Amount"] ?? 0;
+            if (invoice == null)
+            {
+                return Ticket("Invoice not found");
+            }
+            if (invoice.Left <= 0)
+            {
+                return Ticket("The invoice is already paid");
+            }
+            if (amount <= 0 || amount > invoice.Left || (amount < invoice.Left && !invoice.AllowPartialPayment))
+            {
+                return Ticket("The amount must be " + (invoice.AllowPartialPayment ? "up to " : "") + invoice.Left.ToString("0.00"));
+            }
+            if (amount > merchant.Balance + merchant.CreditLimit - merchant.CreditDue)
+            {
+                return Ticket("Insufficient balance");
+            }
+            decimal fromBalance = Math.Min(amount, merchant.Balance);
+            merchant.Balance -= fromBalance;
+            merchant.CreditDue += amount - fromBalance;
+            invoice.Paid += amount;
+            var service = services.First(s => s.Id == invoice.ServiceId);
+            var reference = "REF" + ++nextId;
+            return Reply.Ok(new
+            {
+                Success = true,
+                DisplayInfo = invoice.Title + " " + invoice.InvoiceNo + (invoice.Left > 0 ? ", left " + invoice.Left.ToString("0.00") : ", paid"),
+                invoice.InvoiceAmount,
+                invoice.InvoiceFees,
+                InvoiceTotalAmount = amount,
+                ReferenceNumber = reference,
+                InvoiceNumber = invoice.InvoiceNo,
+                ExtraInformation = service.Biller + " " + invoice.Account,
+                SMSReceipt = "Paid " + amount.ToString("0.00") + " to " + service.Biller + " for " + invoice.Title + " " + invoice.InvoiceNo + ", ref " + reference
+            });
+        }
+
+        private Reply Balance(JObject body)
+        {
+            BillMerchant merchant;
+            if (!billMerchants.TryGetValue(Id(body["MerchantId"]) ?? "", out merchant))
+            {
+                return Fail("The merchant has no account at the invoice cloud");
+            }
+            var credit = merchant.CreditLimit - merchant.CreditDue;
+            return Reply.Ok(new
+            {
+                Success = true,
+                DisplayInfo = "Balance " + merchant.Balance.ToString("0.00") + ", credit left " + credit.ToString("0.00"),
+                AvailableBalance = merchant.Balance,
+                AvaliableCreditLimit = credit,
+                merchant.CreditDue
+            });
         }
     }
 }

@@ -14,7 +14,11 @@ namespace Common.Constants
         SearchOrderPaymentsEx,
         PayOnDeliveryVerifyTempCode,
         SendMobilePayOTP,
-        CheckMobilePayOTP
+        CheckMobilePayOTP,
+        BillersInq,
+        FetchInvoice,
+        PayInvoice,
+        GetMerchantInvoiceBalance
     }
 
     public static class InvoiceCloudCommunicatorConstants
@@ -66,7 +70,8 @@ namespace Common.Constants
     /// <summary>The TxnTypeId of a stored transaction.</summary>
     public enum TransactionTypeLookup
     {
-        XProcess = 40
+        XProcess = 40,
+        CashPayment = 41
     }
 
     /// <summary>The response code of a stored transaction; 0 is approved.</summary>

@@ -1,11 +1,13 @@
 using Common.Constants;
 using Common.DbPropertyLayer;
 using Common.Exceptions;
+using Common.Message.BankNotificationManagement;
 using Common.Message.CubeMessages.PayLink;
 using Common.Message.Framework.core;
 using Framework.Manager;
 using Newtonsoft.Json;
 using SOLRANEX.DBHelper;
+using SOLRANEX.HostsCommunicatorEngine;
 using SOLRANEX.Security;
 using System;
 using System.Collections.Generic;
@@ -158,6 +160,34 @@ namespace Framework.Core
                 MerchantReference = merchantReference,
                 Date = DateTime.Now
             });
+        }
+
+        /// <summary>
+        /// Sends the text through the SMS gateway and logs logText against the communication log; with a
+        /// bank notification, the bank's notification host is told too. False when the SMS was not sent.
+        /// </summary>
+        protected bool SendSms(string mobile, string text, string logText, long communicationLogId, long? smsBankId, BankNotificationModel bankNotification)
+        {
+            bool sent;
+            try
+            {
+                sent = SmsCommunicator.Instance.Send(mobile, text);
+            }
+            catch (Exception ex)
+            {
+                LogManager.LogException(ex, communicationLogId);
+                sent = false;
+            }
+            LogManager.LogCommunicationMessageAsync(logText, sent.ToString(), methodName: nameof(SendSms), communicationLogId: communicationLogId);
+            if (bankNotification != null && smsBankId.HasValue)
+            {
+                var hostRefId = CacheManager.Instance.GetBankConfiguration(smsBankId.Value)?.HostRefIdForNotification;
+                if (hostRefId.HasValue)
+                {
+                    Server.HostsFactory.GetHost(hostRefId.Value)?.SendNotification(bankNotification);
+                }
+            }
+            return sent;
         }
 
         protected override void AfterExecute(T requestParameter, R responseParameter)

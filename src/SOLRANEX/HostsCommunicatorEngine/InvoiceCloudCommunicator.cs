@@ -22,7 +22,7 @@ namespace SOLRANEX.HostsCommunicatorEngine
         /// When the cloud cannot be reached: throws ServerConnectionError if throwOnConnectionError,
         /// else returns null.
         /// </summary>
-        public T SendRequest<T>(object request, InvoiceCloudCommunicatorServices service, CUBELang language, bool throwOnConnectionError = true) where T : class
+        public T SendRequest<T>(object request, InvoiceCloudCommunicatorServices service, CUBELang language = CUBELang.en, bool throwOnConnectionError = true) where T : class
         {
             try
             {
@@ -43,6 +43,11 @@ namespace SOLRANEX.HostsCommunicatorEngine
                 }
                 return null;
             }
+        }
+
+        public GetMerchantInvoiceBalanceExRes GetMerchantInvoiceBalanceEx(GetMerchantInvoiceBalanceExReq request, CUBELang language, bool throwOnConnectionError)
+        {
+            return SendRequest<GetMerchantInvoiceBalanceExRes>(request, InvoiceCloudCommunicatorServices.GetMerchantInvoiceBalance, language, throwOnConnectionError);
         }
 
         /// <summary>The hmac of a request: the fields sorted by name as name=value&amp;..., HMAC-SHA256 under the key.</summary>
