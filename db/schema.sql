@@ -222,3 +222,6 @@ CREATE TABLE "TransactionRoute" ("Id" serial PRIMARY KEY, "BankId" int NOT NULL 
   "MerchantRefId" int REFERENCES "Merchant", "HostId" int REFERENCES "Host");
 CREATE TABLE "ShadowBalance" ("MerchantRefId" int PRIMARY KEY REFERENCES "Merchant", "MaxLimit" numeric(18,2) NOT NULL,
   "Consumed" numeric(18,2) NOT NULL DEFAULT 0);
+-- Bills and invoices: the short receipt links and the bank's notification host.
+CREATE TABLE "ShortUrl" ("Code" varchar(20) PRIMARY KEY, "LongUrl" varchar(1000) NOT NULL);
+ALTER TABLE "BankConfiguration" ADD COLUMN IF NOT EXISTS "HostRefIdForNotification" int;

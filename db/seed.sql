@@ -169,3 +169,4 @@ INSERT INTO "ErrorMessage" VALUES
   ('Meeza3DSSecureHashEmpty', 'The 3-D Secure result is not signed', 'نتيجة التحقق الآمن غير موقعة'),
   ('Meeza3DSSecureHashWrong', 'The signature of the 3-D Secure result is wrong', 'توقيع نتيجة التحقق الآمن غير صحيح'),
   ('Meeza3DSVerificationStatusFailed', 'The cardholder could not be verified', 'تعذر التحقق من حامل البطاقة');
+INSERT INTO "TransactionTypes" VALUES (41, 'Cash Payment', 'دفع نقدي', 4, false);
