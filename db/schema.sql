@@ -214,7 +214,7 @@ CREATE TABLE IF NOT EXISTS "Transaction" ("ID" bigserial PRIMARY KEY, "MerchantR
   "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "TxnTypeId" int NOT NULL, "TransactionMethodId" int NOT NULL, "Amount" numeric(18,0) NOT NULL,
   "CurrencyId" int NOT NULL, "ResponseCode" int, "ExternalReceiptNo" varchar(100), "MerchantReference" varchar(100), "Date" timestamp NOT NULL);
 ALTER TABLE "Transaction" ADD COLUMN IF NOT EXISTS "MessageTypeId" int, ADD COLUMN IF NOT EXISTS "CardNo" varchar(30),
-  ADD COLUMN IF NOT EXISTS "CardHolderName" varchar(100), ADD COLUMN IF NOT EXISTS "HostRefId" int, ADD COLUMN IF NOT EXISTS "RRN" varchar(20),
+  ADD COLUMN IF NOT EXISTS "CardHolderName" varchar(100), ADD COLUMN IF NOT EXISTS "HostRefId" int, ADD COLUMN IF NOT EXISTS "RRN" numeric(20),
   ADD COLUMN IF NOT EXISTS "STAN" varchar(10), ADD COLUMN IF NOT EXISTS "AuthCode" varchar(10),
   ADD COLUMN IF NOT EXISTS "IsCaptured" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "IsVoided" boolean NOT NULL DEFAULT false,
   ADD COLUMN IF NOT EXISTS "OriginalTxnId" bigint;
@@ -222,3 +222,8 @@ CREATE TABLE "TransactionRoute" ("Id" serial PRIMARY KEY, "BankId" int NOT NULL 
   "MerchantRefId" int REFERENCES "Merchant", "HostId" int REFERENCES "Host");
 CREATE TABLE "ShadowBalance" ("MerchantRefId" int PRIMARY KEY REFERENCES "Merchant", "MaxLimit" numeric(18,2) NOT NULL,
   "Consumed" numeric(18,2) NOT NULL DEFAULT 0);
+-- src/PayLinkManagement.cs: BENEFIT accounts, MoMo registration.
+ALTER TABLE "Host" ADD COLUMN IF NOT EXISTS "BankId" int REFERENCES "Bank";
+ALTER TABLE "MomoPayCallBackRequest" ADD COLUMN IF NOT EXISTS "MerchantRefId" int REFERENCES "Merchant";
+CREATE TABLE "BenefitAccount" ("MerchantRefId" int PRIMARY KEY REFERENCES "Merchant", "TranportalID" varchar(200), "Password" varchar(200),
+  "ResourceKey" varchar(200), "URL" varchar(300), "IV" varchar(200));

@@ -169,3 +169,12 @@ INSERT INTO "ErrorMessage" VALUES
   ('Meeza3DSSecureHashEmpty', 'The 3-D Secure result is not signed', 'نتيجة التحقق الآمن غير موقعة'),
   ('Meeza3DSSecureHashWrong', 'The signature of the 3-D Secure result is wrong', 'توقيع نتيجة التحقق الآمن غير صحيح'),
   ('Meeza3DSVerificationStatusFailed', 'The cardholder could not be verified', 'تعذر التحقق من حامل البطاقة');
+-- src/PayLinkManagement.cs: the MoMo host serves bank 1; the BENEFIT gateway; texts.
+UPDATE "Host" SET "BankId" = 1 WHERE "HostRefId" = 20;
+INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "ServerIP", "BankId") VALUES (40, 'BENEFIT', 1, 7, 'http://127.0.0.1:8090/benefit', 1);
+INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('PortalServiceURL', NULL, 'http://127.0.0.1:8080/');
+INSERT INTO "ErrorMessage" VALUES
+  ('NoAvailableOrder', 'There is no open order for this terminal', 'لا يوجد طلب مفتوح لهذا الجهاز'),
+  ('ExceedingMaxAllowedLimit', 'The amount exceeds the allowed limit', 'المبلغ يتجاوز الحد المسموح به'),
+  ('InvalidRequestError', 'Invalid request', 'طلب غير صالح'),
+  ('UnexpectedError', 'An unexpected error occurred, please try again', 'حدث خطأ غير متوقع، يرجى المحاولة مرة أخرى');

@@ -3,10 +3,8 @@ using Common.DbPropertyLayer;
 using Common.Message.CubeMessages.PayLink;
 using Framework.Core;
 using Framework.Manager;
-using SOLRANEX.Adapters.Subsystems.Identity;
 using SOLRANEX.DBHelper;
 using SOLRANEX.HostsCommunicatorEngine;
-using SOLRANEX.HostsCommunicatorEngine.Managers;
 using SOLRANEX.LookupManagement;
 
 namespace SOLRANEX.PayLinkManagement

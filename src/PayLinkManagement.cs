@@ -6,13 +6,8 @@ using System.Web;
 using SOLRANEX.HostsCommunicatorEngine;
 using Common.DbPropertyLayer;
 using Common.Exceptions;
-using Common.Helper;
 using Common.Message.CubeMessages;
-using Common.Message.CubeMessages.Merchant;
-using Common.Message.IntegrationMessages.SixInOne;
 using Common.Constants;
-using Common.Message.IntegrationMessages.Oneforall;
-using Common.Message.IntegrationMessages.IPG;
 using Framework.Core;
 using Framework.Definitions;
 using Framework.Manager;
@@ -22,12 +17,10 @@ using SOLRANEX.LookupManagement;
 using SOLRANEX.TerminalManagement;
 using SOLRANEX.Utilities;
 using Common.Message.CubeMessages.PayLink;
-using Common.Message.IntegrationMessages.Merchant;
 using System.Xml.Serialization;
 using SOLRANEX.Security;
 using SOLRANEX.MerchantManagement;
 using Common.Message;
-using Framework.Core.Helper.TokenManagement;
 
 namespace SOLRANEX.PayLinkManagement
 {

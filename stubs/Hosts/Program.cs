@@ -59,6 +59,7 @@ namespace Hosts
         public static void Main()
         {
             Register(new SmsGateway());
+            Register(new BenefitGateway());
             Register(new IdentityServer());
             Register(new MtnMoMo());
             Register(new InvoiceCloud());

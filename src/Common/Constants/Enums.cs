@@ -81,7 +81,11 @@ namespace Common.Constants
         HostNotDefaultForBank,
         Meeza3DSSecureHashEmpty,
         Meeza3DSSecureHashWrong,
-        Meeza3DSVerificationStatusFailed
+        Meeza3DSVerificationStatusFailed,
+        NoAvailableOrder,
+        ExceedingMaxAllowedLimit,
+        InvalidRequestError,
+        UnexpectedError
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -207,6 +211,7 @@ namespace Common.Constants
         NPG = 3,
         NPS = 4,
         VPC3DS = 5,
-        VPC = 6
+        VPC = 6,
+        Benefit = 7
     }
 }

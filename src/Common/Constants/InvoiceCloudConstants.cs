@@ -14,7 +14,10 @@ namespace Common.Constants
         SearchOrderPaymentsEx,
         PayOnDeliveryVerifyTempCode,
         SendMobilePayOTP,
-        CheckMobilePayOTP
+        CheckMobilePayOTP,
+        FetchLocalInvoice,
+        GenerateMerchantCashMWOTP,
+        GenerateMerchantCashMWOTPMail
     }
 
     public static class InvoiceCloudCommunicatorConstants
@@ -66,6 +69,7 @@ namespace Common.Constants
     /// <summary>The TxnTypeId of a stored transaction.</summary>
     public enum TransactionTypeLookup
     {
+        Cash = 39,
         XProcess = 40
     }
 

@@ -21,7 +21,19 @@ namespace Common.Constants
         /// <summary>The MTN MoMo requests; the numbers are those of MomoPayCallBackRequest.CallBackType.</summary>
         public enum MOMOPayTransactionType
         {
-            AuthorizePaymentForResetPassword = 3
+            AuthorizePaymentForResetPassword = 3,
+            Light = 5
+        }
+
+        /// <summary>The kinds of MomoPayCallBackRequest, as its CallBackType numbers them.</summary>
+        public enum MOMOPayCallBackRequestType
+        {
+            Registration = 5
+        }
+
+        public enum MOMOPayCallBackRequestStatus
+        {
+            Pending = 0
         }
     }
 

@@ -9,6 +9,7 @@ namespace Common.DbPropertyLayer
         public int CallBackType { get; set; }
         public int CallBackStatus { get; set; }
         public string MobileNumber { get; set; }
+        public int? MerchantRefId { get; set; }
         public int? HostRefId { get; set; }
         public string RequestStr { get; set; }
         public string ResponseStr { get; set; }
@@ -22,6 +23,7 @@ namespace Common.DbPropertyLayer
         public string AuthReqId { get; set; }
         public string MobileNumber { get; set; }
         public string FBToken { get; set; }
+        public string CallBackURL { get; set; }
         public int HostId { get; set; }
     }
 }

@@ -18,7 +18,7 @@ namespace Common.DbPropertyLayer
         public string CardNo { get; set; }
         public string CardHolderName { get; set; }
         public int? HostRefId { get; set; }
-        public string RRN { get; set; }
+        public decimal? RRN { get; set; }
         public string STAN { get; set; }
         public string AuthCode { get; set; }
         public string Mobile { get; set; }

@@ -41,7 +41,7 @@ namespace Framework.Core
                 CardNo = auth.CardNo,
                 CardHolderName = auth.CardHolderName,
                 HostRefId = auth.HostRefId,
-                RRN = response.UniqueReferenceNumber,
+                RRN = decimal.TryParse(response.UniqueReferenceNumber, out decimal rrn) ? rrn : (decimal?)null,
                 STAN = auth.STAN,
                 AuthCode = response.AuthCode,
                 MerchantReference = requestParameter.MerchantReference ?? auth.MerchantReference,
@@ -67,7 +67,7 @@ namespace Framework.Core
         {
             long id;
             var auth = long.TryParse(transactionId, out id) ? CardTransactionDBHelper.GetAuthTransaction(id, terminalId) : null;
-            if (auth == null || (!string.IsNullOrWhiteSpace(networkReference) && networkReference != auth.RRN))
+            if (auth == null || (!string.IsNullOrWhiteSpace(networkReference) && networkReference != auth.RRN?.ToString("000000000000")))
             {
                 throw new SOLRANEXSystemException(MwServerConstants.TransactionNotFound);
             }
@@ -92,7 +92,7 @@ namespace Framework.Core
                 AmountTrxn = amount.ToString(),
                 CurrencyCodeTrxn = auth.CurrencyId.ToString(),
                 SystemTraceNr = auth.STAN,
-                OriginalNetworkReference = auth.RRN
+                OriginalNetworkReference = auth.RRN?.ToString("000000000000")
             }, host.MessageFormat);
             var response = new ExecuteTransactionRes();
             adapter.ConvertFromExternalResponse(host.SendMessage(request), response);

@@ -130,7 +130,7 @@ namespace Framework.Core
         /// Stores an approved cash transaction of the merchant's terminal and returns its ID. The amount
         /// is in minor units; a currency of 0 stands for the bank's default currency.
         /// </summary>
-        protected long StoreCashTransaction(long amount, Merchant merchant, Terminal terminal, string messageId, string mobileNo, string extraInformation = null,
+        protected long StoreCashTransaction(decimal amount, Merchant merchant, Terminal terminal, string messageId, string mobileNo, string extraInformation = null,
             string invoiceNumber = null, string billerId = null, string orderId = null, string email = null, string externalReceiptNo = null,
             TransactionTypeLookup transactionType = default(TransactionTypeLookup), string merchantReference = null, int currencyId = 0)
         {

@@ -24,10 +24,17 @@ namespace SOLRANEX.Adapters
         public string SamsungServiceId { get; set; }
 
         /// <summary>The adapter for a host's message format.</summary>
+        public static MessagesAdapter CreateAdapter(MessageType messageType, MessageFormat messageFormat)
+        {
+            return CreateAdapter((int)messageType, messageFormat);
+        }
+
         public static MessagesAdapter CreateAdapter(int messageType, MessageFormat messageFormat)
         {
             switch (messageFormat)
             {
+                case MessageFormat.Benefit:
+                    return new BenefitMessagesAdapter();
                 case MessageFormat.MoMoPay:
                     return new MoMoPayMessagesAdapter();
                 case MessageFormat.ApplePay:

@@ -119,4 +119,21 @@ namespace SOLRANEX.DBHelper
                 + " and (\"IsDelivery\" or \"IsCommission\" or \"IsLogisticFees\" or \"IsDiscount\") order by \"Id\"", new { bankId });
         }
     }
+
+    public static class BenefitAccountDBHelper
+    {
+        public static BenefitAccount GetBenefitAccountByMerchantID(decimal merchantId)
+        {
+            return DataAccess.QueryFirst<BenefitAccount>("select b.* from \"BenefitAccount\" b join \"Merchant\" m on m.\"MerchantRefId\" = b.\"MerchantRefId\""
+                + " where m.\"MerchantId\" = @merchantId", new { merchantId });
+        }
+    }
+
+    public static class CurrencyDBHelper
+    {
+        public static List<Currency> GetAllCurrencies()
+        {
+            return DataAccess.Query<Currency>("select * from \"Currency\" order by \"Id\"");
+        }
+    }
 }

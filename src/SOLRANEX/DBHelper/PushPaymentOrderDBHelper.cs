@@ -1,3 +1,4 @@
+using Common.Constants;
 using Common.DbPropertyLayer;
 using System;
 
@@ -24,6 +25,14 @@ namespace SOLRANEX.DBHelper
         {
             return DataAccess.QueryFirst<PushPaymentOrder>("select * from \"PushPaymentOrder\" where \"Id\" = @orderId and \"MerchantRefId\" = @merchantRefId"
                 + " and \"TerminalNodeId\" = @nodeId", new { orderId, merchantRefId, nodeId });
+        }
+
+        /// <summary>The terminal's latest order that is still new and has not expired at the given time.</summary>
+        public static PushPaymentOrder GetLastPushOrder(int merchantRefId, int terminalNodeId, DateTime now)
+        {
+            return DataAccess.QueryFirst<PushPaymentOrder>("select * from \"PushPaymentOrder\" where \"MerchantRefId\" = @merchantRefId"
+                + " and \"TerminalNodeId\" = @terminalNodeId and \"Status\" = @status and \"ExpiryDateTime\" > @now order by \"Id\" desc limit 1",
+                new { merchantRefId, terminalNodeId, status = PushPaymentOrderEnums.PushOrderStatus.New, now });
         }
     }
 }

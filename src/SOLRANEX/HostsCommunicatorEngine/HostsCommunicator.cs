@@ -16,6 +16,7 @@ namespace SOLRANEX.HostsCommunicatorEngine
         public MessageFormat MessageFormat { get; set; }
         public string ServerIP { get; set; }
         public string StoreId { get; set; }
+        public int? BankId { get; set; }
         public string MoMoPayTargetEnvironment { get; set; }
         public string APIUserId { get; set; }
         public string APIUserPassword { get; set; }

@@ -36,6 +36,7 @@ namespace SOLRANEX.HostsCommunicatorEngine
             switch (configurations.TransactionType)
             {
                 case MOMOPayConstants.MOMOPayTransactionType.AuthorizePaymentForResetPassword:
+                case MOMOPayConstants.MOMOPayTransactionType.Light:
                     return Send("collection/v1_0/bc-authorize", JsonConvert.SerializeObject(new
                     {
                         login_hint = "ID:" + configurations.MerchantLoginValue + "/MSISDN",
@@ -45,6 +46,24 @@ namespace SOLRANEX.HostsCommunicatorEngine
                 default:
                     throw new NotSupportedException(configurations.TransactionType.ToString());
             }
+        }
+
+        /// <summary>The last request sent to the host and its reply, as JSON.</summary>
+        public string ExternalRequest { get; private set; }
+        public string ExternalResponse { get; private set; }
+
+        /// <summary>A BENEFIT payment initiation with the merchant's tranportal credentials, posted to {ServerIP}/PaymentInit.</summary>
+        public ExternalResponseBase SendMessage(ExternalRequestBase request, BenefitConfigurations configurations)
+        {
+            var message = JObject.FromObject(request);
+            ExternalRequest = message.ToString(Formatting.None);
+            message["id"] = configurations.TranportalID;
+            message["password"] = configurations.TranportalPassword;
+            string reply;
+            Exchange("PaymentInit", message, out reply);
+            ExternalResponse = reply;
+            return reply == null ? new Common.Message.IntegrationMessages.Benefit.BenefitPayRes { status = "0", Exception = "The BENEFIT gateway could not be reached" }
+                : JsonConvert.DeserializeObject<Common.Message.IntegrationMessages.Benefit.BenefitPayRes>(reply);
         }
 
         /// <summary>An Apple Pay call: StartAttempt asks for a merchant session at {ServerIP}/paymentSession.</summary>

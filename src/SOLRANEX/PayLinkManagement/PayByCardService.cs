@@ -111,7 +111,7 @@ namespace SOLRANEX.PayLinkManagement
                 CardNo = requestParameter.PAN.MaskCard(),
                 CardHolderName = requestParameter.CardHolderName,
                 HostRefId = NPGCommunicator.Instance.Host.HostRefId,
-                RRN = response.UniqueReferenceNumber,
+                RRN = decimal.TryParse(response.UniqueReferenceNumber, out decimal rrn) ? rrn : (decimal?)null,
                 STAN = transaction.SystemTraceNr,
                 AuthCode = response.AuthCode,
                 MerchantReference = requestParameter.MerchantReference

@@ -19,5 +19,10 @@ namespace Common.Message.CubeMessages
         public string BankId { get; set; }
         public string NPGAcquirerCode { get; set; }
         public string OriginalNetworkReference { get; set; }
+        public string ActionCode { get; set; }
+        public string OrderId { get; set; }
+        public string MerchantReference { get; set; }
+        public string CardAcceptorIDcode { get; set; }
+        public string CardAcceptorTerminalID { get; set; }
     }
 }

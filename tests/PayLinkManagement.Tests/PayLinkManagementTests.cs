@@ -1,0 +1,114 @@
+using Newtonsoft.Json.Linq;
+using SOLRANEX.Security;
+using System;
+using System.Net.Http;
+using Xunit;
+using static PayLinkManagement.Tests.TestClient;
+
+namespace PayLinkManagement.Tests
+{
+    /// <summary>The nine services of src/PayLinkManagement.cs.</summary>
+    public class PayLinkManagementTests
+    {
+        static PayLinkManagementTests()
+        {
+            // The AesGcm256Key of web/Web.config, so that the test encrypts as the merchant's client does.
+            Environment.SetEnvironmentVariable("PAYLINK_AESGCM256_KEY", "Q+KPYBLfNDG0uhD3CbSnpxObJ1wImn7+FTJ2pZO8pck=");
+        }
+
+        private static JObject Call(string service, TestMerchant merchant, object fields)
+        {
+            var body = JObject.FromObject(fields);
+            body["MerchantId"] = merchant.MerchantId;
+            body["TerminalId"] = merchant.TerminalId;
+            body["DateTimeLocalTrxn"] = NewDateTimeLocalTrxn();
+            return Post(service, body, Basic(merchant.UserName));
+        }
+
+        private static object MerchantRefId(TestMerchant merchant)
+        {
+            return Scalar("select \"MerchantRefId\" from \"Merchant\" where \"MerchantId\" = @m::numeric", ("m", merchant.MerchantId));
+        }
+
+        [Fact]
+        public void GetCurrencies_lists_the_currencies_anonymously()
+        {
+            var res = Post("GetCurrenciesService", new { });
+            Assert.True((bool)res["Success"]);
+            Assert.Contains(res["CurrencyList"], c => (int)c["Id"] == 818 && (string)c["Code"] == "EGP");
+        }
+
+        [Fact]
+        public void MOMOPayRegisterAccount_registers_a_strong_password_once_at_the_identity_server()
+        {
+            string mobile = "23320" + new Random().Next(1000000, 9999999);
+            var res = Post("MOMOPayRegisterAccountService", new { UserName = mobile, Password = AesGcm256.encrypt("Reg#Momo2026"), RoleType = 1 });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            Assert.Equal("Merchant", (string)res["Role"]);
+            Assert.True((bool)Post("MOMOPayLoginAccountService", new { UserName = mobile, ClearPassword = "Reg#Momo2026" })["Success"]);
+
+            Assert.Equal("The user is already registered", (string)Post("MOMOPayRegisterAccountService", new { UserName = mobile, ClearPassword = "Reg#Momo2026", RoleType = 1 })["Message"]);
+            Assert.False((bool)Post("MOMOPayRegisterAccountService", new { UserName = mobile + "1", ClearPassword = "weak", RoleType = 1 })["Success"]);
+        }
+
+        [Fact]
+        public void MoMoPayRegister_starts_a_light_registration_under_a_master_merchant_only()
+        {
+            var master = CreateMerchant();
+            var account = Scalar("insert into \"MomoPayAccount\" (\"BankId\", \"MomoPayMobileNumber\", \"IsMaster\") values (1, '23324' || @m, true) returning \"Id\"", ("m", master.MerchantId));
+            Scalar("update \"Merchant\" set \"IsMoMoPay\" = true, \"MomoPayAccountId\" = @a where \"MerchantId\" = @m::numeric", ("a", account), ("m", master.MerchantId));
+            string mobile = "23355" + master.MerchantId;
+            var res = Call("MoMoPayRegisterService", master, new { MobileNumber = mobile, CallBackURL = "http://127.0.0.1/registered" });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            Assert.Equal(mobile, Scalar("select \"MobileNumber\" from \"MomoPayCallBackRequest\" where \"IdGuid\" = @g and \"CallBackType\" = 5 and \"CallBackStatus\" = 0",
+                ("g", Guid.Parse((string)res["ReferenceNumber"]))));
+
+            Assert.Equal("Invalid merchant", (string)Call("MoMoPayRegisterService", CreateMerchant(), new { MobileNumber = mobile })["Message"]);
+        }
+
+        [Fact]
+        public void PayByBenefit_gets_the_payment_page_with_the_merchants_tranportal_account()
+        {
+            var merchant = CreateMerchant();
+            Scalar("insert into \"BenefitAccount\" values (@r, @id, @pw, @key, @url, @iv)", ("r", MerchantRefId(merchant)), ("id", Rc4("tp-" + merchant.MerchantId)),
+                ("pw", Rc4("tp-secret")), ("key", Rc4("resource-key")), ("url", Rc4("http://127.0.0.1:8090/benefit")), ("iv", Rc4("PGKEYENCDECIVSPC")));
+            var res = Call("PayByBenefitService", merchant, new { AmountTrxn = "12.500", Currency = "48", OrderId = "ORD-1", MerchantReference = "INV-9" });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            Assert.Equal("1", (string)res["Status"]);
+            Assert.StartsWith("http://127.0.0.1:8090/benefit/pay?PaymentID=", (string)res["Result"]);
+
+            res = Call("PayByBenefitService", merchant, new { AmountTrxn = "0", Currency = "48", OrderId = "ORD-2" });
+            Assert.Equal("2", (string)res["Status"]);
+            Assert.Equal("Invalid amount", (string)res["ErrorText"]);
+        }
+
+        [Fact]
+        public void LastPushOrder_and_PushOrderStatus_read_the_terminals_orders()
+        {
+            var merchant = CreateMerchant();
+            Assert.Equal("There is no open order for this terminal", (string)Call("LastPushOrderService", merchant, new { })["Message"]);
+            var order = Call("PushPaymentOrderService", merchant, new { AmountTrxn = 75.25m, Currency = 818, MerchantReference = "INV-7", MobileNumber = "201001234567" });
+            Assert.True((bool)order["Success"], (string)order["Message"]);
+
+            var last = Call("LastPushOrderService", merchant, new { });
+            Assert.Equal((long)order["OrderId"], (long)last["OrderId"]);
+            Assert.Equal("INV-7", (string)last["MerchantReference"]);
+            var status = Call("PushOrderStatusService", merchant, new { OrderId = (long)order["OrderId"] });
+            Assert.True((bool)status["Success"]);
+            Assert.Equal(75.25m, (decimal)status["AmountTrxn"]);
+            Assert.False((bool)Call("PushOrderStatusService", CreateMerchant(), new { OrderId = (long)order["OrderId"] })["Success"]);
+        }
+
+        [Fact]
+        public void PayByCash_stores_an_approved_cash_transaction()
+        {
+            var merchant = CreateMerchant();
+            var res = Call("PayByCashService", merchant, new { AmountTrxn = 2500, CurrencyCodeTrxn = 818, MerchantReference = "CASH-1" });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            Assert.Equal("Approved", (string)res["Message"]);
+            Assert.Equal(2500m, Scalar("select \"Amount\" from \"Transaction\" where \"ID\" = @id and \"MerchantReference\" = 'CASH-1'", ("id", (long)res["SystemReference"])));
+
+            Assert.Equal("Invalid request", (string)Call("PayByCashService", merchant, new { AmountTrxn = 0 })["Message"]);
+        }
+    }
+}
