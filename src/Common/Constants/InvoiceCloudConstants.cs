@@ -18,7 +18,10 @@ namespace Common.Constants
         BillersInq,
         FetchInvoice,
         PayInvoice,
-        GetMerchantInvoiceBalance
+        GetMerchantInvoiceBalance,
+        FetchLocalInvoice,
+        GenerateMerchantCashMWOTP,
+        GenerateMerchantCashMWOTPMail
     }
 
     public static class InvoiceCloudCommunicatorConstants
@@ -71,7 +74,8 @@ namespace Common.Constants
     public enum TransactionTypeLookup
     {
         XProcess = 40,
-        CashPayment = 41
+        CashPayment = 41,
+        Cash = 39,
     }
 
     /// <summary>The response code of a stored transaction; 0 is approved.</summary>

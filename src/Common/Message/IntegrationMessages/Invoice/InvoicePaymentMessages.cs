@@ -64,6 +64,9 @@ namespace Common.Message.IntegrationMessages.Invoice
         public int CurrentPage { get; set; }
         public int PageSize { get; set; }
         public List<FieldExData> Fields { get; set; }
+        public string BillerId { get; set; }
+        public string InvoiceNumber { get; set; }
+        public bool IsLocalInvoice { get; set; }
     }
 
     public class FetchInvoiceExRes : InvoiceCloudResBase
@@ -73,6 +76,9 @@ namespace Common.Message.IntegrationMessages.Invoice
         public decimal AggregatorCommission { get; set; }
         public string AccountDisplayInfo { get; set; }
         public int TotalCount { get; set; }
+        public string Reference1 { get; set; }
+        public string AccountEmail { get; set; }
+        public string AccountMobileNumber { get; set; }
         public List<InvoiceExData> Invoices { get; set; }
     }
 
@@ -89,6 +95,9 @@ namespace Common.Message.IntegrationMessages.Invoice
         public decimal InvoiceAmount { get; set; }
         public DateTime? DueDate { get; set; }
         public DateTime? IssueDate { get; set; }
+        public string Currency { get; set; }
+        public int CurrencyCode { get; set; }
+        public bool IsPaid { get; set; }
     }
 
     public class ServiceExData
