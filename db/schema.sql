@@ -97,3 +97,11 @@ CREATE TABLE "RequestReplay" ("TerminalId" varchar(50) NOT NULL, "DateTimeLocalT
   PRIMARY KEY ("TerminalId", "DateTimeLocalTrxn"));
 CREATE TABLE "MomoPayCallBackRequest" ("IdGuid" uuid PRIMARY KEY, "CallBackType" int NOT NULL, "CallBackStatus" int NOT NULL,
   "MobileNumber" varchar(20), "HostRefId" int, "RequestStr" text, "ResponseStr" text);
+
+-- QR and wallet
+ALTER TABLE "Merchant" ADD COLUMN IF NOT EXISTS "Logo" bytea, ADD COLUMN IF NOT EXISTS "IsAllowCard" boolean NOT NULL DEFAULT true;
+ALTER TABLE "BankConfiguration" ADD COLUMN IF NOT EXISTS "EnableMomoQRGenerator" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "USSD" varchar(50);
+ALTER TABLE "MomoPayAccount" ADD COLUMN IF NOT EXISTS "EnableMomoQRGenerator" boolean NOT NULL DEFAULT false;
+ALTER TABLE "UPGAccountData" ADD COLUMN IF NOT EXISTS "WebTerminalId" varchar(50);
+ALTER TABLE "UserNotification" ADD COLUMN IF NOT EXISTS "ISOQR" text, ADD COLUMN IF NOT EXISTS "IsPaid" boolean NOT NULL DEFAULT false;

@@ -91,3 +91,21 @@ INSERT INTO "SupportTicketSeverityType" ("Name") VALUES ('Normal'), ('High');
 INSERT INTO "UserProfile" ("UserName", "UserType", "BankId", "Email") VALUES ('bankadmin', 'BankAdmin', 1, 'admin@bank.example');
 INSERT INTO "webpages_Membership" VALUES ((SELECT "UserId" FROM "UserProfile" WHERE "UserName" = 'bankadmin'),
   'AQIDBAUGBwgJCgsMDQ4PEAoHS/2I1JtnHtdWgSa5zPTq4CmOiNsxcz8eQqoPb16b', now(), now(), true);
+
+-- QR and wallet
+UPDATE "BankConfiguration" SET "EnableMomoQRGenerator" = true, "USSD" = '*170#' WHERE "BankId" = 1;
+INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('QrLightBoxUrl', NULL, 'http://127.0.0.1:8080/');
+INSERT INTO "ErrorMessage" VALUES
+  ('CommonMessagePartOne', 'The merchant or terminal is not active for this service', 'التاجر أو الجهاز غير مفعل لهذه الخدمة'),
+  ('inactiveMerchantOrTerminal', 'The merchant or terminal is not active', 'التاجر أو الجهاز غير مفعل');
+INSERT INTO "NotificationMessage" VALUES
+  ('TipFeePlaceHolder', 'Tip', 'الإكرامية'),
+  ('ConvenienceFeePlaceholder', 'Convenience fee', 'رسوم الخدمة'),
+  ('MobileNumberPlaceHolder', 'Mobile number', 'رقم الهاتف المحمول'),
+  ('LoyaltyPlaceHolder', 'Loyalty number', 'رقم الولاء'),
+  ('CustomerLabelPlaceHolder', 'Customer label', 'بيان العميل'),
+  ('PurposePlaceHolder', 'Purpose of payment', 'الغرض من الدفع'),
+  ('BillNumberPlaceHolder', 'Bill number', 'رقم الفاتورة'),
+  ('StorePlaceHolder', 'Store', 'المتجر'),
+  ('ReferenceLabelPlaceHolder', 'Reference', 'المرجع'),
+  ('TerminalLabelPlaceHolder', 'Terminal', 'الجهاز');

@@ -1,6 +1,5 @@
 using Common.Constants;
 using Common.Exceptions;
-using Common.Message.IntegrationMessages.Invoice;
 using Framework.Core;
 using Framework.Definitions;
 using Framework.Manager;

@@ -20,12 +20,13 @@ namespace PayLinkManagement.Tests
         private static readonly HttpClient http = new HttpClient { BaseAddress = new Uri(Environment.GetEnvironmentVariable("PAYLINK_URL") ?? "http://127.0.0.1:8080/") };
         private static readonly string connectionString = Environment.GetEnvironmentVariable("PAYLINK_DB") ?? "Host=127.0.0.1;Port=5433;Database=paylink;Username=postgres";
         private static int seconds;
+        private static readonly DateTime started = DateTime.Now;
         private static int nextId = new Random().Next(1000000, 9000000);
 
         /// <summary>A time within the replay window that no earlier call of this run has used.</summary>
         public static string NewDateTimeLocalTrxn()
         {
-            return DateTime.Now.AddSeconds(-Interlocked.Increment(ref seconds)).ToString("yyyyMMddHHmmss");
+            return started.AddSeconds(-Interlocked.Increment(ref seconds)).ToString("yyyyMMddHHmmss");
         }
 
         public static JObject Post(string service, object body, params (string Name, string Value)[] headers)

@@ -18,7 +18,8 @@ namespace Common.Constants
         ar = 1,
         AR = 1,
         Ar = 1,
-        Arabic = 1
+        Arabic = 1,
+        English = 0
     }
 
     public enum SystemMode
@@ -66,7 +67,10 @@ namespace Common.Constants
         PasswordUsedBefore,
         InvalidException,
         MISSING_REQUIRED_FIELDS,
-        BACKEND_ERROR
+        BACKEND_ERROR,
+        InvalidQRField,
+        CommonMessagePartOne,
+        inactiveMerchantOrTerminal
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -147,7 +151,8 @@ namespace Common.Constants
     public enum EnvironmentName
     {
         Development,
-        Production
+        Production,
+        PROD = Production
     }
 
     public enum TransactionChannel
@@ -156,7 +161,9 @@ namespace Common.Constants
         Tahweel = 2,
         mVisa = 3,
         Cash = 4,
-        Point = 6
+        Point = 6,
+        PayByApp = 7,
+        PayLink = 8
     }
 
     public enum LookupEntities
@@ -169,6 +176,7 @@ namespace Common.Constants
     {
         GetStaticQR = 1,
         MoMoPay = 2,
-        MOMOPay = 2
+        MOMOPay = 2,
+        UPG = 3
     }
 }

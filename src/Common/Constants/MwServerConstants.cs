@@ -38,6 +38,23 @@ namespace Common.Constants
         public const string InvalidEnvironment = "Invalid environment";
         public const string HostNotExist = "Host does not exist";
         public const string MerchantIdAlreadyExist = "The merchant already exists";
+        public const string NotificationIdError = "The notification does not exist";
+        public const string InvalidQRField = "Invalid QR";
+        public const string OrderAlreadyPaid = "The order is already paid";
+        public const string InvalidCurrency = "Invalid currency";
+        public const string InvalidMerchantCity = "Invalid merchant city";
+        public const string InvalidMerchantName = "Invalid merchant name";
+        public const string InvalidCountryCode = "Invalid country code";
+        public const string InvalidMerchantCategoryCode = "Invalid merchant category code";
+        public const string InvalidNetworkId = "Invalid network id";
+        public const string InvalidMerchantId = "Invalid merchant id";
+        public const string InvalidMobileNumber = "Invalid mobile number";
+        public const string InvalidTerminal = "Invalid terminal";
+        public const string InvalidAmount = "Invalid amount";
+        public const string MerchantQuickCodeTransaction = "The merchant has no collection account for quick codes";
+        public const string MerchantM2MTransaction = "The merchant has no wallet account for transfers";
+        public const string ServerConnectionError = "Could not reach the server";
+        public const string MerchantNotWallet = "The merchant or terminal is not enabled for the wallet";
     }
 
     public static class GenericConstants
@@ -80,5 +97,6 @@ namespace Common.Constants
         public const string CashEnabled = "CashEnabled";
         public const string DefaultCurrency = "DefaultCurrency";
         public const string TahweelNetworkID = "TahweelNetworkID";
+        public const string QrLightBoxUrl = "QrLightBoxUrl";
     }
 }

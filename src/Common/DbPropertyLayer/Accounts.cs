@@ -26,6 +26,7 @@ namespace Common.DbPropertyLayer
         public bool IsmVisaEnabled { get; set; }
         public bool IsDigitalQR { get; set; }
         public string DigitalQRTerminalId { get; set; }
+        public string WebTerminalId { get; set; }
     }
 
     /// <summary>A merchant's CyberSource account; MerchantId is stored RC4-encrypted.</summary>

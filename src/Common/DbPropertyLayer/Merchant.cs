@@ -38,5 +38,7 @@ namespace Common.DbPropertyLayer
         public bool IsBenefit { get; set; }
         public bool IsTouchPoint { get; set; }
         public long? TouchPointAccountId { get; set; }
+        public byte[] Logo { get; set; }
+        public bool IsAllowCard { get; set; }
     }
 }

@@ -35,6 +35,8 @@ namespace Common.DbPropertyLayer
         public bool DigQR_IsTahweel { get; set; }
         public bool DigQR_IsmVisa { get; set; }
         public bool AutoResetPassword { get; set; }
+        public bool EnableMomoQRGenerator { get; set; }
+        public string USSD { get; set; }
     }
 
     public class Currency

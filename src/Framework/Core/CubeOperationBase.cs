@@ -148,6 +148,11 @@ namespace Framework.Core
             return language == CUBELang.ar && !string.IsNullOrWhiteSpace(text.MessageAr) ? text.MessageAr : text.MessageEn;
         }
 
+        public string GetNotificationMessage(NotificationMessagesEnum key, CUBELang language)
+        {
+            return GetNotificationMessage(key.ToString(), language);
+        }
+
         /// <summary>A text sent to users (SMS, e-mail, push), by key, in the given language.</summary>
         public string GetNotificationMessage(string key, CUBELang language)
         {

@@ -22,7 +22,12 @@ namespace Framework.Core
                 responseParameter.UPGMerchantId = upgAccount.UPGMerchantId;
                 responseParameter.UPGSecretKey = RC4DataEncryption.DecryptData(upgAccount.UPGSecretKey);
                 responseParameter.DigitalQRTerminalId = upgAccount.DigitalQRTerminalId;
+                responseParameter.WebTerminalId = upgAccount.WebTerminalId;
             }
+            responseParameter.WalletAccountId = merchant.WalletAccountId;
+            responseParameter.mVisaAccountId = merchant.mVisaAccountId;
+            responseParameter.IsTahweel = merchant.IsTahweel;
+            responseParameter.IsAllowCard = merchant.IsAllowCard;
             responseParameter.Success = true;
         }
 

@@ -37,6 +37,10 @@ namespace Framework.Manager
         public List<Country> CountryList { get; private set; }
         public List<State> StateList { get; private set; }
         public List<BankConfiguration> BankConfigurationList { get; private set; }
+        public List<BankConfiguration> BankConfigurationlist
+        {
+            get { return BankConfigurationList; }
+        }
         public List<Currency> CurrencyList { get; private set; }
         public List<ErrorMessage> ErrorMessageList { get; private set; }
         public List<NotificationMessage> NotificationMessageList { get; private set; }

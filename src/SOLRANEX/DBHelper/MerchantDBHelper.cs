@@ -24,6 +24,13 @@ namespace SOLRANEX.DBHelper
             return DataAccess.QueryFirst<Merchant>(
                 "select * from \"Merchant\" where \"MerchantId\" = @merchantId and (@includeDeleted or not \"IsDeleted\")", new { merchantId, includeDeleted });
         }
+
+        /// <summary>The merchants whose MoMo Pay account or creditor account has this mobile number.</summary>
+        public static List<Merchant> GetMerchantByMobileAndName(string mobileNumber)
+        {
+            return DataAccess.Query<Merchant>("select m.* from \"Merchant\" m left join \"MomoPayAccount\" a on a.\"Id\" = m.\"MomoPayAccountId\""
+                + " where (a.\"MobileNumber\" = @mobileNumber or m.\"CreditorAccountNumber\" = @mobileNumber) and not m.\"IsDeleted\" order by m.\"MerchantRefId\"", new { mobileNumber });
+        }
     }
 
     public static class TerminalDBHelper

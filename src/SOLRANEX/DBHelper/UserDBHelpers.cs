@@ -74,6 +74,11 @@ namespace SOLRANEX.DBHelper
             return Convert.ToInt32(DataAccess.Scalar("select count(*) from \"UserNotification\" where lower(\"UserName\") = lower(@userName) and not \"IsSeen\"",
                 new { userName }));
         }
+
+        public static UserNotification GetUserNotification(long? id)
+        {
+            return DataAccess.QueryFirst<UserNotification>("select * from \"UserNotification\" where \"Id\" = @id", new { id });
+        }
     }
 
     public static class AMSBalanceDBHelper

@@ -67,7 +67,7 @@ namespace SOLRANEX.MerchantManagement
         }
 
         /// <summary>CRC-16/CCITT-FALSE (polynomial 0x1021, initial value 0xFFFF), as EMV QR codes use.</summary>
-        private static int Crc16(string data)
+        internal static int Crc16(string data)
         {
             int crc = 0xFFFF;
             foreach (byte b in Encoding.UTF8.GetBytes(data))

@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 
 namespace Common.Constants.Resources
@@ -5,10 +6,18 @@ namespace Common.Constants.Resources
     /// <summary>Application-wide settings, read from the appSettings of Web.config.</summary>
     public static class SOLRANEX_App_GlobalResources
     {
-        /// <summary>The environment the service runs in: a name of the EnvironmentName enum.</summary>
+        /// <summary>
+        /// The environment the service runs in: a name of the EnvironmentName enum, given as the enum
+        /// writes it, so that names of one value (Production, PROD) compare equal.
+        /// </summary>
         public static string EnvironmentName
         {
-            get { return ConfigurationManager.AppSettings["EnvironmentName"] ?? Constants.EnvironmentName.Production.ToString(); }
+            get
+            {
+                Constants.EnvironmentName name;
+                string setting = ConfigurationManager.AppSettings["EnvironmentName"];
+                return Enum.TryParse(setting, out name) ? name.ToString() : setting ?? Constants.EnvironmentName.Production.ToString();
+            }
         }
     }
 

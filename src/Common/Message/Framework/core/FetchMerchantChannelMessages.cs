@@ -21,5 +21,10 @@ namespace Common.Message.Framework.core
         public string UPGMerchantId { get; set; }
         public string UPGSecretKey { get; set; }
         public string DigitalQRTerminalId { get; set; }
+        public string WebTerminalId { get; set; }
+        public long? WalletAccountId { get; set; }
+        public long? mVisaAccountId { get; set; }
+        public bool IsTahweel { get; set; }
+        public bool IsAllowCard { get; set; }
     }
 }

@@ -1,0 +1,17 @@
+namespace Common.Constants
+{
+    /// <summary>Keys of the texts in the NotificationMessage table.</summary>
+    public enum NotificationMessagesEnum
+    {
+        TipFeePlaceHolder,
+        ConvenienceFeePlaceholder,
+        MobileNumberPlaceHolder,
+        LoyaltyPlaceHolder,
+        CustomerLabelPlaceHolder,
+        PurposePlaceHolder,
+        BillNumberPlaceHolder,
+        StorePlaceHolder,
+        ReferenceLabelPlaceHolder,
+        TerminalLabelPlaceHolder
+    }
+}
