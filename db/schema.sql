@@ -105,3 +105,6 @@ ALTER TABLE "BankConfiguration" ADD COLUMN IF NOT EXISTS "EnableMomoQRGenerator"
 ALTER TABLE "MomoPayAccount" ADD COLUMN IF NOT EXISTS "EnableMomoQRGenerator" boolean NOT NULL DEFAULT false;
 ALTER TABLE "UPGAccountData" ADD COLUMN IF NOT EXISTS "WebTerminalId" varchar(50);
 ALTER TABLE "UserNotification" ADD COLUMN IF NOT EXISTS "ISOQR" text, ADD COLUMN IF NOT EXISTS "IsPaid" boolean NOT NULL DEFAULT false;
+ALTER TABLE "AMSBalance" ADD COLUMN IF NOT EXISTS "ShadowBalance" numeric(18,0) NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS "TransactionTypes" ("TransactionTypeId" int PRIMARY KEY, "Name" varchar(100) NOT NULL, "NameAr" varchar(100),
+  "TransactionChannel" int NOT NULL, "IsRefund" boolean NOT NULL DEFAULT false);

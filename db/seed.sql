@@ -109,3 +109,5 @@ INSERT INTO "NotificationMessage" VALUES
   ('StorePlaceHolder', 'Store', 'المتجر'),
   ('ReferenceLabelPlaceHolder', 'Reference', 'المرجع'),
   ('TerminalLabelPlaceHolder', 'Terminal', 'الجهاز');
+INSERT INTO "TransactionTypes" VALUES (7, 'Wallet Transfer', 'تحويل محفظة', 2, false) ON CONFLICT DO NOTHING;
+INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "ServerIP") VALUES (10, 'UPG', 0, 3, 'http://127.0.0.1:8090/upg');

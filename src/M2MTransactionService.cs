@@ -1,6 +1,4 @@
 using Common.Message.CubeMessages.PayLink;
-using Common.Message.CubeMessages.P2P;
-using Common.Message.CubeMessages.Wallet;
 
 namespace SOLRANEX.PayLinkManagement
 {

@@ -61,6 +61,8 @@ namespace Hosts
             Register(new SmsGateway());
             Register(new IdentityServer());
             Register(new MtnMoMo());
+            Register(new WalletSystem());
+            Register(new Upg());
 
             var port = Environment.GetEnvironmentVariable("HOSTS_PORT");
             var prefix = "http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "8090" : port) + "/";

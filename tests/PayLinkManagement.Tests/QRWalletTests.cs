@@ -1,6 +1,8 @@
 using Newtonsoft.Json.Linq;
 using SOLRANEX.Security;
 using System;
+using System.Net.Http;
+using System.Text;
 using System.Web;
 using Xunit;
 using static PayLinkManagement.Tests.TestClient;
@@ -25,6 +27,15 @@ namespace PayLinkManagement.Tests
                 ("m", merchant.MerchantId), ("w", walletId));
             Scalar("update \"Terminal\" set \"IsDigitalQR\" = true where \"TerminalId\" = @t::numeric", ("t", merchant.TerminalId));
             return merchant;
+        }
+
+        /// <summary>Opens a wallet at the wallet system's stand-in, or reads one back when body is null.</summary>
+        private static JObject Wallet(string id, object body = null)
+        {
+            var http = new HttpClient();
+            string reply = body == null ? http.GetStringAsync("http://127.0.0.1:8090/pwms/Wallet?id=" + id).Result
+                : http.PostAsync("http://127.0.0.1:8090/pwms/OpenWallet", new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+            return JObject.Parse(reply);
         }
 
         private static JObject Signed(TestMerchant merchant, object fields)
@@ -79,6 +90,62 @@ namespace PayLinkManagement.Tests
             Assert.Equal(merchant.TerminalId, (string)ids["TID"]);
 
             Assert.Equal("Invalid mobile number", (string)Post("MTNQrGeneratorService", new { MerchantNumber = "+23320", DateTimeLocalTrxn = NewDateTimeLocalTrxn() })["Message"]);
+        }
+
+        [Fact]
+        public void A_wallet_merchant_gets_a_quick_code()
+        {
+            var merchant = CreateWalletMerchant(out _);
+            Wallet(merchant.MerchantId, new { Id = merchant.MerchantId, Name = "Shop", Balance = 0 });
+            var app = ("ProductId", "MerchantApp");
+            var code = Post("GenerateQuickCodeServices", Signed(merchant, new { AmountValue = 25.5m }), app);
+            Assert.True((bool)code["Success"], (string)code["Message"]);
+            Assert.Matches("^[0-9]{8}$", (string)code["QuickCode"]);
+
+            Assert.Equal("Invalid AmountValue.", (string)Post("GenerateQuickCodeServices", Signed(merchant, new { AmountValue = -1m }), app)["Message"]);
+        }
+
+        [Fact]
+        public void A_transfer_moves_money_between_two_merchants_wallets_and_holds_the_shadow_balance()
+        {
+            var sender = CreateWalletMerchant(out _);
+            var receiver = CreateWalletMerchant(out _);
+            Scalar("insert into \"AMSBalance\" select \"MerchantRefId\", 100000 from \"Merchant\" where \"MerchantId\" = @m::numeric", ("m", sender.MerchantId));
+            Wallet(sender.MerchantId, new { Id = sender.MerchantId, Name = "Sender", Balance = 1000 });
+            Wallet(receiver.MerchantId, new { Id = receiver.MerchantId, Name = "Receiver", Balance = 0 });
+            var app = ("ProductId", "MerchantApp");
+            object Transfer(decimal amount, string to) => Signed(sender, new { Amount = amount, Currency = "818", RecieverNumber = to });
+            object Shadow() => Scalar("select \"ShadowBalance\" from \"AMSBalance\" b join \"Merchant\" m using (\"MerchantRefId\") where m.\"MerchantId\" = @m::numeric", ("m", sender.MerchantId));
+
+            var sent = Post("M2MTransactionService", Transfer(150.25m, receiver.MerchantId), app);
+            Assert.True((bool)sent["Success"], (string)sent["Message"]);
+            Assert.True((long)sent["PWMSTxnId"] > 0);
+            Assert.Equal(150.25m, (decimal)Wallet(receiver.MerchantId)["Balance"]);
+            Assert.Equal(15025m, Shadow());
+
+            Assert.Equal("Invalid amount", (string)Post("M2MTransactionService", Transfer(0, receiver.MerchantId), app)["Message"]);
+            Assert.Equal("The balance is not enough for this transaction", (string)Post("M2MTransactionService", Transfer(900, receiver.MerchantId), app)["Message"]);
+            Assert.Equal("Unknown wallet", (string)Post("M2MTransactionService", Transfer(10, "nobody"), app)["Message"]);
+            Assert.Equal(15025m, Shadow());
+        }
+
+        [Fact]
+        public void A_request_to_pay_reaches_the_consumers_wallet()
+        {
+            var merchant = CreateWalletMerchant(out _);
+            string mobile = "011" + merchant.MerchantId;
+            Wallet(merchant.MerchantId, new { Id = merchant.MerchantId, Name = "Corner Shop", Balance = 0 });
+            Wallet(mobile, new { Id = mobile, Name = "Mona Adel", Balance = 300 });
+
+            var sent = Post("RequestToPayService", Signed(merchant, new { Amount = 42.5m, Currency = 818, MobileNumber = mobile, MerchantReference = "INV-9" }));
+            Assert.True((bool)sent["Success"], (string)sent["Message"]);
+            Assert.Equal("Mona Adel", (string)sent["ReceiverName"]);
+            Assert.Equal("Corner Shop", (string)sent["MName"]);
+            var asked = JArray.Parse(new HttpClient().GetStringAsync("http://127.0.0.1:8090/pwms/RequestToPay?mobile=" + mobile).Result);
+            Assert.Equal((long)sent["SystemReference"], (long)asked[0]["SystemReference"]);
+            Assert.Equal(42.5m, (decimal)asked[0]["Amount"]);
+
+            Assert.Equal("Invalid MobileNumber.", (string)Post("RequestToPayService", Signed(merchant, new { Amount = 42.5m, Currency = 818, MobileNumber = "01199" }))["Message"]);
         }
     }
 }

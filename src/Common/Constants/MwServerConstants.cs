@@ -55,6 +55,7 @@ namespace Common.Constants
         public const string MerchantM2MTransaction = "The merchant has no wallet account for transfers";
         public const string ServerConnectionError = "Could not reach the server";
         public const string MerchantNotWallet = "The merchant or terminal is not enabled for the wallet";
+        public const string InsufficientBalance = "The balance is not enough for this transaction";
     }
 
     public static class GenericConstants

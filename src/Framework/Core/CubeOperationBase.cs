@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using SOLRANEX.DBHelper;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Net.Mail;
 using System.Web;
@@ -34,6 +35,17 @@ namespace Framework.Core
         public long CurrCommunicationLog { get; set; }
 
         public List<ExceptionDetails> ListExceptionDetails { get; } = new List<ExceptionDetails>();
+
+        /// <summary>This middleware's channel at the wallet system (PWMS) and the key its requests are signed with.</summary>
+        protected int CubePwmsChannelId
+        {
+            get { return Convert.ToInt32(ConfigurationManager.AppSettings["CubePwmsChannelId"]); }
+        }
+
+        protected string CubePwmsSecretKey
+        {
+            get { return ConfigurationManager.AppSettings["CubePwmsSecretKey"]; }
+        }
 
         public R ExecuteOperation(T requestParameter)
         {

@@ -5,12 +5,15 @@ using Common.Message.CubeMessages.PayLink;
 using Common.Message.Framework.core;
 using Framework.Manager;
 using Newtonsoft.Json;
+using SOLRANEX.Adapters;
 using SOLRANEX.DBHelper;
+using SOLRANEX.HostsCommunicatorEngine;
 using SOLRANEX.Security;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Web;
 using System.Web.Security;
@@ -37,6 +40,24 @@ namespace Framework.Core
         public AuthType RequestAuthType { get; private set; }
 
         public UserProfile RequestUser { get; private set; }
+
+        /// <summary>The wallet system's id of the transaction this call made.</summary>
+        public long PWMSTxnId { get; set; }
+
+        /// <summary>Whether the work may go to the UPG host, for a merchant served by UPG.</summary>
+        public virtual bool AllowCallUPG
+        {
+            get { return false; }
+        }
+
+        /// <summary>Before CallPWMSHost: the merchant must have a Meeza Digital wallet.</summary>
+        protected virtual bool ValidatePWMS
+        {
+            get { return false; }
+        }
+
+        /// <summary>Before CallPWMSHost: the terminal must be a digital-QR terminal.</summary>
+        protected virtual bool CheckDigitalQrTerminal { get; set; }
 
         protected virtual bool LogRequest
         {
@@ -77,7 +98,28 @@ namespace Framework.Core
                 throw new SOLRANEXSystemException(string.Format(MwServerConstants.RequestFieldsRequiredError, string.Join(",", errors)));
             }
             ValidateRequestParam(requestParameter);
-            ExecuteInternal(requestParameter, responseParameter);
+            if (AllowCallUPG && requestMerchant?.IsUPG == true && Overrides(nameof(CallUPGHost)))
+            {
+                CallUPGHost(requestParameter, responseParameter);
+            }
+            else if (Overrides(nameof(CallPWMSHost)))
+            {
+                if ((ValidatePWMS && !(merchantChannel.IsTahweel && merchantChannel.WalletAccountId.HasValue)) || (CheckDigitalQrTerminal && !requestTerminal.IsDigitalQR))
+                {
+                    throw new SOLRANEXBusinessException(MwServerConstants.MerchantNotWallet);
+                }
+                CallPWMSHost(requestParameter, responseParameter);
+            }
+            else
+            {
+                ExecuteInternal(requestParameter, responseParameter);
+            }
+        }
+
+        private bool Overrides(string methodName)
+        {
+            var method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.NonPublic);
+            return method.DeclaringType != method.GetBaseDefinition().DeclaringType;
         }
 
         protected virtual void CheckRequiredFields(T requestParameter)
@@ -90,6 +132,26 @@ namespace Framework.Core
 
         protected virtual void ExecuteInternal(T requestParameter, R responseParameter)
         {
+        }
+
+        /// <summary>The work of a service done at the wallet system (PWMS).</summary>
+        protected virtual void CallPWMSHost(T requestParameter, R responseParameter)
+        {
+        }
+
+        /// <summary>The work of a service done at the UPG host.</summary>
+        protected virtual void CallUPGHost(T requestParameter, R responseParameter)
+        {
+        }
+
+        /// <summary>Gives a host's message adapter the host and the caller's merchant, terminal and channel.</summary>
+        protected void FillAdapterData(T requestParameter, MessagesAdapter adapter, HostsCommunicator host)
+        {
+            adapter.CommunicationLogId = CurrCommunicationLog;
+            adapter.Host = host;
+            adapter.TransactionMerchant = requestMerchant;
+            adapter.TransactionTerminal = requestTerminal;
+            adapter.MerchantChannel = merchantChannel;
         }
 
         protected override void AfterExecute(T requestParameter, R responseParameter)

@@ -31,6 +31,7 @@ namespace Framework.Manager
             ErrorMessageList = ReferenceDataDBHelper.GetAll<ErrorMessage>("ErrorMessage");
             NotificationMessageList = ReferenceDataDBHelper.GetAll<NotificationMessage>("NotificationMessage");
             SysConfigurationList = ReferenceDataDBHelper.GetAll<SysConfiguration>("SysConfiguration");
+            TransactionTypesList = ReferenceDataDBHelper.GetAll<TransactionTypes>("TransactionTypes");
             ProductInfo = ReferenceDataDBHelper.GetAll<ProductInfo>("ProductInfo").FirstOrDefault() ?? new ProductInfo();
         }
 
@@ -46,6 +47,7 @@ namespace Framework.Manager
         public List<NotificationMessage> NotificationMessageList { get; private set; }
         public List<SysConfiguration> SysConfigurationList { get; private set; }
         public ProductInfo ProductInfo { get; private set; }
+        public List<TransactionTypes> TransactionTypesList { get; private set; }
 
         public BankConfiguration GetBankConfiguration(long bankId)
         {

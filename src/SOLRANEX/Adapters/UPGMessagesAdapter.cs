@@ -22,6 +22,14 @@ namespace SOLRANEX.Adapters
                 MerchantId = request.MerchantId,
                 TerminalId = request.TerminalId,
                 DateTimeLocalTrxn = request.DateTimeLocalTrxn,
+                AmountTrxn = request.AmountTrxn,
+                Amount = request.Amount,
+                Currency = request.Currency,
+                MobileNumber = request.MobileNumber,
+                MerchantReference = request.MerchantReference,
+                Validity = request.Validity,
+                TxnId = request.TxnId,
+                ISOQR = request.ISOQR,
                 SecureHash = SecureHash.GenerateSecureHash(SecureHash.ComposeData(fields), request.SecureHash ?? string.Empty)
             };
         }

@@ -88,5 +88,12 @@ namespace SOLRANEX.DBHelper
             return DataAccess.QueryFirst<AMSBalance>("select * from \"AMSBalance\" where \"MerchantRefId\" = @merchantRefId", new { merchantRefId })
                 ?? new AMSBalance { MerchantRefId = merchantRefId };
         }
+
+        /// <summary>Adds the amount (minor units) to the merchant's shadow balance if its balance still covers it; false when not.</summary>
+        public static bool HoldShadowBalance(int merchantRefId, decimal amount, bool ignoreBalance)
+        {
+            return DataAccess.Execute("update \"AMSBalance\" set \"ShadowBalance\" = \"ShadowBalance\" + @amount where \"MerchantRefId\" = @merchantRefId"
+                + " and (@ignoreBalance or \"Balance\" - \"ShadowBalance\" >= @amount)", new { merchantRefId, amount, ignoreBalance }) == 1;
+        }
     }
 }

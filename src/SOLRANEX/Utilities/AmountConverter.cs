@@ -9,5 +9,17 @@ namespace SOLRANEX.Utilities
         {
             return amount / (decimal)Math.Pow(10, decimalFraction);
         }
+
+        /// <summary>An amount in major units as minor units: 123.45 with two decimals is 12345.</summary>
+        public static long ConvertToPiaster(decimal amount, int decimalFraction)
+        {
+            return (long)Math.Round(amount * (decimal)Math.Pow(10, decimalFraction));
+        }
+
+        /// <summary>The amount rounded to the given number of decimals.</summary>
+        public static decimal FormatToDecimalAmount(decimal amount, int decimals)
+        {
+            return Math.Round(amount, decimals);
+        }
     }
 }

@@ -18,6 +18,14 @@ namespace Common.Message.IntegrationMessages
         public string TerminalId { get; set; }
         public string DateTimeLocalTrxn { get; set; }
         public string SecureHash { get; set; }
+        public decimal AmountTrxn { get; set; }
+        public decimal Amount { get; set; }
+        public int Currency { get; set; }
+        public string MobileNumber { get; set; }
+        public string MerchantReference { get; set; }
+        public string Validity { get; set; }
+        public long TxnId { get; set; }
+        public string ISOQR { get; set; }
     }
 
     public class ExternalUPGResponseBase : ExternalResponseBase
@@ -25,5 +33,13 @@ namespace Common.Message.IntegrationMessages
         public string Success { get; set; }
         public string Message { get; set; }
         public string ISOQR { get; set; }
+        public string ReceiverAccountNumber { get; set; }
+        public string ReceiverName { get; set; }
+        public string ReceiverScheme { get; set; }
+        public long? SystemReference { get; set; }
+        public string TxnDate { get; set; }
+        public string MName { get; set; }
+        public string MerchantReference { get; set; }
+        public string Validity { get; set; }
     }
 }

@@ -7,5 +7,21 @@ namespace Common.Message.IntegrationMessages.UPG
         public string TerminalId { get; set; }
         public string DateTimeLocalTrxn { get; set; }
         public string SecureHash { get; set; }
+        public decimal AmountTrxn { get; set; }
+        public decimal Amount { get; set; }
+        public int Currency { get; set; }
+        public string Validity { get; set; }
+        public string MerchantReference { get; set; }
+        public string MobileNumber { get; set; }
+        public string ConsumerMobileNumber { get; set; }
+        public string LoyaltyNumber { get; set; }
+        public string CustomerLabel { get; set; }
+        public string PurposeOfTransaction { get; set; }
+        public string BillNumber { get; set; }
+        public decimal Tip { get; set; }
+        public decimal ConvenienceFeeFixed { get; set; }
+        public decimal ConvenienceFeePercentage { get; set; }
+        public long TxnId { get; set; }
+        public string ISOQR { get; set; }
     }
 }

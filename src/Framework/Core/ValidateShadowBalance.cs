@@ -1,0 +1,39 @@
+using Common.Constants;
+using Common.Message.BalanceManagement;
+using SOLRANEX.DBHelper;
+
+namespace Framework.Core
+{
+    /// <summary>
+    /// The shadow balance of a merchant: the debits sent to a host and not yet settled into its balance
+    /// (AMSBalance). A debit is held only while the balance less the shadow balance covers it.
+    /// </summary>
+    public class ValidateShadowBalance
+    {
+        /// <summary>Holds the debit (amount, tip and fee) in the shadow balance; a credit holds nothing, and ignoreBalance holds it uncovered.</summary>
+        public ValidateShadowBalanceRes ShadowBalanceCheckLimit(ValidateShadowBalanceReq request, bool isCredit, bool ignoreBalance)
+        {
+            if (isCredit)
+            {
+                return new ValidateShadowBalanceRes { Success = true };
+            }
+            bool held = AMSBalanceDBHelper.HoldShadowBalance(request.CurrentMerchant.MerchantRefId, Total(request), ignoreBalance);
+            return new ValidateShadowBalanceRes { Success = held, IsShadowUpdated = held, ErrorMessage = held ? null : MwServerConstants.InsufficientBalance };
+        }
+
+        /// <summary>Releases a debit the host refused.</summary>
+        public ValidateShadowBalanceRes ShadowBalanceFail(ValidateShadowBalanceReq request)
+        {
+            if (request.IsShadowUpdated)
+            {
+                AMSBalanceDBHelper.HoldShadowBalance(request.CurrentMerchant.MerchantRefId, -Total(request), true);
+            }
+            return new ValidateShadowBalanceRes { Success = true };
+        }
+
+        private static decimal Total(ValidateShadowBalanceReq request)
+        {
+            return decimal.Parse(request.TxnAmount) + decimal.Parse(request.TipAmount ?? "0") + decimal.Parse(request.FeeAmount ?? "0");
+        }
+    }
+}
