@@ -159,7 +159,7 @@ namespace SOLRANEX.PayLinkManagement
             else
             {
                 responseParameter.Message = "Approved";
-                responseParameter.TxnDate = DateTime.Now.ToString("yyMMddhhmmss");
+                responseParameter.TxnDate = DateTime.Now.ToString("yyMMddHHmmss");
                 responseParameter.Success = true;
                 responseParameter.ExternalTxnId = m2mResponse.ExternalTxnId;
                 responseParameter.PWMSTxnId = Convert.ToInt64(m2mResponse.PWMSTxnId);
