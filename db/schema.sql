@@ -230,3 +230,13 @@ ALTER TABLE "Host" ADD COLUMN IF NOT EXISTS "BankId" int REFERENCES "Bank";
 ALTER TABLE "MomoPayCallBackRequest" ADD COLUMN IF NOT EXISTS "MerchantRefId" int REFERENCES "Merchant";
 CREATE TABLE "BenefitAccount" ("MerchantRefId" int PRIMARY KEY REFERENCES "Merchant", "TranportalID" varchar(200), "Password" varchar(200),
   "ResourceKey" varchar(200), "URL" varchar(300), "IV" varchar(200));
+-- QR and wallet
+ALTER TABLE "Merchant" ADD COLUMN IF NOT EXISTS "Logo" bytea, ADD COLUMN IF NOT EXISTS "IsAllowCard" boolean NOT NULL DEFAULT true;
+ALTER TABLE "BankConfiguration" ADD COLUMN IF NOT EXISTS "EnableMomoQRGenerator" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "USSD" varchar(50);
+ALTER TABLE "MomoPayAccount" ADD COLUMN IF NOT EXISTS "EnableMomoQRGenerator" boolean NOT NULL DEFAULT false;
+ALTER TABLE "UPGAccountData" ADD COLUMN IF NOT EXISTS "WebTerminalId" varchar(50);
+ALTER TABLE "UserNotification" ADD COLUMN IF NOT EXISTS "ISOQR" text, ADD COLUMN IF NOT EXISTS "IsPaid" boolean NOT NULL DEFAULT false;
+ALTER TABLE "AMSBalance" ADD COLUMN IF NOT EXISTS "ShadowBalance" numeric(18,0) NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS "TransactionTypes" ("TransactionTypeId" int PRIMARY KEY, "Name" varchar(100) NOT NULL, "NameAr" varchar(100),
+  "TransactionChannel" int NOT NULL, "IsRefund" boolean NOT NULL DEFAULT false);

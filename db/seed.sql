@@ -179,3 +179,22 @@ INSERT INTO "ErrorMessage" VALUES
   ('ExceedingMaxAllowedLimit', 'The amount exceeds the allowed limit', 'المبلغ يتجاوز الحد المسموح به'),
   ('InvalidRequestError', 'Invalid request', 'طلب غير صالح'),
   ('UnexpectedError', 'An unexpected error occurred, please try again', 'حدث خطأ غير متوقع، يرجى المحاولة مرة أخرى');
+-- QR and wallet
+UPDATE "BankConfiguration" SET "EnableMomoQRGenerator" = true, "USSD" = '*170#' WHERE "BankId" = 1;
+INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('QrLightBoxUrl', NULL, 'http://127.0.0.1:8080/');
+INSERT INTO "ErrorMessage" VALUES
+  ('CommonMessagePartOne', 'The merchant or terminal is not active for this service', 'التاجر أو الجهاز غير مفعل لهذه الخدمة'),
+  ('inactiveMerchantOrTerminal', 'The merchant or terminal is not active', 'التاجر أو الجهاز غير مفعل');
+INSERT INTO "NotificationMessage" VALUES
+  ('TipFeePlaceHolder', 'Tip', 'الإكرامية'),
+  ('ConvenienceFeePlaceholder', 'Convenience fee', 'رسوم الخدمة'),
+  ('MobileNumberPlaceHolder', 'Mobile number', 'رقم الهاتف المحمول'),
+  ('LoyaltyPlaceHolder', 'Loyalty number', 'رقم الولاء'),
+  ('CustomerLabelPlaceHolder', 'Customer label', 'بيان العميل'),
+  ('PurposePlaceHolder', 'Purpose of payment', 'الغرض من الدفع'),
+  ('BillNumberPlaceHolder', 'Bill number', 'رقم الفاتورة'),
+  ('StorePlaceHolder', 'Store', 'المتجر'),
+  ('ReferenceLabelPlaceHolder', 'Reference', 'المرجع'),
+  ('TerminalLabelPlaceHolder', 'Terminal', 'الجهاز');
+INSERT INTO "TransactionTypes" VALUES (7, 'Wallet Transfer', 'تحويل محفظة', 2, false) ON CONFLICT DO NOTHING;
+INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "ServerIP") VALUES (10, 'UPG', 0, 8, 'http://127.0.0.1:8090/upg');

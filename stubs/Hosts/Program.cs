@@ -71,6 +71,8 @@ namespace Hosts
             Register(new CardSwitch());
             Register(new ThreeDSServer());
             Register(new MeezaGateway());
+            Register(new WalletSystem());
+            Register(new Upg());
 
             var port = Environment.GetEnvironmentVariable("HOSTS_PORT");
             var prefix = "http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "8090" : port) + "/";

@@ -104,7 +104,7 @@ namespace PayLinkManagement.Tests
                 return Post("LBAnonymousSecureHashService", req);
             }
 
-            Assert.Equal("Invalid anonymous secure hash", (string)Check("00" + hash.Substring(2))["Message"]);
+            Assert.Equal("Invalid anonymous secure hash", (string)Check((hash[0] == '0' ? "1" : "0") + hash.Substring(1))["Message"]);
             var first = Check(hash);
             Assert.True((bool)first["Success"], (string)first["Message"]);
             for (int i = 0; i < 40 && Scalar("select count(*) from \"AnonymousSecureHash\" where \"SecureHash\" = @h", ("h", hash)).ToString() == "0"; i++)

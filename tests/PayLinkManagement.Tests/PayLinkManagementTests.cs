@@ -72,6 +72,7 @@ namespace PayLinkManagement.Tests
             var merchant = CreateMerchant();
             Scalar("insert into \"BenefitAccount\" values (@r, @id, @pw, @key, @url, @iv)", ("r", MerchantRefId(merchant)), ("id", Rc4("tp-" + merchant.MerchantId)),
                 ("pw", Rc4("tp-secret")), ("key", Rc4("resource-key")), ("url", Rc4("http://127.0.0.1:8090/benefit")), ("iv", Rc4("PGKEYENCDECIVSPC")));
+            Scalar("insert into \"AMSBalance\" (\"MerchantRefId\", \"Balance\") values (@r, 100000)", ("r", MerchantRefId(merchant)));
             var res = Call("PayByBenefitService", merchant, new { AmountTrxn = "12.500", Currency = "48", OrderId = "ORD-1", MerchantReference = "INV-9" });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal("1", (string)res["Status"]);

@@ -18,7 +18,8 @@ namespace Common.Constants
         ar = 1,
         AR = 1,
         Ar = 1,
-        Arabic = 1
+        Arabic = 1,
+        English = 0
     }
 
     public enum SystemMode
@@ -85,7 +86,10 @@ namespace Common.Constants
         NoAvailableOrder,
         ExceedingMaxAllowedLimit,
         InvalidRequestError,
-        UnexpectedError
+        UnexpectedError,
+        InvalidQRField,
+        CommonMessagePartOne,
+        inactiveMerchantOrTerminal
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -179,7 +183,8 @@ namespace Common.Constants
         Production,
         Prod = Production,
         DEV = Development,
-        LocalForServer
+        LocalForServer,
+        PROD = Production
     }
 
     public enum TransactionChannel
@@ -188,7 +193,9 @@ namespace Common.Constants
         Tahweel = 2,
         mVisa = 3,
         Cash = 4,
-        Point = 6
+        Point = 6,
+        PayByApp = 7,
+        PayLink = 8
     }
 
     public enum LookupEntities
@@ -212,6 +219,7 @@ namespace Common.Constants
         NPS = 4,
         VPC3DS = 5,
         VPC = 6,
-        Benefit = 7
+        Benefit = 7,
+        UPG = 8
     }
 }

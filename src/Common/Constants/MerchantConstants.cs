@@ -30,7 +30,6 @@ namespace Common.Constants
         public const string LogisticMerchantNotExist = "The bank has no logistic fees merchant";
         public const string DiscountMerchantNotExist = "The bank has no discount merchant";
         public const string InvalidGroupId = "Invalid group id";
-        public const string InvalidMerchantId = "Invalid merchant id";
         public const string BankMerchantAdminUserName = "BankMerchantAdminUserName";
         public const string MerchantName = "MerchantName";
         public const string FullName = "FullName";
@@ -38,7 +37,6 @@ namespace Common.Constants
         public const string EmailAddress = "Email";
         public const string MerchantCategoryCode = "CategoryCodeId";
         public const string StateId = "StateId";
-        public const string InvalidCountryCode = "CountryId";
         public const string BankAccount = "AccountNumber,SettlementCurrency";
         public const string SVAMaxBalanceLimit = "SVAMaxBalanceLimit";
         public const string SettlementAccount = "SettlementAccountType";

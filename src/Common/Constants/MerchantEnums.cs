@@ -21,8 +21,4 @@ namespace Common.Constants
         UpgMessaging
     }
 
-    public static class QRConstants
-    {
-        public const string CountryCode = "EG";
-    }
 }

@@ -71,6 +71,20 @@ namespace Common.Constants
         public const string GateayNotResponding = "The gateway is not responding";
         public const string TransactionNotOpen = "The transaction is already captured or voided";
         public const string ThreeDSSecretKey = "paylink-3ds-server-key";
+        public const string NotificationIdError = "The notification does not exist";
+        public const string InvalidQRField = "Invalid QR";
+        public const string OrderAlreadyPaid = "The order is already paid";
+        public const string InvalidMerchantCity = "Invalid merchant city";
+        public const string InvalidMerchantName = "Invalid merchant name";
+        public const string InvalidCountryCode = "Invalid country code";
+        public const string InvalidMerchantCategoryCode = "Invalid merchant category code";
+        public const string InvalidNetworkId = "Invalid network id";
+        public const string InvalidMerchantId = "Invalid merchant id";
+        public const string InvalidMobileNumber = "Invalid mobile number";
+        public const string MerchantQuickCodeTransaction = "The merchant has no collection account for quick codes";
+        public const string MerchantM2MTransaction = "The merchant has no wallet account for transfers";
+        public const string MerchantNotWallet = "The merchant or terminal is not enabled for the wallet";
+        public const string InsufficientBalance = "The balance is not enough for this transaction";
     }
 
     public static class GenericConstants
@@ -120,5 +134,6 @@ namespace Common.Constants
         public const string Meeza3DSServerURL = "Meeza3DSServerURL";
         public const string Meeza3DSSecretKey = "Meeza3DSSecretKey";
         public const string Meeza3DSClientId = "Meeza3DSClientId";
+        public const string QrLightBoxUrl = "QrLightBoxUrl";
     }
 }

@@ -71,6 +71,7 @@ namespace Common.DbPropertyLayer
         public long Id { get; set; }
         public int? BankId { get; set; }
         public string MomoPayMobileNumber { get; set; }
+        public bool EnableMomoQRGenerator { get; set; }
         public bool IsMaster { get; set; }
         public bool IsDelivery { get; set; }
         public bool IsCommission { get; set; }

@@ -55,6 +55,7 @@ namespace Common.DbPropertyLayer
         public string EncryptTo { get; set; }
         public string PartnerMerchantName { get; set; }
         public string NPGECommerceAcquirerCode { get; set; }
+        public bool EnableMomoQRGenerator { get; set; }
     }
 
     public class Currency

@@ -2,14 +2,16 @@ using System;
 
 namespace Common.DbPropertyLayer
 {
-    /// <summary>A notification shown to a merchant app user, mostly about a transaction (TransId).</summary>
+    /// <summary>A notification shown to a merchant app user, mostly about a transaction (TransId); ISOQR is a QR it asks the user to pay.</summary>
     public class UserNotification
     {
         public long Id { get; set; }
         public int? MerchantRefId { get; set; }
+        public string ISOQR { get; set; }
+        public bool IsPaid { get; set; }
     }
 
-    /// <summary>A notification with the summary of its transaction.</summary>
+    /// <summary>A notification with the summary of its transaction; Amount is in major units.</summary>
     public class UserMobileNotification
     {
         public long Id { get; set; }

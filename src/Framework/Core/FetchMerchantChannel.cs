@@ -35,6 +35,7 @@ namespace Framework.Core
                 responseParameter.UPGMerchantId = upgAccount.UPGMerchantId;
                 responseParameter.UPGSecretKey = RC4DataEncryption.DecryptData(upgAccount.UPGSecretKey);
                 responseParameter.DigitalQRTerminalId = upgAccount.DigitalQRTerminalId;
+                responseParameter.WebTerminalId = upgAccount.WebTerminalId;
             }
             responseParameter.TouchPointAccountId = merchant.IsTouchPoint ? merchant.TouchPointAccountId : null;
             responseParameter.IsMeeza = merchant.IsMeeza;
@@ -53,6 +54,7 @@ namespace Framework.Core
             responseParameter.IsmVisa = merchant.IsmVisa;
             responseParameter.IsTerminalsActive = merchant.IsTerminalsActive;
             responseParameter.IsBenefit = merchant.IsBenefit;
+            responseParameter.IsAllowCard = merchant.IsAllowCard;
             responseParameter.Success = true;
         }
 

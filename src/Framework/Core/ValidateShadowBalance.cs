@@ -1,19 +1,39 @@
+using Common.Constants;
 using Common.Message.BalanceManagement;
 using SOLRANEX.DBHelper;
-using SOLRANEX.Utilities;
-using System;
 
 namespace Framework.Core
 {
-    /// <summary>Keeps a merchant's transactions within its shadow-balance limit.</summary>
+    /// <summary>
+    /// The shadow balance of a merchant: the debits sent to a host and not yet settled into its balance
+    /// (AMSBalance). A debit is held only while the balance less the shadow balance covers it.
+    /// </summary>
     public class ValidateShadowBalance
     {
-        /// <summary>Counts the transaction against the merchant's limit; fails, counting nothing, when the limit would be passed.</summary>
-        public ValidateShadowBalanceRes ShadowBalanceCheckLimit(ValidateShadowBalanceReq request, bool isRefund, bool isReversal)
+        /// <summary>Holds the debit (amount, tip and fee) in the shadow balance; a credit holds nothing, and ignoreBalance holds it uncovered.</summary>
+        public ValidateShadowBalanceRes ShadowBalanceCheckLimit(ValidateShadowBalanceReq request, bool isCredit, bool ignoreBalance)
         {
-            decimal amount = AmountConverter.ConvertFromPiaster(Convert.ToDecimal(request.TxnAmount), CurrencyManagement.GetDecimalFraction(request.CurrencyId));
-            bool fits = ShadowBalanceDBHelper.Reserve(request.CurrentMerchant.MerchantRefId, amount);
-            return new ValidateShadowBalanceRes { Success = fits, ErrorMessage = fits ? null : "The amount passes the merchant's shadow-balance limit" };
+            if (isCredit)
+            {
+                return new ValidateShadowBalanceRes { Success = true };
+            }
+            bool held = AMSBalanceDBHelper.HoldShadowBalance(request.CurrentMerchant.MerchantRefId, Total(request), ignoreBalance);
+            return new ValidateShadowBalanceRes { Success = held, IsShadowUpdated = held, ErrorMessage = held ? null : MwServerConstants.InsufficientBalance };
+        }
+
+        /// <summary>Releases a debit the host refused.</summary>
+        public ValidateShadowBalanceRes ShadowBalanceFail(ValidateShadowBalanceReq request)
+        {
+            if (request.IsShadowUpdated)
+            {
+                AMSBalanceDBHelper.HoldShadowBalance(request.CurrentMerchant.MerchantRefId, -Total(request), true);
+            }
+            return new ValidateShadowBalanceRes { Success = true };
+        }
+
+        private static decimal Total(ValidateShadowBalanceReq request)
+        {
+            return decimal.Parse(request.TxnAmount) + decimal.Parse(request.TipAmount ?? "0") + decimal.Parse(request.FeeAmount ?? "0");
         }
     }
 }

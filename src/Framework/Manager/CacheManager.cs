@@ -33,6 +33,7 @@ namespace Framework.Manager
             ErrorMessageList = ReferenceDataDBHelper.GetAll<ErrorMessage>("ErrorMessage");
             NotificationMessageList = ReferenceDataDBHelper.GetAll<NotificationMessage>("NotificationMessage");
             SysConfigurationList = ReferenceDataDBHelper.GetAll<SysConfiguration>("SysConfiguration");
+            TransactionTypesList = ReferenceDataDBHelper.GetAll<TransactionTypes>("TransactionTypes");
             ProductInfo = ReferenceDataDBHelper.GetAll<ProductInfo>("ProductInfo").FirstOrDefault() ?? new ProductInfo();
             TransactionTypesList = ReferenceDataDBHelper.GetAll<TransactionTypes>("TransactionTypes");
         }
@@ -40,6 +41,10 @@ namespace Framework.Manager
         public List<Country> CountryList { get; private set; }
         public List<State> StateList { get; private set; }
         public List<BankConfiguration> BankConfigurationList { get; private set; }
+        public List<BankConfiguration> BankConfigurationlist
+        {
+            get { return BankConfigurationList; }
+        }
         public List<Currency> CurrencyList { get; private set; }
         public List<MerchantCategoryCode> MerchantCategoryCodeList { get; private set; }
         public List<ErrorMessage> ErrorMessageList { get; private set; }

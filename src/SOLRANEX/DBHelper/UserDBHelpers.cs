@@ -78,22 +78,22 @@ namespace SOLRANEX.DBHelper
         /// <summary>A page (from 1, ten a page) of the user's notifications, newest first, with their transactions.</summary>
         public static List<UserMobileNotification> GetNotificationList(string userName, int page)
         {
-            return DataAccess.Query<UserMobileNotification>("select n.*, t.\"ExternalReceiptNo\" as \"ExternalTxnId\", t.\"Amount\", t.\"TxnTypeId\", t.\"CurrencyId\","
+            return DataAccess.Query<UserMobileNotification>("select n.*, t.\"ExternalReceiptNo\" as \"ExternalTxnId\", t.\"Amount\" / power(10::numeric, coalesce(c.\"DecimalPlace\", 2)) as \"Amount\", t.\"TxnTypeId\", t.\"CurrencyId\","
                 + " c.\"Code\" as \"CurrencyName\", coalesce(c.\"DecimalPlace\", 2) as \"DecimalPlace\" from \"UserNotification\" n"
                 + " left join \"Transaction\" t on t.\"ID\" = n.\"TransId\" left join \"Currency\" c on c.\"Id\" = t.\"CurrencyId\""
                 + " where lower(n.\"UserName\") = lower(@userName) order by n.\"Date\" desc, n.\"Id\" desc offset @offset limit 10",
                 new { userName, offset = Math.Max(page - 1, 0) * 10 });
         }
 
-        public static UserNotification GetUserNotification(long id)
-        {
-            return DataAccess.QueryFirst<UserNotification>("select * from \"UserNotification\" where \"Id\" = @id", new { id });
-        }
 
         /// <summary>Marks the notification seen; returns the number of rows changed.</summary>
         public static int ChangeNotification(int id)
         {
             return DataAccess.Execute("update \"UserNotification\" set \"IsSeen\" = true where \"Id\" = @id", new { id });
+        }
+        public static UserNotification GetUserNotification(long? id)
+        {
+            return DataAccess.QueryFirst<UserNotification>("select * from \"UserNotification\" where \"Id\" = @id", new { id });
         }
     }
 
@@ -103,6 +103,13 @@ namespace SOLRANEX.DBHelper
         {
             return DataAccess.QueryFirst<AMSBalance>("select * from \"AMSBalance\" where \"MerchantRefId\" = @merchantRefId", new { merchantRefId })
                 ?? new AMSBalance { MerchantRefId = merchantRefId };
+        }
+
+        /// <summary>Adds the amount (minor units) to the merchant's shadow balance if its balance still covers it; false when not.</summary>
+        public static bool HoldShadowBalance(int merchantRefId, decimal amount, bool ignoreBalance)
+        {
+            return DataAccess.Execute("update \"AMSBalance\" set \"ShadowBalance\" = \"ShadowBalance\" + @amount where \"MerchantRefId\" = @merchantRefId"
+                + " and (@ignoreBalance or \"Balance\" - \"ShadowBalance\" >= @amount)", new { merchantRefId, amount, ignoreBalance }) == 1;
         }
     }
 }

@@ -16,9 +16,10 @@ namespace SOLRANEX.Utilities
             return (long)Math.Round(amount * (decimal)Math.Pow(10, decimalFraction));
         }
 
-        public static decimal FormatToDecimalAmount(decimal amount, int decimalFraction)
+        /// <summary>The amount rounded to the given number of decimals.</summary>
+        public static decimal FormatToDecimalAmount(decimal amount, int decimals)
         {
-            return ConvertFromPiaster(amount, decimalFraction);
+            return Math.Round(amount, decimals);
         }
     }
 }
