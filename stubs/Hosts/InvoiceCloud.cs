@@ -86,6 +86,9 @@ namespace Hosts
             public decimal CreditDue { get; set; }
             public bool AllowMultiService { get; set; }
             public string DefaultCountry { get; set; }
+            public string Mobile { get; set; }
+            public string Email { get; set; }
+            public List<string> CashOtps { get; } = new List<string>();
         }
 
         private class BillService
@@ -113,6 +116,9 @@ namespace Hosts
             public bool AllowPartialPayment { get; set; }
             public DateTime IssueDate { get; set; }
             public DateTime? DueDate { get; set; }
+            public string Merchant { get; set; }
+            public string AccountEmail { get; set; }
+            public string AccountMobile { get; set; }
             public decimal Left => InvoiceAmount + InvoiceFees - Paid;
         }
 
@@ -160,6 +166,9 @@ namespace Hosts
                     case "/FetchInvoice": return FetchInvoice(body);
                     case "/PayInvoice": return PayInvoice(body);
                     case "/GetMerchantInvoiceBalance": return Balance(body);
+                    case "/FetchLocalInvoice": return FetchLocalInvoice(body);
+                    case "/GenerateMerchantCashMWOTP": return CashOtp(body, false);
+                    case "/GenerateMerchantCashMWOTPMail": return CashOtp(body, true);
                     default: return null;
                 }
             }
@@ -500,7 +509,9 @@ namespace Hosts
                 Balance = (decimal?)body["Balance"] ?? 0,
                 CreditLimit = (decimal?)body["CreditLimit"] ?? 0,
                 AllowMultiService = (bool?)body["AllowMultiService"] ?? false,
-                DefaultCountry = (string)body["DefaultCountry"] ?? "EG"
+                DefaultCountry = (string)body["DefaultCountry"] ?? "EG",
+                Mobile = (string)body["Mobile"],
+                Email = (string)body["Email"]
             };
             return Reply.Ok(new { Success = true });
         }
@@ -541,7 +552,10 @@ namespace Hosts
                 InvoiceFees = (decimal?)body["InvoiceFees"] ?? 0,
                 AllowPartialPayment = (bool?)body["AllowPartialPayment"] ?? false,
                 IssueDate = DateTime.Today,
-                DueDate = (DateTime?)body["DueDate"]
+                DueDate = (DateTime?)body["DueDate"],
+                Merchant = Id(body["MerchantId"]),
+                AccountEmail = (string)body["AccountEmail"],
+                AccountMobile = (string)body["AccountMobile"]
             };
             invoices.Add(invoice);
             return Reply.Ok(new { Success = true, invoice.InvoiceNo });
@@ -623,6 +637,71 @@ namespace Hosts
                     i.IssueDate
                 })
             });
+        }
+
+        // A merchant's own (local) invoice, by its number.
+        private Reply FetchLocalInvoice(JObject body)
+        {
+            var invoice = invoices.FirstOrDefault(i => i.InvoiceNo == (string)body["InvoiceNumber"] && i.Merchant == Id(body["MerchantId"]));
+            if (invoice == null)
+            {
+                return Fail("Invoice not found");
+            }
+            return Reply.Ok(new
+            {
+                Success = true,
+                invoice.AccountName,
+                Reference1 = invoice.Account,
+                invoice.AccountEmail,
+                AccountMobileNumber = invoice.AccountMobile,
+                Invoices = new[]
+                {
+                    new { invoice.InvoiceNo, Amount = invoice.Left, Currency = "EGP", CurrencyCode = 818, invoice.IssueDate, invoice.DueDate, invoice.AllowPartialPayment, IsPaid = invoice.Left <= 0 }
+                }
+            });
+        }
+
+        // An OTP for the merchant to take a cash amount, sent to its mobile number or e-mail address.
+        private Reply CashOtp(JObject body, bool byMail)
+        {
+            BillMerchant merchant;
+            if (!billMerchants.TryGetValue(Id(body["MerchantId"]) ?? "", out merchant))
+            {
+                return Fail("The merchant has no account at the invoice cloud");
+            }
+            if (((decimal?)body["Amount"] ?? 0) <= 0)
+            {
+                return Fail("Invalid amount");
+            }
+            var code = random.Next(100000, 999999).ToString();
+            var text = string.Format("Your code to take {0} in cash is {1}", body["Amount"], code);
+            if (byMail)
+            {
+                if (string.IsNullOrEmpty(merchant.Email))
+                {
+                    return Fail("The merchant has no e-mail address");
+                }
+                using (var smtp = new System.Net.Mail.SmtpClient("127.0.0.1", 2525))
+                {
+                    smtp.Send("invoices@invoicecloud.example", merchant.Email, "Cash OTP", text);
+                }
+            }
+            else
+            {
+                if (string.IsNullOrEmpty(merchant.Mobile))
+                {
+                    return Fail("The merchant has no mobile number");
+                }
+                using (var client = new WebClient { Encoding = Encoding.UTF8 })
+                {
+                    var port = Environment.GetEnvironmentVariable("HOSTS_PORT");
+                    client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                    client.UploadString("http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "8090" : port) + "/sms/send",
+                        JsonConvert.SerializeObject(new { Mobile = merchant.Mobile, Text = text, Sender = "Invoice Cloud" }));
+                }
+            }
+            merchant.CashOtps.Add(code);
+            return Reply.Ok(new { Success = true });
         }
 
         // The amount is drawn from the merchant's balance, then from its credit.

@@ -30,6 +30,49 @@ namespace PayLinkManagement.Tests
             return Scalar("select \"MerchantRefId\" from \"Merchant\" where \"MerchantId\" = @m::numeric", ("m", merchant.MerchantId));
         }
 
+        private static JObject Cloud(string route, object body)
+        {
+            var content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json");
+            return JObject.Parse(new HttpClient().PostAsync("http://127.0.0.1:8090/invc/setup/" + route, content).Result.Content.ReadAsStringAsync().Result);
+        }
+
+        private static TestMerchant InvoiceMerchant()
+        {
+            var merchant = CreateMerchant();
+            Scalar("update \"Merchant\" set \"IsInvoiceCloud\" = true where \"MerchantId\" = @m::numeric", ("m", merchant.MerchantId));
+            Cloud("merchant", new { merchant.MerchantId, Balance = 100, Mobile = "2012" + merchant.MerchantId, Email = merchant.UserName + "@shop.example" });
+            return merchant;
+        }
+
+        [Fact]
+        public void GetLocalInvoice_shows_the_merchants_own_invoice()
+        {
+            var merchant = InvoiceMerchant();
+            int service = (int)Cloud("service", new { Category = "Local", Biller = "Own", Name = "Own invoices" })["ServiceId"];
+            string number = "7" + merchant.MerchantId;
+            Cloud("invoice", new { ServiceId = service, InvoiceNo = number, merchant.MerchantId, Account = "C-1", AccountName = "Sara Adel", InvoiceAmount = 40m, AllowPartialPayment = true });
+            var res = Call("GetLocalInvoiceService", merchant, new { InvoiceId = long.Parse(number) });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            Assert.Equal("Sara Adel", (string)res["AccountName"]);
+            Assert.Equal(40m, (decimal)res["Amount"]);
+            Assert.Equal(818, (int)res["CurrencyCode"]);
+
+            Assert.Equal("Invoice not found", (string)Call("GetLocalInvoiceService", merchant, new { InvoiceId = 99 })["Message"]);
+            Assert.Equal("The merchant is not registered with the invoice cloud", (string)Call("GetLocalInvoiceService", CreateMerchant(), new { InvoiceId = 99 })["Message"]);
+        }
+
+        [Fact]
+        public void GenerateMerchantCashOTP_sends_the_code_by_SMS_and_refuses_an_unknown_OTP_type()
+        {
+            var merchant = InvoiceMerchant();
+            var res = Call("GenerateMerchantCashOTPService", merchant, new { Amount = 25m, OtpType = 1 });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            var sms = JArray.Parse(new HttpClient().GetStringAsync("http://127.0.0.1:8090/sms/messages?mobile=2012" + merchant.MerchantId).Result);
+            Assert.StartsWith("Your code to take 25", (string)sms.Last["Text"]);
+
+            Assert.Equal("Invalid OTP type", (string)Call("GenerateMerchantCashOTPService", merchant, new { Amount = 25m, OtpType = 5 })["Message"]);
+        }
+
         [Fact]
         public void GetCurrencies_lists_the_currencies_anonymously()
         {
