@@ -204,3 +204,24 @@ CREATE TABLE "ThreeDSTrxn" ("ThreeDSTxnGuid" uuid PRIMARY KEY, "TxnStatus" int N
   "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "ReturnURL" varchar(500), "ResponseURL" varchar(500), "GatewayType" varchar(50),
   "Currency" varchar(3), "Amount" numeric(18,3) NOT NULL, "PaymentServerURL" varchar(500), "MerchTxnRef" varchar(100), "OrderInfo" varchar(100),
   "Command" text, "OriginalRequest" text, "CreateDate" timestamp NOT NULL);
+-- MoMo Pay payments and settlement: sub-merchant shares of master transactions, their transfers after delivery and refunds.
+ALTER TABLE "Host" ADD COLUMN IF NOT EXISTS "BankId" int REFERENCES "Bank", ADD COLUMN IF NOT EXISTS "ManualCheckStatus" boolean NOT NULL DEFAULT false;
+ALTER TABLE "CommunicationLog" ADD COLUMN "TransactionLogId" bigint;
+ALTER TABLE "Transaction" ADD COLUMN IF NOT EXISTS "HostRefId" int, ADD COLUMN IF NOT EXISTS "URN" varchar(50);
+ALTER TABLE "MomoPayCallBackRequest" ADD COLUMN "MerchantRefId" int, ADD COLUMN "TerminalNodeId" int, ADD COLUMN "TransactionId" bigint,
+  ADD COLUMN "MasterTransactionId" bigint, ADD COLUMN "MerchantReference" varchar(100), ADD COLUMN "TransactionAmount" bigint,
+  ADD COLUMN "TransactionDeliveryAmount" bigint, ADD COLUMN "TransactionLogisticFees" bigint, ADD COLUMN "TransactionCommissionAmount" bigint,
+  ADD COLUMN "TransactionDiscountAmount" bigint, ADD COLUMN "CreateDate" timestamp NOT NULL DEFAULT clock_timestamp();
+CREATE TABLE "AMSTransactions" ("Id" bigserial PRIMARY KEY, "TxnId" bigint UNIQUE, "MerchantRefID" int REFERENCES "Merchant",
+  "NetAmount" bigint NOT NULL DEFAULT 0, "IsSettled" boolean NOT NULL DEFAULT false);
+CREATE TABLE "MomoPaySettelmentAfterDelivery" ("Id" bigserial PRIMARY KEY, "MasterTransactionId" bigint NOT NULL, "TransactionId" bigint,
+  "MerchantRefId" int NOT NULL REFERENCES "Merchant", "TerminalNodeId" int NOT NULL, "DeliveryOriginalId" bigint, "IsRefund" boolean NOT NULL DEFAULT false,
+  "IsSettled" boolean NOT NULL DEFAULT false, "Amount" bigint NOT NULL, "DeliveryAmount" bigint NOT NULL DEFAULT 0, "LogisticFeesAmount" bigint,
+  "CommissionAmount" bigint, "DiscountAmount" bigint);
+CREATE TABLE "MomoPayTransferAfterDeliveryStatus" ("Id" bigserial PRIMARY KEY, "TransactionId" bigint NOT NULL, "TransferDateTime" timestamp NOT NULL,
+  "Status" int NOT NULL, "CallBackRequestURL" varchar(500), "CurrencyId" int NOT NULL, "MerchantRefId" bigint NOT NULL, "BankId" int NOT NULL,
+  "IsSettled" boolean NOT NULL DEFAULT false, "NetAmount" bigint NOT NULL, "RefundAmount" bigint NOT NULL DEFAULT 0,
+  "RefundDeliveryAmount" bigint NOT NULL DEFAULT 0, "RefundedLogisticFees" bigint NOT NULL DEFAULT 0, "RefundedCommissionAmount" bigint,
+  "HoldReason" int, "SettlementTransactionId" uuid, "HoldRequestRefId" uuid, "RetryId" bigint);
+CREATE TABLE "MomoPayHoldRefundRequest" ("Id" bigserial PRIMARY KEY, "MasterTransactionId" bigint NOT NULL, "TransactionID" bigint NOT NULL,
+  "MerchantRefID" int NOT NULL, "TerminalNodeId" int NOT NULL, "RefundTransactionAmount" bigint NOT NULL, "Status" int NOT NULL);

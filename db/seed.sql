@@ -155,3 +155,10 @@ INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "Se
 UPDATE "Bank" SET "HostsOrderEcommerce" = '{114}' WHERE "BankId" = 1;
 INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('LightboxURL', NULL, 'http://127.0.0.1:8080/Lightbox');
 INSERT INTO "ErrorMessage" VALUES ('HostNotDefaultForBank', 'No payment host is set up for this merchant at the bank', 'لا توجد جهة دفع معرفة لهذا التاجر لدى البنك');
+-- MoMo Pay payments and settlement: the MTN MoMo host serves bank 1; MTNRefund refunds by transfer to the customer,
+-- MomoPayRefundTransfer through the refund API (a settled share by a request to pay from the sub-merchant).
+UPDATE "Host" SET "BankId" = 1, "ManualCheckStatus" = true WHERE "HostRefId" = 20;
+INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('NotAllowedForPts', 1, 'false'), ('EnableTransferInsteadOfRefundAPI', 1, 'true'),
+  ('EnableRefundAPIFirstThenTransfer', 1, 'false'), ('EnableMomoRefundUsingR2p', 1, 'false');
+INSERT INTO "ErrorMessage" VALUES ('CombinationServerNeverReady', 'The MoMo server did not take the request, please try again later',
+  'لم يقبل خادم MoMo الطلب، يرجى المحاولة لاحقاً');

@@ -59,6 +59,7 @@ namespace SOLRANEX.PayLinkManagement
             }
             else
                 Framework.Core.BackgroundJobs.MomoPayTransferAfterDeliveryBgJob.Transfer(momoPayTransferAfterDeliveryStatus);
+            responseParameter.Success = true;
         }
     }
 }

@@ -15,6 +15,7 @@ using SOLRANEX.Utilities;
 using SOLRANEX.HostsCommunicatorEngine;
 using Framework.Manager;
 using System.Collections.Concurrent;
+using Transaction = Common.DbPropertyLayer.Transaction;
 
 namespace SOLRANEX.PayLinkManagement
 {

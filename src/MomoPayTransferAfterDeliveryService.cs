@@ -52,7 +52,7 @@ namespace SOLRANEX.PayLinkManagement
             // Check if transaction has been already settled
             AMSTransactions tnx = AMSTransactionsDBHelper.GetAMSTransactionByTxnId(requestParameter.MasterTransactionId);
             // Rejects a master transaction already marked settled before execution starts.
-            if (tnx.IsSettled)
+            if (tnx?.IsSettled == true)
             {
                 throw new SOLRANEXBusinessException(MwServerConstants.TransactionAlreadySetteled);
             }

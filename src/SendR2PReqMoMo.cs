@@ -1,18 +1,11 @@
 using Common.Constants;
 using Common.DbPropertyLayer;
 using Common.Exceptions;
-using Common.Message.CubeMessages.QRDynamicMessages;
 using Common.Message.IntegrationMessages;
-using Common.Message.IntegrationMessages.CliqMyApiIntegration;
-using Common.Message.IntegrationMessages.MeezaQRCodeIntegration;
-using Common.Message.IntegrationMessages.MoMoQRCodeIntegration;
-using Common.Message.IntegrationMessages.VodafoneQRCodeIntegration;
 using Framework.Core;
 using Framework.Manager;
 using Newtonsoft.Json;
 using SOLRANEX.HostsCommunicatorEngine;
-using SOLRANEX.LookupManagement.Implementation;
-using SOLRANEX.mVisaManagement.Implementation;
 using SOLRANEX.Utilities;
 
 namespace SOLRANEX.PayLinkManagement

@@ -78,7 +78,8 @@ namespace Common.Constants
         PushedOrderIdNotFound,
         PushOrderExpired,
         OrderNotExist,
-        HostNotDefaultForBank
+        HostNotDefaultForBank,
+        CombinationServerNeverReady
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -200,6 +201,7 @@ namespace Common.Constants
         ApplePay = 111,
         Generic = 112,
         RENMETECTouchPoints = 113,
-        CyberSource = 114
+        CyberSource = 114,
+        MomoPay = 2
     }
 }

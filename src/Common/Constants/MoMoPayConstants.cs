@@ -16,12 +16,17 @@ namespace Common.Constants
         ResetUserPassword
     }
 
-    public static class MOMOPayConstants
+    public static partial class MOMOPayConstants
     {
         /// <summary>The MTN MoMo requests; the numbers are those of MomoPayCallBackRequest.CallBackType.</summary>
         public enum MOMOPayTransactionType
         {
-            AuthorizePaymentForResetPassword = 3
+            AuthorizePaymentForResetPassword = 3,
+            R2P = 2,
+            Transfer = 5,
+            MerchantToCustomerTransfer = 5,
+            Refund = 6,
+            MerchantTransfer = 7
         }
     }
 

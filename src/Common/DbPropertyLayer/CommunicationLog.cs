@@ -13,5 +13,6 @@ namespace Common.DbPropertyLayer
         public string InternalResponse { get; set; }
         public string ExternalRequest { get; set; }
         public string ExternalResponse { get; set; }
+        public long? TransactionLogId { get; set; }
     }
 }

@@ -12,6 +12,16 @@ namespace Common.DbPropertyLayer
         public int? HostRefId { get; set; }
         public string RequestStr { get; set; }
         public string ResponseStr { get; set; }
+        public int? MerchantRefId { get; set; }
+        public int? TerminalNodeId { get; set; }
+        public long? TransactionId { get; set; }
+        public long? MasterTransactionId { get; set; }
+        public string MerchantReference { get; set; }
+        public long? TransactionAmount { get; set; }
+        public long? TransactionDeliveryAmount { get; set; }
+        public long? TransactionLogisticFees { get; set; }
+        public long? TransactionCommissionAmount { get; set; }
+        public long? TransactionDiscountAmount { get; set; }
     }
 
     /// <summary>A MoMo request waiting, in memory, for its outcome to be fetched after RunTime.</summary>
@@ -23,5 +33,16 @@ namespace Common.DbPropertyLayer
         public string MobileNumber { get; set; }
         public string FBToken { get; set; }
         public int HostId { get; set; }
+        public int CallBackStatus { get; set; }
+        public int MerchantRefId { get; set; }
+        public int TerminalNodeId { get; set; }
+        public long? TransactionId { get; set; }
+        public long MasterTransactionId { get; set; }
+        public string MerchantReference { get; set; }
+        public long TransactionAmount { get; set; }
+        public long? TransactionDeliveryAmount { get; set; }
+        public long? TransactionLogisticFees { get; set; }
+        public long? TransactionCommissionAmount { get; set; }
+        public long? TransactionDiscountAmount { get; set; }
     }
 }

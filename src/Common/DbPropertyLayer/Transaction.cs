@@ -12,7 +12,7 @@ namespace Common.DbPropertyLayer
         public int TxnTypeId { get; set; }
         public int TransactionMethodId { get; set; }
         public decimal Amount { get; set; }
-        public int CurrencyId { get; set; }
+        public int? CurrencyId { get; set; }
         public int? ResponseCode { get; set; }
         public string Mobile { get; set; }
         public string Email { get; set; }
@@ -23,6 +23,8 @@ namespace Common.DbPropertyLayer
         public string ExternalReceiptNo { get; set; }
         public string MerchantReference { get; set; }
         public DateTime Date { get; set; }
+        public int? HostRefId { get; set; }
+        public string URN { get; set; }
     }
 
     public class TransactionTypes

@@ -30,6 +30,13 @@ namespace Common.Exceptions
             Exception = ex;
         }
 
+        public ExceptionDetails(Exception ex, string note) : this(ex)
+        {
+            Note = note;
+        }
+
         public Exception Exception { get; private set; }
+
+        public string Note { get; private set; }
     }
 }

@@ -117,23 +117,23 @@ namespace Framework.Core
             log.ExternalResponse = log.ExternalResponse ?? ExternalResponse;
             log.ResponseDateTime = DateTime.Now.ToString();
             var values = new { id = CurrCommunicationLog, log.ServiceName, log.RequestDateTime, log.ResponseDateTime, log.MerchantRefId, log.TerminalNodeId,
-                log.InternalRequest, log.InternalResponse, log.ExternalRequest, log.ExternalResponse };
+                log.InternalRequest, log.InternalResponse, log.ExternalRequest, log.ExternalResponse, log.TransactionLogId };
             if (CurrCommunicationLog > 0)
             {
                 DataAccess.Execute("update \"CommunicationLog\" set \"ResponseDateTime\" = @ResponseDateTime, \"MerchantRefId\" = @MerchantRefId,"
                     + " \"TerminalNodeId\" = @TerminalNodeId, \"InternalRequest\" = @InternalRequest, \"InternalResponse\" = @InternalResponse,"
-                    + " \"ExternalRequest\" = @ExternalRequest, \"ExternalResponse\" = @ExternalResponse where \"Id\" = @id", values);
+                    + " \"ExternalRequest\" = @ExternalRequest, \"ExternalResponse\" = @ExternalResponse, \"TransactionLogId\" = @TransactionLogId where \"Id\" = @id", values);
             }
             else
             {
                 CurrCommunicationLog = Convert.ToInt64(DataAccess.Scalar("insert into \"CommunicationLog\" (\"ServiceName\", \"RequestDateTime\","
                     + " \"ResponseDateTime\", \"MerchantRefId\", \"TerminalNodeId\", \"InternalRequest\", \"InternalResponse\", \"ExternalRequest\","
-                    + " \"ExternalResponse\") values (@ServiceName, @RequestDateTime, @ResponseDateTime, @MerchantRefId, @TerminalNodeId,"
-                    + " @InternalRequest, @InternalResponse, @ExternalRequest, @ExternalResponse) returning \"Id\"", values));
+                    + " \"ExternalResponse\", \"TransactionLogId\") values (@ServiceName, @RequestDateTime, @ResponseDateTime, @MerchantRefId, @TerminalNodeId,"
+                    + " @InternalRequest, @InternalResponse, @ExternalRequest, @ExternalResponse, @TransactionLogId) returning \"Id\"", values));
             }
             foreach (var details in ListExceptionDetails.Skip(savedExceptions))
             {
-                LogManager.LogException(details.Exception, CurrCommunicationLog);
+                LogManager.LogException(details.Exception, CurrCommunicationLog, details.Note);
             }
             savedExceptions = ListExceptionDetails.Count;
             generatedLogId = CurrCommunicationLog;

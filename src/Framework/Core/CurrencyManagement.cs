@@ -6,7 +6,7 @@ namespace Framework.Core
     public static class CurrencyManagement
     {
         /// <summary>The number of decimal places of the currency with this numeric code.</summary>
-        public static int GetDecimalFraction(int currencyId)
+        public static int GetDecimalFraction(int? currencyId)
         {
             return CacheManager.Instance.CurrencyList.FirstOrDefault(c => c.Id == currencyId)?.DecimalPlace ?? 2;
         }

@@ -79,6 +79,7 @@ namespace Framework.Core
                         MOMOPayExternalRes responseData = (MOMOPayExternalRes)momoPayRes;
                         responseParameter.ResponseCode = responseData.ResponseCode;
                         responseParameter.ResponseStr = responseData.ResponseStr;
+                        responseParameter.Success = true;
                     }
                 }
             }

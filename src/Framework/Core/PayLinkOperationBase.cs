@@ -43,6 +43,10 @@ namespace Framework.Core
         /// <summary>The ID of the transaction this call stored.</summary>
         public long TransactionLogId { get; set; }
 
+        /// <summary>The message type and format of the host this call reached.</summary>
+        public int MessageTypeId { get; set; }
+        public int MessageFormatId { get; set; }
+
         protected virtual bool LogRequest
         {
             get { return true; }

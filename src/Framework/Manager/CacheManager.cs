@@ -48,6 +48,12 @@ namespace Framework.Manager
         public ProductInfo ProductInfo { get; private set; }
         public List<TransactionTypes> TransactionTypesList { get; private set; }
 
+        /// <summary>The merchants, read at each use: merchants are registered while the program runs.</summary>
+        public List<CachedMerchant> MerchantList
+        {
+            get { return CachedMerchantDBHelper.GetAll(); }
+        }
+
         public BankConfiguration GetBankConfiguration(long bankId)
         {
             return BankConfigurationList.FirstOrDefault(b => b.BankId == bankId);

@@ -13,8 +13,8 @@ namespace SOLRANEX.Adapters
         {
             var momoResponse = (MOMOPayExternalRes)externalResponse;
             var body = string.IsNullOrWhiteSpace(momoResponse.ResponseStr) ? new JObject() : JObject.Parse(momoResponse.ResponseStr);
-            bool success = momoResponse.ResponseCode >= 200 && momoResponse.ResponseCode < 300;
-            response.ActionCode = success ? MiGSConstants.SuccessActionCode : momoResponse.ResponseCode.ToString();
+            bool success = (int)momoResponse.ResponseCode >= 200 && (int)momoResponse.ResponseCode < 300;
+            response.ActionCode = success ? MiGSConstants.SuccessActionCode : ((int)momoResponse.ResponseCode).ToString();
             response.UniqueReferenceNumber = (string)body["auth_req_id"];
             response.Message = success ? null : (string)body["message"];
         }

@@ -23,10 +23,18 @@ namespace SOLRANEX.HostsCommunicatorEngine
         public string TPMerchantId { get; set; }
         public string TPMerchantName { get; set; }
         public string SamsungPaySDKJS { get; set; }
+        public int? BankId { get; set; }
+        public bool ManualCheckStatus { get; set; }
 
         public int HostID
         {
             get { return HostRefId; }
+        }
+
+        /// <summary>An MTN MoMo call; only a host reached over HTTP (HostsCommunicatorWithVariables) makes it.</summary>
+        public virtual ExternalResponseBase SendMessage(ExternalRequestBase request, MOMOPayConfigurations configurations)
+        {
+            throw new System.NotSupportedException(HostName);
         }
 
         /// <summary>A loyalty-points call, posted to {ServerIP}/{transaction type}.</summary>

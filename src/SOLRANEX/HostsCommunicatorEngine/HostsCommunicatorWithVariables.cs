@@ -19,13 +19,13 @@ namespace SOLRANEX.HostsCommunicatorEngine
         }
 
         /// <summary>
-        /// An MTN MoMo call: a token for the host's API user, then the request the configuration names. The reply is
+        /// An MTN MoMo call: a token of the product (collection or disbursement) for the host's API user, then the request
+        /// the configuration names, or, with no request, the status of the earlier request RequestReferenceId. The reply is
         /// the HTTP status and body.
         /// </summary>
-        public ExternalResponseBase SendMessage(ExternalRequestBase request, MOMOPayConfigurations configurations)
+        public override ExternalResponseBase SendMessage(ExternalRequestBase request, MOMOPayConfigurations configurations)
         {
-            string credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes(APIUserId + ":" + APIUserPassword));
-            var token = JObject.Parse(Send("collection/token/", "{}", "Basic " + credentials, null).ResponseStr);
+            string path;
             switch (configurations.TransactionType)
             {
                 case MOMOPayConstants.MOMOPayTransactionType.AuthorizePaymentForResetPassword:
@@ -34,10 +34,31 @@ namespace SOLRANEX.HostsCommunicatorEngine
                         login_hint = "ID:" + configurations.MerchantLoginValue + "/MSISDN",
                         scope = "profile",
                         access_type = "offline"
-                    }), "Bearer " + token["access_token"], configurations.RequestReferenceId);
+                    }), Token("collection", configurations), configurations.RequestReferenceId);
+                case MOMOPayConstants.MOMOPayTransactionType.R2P:
+                    path = "collection/v1_0/requesttopay";
+                    break;
+                case MOMOPayConstants.MOMOPayTransactionType.Transfer:
+                case MOMOPayConstants.MOMOPayTransactionType.MerchantTransfer:
+                    path = "disbursement/v1_0/transfer";
+                    break;
+                case MOMOPayConstants.MOMOPayTransactionType.Refund:
+                    path = "disbursement/v1_0/refund";
+                    break;
                 default:
                     throw new NotSupportedException(configurations.TransactionType.ToString());
             }
+            string authorization = Token(path.Substring(0, path.IndexOf('/')), configurations);
+            return request == null
+                ? Send(path + "/" + configurations.RequestReferenceId, null, authorization, null)
+                : Send(path, JsonConvert.SerializeObject(request), authorization, configurations.RequestReferenceId);
+        }
+
+        private string Token(string product, MOMOPayConfigurations configurations)
+        {
+            string credentials = Convert.ToBase64String(Encoding.UTF8.GetBytes((configurations.MomoPayApiUser ?? APIUserId) + ":"
+                + (configurations.MomoPayApiPassword ?? APIUserPassword)));
+            return "Bearer " + JObject.Parse(Send(product + "/token/", "{}", "Basic " + credentials, null).ResponseStr)["access_token"];
         }
 
         /// <summary>An Apple Pay call: StartAttempt asks for a merchant session at {ServerIP}/paymentSession.</summary>
@@ -68,21 +89,30 @@ namespace SOLRANEX.HostsCommunicatorEngine
             }
         }
 
+        /// <summary>A card refund of an earlier card transaction, posted to {ServerIP}/refund.</summary>
+        public CardRefundRes SendMessage(CardRefundReq request)
+        {
+            return Post<CardRefundRes>("refund", request);
+        }
+
         private MOMOPayExternalRes Send(string path, string body, string authorization, string referenceId)
         {
             var request = (HttpWebRequest)WebRequest.Create(ServerIP.TrimEnd('/') + "/" + path);
-            request.Method = "POST";
-            request.ContentType = "application/json";
+            request.Method = body == null ? "GET" : "POST";
             request.Headers[HttpRequestHeader.Authorization] = authorization;
             request.Headers["X-Target-Environment"] = MoMoPayTargetEnvironment;
             if (referenceId != null)
             {
                 request.Headers["X-Reference-Id"] = referenceId;
             }
-            byte[] data = Encoding.UTF8.GetBytes(body);
-            using (var stream = request.GetRequestStream())
+            if (body != null)
             {
-                stream.Write(data, 0, data.Length);
+                request.ContentType = "application/json";
+                byte[] data = Encoding.UTF8.GetBytes(body);
+                using (var stream = request.GetRequestStream())
+                {
+                    stream.Write(data, 0, data.Length);
+                }
             }
             HttpWebResponse response;
             try
@@ -96,7 +126,7 @@ namespace SOLRANEX.HostsCommunicatorEngine
             using (response)
             using (var reader = new StreamReader(response.GetResponseStream()))
             {
-                return new MOMOPayExternalRes { ResponseCode = (int)response.StatusCode, ResponseStr = reader.ReadToEnd() };
+                return new MOMOPayExternalRes { ResponseCode = response.StatusCode, ResponseStr = reader.ReadToEnd() };
             }
         }
 

@@ -8,5 +8,7 @@ namespace SOLRANEX.HostsCommunicatorEngine
         public MOMOPayConstants.MOMOPayTransactionType TransactionType { get; set; }
         public string RequestReferenceId { get; set; }
         public string MerchantLoginValue { get; set; }
+        public string MomoPayApiUser { get; set; }
+        public string MomoPayApiPassword { get; set; }
     }
 }

@@ -11,9 +11,15 @@ namespace SOLRANEX.Utilities
         }
 
         /// <summary>An amount in major units as minor units (piasters): 123.45 with two decimals is 12345.</summary>
-        public static decimal ConvertToPiaster(decimal amount, int decimalFraction)
+        public static long ConvertToPiaster(decimal? amount, int decimalFraction)
         {
-            return amount * (decimal)Math.Pow(10, decimalFraction);
+            return (long)Math.Round(amount.GetValueOrDefault() * (decimal)Math.Pow(10, decimalFraction));
+        }
+
+        /// <summary>As ConvertToPiaster; no amount is 0.</summary>
+        public static long ConvertToLongPiaster(decimal? amount, int decimalFraction)
+        {
+            return ConvertToPiaster(amount, decimalFraction);
         }
 
         public static decimal FormatToDecimalAmount(decimal amount, int decimalFraction)

@@ -29,4 +29,18 @@ namespace Common.Message.IntegrationMessages
         public string Message { get; set; }
         public string ISOQR { get; set; }
     }
+
+    /// <summary>A card refund at the card host: the host's reference of the original transaction and the amount in minor units.</summary>
+    public class CardRefundReq : ExternalRequestBase
+    {
+        public string OriginalReference { get; set; }
+        public long Amount { get; set; }
+        public int? Currency { get; set; }
+    }
+
+    public class CardRefundRes : ExternalResponseBase
+    {
+        public string ActionCode { get; set; }
+        public string Message { get; set; }
+    }
 }
