@@ -55,7 +55,7 @@ namespace SOLRANEX.PayLinkManagement
                 #region Validate Amounts
                 if (requestParameter.RefundMerchants == null || !requestParameter.RefundMerchants.Any()) throw new SOLRANEXBusinessException(MwServerConstants.InvalidRequest);
 
-                decimal? totalMerchantsAmounts = requestParameter.RefundMerchants.Sum(x => x.Amount + x.DiscountAmount);
+                decimal? totalMerchantsAmounts = requestParameter.RefundMerchants.Sum(x => x.Amount + x.DiscountAmount.GetValueOrDefault());
                 decimal originalTransactionAmout = AmountConverter.ConvertFromPiaster(masterTransaction.Amount, decimalFraction);
                 if (totalMerchantsAmounts > originalTransactionAmout) throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
                 #endregion
