@@ -240,3 +240,24 @@ ALTER TABLE "UserNotification" ADD COLUMN IF NOT EXISTS "ISOQR" text, ADD COLUMN
 ALTER TABLE "AMSBalance" ADD COLUMN IF NOT EXISTS "ShadowBalance" numeric(18,0) NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS "TransactionTypes" ("TransactionTypeId" int PRIMARY KEY, "Name" varchar(100) NOT NULL, "NameAr" varchar(100),
   "TransactionChannel" int NOT NULL, "IsRefund" boolean NOT NULL DEFAULT false);
+-- MoMo Pay payments and settlement: sub-merchant shares of master transactions, their transfers after delivery and refunds.
+ALTER TABLE "Host" ADD COLUMN IF NOT EXISTS "BankId" int REFERENCES "Bank", ADD COLUMN IF NOT EXISTS "ManualCheckStatus" boolean NOT NULL DEFAULT false;
+ALTER TABLE "CommunicationLog" ADD COLUMN IF NOT EXISTS "TransactionLogId" bigint;
+ALTER TABLE "Transaction" ADD COLUMN IF NOT EXISTS "HostRefId" int, ADD COLUMN IF NOT EXISTS "URN" varchar(50);
+ALTER TABLE "MomoPayCallBackRequest" ADD COLUMN IF NOT EXISTS "MerchantRefId" int, ADD COLUMN IF NOT EXISTS "TerminalNodeId" int, ADD COLUMN IF NOT EXISTS "TransactionId" bigint,
+  ADD COLUMN IF NOT EXISTS "MasterTransactionId" bigint, ADD COLUMN IF NOT EXISTS "MerchantReference" varchar(100), ADD COLUMN IF NOT EXISTS "TransactionAmount" bigint,
+  ADD COLUMN IF NOT EXISTS "TransactionDeliveryAmount" bigint, ADD COLUMN IF NOT EXISTS "TransactionLogisticFees" bigint, ADD COLUMN IF NOT EXISTS "TransactionCommissionAmount" bigint,
+  ADD COLUMN IF NOT EXISTS "TransactionDiscountAmount" bigint, ADD COLUMN IF NOT EXISTS "CreateDate" timestamp NOT NULL DEFAULT clock_timestamp();
+CREATE TABLE "AMSTransactions" ("Id" bigserial PRIMARY KEY, "TxnId" bigint UNIQUE, "MerchantRefID" int REFERENCES "Merchant",
+  "NetAmount" bigint NOT NULL DEFAULT 0, "IsSettled" boolean NOT NULL DEFAULT false);
+CREATE TABLE "MomoPaySettelmentAfterDelivery" ("Id" bigserial PRIMARY KEY, "MasterTransactionId" bigint NOT NULL, "TransactionId" bigint,
+  "MerchantRefId" int NOT NULL REFERENCES "Merchant", "TerminalNodeId" int NOT NULL, "DeliveryOriginalId" bigint, "IsRefund" boolean NOT NULL DEFAULT false,
+  "IsSettled" boolean NOT NULL DEFAULT false, "Amount" bigint NOT NULL, "DeliveryAmount" bigint NOT NULL DEFAULT 0, "LogisticFeesAmount" bigint,
+  "CommissionAmount" bigint, "DiscountAmount" bigint);
+CREATE TABLE "MomoPayTransferAfterDeliveryStatus" ("Id" bigserial PRIMARY KEY, "TransactionId" bigint NOT NULL, "TransferDateTime" timestamp NOT NULL,
+  "Status" int NOT NULL, "CallBackRequestURL" varchar(500), "CurrencyId" int NOT NULL, "MerchantRefId" bigint NOT NULL, "BankId" int NOT NULL,
+  "IsSettled" boolean NOT NULL DEFAULT false, "NetAmount" bigint NOT NULL, "RefundAmount" bigint NOT NULL DEFAULT 0,
+  "RefundDeliveryAmount" bigint NOT NULL DEFAULT 0, "RefundedLogisticFees" bigint NOT NULL DEFAULT 0, "RefundedCommissionAmount" bigint,
+  "HoldReason" int, "SettlementTransactionId" uuid, "HoldRequestRefId" uuid, "RetryId" bigint);
+CREATE TABLE "MomoPayHoldRefundRequest" ("Id" bigserial PRIMARY KEY, "MasterTransactionId" bigint NOT NULL, "TransactionID" bigint NOT NULL,
+  "MerchantRefID" int NOT NULL, "TerminalNodeId" int NOT NULL, "RefundTransactionAmount" bigint NOT NULL, "Status" int NOT NULL);

@@ -198,3 +198,10 @@ INSERT INTO "NotificationMessage" VALUES
   ('TerminalLabelPlaceHolder', 'Terminal', 'الجهاز');
 INSERT INTO "TransactionTypes" VALUES (7, 'Wallet Transfer', 'تحويل محفظة', 2, false) ON CONFLICT DO NOTHING;
 INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "ServerIP") VALUES (10, 'UPG', 0, 8, 'http://127.0.0.1:8090/upg');
+-- MoMo Pay payments and settlement: the MTN MoMo host serves bank 1; MTNRefund refunds by transfer to the customer,
+-- MomoPayRefundTransfer through the refund API (a settled share by a request to pay from the sub-merchant).
+UPDATE "Host" SET "BankId" = 1, "ManualCheckStatus" = true WHERE "HostRefId" = 20;
+INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('NotAllowedForPts', 1, 'false'), ('EnableTransferInsteadOfRefundAPI', 1, 'true'),
+  ('EnableRefundAPIFirstThenTransfer', 1, 'false'), ('EnableMomoRefundUsingR2p', 1, 'false');
+INSERT INTO "ErrorMessage" VALUES ('CombinationServerNeverReady', 'The MoMo server did not take the request, please try again later',
+  'لم يقبل خادم MoMo الطلب، يرجى المحاولة لاحقاً');

@@ -103,7 +103,7 @@ namespace PayLinkManagement.Tests
             string mobile = "23355" + master.MerchantId;
             var res = Call("MoMoPayRegisterService", master, new { MobileNumber = mobile, CallBackURL = "http://127.0.0.1/registered" });
             Assert.True((bool)res["Success"], (string)res["Message"]);
-            Assert.Equal(mobile, Scalar("select \"MobileNumber\" from \"MomoPayCallBackRequest\" where \"IdGuid\" = @g and \"CallBackType\" = 5 and \"CallBackStatus\" = 0",
+            Assert.Equal(mobile, Scalar("select \"MobileNumber\" from \"MomoPayCallBackRequest\" where \"IdGuid\" = @g and \"CallBackType\" = 8 and \"CallBackStatus\" = 0",
                 ("g", Guid.Parse((string)res["ReferenceNumber"]))));
 
             Assert.Equal("Invalid merchant", (string)Call("MoMoPayRegisterService", CreateMerchant(), new { MobileNumber = mobile })["Message"]);

@@ -89,7 +89,8 @@ namespace Common.Constants
         UnexpectedError,
         InvalidQRField,
         CommonMessagePartOne,
-        inactiveMerchantOrTerminal
+        inactiveMerchantOrTerminal,
+        CombinationServerNeverReady
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -220,6 +221,7 @@ namespace Common.Constants
         VPC3DS = 5,
         VPC = 6,
         Benefit = 7,
-        UPG = 8
+        UPG = 8,
+        MomoPay = 2
     }
 }

@@ -16,19 +16,24 @@ namespace Common.Constants
         ResetUserPassword
     }
 
-    public static class MOMOPayConstants
+    public static partial class MOMOPayConstants
     {
         /// <summary>The MTN MoMo requests; the numbers are those of MomoPayCallBackRequest.CallBackType.</summary>
         public enum MOMOPayTransactionType
         {
             AuthorizePaymentForResetPassword = 3,
-            Light = 5
+            R2P = 2,
+            Transfer = 5,
+            MerchantToCustomerTransfer = 5,
+            Refund = 6,
+            MerchantTransfer = 7,
+            Light = 8
         }
 
         /// <summary>The kinds of MomoPayCallBackRequest, as its CallBackType numbers them.</summary>
         public enum MOMOPayCallBackRequestType
         {
-            Registration = 5
+            Registration = 8
         }
 
         public enum MOMOPayCallBackRequestStatus

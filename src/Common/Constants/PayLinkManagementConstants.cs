@@ -17,8 +17,6 @@ namespace Common.Constants
     public static partial class MwServerConstants
     {
         public const string InvalidOtpType = "Invalid OTP type";
-        public const string InvalidMerchant = "Invalid merchant";
-        public const string InvalidMasterMerchant = "The merchant is not a MoMo Pay master merchant";
     }
 
     public static partial class ConfParameterConstants

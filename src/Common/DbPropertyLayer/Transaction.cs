@@ -13,7 +13,7 @@ namespace Common.DbPropertyLayer
         public int TransactionMethodId { get; set; }
         public int MessageTypeId { get; set; }
         public decimal Amount { get; set; }
-        public int CurrencyId { get; set; }
+        public int? CurrencyId { get; set; }
         public int? ResponseCode { get; set; }
         public string CardNo { get; set; }
         public string CardHolderName { get; set; }
@@ -33,6 +33,7 @@ namespace Common.DbPropertyLayer
         public bool IsVoided { get; set; }
         public long? OriginalTxnId { get; set; }
         public DateTime Date { get; set; }
+        public string URN { get; set; }
     }
 
     public class TransactionTypes

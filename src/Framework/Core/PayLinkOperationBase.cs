@@ -64,6 +64,10 @@ namespace Framework.Core
         /// <summary>Before CallPWMSHost: the terminal must be a digital-QR terminal.</summary>
         protected virtual bool CheckDigitalQrTerminal { get; set; }
 
+        /// <summary>The message type and format of the host this call reached.</summary>
+        public int MessageTypeId { get; set; }
+        public int MessageFormatId { get; set; }
+
         protected virtual bool LogRequest
         {
             get { return true; }
