@@ -1,8 +1,4 @@
 using Common.Constants;
-using Newtonsoft.Json;
-using System.Configuration;
-using System.Net;
-using System.Text;
 
 namespace SOLRANEX.HostsCommunicatorEngine
 {
@@ -17,15 +13,7 @@ namespace SOLRANEX.HostsCommunicatorEngine
         public TResponse SendRequest<TResponse>(object request, BraroniaTokenizationCommunicatorControllers controller,
             BraroniaTokenizationCommunicatorActions action, CUBELang language, string apiKey)
         {
-            using (var client = new WebClient { Encoding = Encoding.UTF8 })
-            {
-                client.Headers[HttpRequestHeader.ContentType] = "application/json";
-                client.Headers[HttpRequestHeader.AcceptLanguage] = language.ToString();
-                client.Headers["ApiKey"] = apiKey;
-                string reply = client.UploadString(ConfigurationManager.AppSettings["BraroniaTokenizationUrl"].TrimEnd('/') + "/" + controller + "/" + action,
-                    JsonConvert.SerializeObject(request));
-                return JsonConvert.DeserializeObject<TResponse>(reply);
-            }
+            return JsonHttp.Post<TResponse>("BraroniaTokenizationUrl", controller + "/" + action, request, language.ToString(), apiKey);
         }
     }
 }

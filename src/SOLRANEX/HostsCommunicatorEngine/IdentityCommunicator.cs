@@ -1,8 +1,4 @@
 using Common.Constants;
-using Newtonsoft.Json;
-using System.Configuration;
-using System.Net;
-using System.Text;
 
 namespace SOLRANEX.HostsCommunicatorEngine
 {
@@ -13,13 +9,7 @@ namespace SOLRANEX.HostsCommunicatorEngine
 
         public TResponse SendRequest<TResponse>(object request, IdentityCommunicatorActions action, CUBELang language)
         {
-            using (var client = new WebClient { Encoding = Encoding.UTF8 })
-            {
-                client.Headers[HttpRequestHeader.ContentType] = "application/json";
-                client.Headers[HttpRequestHeader.AcceptLanguage] = language.ToString();
-                string reply = client.UploadString(ConfigurationManager.AppSettings["IdentityUrl"].TrimEnd('/') + "/" + action, JsonConvert.SerializeObject(request));
-                return JsonConvert.DeserializeObject<TResponse>(reply);
-            }
+            return JsonHttp.Post<TResponse>("IdentityUrl", action.ToString(), request, language.ToString());
         }
     }
 }
