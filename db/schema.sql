@@ -204,3 +204,26 @@ CREATE TABLE "ThreeDSTrxn" ("ThreeDSTxnGuid" uuid PRIMARY KEY, "TxnStatus" int N
   "TerminalNodeId" int NOT NULL REFERENCES "Terminal", "ReturnURL" varchar(500), "ResponseURL" varchar(500), "GatewayType" varchar(50),
   "Currency" varchar(3), "Amount" numeric(18,3) NOT NULL, "PaymentServerURL" varchar(500), "MerchTxnRef" varchar(100), "OrderInfo" varchar(100),
   "Command" text, "OriginalRequest" text, "CreateDate" timestamp NOT NULL);
+-- Transaction history, receipts, reports and messages (issue 15).
+ALTER TABLE "Transaction" ADD COLUMN IF NOT EXISTS "MessageTypeId" int, ADD COLUMN IF NOT EXISTS "CardNo" varchar(30),
+  ADD COLUMN IF NOT EXISTS "CardHolderName" varchar(100), ADD COLUMN IF NOT EXISTS "HostRefId" int, ADD COLUMN IF NOT EXISTS "RRN" varchar(20),
+  ADD COLUMN IF NOT EXISTS "STAN" varchar(10), ADD COLUMN IF NOT EXISTS "AuthCode" varchar(10),
+  ADD COLUMN IF NOT EXISTS "IsCaptured" boolean NOT NULL DEFAULT false, ADD COLUMN IF NOT EXISTS "OriginalTxnId" bigint,
+  ADD COLUMN IF NOT EXISTS "FeeAmount" numeric(18,0) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS "TipAmount" numeric(18,0) NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS "Platform" int, ADD COLUMN IF NOT EXISTS "ReceiptToken" varchar(32) NOT NULL DEFAULT replace(gen_random_uuid()::text, '-', '');
+CREATE TABLE "TransactionResponse" ("Code" varchar(10) PRIMARY KEY, "Description" varchar(200) NOT NULL, "DescriptionAr" varchar(200));
+CREATE TABLE "AMSTransactions" ("TxnId" bigint PRIMARY KEY REFERENCES "Transaction", "IsSettled" boolean NOT NULL DEFAULT false);
+CREATE TABLE "Legs" ("TransactionId" bigint PRIMARY KEY REFERENCES "Transaction", "LogisticPartnerSettlement" numeric(18,0) NOT NULL DEFAULT 0,
+  "MerchantSettlement" numeric(18,0) NOT NULL DEFAULT 0, "LogisticFees" numeric(18,0) NOT NULL DEFAULT 0,
+  "MarketplaceCommission" numeric(18,0) NOT NULL DEFAULT 0, "SettlementDate" timestamp);
+CREATE TABLE "RequestAndResponce" ("Id" bigserial PRIMARY KEY, "TransactionId" bigint NOT NULL REFERENCES "Transaction", "HostName" varchar(100),
+  "Request" text, "Response" text, "RequestDateTime" timestamp NOT NULL DEFAULT now(), "ResponseDateTime" timestamp);
+CREATE TABLE IF NOT EXISTS "ShortUrl" ("Code" varchar(20) PRIMARY KEY, "LongUrl" varchar(1000) NOT NULL);
+ALTER TABLE "BankConfiguration" ADD COLUMN IF NOT EXISTS "HostRefIdForNotification" int;
+-- The transactions of invoice-cloud merchants (InvoiceStatus 1 paid, 2 failed).
+CREATE VIEW "ExternalTransaction" AS SELECT t."ID" AS "WalletRefNumber", t."MerchantRefId", m."MerchantId"::text AS "MerchantId", m."MerchantParentId",
+  m."MerchantName", t."ExternalReceiptNo" AS "JournalNo", t."InvoiceNumber" AS "InvoiceId", t."OrderId", t."BillerId",
+  t."TransactionMethodId" AS "PaymentMethod", CASE WHEN t."ResponseCode" = 0 THEN 1 ELSE 2 END AS "InvoiceStatus", t."Amount",
+  c."Code" AS "Currency", t."Mobile", t."Date"
+  FROM "Transaction" t JOIN "Merchant" m ON m."MerchantRefId" = t."MerchantRefId" LEFT JOIN "Currency" c ON c."Id" = t."CurrencyId"
+  WHERE m."IsInvoiceCloud" OR EXISTS (SELECT 1 FROM "Merchant" p WHERE p."MerchantRefId" = m."MerchantParentId" AND p."IsInvoiceCloud");

@@ -155,3 +155,18 @@ INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "Se
 UPDATE "Bank" SET "HostsOrderEcommerce" = '{114}' WHERE "BankId" = 1;
 INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('LightboxURL', NULL, 'http://127.0.0.1:8080/Lightbox');
 INSERT INTO "ErrorMessage" VALUES ('HostNotDefaultForBank', 'No payment host is set up for this merchant at the bank', 'لا توجد جهة دفع معرفة لهذا التاجر لدى البنك');
+-- Transaction history, receipts, reports and messages (issue 15).
+INSERT INTO "TransactionResponse" VALUES ('0', 'Approved', 'مقبولة'), ('5', 'Do not honour', 'مرفوضة من البنك'),
+  ('51', 'Insufficient funds', 'رصيد غير كاف'), ('54', 'Expired card', 'بطاقة منتهية الصلاحية');
+INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('EnableMultiRefundTransaction', NULL, 'true'),
+  ('IsEnableOfflineRefundNPS', NULL, 'false'), ('MomoPayTransferAfterDeliveryDays', NULL, '3'),
+  ('OrderPaymentENSMSTemplate', NULL, 'Dear {PayerName}, your payment of {TransactionAmount} was received. Ref {PaymentRefNumber}'),
+  ('OrderPaymentARSMSTemplate', NULL, 'عزيزي {PayerName}، تم استلام دفعتك بمبلغ {TransactionAmount}. المرجع {PaymentRefNumber}'),
+  ('OrderRequestENSMSTemplate', NULL, 'Dear {PayerName}, please pay {TransactionAmount}: {PayLink}'),
+  ('OrderRequestARSMSTemplate', NULL, 'عزيزي {PayerName}، يرجى دفع {TransactionAmount}: {PayLink}'),
+  ('TransactionSMSTemplate', NULL, 'Paid {CUR} {AMT} by card {CRD} at {MN} ({MID}) on {DT}, receipt {RN} {RL}');
+INSERT INTO "NotificationMessage" VALUES
+  ('TransactionReceiptEmailSubject', 'Your receipt {0} from {1}', 'إيصالك {0} من {1}'),
+  ('TransactionReceiptEmailBody', 'Dear customer, you paid {0} {1} to {2} on {3:dd/MM/yyyy HH:mm}. Receipt number {4}. Your receipt: {5}',
+   'عزيزي العميل، دفعت {0} {1} إلى {2} بتاريخ {3:dd/MM/yyyy HH:mm}. رقم الإيصال {4}. إيصالك: {5}');
+INSERT INTO "ErrorMessage" VALUES ('TransactionNotExist', 'No transactions were found', 'لم يتم العثور على معاملات');

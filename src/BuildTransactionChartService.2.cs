@@ -196,9 +196,7 @@ namespace SOLRANEX.PayLinkManagement
                 decimal? totalCashAmount = tTransactionByMerchantRefIdAndNodeId_NEW.FirstOrDefault(t => t.GroupName == TransactionChannel.Cash.ToString()) == null ? decimal.Zero : tTransactionByMerchantRefIdAndNodeId_NEW.FirstOrDefault(t => t.GroupName == TransactionChannel.Cash.ToString()).TotalAmount;
                 responseParameter.TotalAmountCashTransaction = Convert.ToString(totalCashAmount);
 
-                // In nullable arithmetic, a single null operand makes the whole sum null. So one
-                // channel missing from the result leaves the overall amount empty.
-                decimal? totalAmountAll = (totalAmountCard + totalAmountTahweel + totalAmountmVisa + totalCashAmount + totalDisputeAmount + totalAmountPoint);
+                decimal? totalAmountAll = (totalAmountCard ?? 0) + (totalAmountTahweel ?? 0) + (totalAmountmVisa ?? 0) + (totalCashAmount ?? 0) + (totalDisputeAmount ?? 0) + (totalAmountPoint ?? 0);
                 responseParameter.TotalAmountAllTransaction = Convert.ToString(totalAmountAll);
                 responseParameter.TotalCountAllTransaction = responseParameter.TotalCountCardTransaction + responseParameter.TotalCountTahweelTransaction
                     + responseParameter.TotalCountmVisaTransaction + responseParameter.TotalCountCashTransaction + responseParameter.TotalCountDisputeTransaction

@@ -2,14 +2,12 @@ using Common.Constants;
 using Common.DbPropertyLayer;
 using Common.Message;
 using Common.Message.CubeMessages.PayLink;
-using Common.Message.DigitalIntegrationMessages.PayLink;
 using Common.Message.TransactionMessages;
 using Framework.Core;
 using Framework.Definitions.Action;
 using Framework.Manager;
 using SOLRANEX.DBHelper;
 using SOLRANEX.HostsCommunicatorEngine;
-using SOLRANEX.Security.Cryptography;
 using SOLRANEX.Utilities;
 using System;
 using System.Collections.Generic;
@@ -18,7 +16,7 @@ using System.Linq;
 
 namespace SOLRANEX.PayLinkManagement
 {
-  public class FilterTransactionsService<T, R> : PayLinkOperationBase<T, R>
+  public partial class FilterTransactionsService<T, R> : PayLinkOperationBase<T, R>
       where T : FilterTransactionReq, new()
       where R : FilterTransactionRes, new()
   {

@@ -19,7 +19,7 @@ namespace SOLRANEX.PayLinkManagement
 
     }
 
-    public class FilterTransactionsService<T, R> : PayLinkOperationBase<T, R>
+    public partial class FilterTransactionsService<T, R> : PayLinkOperationBase<T, R>
               where T : Common.Message.CubeMessages.PayLink.FilterTransactionReq, new()
               where R : Common.Message.CubeMessages.PayLink.FilterTransactionRes, new()
     {

@@ -22,7 +22,7 @@ namespace SOLRANEX.PayLinkManagement
     /// </summary>
     public class GetReceiptLinkService<T, R> : PayLinkOperationBase<T, R> where T : GetReceiptLinkReq, new() where R : GetReceiptLinkRes, new()
     {
-        private Transaction txn = null;
+        private Common.DbPropertyLayer.Transaction txn = null;
 
         protected override void CheckRequiredFields(T requestParameter)
         {

@@ -6,7 +6,6 @@ using Common.Message.CubeMessages.PayLink;
 using Common.Message.TransactionMessages;
 using Framework.Core;
 using Framework.Definitions;
-using Framework.Definitions.Transform;
 using Framework.Manager;
 using SOLRANEX.Utilities;
 using System;

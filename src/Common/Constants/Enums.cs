@@ -78,7 +78,8 @@ namespace Common.Constants
         PushedOrderIdNotFound,
         PushOrderExpired,
         OrderNotExist,
-        HostNotDefaultForBank
+        HostNotDefaultForBank,
+        TransactionNotExist
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -181,7 +182,14 @@ namespace Common.Constants
         Tahweel = 2,
         mVisa = 3,
         Cash = 4,
-        Point = 6
+        Point = 6,
+        CreditCard = 1,
+        Meeza = 2,
+        E_Voucher = 3,
+        SmsPay = 4,
+        QR = 5,
+        REWARD = 6,
+        Dispute = 7
     }
 
     public enum LookupEntities
@@ -200,6 +208,13 @@ namespace Common.Constants
         ApplePay = 111,
         Generic = 112,
         RENMETECTouchPoints = 113,
-        CyberSource = 114
+        CyberSource = 114,
+        HSM_QActive = 115,
+        HSM_QActiveAMS = 116,
+        HSM_QActiveFWS = 117,
+        HSM_A2A = 118,
+        WBS_FW_PREAUTH = 119,
+        WBS_FW_PREAUTH_VOID = 120,
+        POINTS_REDEMPTION = 121
     }
 }

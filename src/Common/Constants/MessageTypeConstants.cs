@@ -7,5 +7,9 @@ namespace Common.Constants
         public const int MT220 = 220;
         public const int MT600 = 600;
         public const int MT700 = 700;
+        public const int MT100 = 100;
+        public const int MT300 = 300;
+        public const int MT610 = 610;
+        public const int MT900 = 900;
     }
 }

@@ -41,6 +41,15 @@ namespace Common.Constants
     public static class MiGSConstants
     {
         public const string SuccessActionCode = "00";
+        // The placeholders of the transaction SMS template.
+        public const string CRD = "{CRD}";
+        public const string CUR = "{CUR}";
+        public const string AMT = "{AMT}";
+        public const string MN = "{MN}";
+        public const string MID = "{MID}";
+        public const string RN = "{RN}";
+        public const string DT = "{DT}";
+        public const string RL = "{RL}";
     }
 
     public static class BusinessExceptionConstants

@@ -3,6 +3,8 @@ namespace Common.Constants
     /// <summary>Keys of the texts in the NotificationMessage table.</summary>
     public enum NotificationMessagesEnum
     {
-        PushOrderCreated
+        PushOrderCreated,
+        TransactionReceiptEmailSubject,
+        TransactionReceiptEmailBody
     }
 }

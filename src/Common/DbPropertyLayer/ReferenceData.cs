@@ -32,6 +32,7 @@ namespace Common.DbPropertyLayer
         public bool IsBenefit { get; set; }
         public bool VPOSEnabled { get; set; }
         public int? HostRefIdForPoints { get; set; }
+        public int? HostRefIdForNotification { get; set; }
         public bool IsDigQR { get; set; }
         public bool DigQR_IsTahweel { get; set; }
         public bool DigQR_IsmVisa { get; set; }

@@ -23,6 +23,12 @@ namespace Common.DbPropertyLayer
         public string ExternalReceiptNo { get; set; }
         public string MerchantReference { get; set; }
         public DateTime Date { get; set; }
+        public string CardNo { get; set; }
+        public string CardHolderName { get; set; }
+        public decimal FeeAmount { get; set; }
+        public decimal TipAmount { get; set; }
+        /// <summary>The key of the transaction's receipt page, given by the database.</summary>
+        public string ReceiptToken { get; set; }
     }
 
     public class TransactionTypes

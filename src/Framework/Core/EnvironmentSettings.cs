@@ -16,5 +16,11 @@ namespace Framework.Core
         {
             get { return ConfigurationManager.AppSettings["RenmetecTouchPointPaymentInitiationTrxType"]; }
         }
+
+        /// <summary>The decimal places of stored amounts: reports divide them by 10 to this power.</summary>
+        public static int AmountRoundingPrecision
+        {
+            get { return int.Parse(ConfigurationManager.AppSettings["AmountRoundingPrecision"] ?? "2"); }
+        }
     }
 }

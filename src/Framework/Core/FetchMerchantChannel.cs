@@ -37,6 +37,7 @@ namespace Framework.Core
                 responseParameter.DigitalQRTerminalId = upgAccount.DigitalQRTerminalId;
             }
             responseParameter.TouchPointAccountId = merchant.IsTouchPoint ? merchant.TouchPointAccountId : null;
+            responseParameter.IsAllowPoint = responseParameter.TouchPointAccountId != null;
             responseParameter.IsMeeza = merchant.IsMeeza;
             responseParameter.IsNPG = merchant.IsNPG;
             responseParameter.MiGSAccountId = MiGSAccountDBHelper.GetMiGSAccountByMerchantRefId(merchant.MerchantRefId).Select(a => a.Id).ToList();

@@ -1,11 +1,13 @@
 using Common.Constants;
 using Common.DbPropertyLayer;
 using Common.Exceptions;
+using Common.Message.BankNotificationManagement;
 using Common.Message.CubeMessages.PayLink;
 using Common.Message.Framework.core;
 using Framework.Manager;
 using Newtonsoft.Json;
 using SOLRANEX.DBHelper;
+using SOLRANEX.HostsCommunicatorEngine;
 using SOLRANEX.Security;
 using System;
 using System.Collections.Generic;
@@ -158,6 +160,34 @@ namespace Framework.Core
                 MerchantReference = merchantReference,
                 Date = DateTime.Now
             });
+        }
+
+        /// <summary>
+        /// Sends the text through the SMS gateway and logs logText against the communication log; with a
+        /// bank notification, the bank's notification host is told too. False when the SMS was not sent.
+        /// </summary>
+        protected bool SendSms(string mobile, string text, string logText, long communicationLogId, long? smsBankId, BankNotificationModel bankNotification)
+        {
+            bool sent;
+            try
+            {
+                sent = SmsCommunicator.Instance.Send(mobile, text);
+            }
+            catch (Exception ex)
+            {
+                LogManager.LogException(ex, communicationLogId);
+                sent = false;
+            }
+            LogManager.LogCommunicationMessageAsync(logText, sent.ToString(), methodName: nameof(SendSms), communicationLogId: communicationLogId);
+            if (bankNotification != null && smsBankId.HasValue)
+            {
+                var hostRefId = CacheManager.Instance.GetBankConfiguration(smsBankId.Value)?.HostRefIdForNotification;
+                if (hostRefId.HasValue)
+                {
+                    Server.HostsFactory.GetHost(hostRefId.Value)?.SendNotification(bankNotification);
+                }
+            }
+            return sent;
         }
 
         protected override void AfterExecute(T requestParameter, R responseParameter)
@@ -396,6 +426,51 @@ namespace Framework.Core
                 + " \"GatewayType\", \"Currency\", \"Amount\", \"PaymentServerURL\", \"MerchTxnRef\", \"OrderInfo\", \"Command\", \"OriginalRequest\", \"CreateDate\")"
                 + " values (@ThreeDSTxnGuid, @TxnStatus, @MerchantRefId, @TerminalNodeId, @ReturnURL, @ResponseURL, @GatewayType, @Currency, @Amount,"
                 + " @PaymentServerURL, @MerchTxnRef, @OrderInfo, @Command, @OriginalRequest, now())", threeDSTrxn);
+        }
+
+        /// <summary>
+        /// Sends a mail from the bank's MailFrom address (or Web.config's), with the header image embedded in the HTML body.
+        /// With a bank notification, the bank's notification host is told first; unless sendIfNoAck, the mail goes only when it took it.
+        /// </summary>
+        protected bool SendEmail(string to, string subject, string body, bool sendIfNoAck, List<System.Net.Mail.Attachment> attachments, long? bankId = null,
+            System.Net.Mail.LinkedResource headerImage = null, bool htmlBody = false, BankNotificationModel bankNotification = null)
+        {
+            var hostRefId = bankNotification != null && bankId.HasValue ? CacheManager.Instance.GetBankConfiguration(bankId.Value)?.HostRefIdForNotification : null;
+            var acknowledged = hostRefId.HasValue && Server.HostsFactory.GetHost(hostRefId.Value)?.SendNotification(bankNotification) == RoutingResult.Success;
+            if (hostRefId.HasValue && !acknowledged && !sendIfNoAck)
+            {
+                return false;
+            }
+            try
+            {
+                using (var message = new System.Net.Mail.MailMessage())
+                using (var client = new System.Net.Mail.SmtpClient())
+                {
+                    string from = SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.MailFrom, bankId);
+                    if (!string.IsNullOrWhiteSpace(from))
+                    {
+                        message.From = new System.Net.Mail.MailAddress(from);
+                    }
+                    message.To.Add(to);
+                    message.Subject = subject;
+                    message.Body = body;
+                    message.IsBodyHtml = htmlBody || headerImage != null;
+                    if (headerImage != null)
+                    {
+                        var view = System.Net.Mail.AlternateView.CreateAlternateViewFromString(body ?? string.Empty, null, System.Net.Mime.MediaTypeNames.Text.Html);
+                        view.LinkedResources.Add(headerImage);
+                        message.AlternateViews.Add(view);
+                    }
+                    attachments?.ForEach(message.Attachments.Add);
+                    client.Send(message);
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                ListExceptionDetails.Add(new ExceptionDetails(ex));
+                return false;
+            }
         }
 
         protected void GetSystemMode()

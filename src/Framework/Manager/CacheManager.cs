@@ -35,6 +35,7 @@ namespace Framework.Manager
             SysConfigurationList = ReferenceDataDBHelper.GetAll<SysConfiguration>("SysConfiguration");
             ProductInfo = ReferenceDataDBHelper.GetAll<ProductInfo>("ProductInfo").FirstOrDefault() ?? new ProductInfo();
             TransactionTypesList = ReferenceDataDBHelper.GetAll<TransactionTypes>("TransactionTypes");
+            TransactionResponseList = ReferenceDataDBHelper.GetAll<TransactionResponse>("TransactionResponse");
         }
 
         public List<Country> CountryList { get; private set; }
@@ -47,6 +48,14 @@ namespace Framework.Manager
         public List<SysConfiguration> SysConfigurationList { get; private set; }
         public ProductInfo ProductInfo { get; private set; }
         public List<TransactionTypes> TransactionTypesList { get; private set; }
+        public List<TransactionResponse> TransactionResponseList { get; private set; }
+
+        /// <summary>The text of a transaction response code, in Arabic when asked; the code itself when it is unknown.</summary>
+        public string GetTransactionResponse(string code, bool arabic)
+        {
+            var response = TransactionResponseList.FirstOrDefault(r => r.Code == code);
+            return response == null ? code : arabic && !string.IsNullOrWhiteSpace(response.DescriptionAr) ? response.DescriptionAr : response.Description;
+        }
 
         public BankConfiguration GetBankConfiguration(long bankId)
         {

@@ -19,6 +19,12 @@ namespace Framework.Manager
             return bool.TryParse(GetConfParameterValue(name, bankId), out value) && value;
         }
 
+        /// <summary>Whether a transaction of the bank may be refunded in several parts.</summary>
+        public static bool EnableMultiRefundTransactionPerBank(int bankId)
+        {
+            return GetConfParamBool(ConfParameterConstants.EnableMultiRefundTransaction, bankId);
+        }
+
         /// <summary>The bank's default currency; ParamValue is its numeric code.</summary>
         public static SysConfiguration GetDefaultCurrency(long bankId)
         {

@@ -1,4 +1,10 @@
+using Common.Constants;
 using Common.DbPropertyLayer;
+using Common.Message.TransactionMessages;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 
 namespace SOLRANEX.DBHelper
 {
@@ -9,6 +15,13 @@ namespace SOLRANEX.DBHelper
             return DataAccess.QueryFirst<Transaction>("select * from \"Transaction\" where \"ID\" = @id", new { id });
         }
 
+        /// <summary>The latest transaction with this external receipt number, of the merchant when one is given.</summary>
+        public static Transaction GetTransactionByExternalReceiptNo(string externalReceiptNo, int? merchantRefId)
+        {
+            return DataAccess.QueryFirst<Transaction>("select * from \"Transaction\" where \"ExternalReceiptNo\" = @externalReceiptNo"
+                + " and (@merchantRefId::int is null or \"MerchantRefId\" = @merchantRefId) order by \"ID\" desc limit 1", new { externalReceiptNo, merchantRefId });
+        }
+
         /// <summary>Inserts the transaction and returns its ID.</summary>
         public static long SaveTransaction(Transaction transaction)
         {
@@ -17,6 +30,90 @@ namespace SOLRANEX.DBHelper
                 + " \"BillerId\", \"OrderId\", \"ExternalReceiptNo\", \"MerchantReference\", \"Date\") values (@MessageId, @MerchantRefId, @TerminalNodeId,"
                 + " @TxnTypeId, @TransactionMethodId, @Amount, @CurrencyId, @ResponseCode, @Mobile, @Email, @ExtraInformation, @InvoiceNumber,"
                 + " @BillerId, @OrderId, @ExternalReceiptNo, @MerchantReference, @Date) returning \"ID\"", transaction);
+        }
+            // The approved transactions of a merchant (and terminal, consumer mobile, network reference, period) whose message
+        // type is listed, unless all types are asked for; refunds count negative.
+        private const string ChartFilter = " from \"Transaction\" t join \"TransactionTypes\" tt on tt.\"TransactionTypeId\" = t.\"TxnTypeId\""
+            + " join \"Terminal\" te on te.\"NodeId\" = t.\"TerminalNodeId\" where t.\"MerchantRefId\" = @merchantRefId and t.\"ResponseCode\" = 0"
+            + " and (@terminalId::numeric is null or te.\"TerminalId\" = @terminalId) and (@dateFrom::timestamp is null or t.\"Date\" >= @dateFrom)"
+            + " and (@dateTo::timestamp is null or t.\"Date\" <= @dateTo) and (@all or t.\"MessageTypeId\" = any(@types))"
+            + " and (@consumerMobile::text is null or t.\"Mobile\" = @consumerMobile) and (@networkRef::text is null or t.\"ExternalReceiptNo\" = @networkRef)";
+        private const string NetAmount = "case when tt.\"IsRefund\" then -t.\"Amount\" else t.\"Amount\" end";
+
+        /// <summary>
+        /// A page of the merchant's transactions (all matching rows counted and totalled net of refunds, with tips and fees),
+        /// each with how much was refunded of it.
+        /// </summary>
+        public static List<SearchTransactionByDate> SearchTransactionsByDate(SearchTransactionByDateReq req)
+        {
+            string sortColumn = new[] { "\"Date\"", "\"Amount\"", "\"ID\"" }[req.SortCol >= 0 && req.SortCol < 3 ? req.SortCol : 0];
+            string sortDir = "asc".Equals(req.SortDir, StringComparison.OrdinalIgnoreCase) ? "asc" : "desc";
+            return DataAccess.Query<SearchTransactionByDate>("select count(*) over () as \"TotalCount\","
+                + " coalesce(sum(case when t.\"ResponseCode\" = 0 then (case when tt.\"IsRefund\" then -1 else 1 end) * (t.\"Amount\" + t.\"FeeAmount\" + t.\"TipAmount\") end) over (), 0) as \"TotalAmount\","
+                + " coalesce(sum(case when t.\"ResponseCode\" = 0 then t.\"FeeAmount\" + t.\"TipAmount\" end) over (), 0) as \"TotalFeesAmount\","
+                + " t.\"ID\", t.\"Date\", t.\"Amount\", t.\"FeeAmount\", t.\"TipAmount\", t.\"TxnTypeId\", t.\"ResponseCode\", tt.\"IsRefund\","
+                + " r.\"Refunded\" > 0 and r.\"Refunded\" >= t.\"Amount\" + t.\"FeeAmount\" + t.\"TipAmount\" as \"IsRefunded\", r.\"Refunded\" as \"TotalAmountRefunded\","
+                + " t.\"HostRefId\", t.\"CurrencyId\", c.\"Code\" as \"Currency\", t.\"CardHolderName\", t.\"AuthCode\", t.\"MerchantReference\" as \"URN\","
+                + " te.\"TerminalId\"::text as \"TerminalId\", t.\"OriginalTxnId\", t.\"TransactionMethodId\", t.\"CardNo\","
+                + " case when t.\"RRN\" ~ '^[0-9]{1,18}$' then t.\"RRN\"::bigint end as \"RRN\", t.\"STAN\", t.\"ExternalReceiptNo\", t.\"Mobile\", t.\"IsCaptured\""
+                + " from \"Transaction\" t join \"TransactionTypes\" tt on tt.\"TransactionTypeId\" = t.\"TxnTypeId\""
+                + " join \"Terminal\" te on te.\"NodeId\" = t.\"TerminalNodeId\" left join \"Currency\" c on c.\"Id\" = t.\"CurrencyId\""
+                + " cross join lateral (select coalesce(sum(x.\"Amount\" + x.\"FeeAmount\" + x.\"TipAmount\"), 0) as \"Refunded\" from \"Transaction\" x"
+                + " join \"TransactionTypes\" xt on xt.\"TransactionTypeId\" = x.\"TxnTypeId\" where x.\"OriginalTxnId\" = t.\"ID\" and xt.\"IsRefund\" and x.\"ResponseCode\" = 0) r"
+                + " where t.\"MerchantRefId\" = @MerchantRefID and (@startDate::timestamp is null or t.\"Date\" >= @startDate)"
+                + " and (@endDate::timestamp is null or t.\"Date\" <= @endDate) and (@ExternalReceiptNumber::text is null or t.\"ExternalReceiptNo\" = @ExternalReceiptNumber)"
+                + " and (@TransId::bigint is null or t.\"ID\" = @TransId) and (@TerminalID::numeric is null or te.\"TerminalId\" = @TerminalID)"
+                + " and (@Mobile::text is null or t.\"Mobile\" = @Mobile) and (@URN::text is null or t.\"MerchantReference\" = @URN)"
+                + " and (@AllTypes or t.\"MessageTypeId\" = any(@types))"
+                + " order by t." + sortColumn + " " + sortDir + ", t.\"ID\" " + sortDir + " offset @DisplayStart limit @limit",
+                new { req.MerchantRefID, req.startDate, req.endDate, req.ExternalReceiptNumber, req.TransId, req.TerminalID, req.Mobile, req.URN, req.AllTypes,
+                    types = TypeIds(req.dtTypesIDs), DisplayStart = Math.Max(req.DisplayStart, 0), limit = req.DisplayLength > 0 ? (int?)req.DisplayLength : null });
+        }
+
+        /// <summary>Count, net amount, tips and fees of the merchant's approved transactions per channel.</summary>
+        public static List<TransactionSelectByMerchantRef> GetTransactionByMerchantRefIdAndNodeId_NEW(DataTable types, bool all, int merchantRefId, decimal? terminalId,
+            DateTime? dateFrom, DateTime? dateTo, int? merchantNode, string consumerMobile, string networkRef)
+        {
+            var rows = DataAccess.Query<TransactionSelectByMerchantRef>("select tt.\"TransactionChannel\"::text as \"GroupName\", count(*)::int as \"TotalCount\","
+                + " sum(" + NetAmount + ") as \"TotalAmount\", sum(t.\"TipAmount\") as \"TotalTipsAmount\", sum(t.\"FeeAmount\") as \"TotalFeesAmount\""
+                + ChartFilter + " group by tt.\"TransactionChannel\"",
+                new { merchantRefId, terminalId, dateFrom, dateTo, all, types = TypeIds(types), consumerMobile, networkRef });
+            rows.ForEach(r => r.GroupName = ChannelName(r.GroupName));
+            return rows;
+        }
+
+        /// <summary>The net amount of the merchant's approved transactions per channel and day, by day.</summary>
+        public static List<TransactionSelectByMerchantRefDate> GetTransactionSelectByMerchantRefIdAndTerminalId_NEWDate(DataTable types, bool all, int merchantRefId,
+            decimal? terminalId, DateTime? dateFrom, DateTime? dateTo, int? merchantNode, string consumerMobile)
+        {
+            var rows = DataAccess.Query<TransactionSelectByMerchantRefDate>("select tt.\"TransactionChannel\"::text as \"GroupName\", t.\"Date\"::date as \"TDate\","
+                + " sum(" + NetAmount + ") as \"TotalAmount\"" + ChartFilter + " group by 1, 2 order by 2, 1",
+                new { merchantRefId, terminalId, dateFrom, dateTo, all, types = TypeIds(types), consumerMobile, networkRef = (string)null });
+            rows.ForEach(r => r.GroupName = ChannelName(r.GroupName));
+            return rows;
+        }
+
+        /// <summary>
+        /// The net amount of the merchant's approved transactions between the dates, grouped by hour (DurationType Day),
+        /// day of the month (Week), week of the month (Month, days 1-7 week 1) or not at all (Custome).
+        /// </summary>
+        public static List<TransactionChartByDurationType> GetTransactionChartByDurationType(int merchantRefId, int durationType, decimal? terminalId, DateTime? dateFrom, DateTime? dateTo)
+        {
+            string group = durationType == (int)DurationType.Day ? "extract(hour from t.\"Date\")"
+                : durationType == (int)DurationType.Week ? "extract(day from t.\"Date\")"
+                : durationType == (int)DurationType.Month ? "(extract(day from t.\"Date\")::int - 1) / 7 + 1" : "1";
+            return DataAccess.Query<TransactionChartByDurationType>("select (" + group + ")::int::text as \"GroupName\", sum(" + NetAmount + ") as \"TotalAmount\""
+                + ChartFilter + " group by 1", new { merchantRefId, terminalId, dateFrom, dateTo, all = true, types = new int[0], consumerMobile = (string)null, networkRef = (string)null });
+        }
+
+        private static int[] TypeIds(DataTable types)
+        {
+            return types == null ? new int[0] : types.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[0])).ToArray();
+        }
+
+        private static string ChannelName(string channel)
+        {
+            return ((TransactionChannel)int.Parse(channel)).ToString();
         }
     }
 }

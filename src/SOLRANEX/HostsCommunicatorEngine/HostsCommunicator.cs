@@ -37,6 +37,13 @@ namespace SOLRANEX.HostsCommunicatorEngine
             return new Common.Message.IntegrationMessages.RENMETECTouchPoints.SharedRes<object> { RoutingResult = routingResult, ResponseStr = reply };
         }
 
+        /// <summary>Tells a bank's notification host of a payment, posted to {ServerIP}/{Action}.</summary>
+        public RoutingResult SendNotification(Common.Message.BankNotificationManagement.BankNotificationModel notification)
+        {
+            string reply;
+            return Exchange(notification.Action, notification, out reply);
+        }
+
         /// <summary>Posts the request as JSON; the reply is the body, also of an error status. Failed when the host was not reached or refused.</summary>
         protected RoutingResult Exchange(string path, object request, out string reply)
         {

@@ -42,5 +42,6 @@ namespace Common.Message.Framework.core
         public List<CyberSourceAccount> CyberSourceAccountId { get; set; }
         public long? EPGAccountId { get; set; }
         public bool IsPayLink { get; set; }
+        public bool IsAllowPoint { get; set; }
     }
 }
