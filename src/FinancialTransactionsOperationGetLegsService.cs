@@ -37,6 +37,7 @@ namespace SOLRANEX.PayLinkManagement
             }
 
             responseParameter.TransactionId = requestParameter.TransactionId.ToString();
+            responseParameter.Success = true;
         }
     }
 }

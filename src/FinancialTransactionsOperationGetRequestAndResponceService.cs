@@ -31,6 +31,7 @@ namespace SOLRANEX.PayLinkManagement
             {
                 responseParameter.RequestsAndResponces = list;
             }
+            responseParameter.Success = true;
         }
     }
 }

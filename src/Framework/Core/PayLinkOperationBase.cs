@@ -453,9 +453,12 @@ namespace Framework.Core
                     }
                     message.To.Add(to);
                     message.Subject = subject;
-                    message.Body = body;
                     message.IsBodyHtml = htmlBody || headerImage != null;
-                    if (headerImage != null)
+                    if (headerImage == null)
+                    {
+                        message.Body = body;
+                    }
+                    else
                     {
                         var view = System.Net.Mail.AlternateView.CreateAlternateViewFromString(body ?? string.Empty, null, System.Net.Mime.MediaTypeNames.Text.Html);
                         view.LinkedResources.Add(headerImage);

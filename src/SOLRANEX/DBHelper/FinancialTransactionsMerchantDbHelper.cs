@@ -11,8 +11,8 @@ namespace SOLRANEX.DBHelper
         /// <summary>The rows of the order-transaction reports, amounts divided by @rounder; "l" is the transaction's settlement legs.</summary>
         internal const string OrderTransactionsSelect = "select t.\"ID\" as \"TransactionId\", t.\"OrderId\", t.\"Date\", m.\"MerchantName\","
             + " m.\"CreditorAccountNumber\" as \"MerchantMobileNumber\", t.\"TxnTypeId\" as \"TransactionType\", tt.\"Name\" as \"TransactionTypeName\","
-            + " t.\"Platform\", t.\"ResponseCode\" as \"Status\", t.\"Amount\" / @rounder as \"Amount\", c.\"Code\" as \"Currency\","
-            + " l.\"SettlementDate\" is not null as \"IsSettled\", t.\"Date\"::date + @days as \"SettlementDate\""
+            + " t.\"Platform\", t.\"ResponseCode\" as \"Status\", trim_scale(t.\"Amount\" / @rounder) as \"Amount\", c.\"Code\" as \"Currency\","
+            + " l.\"SettlementDate\" is not null as \"IsSettled\", t.\"Date\"::date + @days::int as \"SettlementDate\""
             + " from \"Transaction\" t join \"Merchant\" m on m.\"MerchantRefId\" = t.\"MerchantRefId\""
             + " join \"TransactionTypes\" tt on tt.\"TransactionTypeId\" = t.\"TxnTypeId\" left join \"Currency\" c on c.\"Id\" = t.\"CurrencyId\""
             + " left join \"Legs\" l on l.\"TransactionId\" = t.\"ID\" where (@DateFrom::timestamp is null or t.\"Date\" >= @DateFrom)"
@@ -39,7 +39,7 @@ namespace SOLRANEX.DBHelper
         public static PaginatedResult<OrderTransactionsDTO> GetOrderTransactions(CalculateTotals_Model model, int rounder)
         {
             var args = new { model.MerchantRefId, model.DateFrom, model.DateTo, model.OrderId, model.TransactionType, model.Platform, model.TransactionStatus,
-                rounder = (decimal)rounder, days = 0, offset = (model.PageNumber - 1) * model.PageSize, model.PageSize };
+                rounder = (decimal)rounder, days = (int?)null, offset = (model.PageNumber - 1) * model.PageSize, model.PageSize };
             return new PaginatedResult<OrderTransactionsDTO>
             {
                 Items = DataAccess.Query<OrderTransactionsDTO>(OrderTransactionsSelect + MerchantFilter + " order by t.\"Date\" desc, t.\"ID\" desc offset @offset limit @PageSize", args),
@@ -53,7 +53,7 @@ namespace SOLRANEX.DBHelper
         public static List<OrderTransactionsDTO> ExportToCSV(ExportToCSV_Model model, int rounder)
         {
             return DataAccess.Query<OrderTransactionsDTO>(OrderTransactionsSelect + MerchantFilter + " order by t.\"Date\" desc, t.\"ID\" desc",
-                new { model.MerchantRefId, model.DateFrom, model.DateTo, model.OrderId, model.TransactionType, model.Platform, model.TransactionStatus, rounder = (decimal)rounder, days = 0 });
+                new { model.MerchantRefId, model.DateFrom, model.DateTo, model.OrderId, model.TransactionType, model.Platform, model.TransactionStatus, rounder = (decimal)rounder, days = (int?)null });
         }
     }
 }

@@ -52,10 +52,10 @@ namespace SOLRANEX.DBHelper
         /// <summary>The transaction's settlement legs in major units (stored in minor units), null when it has none.</summary>
         public static Legs GetLegs(long transactionId)
         {
-            return DataAccess.QueryFirst<Legs>("select \"TransactionId\", \"LogisticPartnerSettlement\" / @rounder as \"LogisticPartnerSettlement\","
-                + " \"MerchantSettlement\" / @rounder as \"MerchantSettlement\", \"LogisticFees\" / @rounder as \"LogisticFees\","
-                + " \"MarketplaceCommission\" / @rounder as \"MarketplaceCommission\","
-                + " (\"LogisticPartnerSettlement\" + \"MerchantSettlement\" + \"LogisticFees\" + \"MarketplaceCommission\") / @rounder as \"Total\""
+            return DataAccess.QueryFirst<Legs>("select \"TransactionId\", trim_scale(\"LogisticPartnerSettlement\" / @rounder) as \"LogisticPartnerSettlement\","
+                + " trim_scale(\"MerchantSettlement\" / @rounder) as \"MerchantSettlement\", trim_scale(\"LogisticFees\" / @rounder) as \"LogisticFees\","
+                + " trim_scale(\"MarketplaceCommission\" / @rounder) as \"MarketplaceCommission\","
+                + " trim_scale((\"LogisticPartnerSettlement\" + \"MerchantSettlement\" + \"LogisticFees\" + \"MarketplaceCommission\") / @rounder) as \"Total\""
                 + " from \"Legs\" where \"TransactionId\" = @transactionId",
                 new { transactionId, rounder = (decimal)Math.Pow(10, EnvironmentSettings.AmountRoundingPrecision) });
         }
