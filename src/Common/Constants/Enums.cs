@@ -90,7 +90,8 @@ namespace Common.Constants
         InvalidQRField,
         CommonMessagePartOne,
         inactiveMerchantOrTerminal,
-        CombinationServerNeverReady
+        CombinationServerNeverReady,
+        TransactionNotExist
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -196,7 +197,14 @@ namespace Common.Constants
         Cash = 4,
         Point = 6,
         PayByApp = 7,
-        PayLink = 8
+        PayLink = 8,
+        CreditCard = 1,
+        Meeza = 2,
+        E_Voucher = 3,
+        SmsPay = 4,
+        QR = 5,
+        REWARD = 6,
+        Dispute = 7
     }
 
     public enum LookupEntities
@@ -222,6 +230,13 @@ namespace Common.Constants
         VPC = 6,
         Benefit = 7,
         UPG = 8,
-        MomoPay = 2
+        MomoPay = 2,
+        HSM_QActive = 115,
+        HSM_QActiveAMS = 116,
+        HSM_QActiveFWS = 117,
+        HSM_A2A = 118,
+        WBS_FW_PREAUTH = 119,
+        WBS_FW_PREAUTH_VOID = 120,
+        POINTS_REDEMPTION = 121
     }
 }

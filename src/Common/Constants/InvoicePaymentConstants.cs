@@ -17,8 +17,4 @@ namespace Common.Constants
     }
 
     /// <summary>The actions told to a bank's notification host.</summary>
-    public static class BankNotificationManagementConstants
-    {
-        public const string Sale = "Sale";
-    }
 }

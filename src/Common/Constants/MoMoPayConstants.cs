@@ -93,6 +93,15 @@ namespace Common.Constants
         public const string vpc_3DSECI = "vpc_3DSECI";
         public const string vpc_3DSenrolled = "vpc_3DSenrolled";
         public const string vpc_3DSstatus = "vpc_3DSstatus";
+        // The placeholders of the transaction SMS template.
+        public const string CRD = "{CRD}";
+        public const string CUR = "{CUR}";
+        public const string AMT = "{AMT}";
+        public const string MN = "{MN}";
+        public const string MID = "{MID}";
+        public const string RN = "{RN}";
+        public const string DT = "{DT}";
+        public const string RL = "{RL}";
     }
 
     public static class BusinessExceptionConstants

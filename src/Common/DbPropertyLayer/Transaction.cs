@@ -34,6 +34,10 @@ namespace Common.DbPropertyLayer
         public long? OriginalTxnId { get; set; }
         public DateTime Date { get; set; }
         public string URN { get; set; }
+        public decimal FeeAmount { get; set; }
+        public decimal TipAmount { get; set; }
+        /// <summary>The key of the transaction's receipt page, given by the database.</summary>
+        public string ReceiptToken { get; set; }
     }
 
     public class TransactionTypes

@@ -38,6 +38,7 @@ namespace Framework.Core
                 responseParameter.WebTerminalId = upgAccount.WebTerminalId;
             }
             responseParameter.TouchPointAccountId = merchant.IsTouchPoint ? merchant.TouchPointAccountId : null;
+            responseParameter.IsAllowPoint = responseParameter.TouchPointAccountId != null;
             responseParameter.IsMeeza = merchant.IsMeeza;
             responseParameter.IsNPG = merchant.IsNPG;
             responseParameter.MiGSAccountId = MiGSAccountDBHelper.GetMiGSAccountByMerchantRefId(merchant.MerchantRefId, merchant.BankId ?? 0).Select(a => a.Id).ToList();

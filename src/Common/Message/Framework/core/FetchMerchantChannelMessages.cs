@@ -43,5 +43,6 @@ namespace Common.Message.Framework.core
         public long? EPGAccountId { get; set; }
         public bool IsPayLink { get; set; }
         public string WebTerminalId { get; set; }
+        public bool IsAllowPoint { get; set; }
     }
 }
