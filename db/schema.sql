@@ -261,3 +261,19 @@ CREATE TABLE "MomoPayTransferAfterDeliveryStatus" ("Id" bigserial PRIMARY KEY, "
   "HoldReason" int, "SettlementTransactionId" uuid, "HoldRequestRefId" uuid, "RetryId" bigint);
 CREATE TABLE "MomoPayHoldRefundRequest" ("Id" bigserial PRIMARY KEY, "MasterTransactionId" bigint NOT NULL, "TransactionID" bigint NOT NULL,
   "MerchantRefID" int NOT NULL, "TerminalNodeId" int NOT NULL, "RefundTransactionAmount" bigint NOT NULL, "Status" int NOT NULL);
+
+-- Refunds (issue 14): the refund state of a transaction, why and by whom a refund was made, card tokens and NPS card details of
+-- transactions, response texts, domestic routes.
+ALTER TABLE "Transaction" ADD COLUMN IF NOT EXISTS "TipAmount" numeric(18,0), ADD COLUMN IF NOT EXISTS "FeeAmount" numeric(18,0),
+  ADD COLUMN IF NOT EXISTS "AggregatorId" int, ADD COLUMN IF NOT EXISTS "IsRefunded" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "TotalAmountRefunded" numeric(18,0) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS "RefundShadowAmount" numeric(18,0) NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS "TahweelSchemeName" varchar(100), ADD COLUMN IF NOT EXISTS "MerchantBranchId" int;
+ALTER TABLE "TransactionTypes" ADD COLUMN IF NOT EXISTS "MessageTypeID" varchar(10);
+ALTER TABLE "AMSTransactions" ADD COLUMN IF NOT EXISTS "ConvFees" bigint NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS "Tips" bigint NOT NULL DEFAULT 0;
+ALTER TABLE "Merchant" ADD COLUMN IF NOT EXISTS "IsDomesticRoute" boolean NOT NULL DEFAULT false;
+ALTER TABLE "BankConfiguration" ADD COLUMN IF NOT EXISTS "DomesticRoute" boolean NOT NULL DEFAULT false;
+CREATE TABLE IF NOT EXISTS "TransactionResponse" ("Code" varchar(10) PRIMARY KEY, "Description" varchar(200) NOT NULL, "DescriptionAr" varchar(200));
+CREATE TABLE "RefundTransactionDetails" ("Id" bigserial PRIMARY KEY, "OriginalTxnId" bigint REFERENCES "Transaction", "RefundReason" varchar(250),
+  "RefundSource" int NOT NULL, "RefundUserCreatorId" int);
+CREATE TABLE "TransactionsToken" ("TransactionId" bigint PRIMARY KEY REFERENCES "Transaction", "Token" varchar(100) NOT NULL);
+CREATE TABLE "NPSTransactionDetails" ("TransactionId" bigint PRIMARY KEY REFERENCES "Transaction", "EncryptedCardNo" text);

@@ -205,3 +205,12 @@ INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('NotAllowedFo
   ('EnableRefundAPIFirstThenTransfer', 1, 'false'), ('EnableMomoRefundUsingR2p', 1, 'false');
 INSERT INTO "ErrorMessage" VALUES ('CombinationServerNeverReady', 'The MoMo server did not take the request, please try again later',
   'لم يقبل خادم MoMo الطلب، يرجى المحاولة لاحقاً');
+-- Refunds (issue 14)
+INSERT INTO "TransactionTypes" ("TransactionTypeId", "Name", "NameAr", "TransactionChannel", "IsRefund") VALUES
+  (42, 'Wallet Payment', 'دفع بالمحفظة', 5, false), (43, 'Wallet Refund', 'استرداد إلى المحفظة', 5, true);
+INSERT INTO "TransactionResponse" VALUES ('0', 'Approved', 'مقبولة') ON CONFLICT DO NOTHING;
+INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('EnableMultiRefundTransactionPerBank', 1, 'true');
+INSERT INTO "NotificationMessage" VALUES ('MerchantRefunded', 'You refunded {0} to {1}', 'قمت برد {0} إلى {1}'),
+  ('MerchantReceivesRefund', 'You received a refund of {0} from {1}', 'استلمت استرداداً بمبلغ {0} من {1}');
+INSERT INTO "ErrorMessage" VALUES ('ProcessorNotAvilable', 'Refunds are not allowed on this terminal', 'الاسترداد غير مسموح على هذه الطرفية'),
+  ('InvalidPayoutProvider', 'The merchant or terminal is not active for this channel', 'التاجر أو الطرفية غير مفعل لهذه القناة');

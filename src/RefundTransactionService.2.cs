@@ -27,6 +27,7 @@ using SOLRANEX.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Transaction = Common.DbPropertyLayer.Transaction;
 
 
 namespace SOLRANEX.PayLinkManagement

@@ -1,9 +1,7 @@
 using Common.Constants;
 using Common.DbPropertyLayer;
-using Common.Entities;
 using Common.Exceptions;
 using Common.Message.CubeMessages;
-using Common.Message.CubeMessages.Payment;
 using Common.Message.CubeMessages.PayLink;
 using Common.Message.IntegrationMessages;
 using Framework.Core;

@@ -2,7 +2,8 @@
 // A card is approved when its check digit is right and it has not expired (Expiry is YYMM); each card it has not seen
 // opens with a balance of 5000.00 (500000 minor units). Sales (1200) and authorisations (1100) take from that balance,
 // a balance inquiry (1100, processing code 31) reads it, and the authorisations it gave are kept by their RRN so that
-// a completion (1220) captures one, up to its amount, and a reversal (1420) gives its amount back.
+// a completion (1220) captures one, up to its amount, and a reversal (1420) gives its amount back. The sales are kept by their
+// RRN too: a refund (1200, processing code 20) of one (OriginalRRN, leading zeros or not) gives back to its card up to what is left of it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,11 +17,13 @@ namespace Hosts
             public string Pan;
             public long Amount;
             public bool Open = true;
+            public long Refunded;
         }
 
         private const long OpeningBalance = 500000;
         private readonly Dictionary<string, long> balances = new Dictionary<string, long>();
         private readonly Dictionary<string, Authorization> authorizations = new Dictionary<string, Authorization>();
+        private readonly Dictionary<string, Authorization> sales = new Dictionary<string, Authorization>();
         private readonly Random random = new Random();
         private readonly object sync = new object();
         private long lastRrn = DateTime.Now.Ticks / 10000000 % 100000000;
@@ -62,6 +65,10 @@ namespace Hosts
                     balances[auth.Pan] += mti == "1220" ? auth.Amount - amount : auth.Amount;
                     return Approve(null, null);
                 }
+                if (mti == "1200" && ((string)body["ProcessingCode"] ?? string.Empty).StartsWith("20"))
+                {
+                    return Refund((string)body["OriginalRRN"], pan, amount);
+                }
                 string decline = Cards.Check(pan, (string)body["Expiry"]);
                 if (decline != null)
                 {
@@ -89,8 +96,30 @@ namespace Hosts
                     return Answer("51", "Insufficient funds");
                 }
                 balances[pan] = balance - amount;
-                return Approve(null, mti == "1100" ? new Authorization { Pan = pan, Amount = amount } : null);
+                var approved = new Authorization { Pan = pan, Amount = amount, Open = mti == "1100" };
+                return Approve(null, approved);
             }
+        }
+
+        private Reply Refund(string originalRrn, string pan, long amount)
+        {
+            Authorization sale;
+            long rrn;
+            if (!long.TryParse(originalRrn, out rrn) || !sales.TryGetValue(rrn.ToString("D12"), out sale))
+            {
+                return Answer("25", "Unable to locate the original transaction");
+            }
+            if (!string.IsNullOrEmpty(pan) && pan != sale.Pan)
+            {
+                return Answer("14", "The card is not the card of the sale");
+            }
+            if (amount <= 0 || amount > sale.Amount - sale.Refunded)
+            {
+                return Answer("13", "Invalid amount");
+            }
+            sale.Refunded += amount;
+            balances[sale.Pan] += amount;
+            return Approve(null, null);
         }
 
         private Reply Approve(long? balance, Authorization authorization)
@@ -98,7 +127,7 @@ namespace Hosts
             string rrn = (++lastRrn).ToString("D12");
             if (authorization != null)
             {
-                authorizations[rrn] = authorization;
+                (authorization.Open ? authorizations : sales)[rrn] = authorization;
             }
             return Reply.Ok(new { ActionCode = "00", Message = "Approved", Amount = balance, AuthCode = random.Next(0, 1000000).ToString("D6"), RRN = rrn });
         }

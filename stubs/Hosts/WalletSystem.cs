@@ -1,5 +1,7 @@
 // Stand-in for the wallet system (PWMS, Meeza Digital wallets): keeps, in memory, the wallets opened
-// through it with their balances, and the quick codes, transfers and requests to pay asked of it.
+// through it with their balances, and the quick codes, transfers and requests to pay asked of it. A refund
+// (ConfirmRefundTransfer) of a transfer it made (TahweelTxnId) takes from the receiving wallet (MID), up to what is left of
+// the transfer, and gives back to the paying one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,9 +18,18 @@ namespace Hosts
             public decimal Balance;
         }
 
+        private class KeptTransfer
+        {
+            public Wallet From;
+            public Wallet To;
+            public decimal Amount;
+            public decimal Refunded;
+        }
+
         private readonly Dictionary<string, Wallet> wallets = new Dictionary<string, Wallet>();
         private readonly List<JObject> quickCodes = new List<JObject>();
         private readonly List<JObject> requestsToPay = new List<JObject>();
+        private readonly Dictionary<string, KeptTransfer> transfers = new Dictionary<string, KeptTransfer>();
         private readonly Random random = new Random();
         private readonly object sync = new object();
         private long lastTxnId = 1000;
@@ -58,6 +69,8 @@ namespace Hosts
                         return Transfer(body);
                     case "/RequestToPay":
                         return RequestToPay(body);
+                    case "/ConfirmRefundTransfer":
+                        return Refund(body);
                     default:
                         return null;
                 }
@@ -96,7 +109,26 @@ namespace Hosts
             from.Balance -= amount;
             to.Balance += amount;
             long txnId = ++lastTxnId;
+            transfers["M2M" + txnId] = new KeptTransfer { From = from, To = to, Amount = amount };
             return Reply.Ok(new { Success = true, Message = "Approved", PWMSTxnId = txnId.ToString(), ExternalTxnId = "M2M" + txnId });
+        }
+
+        private Reply Refund(JObject body)
+        {
+            decimal amount = (decimal?)body["Amount"] ?? 0;
+            if (!transfers.TryGetValue((string)body["TahweelTxnId"] ?? "", out var transfer) || transfer.To.Id != (string)body["MID"])
+            {
+                return Reply.Ok(new { Success = false, Message = "The merchant's wallet did not receive this transaction" });
+            }
+            if (amount <= 0 || amount > transfer.Amount - transfer.Refunded || amount > transfer.To.Balance)
+            {
+                return Reply.Ok(new { Success = false, Message = "Invalid refund amount" });
+            }
+            transfer.Refunded += amount;
+            transfer.To.Balance -= amount;
+            transfer.From.Balance += amount;
+            return Reply.Ok(new { Success = true, Message = "Refunded", ExternalTxnId = "RF" + ++lastTxnId, TxnDate = DateTime.Now.ToString("yyyyMMddHHmmss"),
+                ReceiverAccountNumber = transfer.From.Id, ReceiverName = transfer.From.Name, ReceiverScheme = "Meeza Digital" });
         }
 
         private Reply RequestToPay(JObject body)

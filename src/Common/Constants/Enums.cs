@@ -90,7 +90,9 @@ namespace Common.Constants
         InvalidQRField,
         CommonMessagePartOne,
         inactiveMerchantOrTerminal,
-        CombinationServerNeverReady
+        CombinationServerNeverReady,
+        ProcessorNotAvilable,
+        InvalidPayoutProvider
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -185,7 +187,8 @@ namespace Common.Constants
         Prod = Production,
         DEV = Development,
         LocalForServer,
-        PROD = Production
+        PROD = Production,
+        PRD = Production
     }
 
     public enum TransactionChannel
@@ -196,14 +199,19 @@ namespace Common.Constants
         Cash = 4,
         Point = 6,
         PayByApp = 7,
-        PayLink = 8
+        PayLink = 8,
+        QR = 5,
+        P2P = mVisa,
+        Coupon = Card,
+        CashIn = 9
     }
 
     public enum LookupEntities
     {
         TerminalList,
         MerchantRequestType,
-        ServeityType
+        ServeityType,
+        Merchants
     }
 
     /// <summary>The message a host adapter composes.</summary>
@@ -222,6 +230,13 @@ namespace Common.Constants
         VPC = 6,
         Benefit = 7,
         UPG = 8,
-        MomoPay = 2
+        MomoPay = 2,
+        NBD_ISO = 9,
+        LYWD_ISO = 10,
+        AcquireChinaUnion_SOLRANEX = 11,
+        Acquire_China_Union = 12,
+        Acquire_China_UnionPOS = 13,
+        INVA_Russia = 14,
+        mVisa = 15
     }
 }

@@ -58,6 +58,9 @@ namespace Common.Constants
     public static class MiGSConstants
     {
         public const string SuccessActionCode = "00";
+        /// <summary>The message type and the ISO processing code of a card refund.</summary>
+        public const int MTID = MessageTypeConstants.MT200;
+        public const string refundPC = "200000";
         public const string MerchantNotMiGS = "The merchant has no MiGS account";
         public const string _3DSPaymentServerURLFormat = "{0}/vpcpay";
         public const string MiGS_Version = "1";

@@ -13,6 +13,8 @@ namespace Common.Constants
         BillNumberPlaceHolder,
         StorePlaceHolder,
         ReferenceLabelPlaceHolder,
-        TerminalLabelPlaceHolder
+        TerminalLabelPlaceHolder,
+        MerchantRefunded,
+        MerchantReceivesRefund
     }
 }

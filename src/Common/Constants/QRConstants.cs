@@ -43,6 +43,7 @@ namespace Common.Constants
     {
         GenerateQuickCode,
         M2MTransfer,
-        RequestToPay
+        RequestToPay,
+        ConfirmRefundTransfer
     }
 }

@@ -32,6 +32,7 @@ namespace Common.DbPropertyLayer
         public bool IsMoMoPay { get; set; }
         public long? MomoPayAccountId { get; set; }
         public bool IsUPG { get; set; }
+        public bool IsDomesticRoute { get; set; }
         public long? UPGAccountId { get; set; }
         public bool IsCyberSource { get; set; }
         public bool IsMPGS { get; set; }

@@ -10,6 +10,9 @@ namespace Common.DbPropertyLayer
         public int? MerchantRefID { get; set; }
         public long NetAmount { get; set; }
         public bool IsSettled { get; set; }
+        /// <summary>The convenience fees and tips the payer paid on top, in minor units.</summary>
+        public long ConvFees { get; set; }
+        public long Tips { get; set; }
     }
 
     /// <summary>

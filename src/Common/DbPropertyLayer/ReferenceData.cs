@@ -56,6 +56,8 @@ namespace Common.DbPropertyLayer
         public string PartnerMerchantName { get; set; }
         public string NPGECommerceAcquirerCode { get; set; }
         public bool EnableMomoQRGenerator { get; set; }
+        /// <summary>Whether the bank routes its merchants' domestic card transactions through its domestic host.</summary>
+        public bool DomesticRoute { get; set; }
     }
 
     public class Currency
@@ -65,6 +67,14 @@ namespace Common.DbPropertyLayer
         public string Describtion { get; set; }
         public string DescriptionAr { get; set; }
         public int DecimalPlace { get; set; }
+    }
+
+    /// <summary>The text of a transaction response (action) code.</summary>
+    public class TransactionResponse
+    {
+        public string Code { get; set; }
+        public string Description { get; set; }
+        public string DescriptionAr { get; set; }
     }
 
     public class ExchangeRate

@@ -43,6 +43,7 @@ namespace Common.DbPropertyLayer
 
     public class TerminalMerchantDetails : TerminalMerchant
     {
+        public int? MerchantBranchId { get; set; }
     }
 
     /// <summary>A merchant's terminal with the name of its type.</summary>

@@ -7,12 +7,12 @@ namespace Common.DbPropertyLayer
     {
         public long ID { get; set; }
         public string MessageId { get; set; }
-        public int MerchantRefId { get; set; }
+        public int? MerchantRefId { get; set; }
         public int TerminalNodeId { get; set; }
         public int TxnTypeId { get; set; }
         public int TransactionMethodId { get; set; }
         public int MessageTypeId { get; set; }
-        public decimal Amount { get; set; }
+        public decimal? Amount { get; set; }
         public int? CurrencyId { get; set; }
         public int? ResponseCode { get; set; }
         public string CardNo { get; set; }
@@ -32,17 +32,20 @@ namespace Common.DbPropertyLayer
         public bool IsCaptured { get; set; }
         public bool IsVoided { get; set; }
         public long? OriginalTxnId { get; set; }
-        public DateTime Date { get; set; }
+        public DateTime? Date { get; set; }
         public string URN { get; set; }
-    }
-
-    public class TransactionTypes
-    {
-        public int TransactionTypeId { get; set; }
-        public string Name { get; set; }
-        public string NameAr { get; set; }
-        public int TransactionChannel { get; set; }
-        public bool IsRefund { get; set; }
+        public decimal? TipAmount { get; set; }
+        public decimal? FeeAmount { get; set; }
+        public int? AggregatorId { get; set; }
+        /// <summary>Whether a refund was made of it; TotalAmountRefunded sums its refunds, RefundShadowAmount the refunds under way.</summary>
+        public bool IsRefunded { get; set; }
+        public decimal TotalAmountRefunded { get; set; }
+        public decimal RefundShadowAmount { get; set; }
+        /// <summary>The merchant's MerchantId and the terminal's TerminalId, read with the transaction.</summary>
+        public decimal MerchantId { get; set; }
+        public decimal TerminalId { get; set; }
+        public string TahweelSchemeName { get; set; }
+        public int? MerchantBranchId { get; set; }
     }
 
     /// <summary>The host that takes the cards of an IIN (the first six digits) for a bank, or for one merchant of it.</summary>

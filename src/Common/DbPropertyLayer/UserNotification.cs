@@ -9,6 +9,14 @@ namespace Common.DbPropertyLayer
         public int? MerchantRefId { get; set; }
         public string ISOQR { get; set; }
         public bool IsPaid { get; set; }
+        public DateTime? Date { get; set; }
+        public long? TransId { get; set; }
+        public string To { get; set; }
+        public string ToName { get; set; }
+        public string From { get; set; }
+        public string FromName { get; set; }
+        public string Message { get; set; }
+        public string MessageAr { get; set; }
     }
 
     /// <summary>A notification with the summary of its transaction; Amount is in major units.</summary>

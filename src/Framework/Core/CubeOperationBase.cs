@@ -50,6 +50,13 @@ namespace Framework.Core
         public R ExecuteOperation(T requestParameter)
         {
             R responseParameter = new R();
+            ExecuteOperation(requestParameter, responseParameter);
+            return responseParameter;
+        }
+
+        /// <summary>Runs the operation into a response the caller gives.</summary>
+        public void ExecuteOperation(T requestParameter, R responseParameter)
+        {
             try
             {
                 var language = HttpContext.Current?.Request.Headers[MwServerConstants.AcceptLanguageHeader];
@@ -77,7 +84,6 @@ namespace Framework.Core
             {
                 LogManager.LogException(ex, CurrCommunicationLog);
             }
-            return responseParameter;
         }
 
         protected virtual void ValidateRequest(T requestParameter)

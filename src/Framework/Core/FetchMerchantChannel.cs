@@ -16,6 +16,7 @@ namespace Framework.Core
             responseParameter.MerchantSecureKey = merchant.MerchantSecureKey;
             responseParameter.CountryId = merchant.CountryId;
             responseParameter.IsUPG = merchant.IsUPG;
+            responseParameter.IsDomesticRoute = merchant.IsDomesticRoute;
             responseParameter.UPGAccountId = merchant.UPGAccountId;
             responseParameter.IsTerminalsActive = merchant.IsTerminalsActive;
             responseParameter.IsAllowCard = merchant.IsAllowCard;

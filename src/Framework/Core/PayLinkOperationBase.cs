@@ -78,6 +78,12 @@ namespace Framework.Core
             get { return false; }
         }
 
+        /// <summary>True for a service that gives money back (a refund).</summary>
+        protected virtual bool IsRefund
+        {
+            get { return false; }
+        }
+
         /// <summary>True for a service that only the merchant's website may call: a signed request, no Authorization header.</summary>
         public virtual bool OnlyFromClientId
         {
@@ -228,6 +234,21 @@ namespace Framework.Core
         /// <summary>The work of a service done at the wallet system (PWMS).</summary>
         protected virtual void CallPWMSHost(T requestParameter, R responseParameter)
         {
+        }
+
+        /// <summary>With CheckDigitalQrTerminal, the caller's terminal must be a digital-QR terminal.</summary>
+        protected void CheckDigitalQRTerminal()
+        {
+            if (CheckDigitalQrTerminal && !requestTerminal.IsDigitalQR)
+            {
+                throw new SOLRANEXBusinessException(MwServerConstants.MerchantNotWallet);
+            }
+        }
+
+        /// <summary>The time now where the merchant's bank is; the banks run on the server's clock.</summary>
+        protected DateTime GetDateTimeZone(int? merchantBankId)
+        {
+            return DateTime.Now;
         }
 
         /// <summary>The work of a service done at the UPG host.</summary>

@@ -31,6 +31,20 @@ namespace Framework.Core
             return new ValidateShadowBalanceRes { Success = true };
         }
 
+        /// <summary>Settles a debit the host approved: the balance gives its net amount and, when it was held, the hold is released.</summary>
+        public ValidateShadowBalanceRes ShadowBalanceSuccess(ValidateShadowBalanceReq request, bool isHeld)
+        {
+            AMSBalanceDBHelper.SettleShadowBalance(request.CurrentMerchant.MerchantRefId, isHeld ? Total(request) : 0, request.NetAmount);
+            return new ValidateShadowBalanceRes { Success = true };
+        }
+
+        /// <summary>Releases the merchant's hold of a debit the host refused.</summary>
+        public ValidateShadowBalanceRes UpdateShadowBalanceFail(ValidateShadowBalanceReq request, decimal merchantRefId)
+        {
+            AMSBalanceDBHelper.HoldShadowBalance((int)merchantRefId, -Total(request), true);
+            return new ValidateShadowBalanceRes { Success = true };
+        }
+
         private static decimal Total(ValidateShadowBalanceReq request)
         {
             return decimal.Parse(request.TxnAmount) + decimal.Parse(request.TipAmount ?? "0") + decimal.Parse(request.FeeAmount ?? "0");

@@ -8,6 +8,7 @@ namespace Framework.Definitions
     {
         Yes = 0,
         Success = 0,
+        Failure = 1,
         Fail = 1
     }
 }

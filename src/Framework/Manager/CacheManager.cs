@@ -34,6 +34,7 @@ namespace Framework.Manager
             NotificationMessageList = ReferenceDataDBHelper.GetAll<NotificationMessage>("NotificationMessage");
             SysConfigurationList = ReferenceDataDBHelper.GetAll<SysConfiguration>("SysConfiguration");
             TransactionTypesList = ReferenceDataDBHelper.GetAll<TransactionTypes>("TransactionTypes");
+            TransactionResponseList = ReferenceDataDBHelper.GetAll<TransactionResponse>("TransactionResponse");
             ProductInfo = ReferenceDataDBHelper.GetAll<ProductInfo>("ProductInfo").FirstOrDefault() ?? new ProductInfo();
             TransactionTypesList = ReferenceDataDBHelper.GetAll<TransactionTypes>("TransactionTypes");
         }
@@ -52,6 +53,7 @@ namespace Framework.Manager
         public List<SysConfiguration> SysConfigurationList { get; private set; }
         public ProductInfo ProductInfo { get; private set; }
         public List<TransactionTypes> TransactionTypesList { get; private set; }
+        public List<TransactionResponse> TransactionResponseList { get; private set; }
 
         /// <summary>The merchants, read at each use: merchants are registered while the program runs.</summary>
         public List<CachedMerchant> MerchantList
@@ -62,6 +64,12 @@ namespace Framework.Manager
         public BankConfiguration GetBankConfiguration(long bankId)
         {
             return BankConfigurationList.FirstOrDefault(b => b.BankId == bankId);
+        }
+
+        /// <summary>The text of a transaction response (action) code; the code itself when it is unknown.</summary>
+        public string GetTransactionResponseDescription(int code)
+        {
+            return TransactionResponseList.FirstOrDefault(r => r.Code == code.ToString())?.Description ?? code.ToString();
         }
 
         /// <summary>The name of a transaction type in the language asked for; empty for an unknown type.</summary>

@@ -25,6 +25,12 @@ namespace Framework.Manager
             return GetConfParameter(ConfParameterConstants.DefaultCurrency, bankId);
         }
 
+        /// <summary>Whether the bank takes several (partial) refunds of one transaction.</summary>
+        public static bool EnableMultiRefundTransactionPerBank(int bankId)
+        {
+            return GetConfParamBool(ConfParameterConstants.EnableMultiRefundTransactionPerBank, bankId);
+        }
+
         /// <summary>The parameters as they apply to the bank: its own values and the general ones it does not override.</summary>
         public static List<SysConfiguration> GetConfParametersByBank(long bankId)
         {

@@ -24,7 +24,7 @@ namespace SOLRANEX.Adapters
             return new NPGRequest
             {
                 MTI = MessageTypes[request.MessageTypeID][0],
-                ProcessingCode = MessageTypes[request.MessageTypeID][1],
+                ProcessingCode = request.ProcessingCode ?? MessageTypes[request.MessageTypeID][1],
                 PAN = request.PAN,
                 Expiry = request.DateExpiration,
                 CVV2 = request.cvv2,

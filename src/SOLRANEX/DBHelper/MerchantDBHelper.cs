@@ -110,7 +110,8 @@ namespace SOLRANEX.DBHelper
 
         public static List<TerminalMerchantDetails> GetTerminalMerchantByNodeId(int nodeId)
         {
-            return DataAccess.Query<TerminalMerchantDetails>("select * from \"TerminalMerchant\" where \"NodeId\" = @nodeId", new { nodeId });
+            return DataAccess.Query<TerminalMerchantDetails>("select m.*, t.\"MerchantBranchId\" from \"TerminalMerchant\" m join \"Terminal\" t on t.\"NodeId\" = m.\"NodeId\""
+                + " where m.\"NodeId\" = @nodeId", new { nodeId });
         }
     }
 

@@ -91,6 +91,14 @@ namespace SOLRANEX.DBHelper
         {
             return DataAccess.Execute("update \"UserNotification\" set \"IsSeen\" = true where \"Id\" = @id", new { id });
         }
+        /// <summary>Stores the notification for each user of its merchant and returns the ID of the first.</summary>
+        public static long SaveNotification(UserNotification notification)
+        {
+            return Convert.ToInt64(DataAccess.Scalar("insert into \"UserNotification\" (\"UserName\", \"Date\", \"MerchantRefId\", \"Message\", \"MessageAr\","
+                + " \"From\", \"FromName\", \"To\", \"ToName\", \"TransId\") select u.\"UserName\", @Date, @MerchantRefId, @Message, @MessageAr, @From, @FromName,"
+                + " @To, @ToName, @TransId from \"UserProfile\" u where u.\"MerchantRefId\" = @MerchantRefId order by u.\"UserId\" returning \"Id\"", notification));
+        }
+
         public static UserNotification GetUserNotification(long? id)
         {
             return DataAccess.QueryFirst<UserNotification>("select * from \"UserNotification\" where \"Id\" = @id", new { id });
@@ -110,6 +118,13 @@ namespace SOLRANEX.DBHelper
         {
             return DataAccess.Execute("update \"AMSBalance\" set \"ShadowBalance\" = \"ShadowBalance\" + @amount where \"MerchantRefId\" = @merchantRefId"
                 + " and (@ignoreBalance or \"Balance\" - \"ShadowBalance\" >= @amount)", new { merchantRefId, amount, ignoreBalance }) == 1;
+        }
+
+        /// <summary>Takes the net amount (minor units) from the merchant's balance and the held amount from its shadow balance.</summary>
+        public static void SettleShadowBalance(int merchantRefId, decimal heldAmount, decimal netAmount)
+        {
+            DataAccess.Execute("update \"AMSBalance\" set \"Balance\" = \"Balance\" - @netAmount, \"ShadowBalance\" = \"ShadowBalance\" - @heldAmount"
+                + " where \"MerchantRefId\" = @merchantRefId", new { merchantRefId, heldAmount, netAmount });
         }
     }
 }

@@ -5,9 +5,9 @@ namespace SOLRANEX.Utilities
     public static class AmountConverter
     {
         /// <summary>An amount in minor units (piasters) as major units: 12345 with two decimals is 123.45.</summary>
-        public static decimal ConvertFromPiaster(decimal amount, int decimalFraction)
+        public static decimal ConvertFromPiaster(decimal? amount, int decimalFraction)
         {
-            return amount / (decimal)Math.Pow(10, decimalFraction);
+            return amount.GetValueOrDefault() / (decimal)Math.Pow(10, decimalFraction);
         }
 
         /// <summary>An amount in major units as minor units (piasters): 123.45 with two decimals is 12345.</summary>
@@ -20,6 +20,13 @@ namespace SOLRANEX.Utilities
         public static long ConvertToLongPiaster(decimal? amount, int decimalFraction)
         {
             return ConvertToPiaster(amount, decimalFraction);
+        }
+
+        /// <summary>The amount rounded up to the given number of decimals: 10.001 with two decimals is 10.01.</summary>
+        public static decimal RoundUp(decimal amount, int decimals)
+        {
+            decimal factor = (decimal)Math.Pow(10, decimals);
+            return Math.Ceiling(amount * factor) / factor;
         }
 
         /// <summary>The amount rounded to the given number of decimals.</summary>

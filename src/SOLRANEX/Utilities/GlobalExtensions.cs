@@ -2,6 +2,12 @@ namespace SOLRANEX.Utilities
 {
     public static class GlobalExtensions
     {
+        /// <summary>Adds a number to a dictionary of texts as its text (so a collection initializer takes it).</summary>
+        public static void Add(this System.Collections.Generic.Dictionary<string, string> dictionary, string key, int value)
+        {
+            dictionary.Add(key, value.ToString());
+        }
+
         /// <summary>A card number with all but its first six and last four digits hidden.</summary>
         public static string MaskCard(this string pan)
         {

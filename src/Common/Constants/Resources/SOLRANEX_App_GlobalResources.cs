@@ -19,6 +19,12 @@ namespace Common.Constants.Resources
                 return Enum.TryParse(setting, out name) ? name.ToString() : setting ?? Constants.EnvironmentName.Production.ToString();
             }
         }
+
+        /// <summary>"true" where the service runs for Libya (its domestic card host speaks the LYWD format).</summary>
+        public static string IsLibya
+        {
+            get { return ConfigurationManager.AppSettings["IsLibya"] ?? "false"; }
+        }
     }
 
     /// <summary>The display names of the transaction channels.</summary>

@@ -9,6 +9,7 @@ namespace Common.Message.CubeMessages
         public string cvv2 { get; set; }
         public string CardHolderName { get; set; }
         public string AmountTrxn { get; set; }
+        public string DateTimeLocalTrxn { get; set; }
         public string CurrencyCodeTrxn { get; set; }
         public string ResponseUrl { get; set; }
         public string SystemTraceNr { get; set; }
@@ -24,5 +25,20 @@ namespace Common.Message.CubeMessages
         public string MerchantReference { get; set; }
         public string CardAcceptorIDcode { get; set; }
         public string CardAcceptorTerminalID { get; set; }
+        /// <summary>For a refund: the host (HostID), the processing code, the original transaction (its ID, and its number at the
+        /// host, TransactionNo), the card from its token, and why and by whom it is made.</summary>
+        public int HostID { get; set; }
+        public string ProcessingCode { get; set; }
+        public string POSEntryMode { get; set; }
+        public bool IsWebRequest { get; set; }
+        public long OriginalTransactionId { get; set; }
+        public string TransactionNo { get; set; }
+        public string PushOrderId { get; set; }
+        public string Track2Data { get; set; }
+        public string ICCardSystemRelatedData { get; set; }
+        public string PinBlock { get; set; }
+        public string RefundReason { get; set; }
+        public int RefundSource { get; set; }
+        public int? RefundUserCreatorId { get; set; }
     }
 }

@@ -44,6 +44,14 @@ namespace Common.Message.IntegrationMessages
         public string MName { get; set; }
         public string MerchantReference { get; set; }
         public string Validity { get; set; }
+        public string SystemTxnId { get; set; }
+        public string ActionCode { get; set; }
+        public string AuthCode { get; set; }
+        public string ExternalTxnId { get; set; }
+        public string RefNumber { get; set; }
+        public string ReceiptNumber { get; set; }
+        public string NetworkReference { get; set; }
+        public bool IsEnableRefund { get; set; }
     }
 
     /// <summary>A card refund at the card host: the host's reference of the original transaction and the amount in minor units.</summary>

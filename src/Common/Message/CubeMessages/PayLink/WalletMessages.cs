@@ -204,8 +204,13 @@ namespace Common.Message.BalanceManagement
         public string FeeAmount { get; set; }
         public string TerminalId { get; set; }
         public int TxnTypeId { get; set; }
-        public int CurrencyId { get; set; }
+        public int? CurrencyId { get; set; }
         public bool IsShadowUpdated { get; set; }
+        /// <summary>For a settled debit: its transaction, what the balance gives (NetAmount) and the discount taken (MDRValue).</summary>
+        public long TrxnId { get; set; }
+        public decimal NetAmount { get; set; }
+        public decimal MDRValue { get; set; }
+        public DbPropertyLayer.Transaction Transaction { get; set; }
     }
 
     public class ValidateShadowBalanceRes

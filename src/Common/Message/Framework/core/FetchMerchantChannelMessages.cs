@@ -18,6 +18,8 @@ namespace Common.Message.Framework.core
         public string MerchantSecureKey { get; set; }
         public int? CountryId { get; set; }
         public bool IsUPG { get; set; }
+        /// <summary>Whether its card transactions go through the bank's domestic route.</summary>
+        public bool IsDomesticRoute { get; set; }
         public long? UPGAccountId { get; set; }
         public long UPGMerchantId { get; set; }
         public string UPGSecretKey { get; set; }

@@ -23,5 +23,19 @@ namespace Common.Message.IntegrationMessages.UPG
         public decimal ConvenienceFeePercentage { get; set; }
         public long TxnId { get; set; }
         public string ISOQR { get; set; }
+        /// <summary>A refund (IsServiceRefund) names the UPG transaction (TxnId, SystemReference, NetworkReference, RefNumber) and the card.</summary>
+        public bool IsServiceRefund { get; set; }
+        public long SystemReference { get; set; }
+        public string NetworkReference { get; set; }
+        public string RefNumber { get; set; }
+        public string RefundReason { get; set; }
+        public string PAN { get; set; }
+        public string CVV2 { get; set; }
+        public string DateExpiration { get; set; }
+        public string CardHolderName { get; set; }
+        public string ClientId { get; set; }
+        public bool IsMobileSDK { get; set; }
+        public string Latitude { get; set; }
+        public string Longitude { get; set; }
     }
 }
