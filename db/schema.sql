@@ -283,3 +283,18 @@ CREATE VIEW "ExternalTransaction" AS SELECT t."ID" AS "WalletRefNumber", t."Merc
   c."Code" AS "Currency", t."Mobile", t."Date"
   FROM "Transaction" t JOIN "Merchant" m ON m."MerchantRefId" = t."MerchantRefId" LEFT JOIN "Currency" c ON c."Id" = t."CurrencyId"
   WHERE m."IsInvoiceCloud" OR EXISTS (SELECT 1 FROM "Merchant" p WHERE p."MerchantRefId" = m."MerchantParentId" AND p."IsInvoiceCloud");
+
+-- Refunds (issue 14): the refund state of a transaction, why and by whom a refund was made, card tokens and NPS card details of
+-- transactions, response texts, domestic routes.
+ALTER TABLE "Transaction" ADD COLUMN IF NOT EXISTS "TipAmount" numeric(18,0), ADD COLUMN IF NOT EXISTS "FeeAmount" numeric(18,0),
+  ADD COLUMN IF NOT EXISTS "AggregatorId" int, ADD COLUMN IF NOT EXISTS "IsRefunded" boolean NOT NULL DEFAULT false,
+  ADD COLUMN IF NOT EXISTS "TotalAmountRefunded" numeric(18,0) NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS "RefundShadowAmount" numeric(18,0) NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS "TahweelSchemeName" varchar(100), ADD COLUMN IF NOT EXISTS "MerchantBranchId" int;
+ALTER TABLE "TransactionTypes" ADD COLUMN IF NOT EXISTS "MessageTypeID" varchar(10);
+ALTER TABLE "AMSTransactions" ADD COLUMN IF NOT EXISTS "ConvFees" bigint NOT NULL DEFAULT 0, ADD COLUMN IF NOT EXISTS "Tips" bigint NOT NULL DEFAULT 0;
+ALTER TABLE "Merchant" ADD COLUMN IF NOT EXISTS "IsDomesticRoute" boolean NOT NULL DEFAULT false;
+ALTER TABLE "BankConfiguration" ADD COLUMN IF NOT EXISTS "DomesticRoute" boolean NOT NULL DEFAULT false;
+CREATE TABLE "RefundTransactionDetails" ("Id" bigserial PRIMARY KEY, "OriginalTxnId" bigint REFERENCES "Transaction", "RefundReason" varchar(250),
+  "RefundSource" int NOT NULL, "RefundUserCreatorId" int);
+CREATE TABLE "TransactionsToken" ("TransactionId" bigint PRIMARY KEY REFERENCES "Transaction", "Token" varchar(100) NOT NULL);
+CREATE TABLE "NPSTransactionDetails" ("TransactionId" bigint PRIMARY KEY REFERENCES "Transaction", "EncryptedCardNo" text);

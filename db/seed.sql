@@ -220,3 +220,10 @@ INSERT INTO "NotificationMessage" VALUES
   ('TransactionReceiptEmailBody', 'Dear customer, you paid {0} {1} to {2} on {3:dd/MM/yyyy HH:mm}. Receipt number {4}. Your receipt: {5}',
    'عزيزي العميل، دفعت {0} {1} إلى {2} بتاريخ {3:dd/MM/yyyy HH:mm}. رقم الإيصال {4}. إيصالك: {5}');
 INSERT INTO "ErrorMessage" VALUES ('TransactionNotExist', 'No transactions were found', 'لم يتم العثور على معاملات');
+-- Refunds (issue 14)
+INSERT INTO "TransactionTypes" ("TransactionTypeId", "Name", "NameAr", "TransactionChannel", "IsRefund") VALUES
+  (42, 'Wallet Payment', 'دفع بالمحفظة', 5, false), (43, 'Wallet Refund', 'استرداد إلى المحفظة', 5, true);
+INSERT INTO "NotificationMessage" VALUES ('MerchantRefunded', 'You refunded {0} to {1}', 'قمت برد {0} إلى {1}'),
+  ('MerchantReceivesRefund', 'You received a refund of {0} from {1}', 'استلمت استرداداً بمبلغ {0} من {1}');
+INSERT INTO "ErrorMessage" VALUES ('ProcessorNotAvilable', 'Refunds are not allowed on this terminal', 'الاسترداد غير مسموح على هذه الطرفية'),
+  ('InvalidPayoutProvider', 'The merchant or terminal is not active for this channel', 'التاجر أو الطرفية غير مفعل لهذه القناة');

@@ -91,7 +91,9 @@ namespace Common.Constants
         CommonMessagePartOne,
         inactiveMerchantOrTerminal,
         CombinationServerNeverReady,
-        TransactionNotExist
+        TransactionNotExist,
+        ProcessorNotAvilable,
+        InvalidPayoutProvider
     }
 
     /// <summary>The statuses of a user; the same numbers as Status and UserProfileStatus.</summary>
@@ -186,7 +188,8 @@ namespace Common.Constants
         Prod = Production,
         DEV = Development,
         LocalForServer,
-        PROD = Production
+        PROD = Production,
+        PRD = Production
     }
 
     public enum TransactionChannel
@@ -204,14 +207,18 @@ namespace Common.Constants
         SmsPay = 4,
         QR = 5,
         REWARD = 6,
-        Dispute = 7
+        Dispute = 7,
+        P2P = mVisa,
+        Coupon = Card,
+        CashIn = 9
     }
 
     public enum LookupEntities
     {
         TerminalList,
         MerchantRequestType,
-        ServeityType
+        ServeityType,
+        Merchants
     }
 
     /// <summary>The message a host adapter composes.</summary>
@@ -237,6 +244,13 @@ namespace Common.Constants
         HSM_A2A = 118,
         WBS_FW_PREAUTH = 119,
         WBS_FW_PREAUTH_VOID = 120,
-        POINTS_REDEMPTION = 121
+        POINTS_REDEMPTION = 121,
+        NBD_ISO = 9,
+        LYWD_ISO = 10,
+        AcquireChinaUnion_SOLRANEX = 11,
+        Acquire_China_Union = 12,
+        Acquire_China_UnionPOS = 13,
+        INVA_Russia = 14,
+        mVisa = 15
     }
 }

@@ -15,6 +15,8 @@ namespace Common.Constants
         ReferenceLabelPlaceHolder,
         TerminalLabelPlaceHolder,
         TransactionReceiptEmailSubject,
-        TransactionReceiptEmailBody
+        TransactionReceiptEmailBody,
+        MerchantRefunded,
+        MerchantReceivesRefund
     }
 }

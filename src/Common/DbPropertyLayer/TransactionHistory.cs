@@ -94,14 +94,6 @@ namespace Common.DbPropertyLayer
         public decimal TotalAmount { get; set; }
     }
 
-    /// <summary>The text of a transaction's response code.</summary>
-    public class TransactionResponse
-    {
-        public string Code { get; set; }
-        public string Description { get; set; }
-        public string DescriptionAr { get; set; }
-    }
-
     public class PaginatedResult<T>
     {
         public List<T> Items { get; set; }

@@ -34,9 +34,9 @@ namespace Framework.Manager
             NotificationMessageList = ReferenceDataDBHelper.GetAll<NotificationMessage>("NotificationMessage");
             SysConfigurationList = ReferenceDataDBHelper.GetAll<SysConfiguration>("SysConfiguration");
             TransactionTypesList = ReferenceDataDBHelper.GetAll<TransactionTypes>("TransactionTypes");
+            TransactionResponseList = ReferenceDataDBHelper.GetAll<TransactionResponse>("TransactionResponse");
             ProductInfo = ReferenceDataDBHelper.GetAll<ProductInfo>("ProductInfo").FirstOrDefault() ?? new ProductInfo();
             TransactionTypesList = ReferenceDataDBHelper.GetAll<TransactionTypes>("TransactionTypes");
-            TransactionResponseList = ReferenceDataDBHelper.GetAll<TransactionResponse>("TransactionResponse");
         }
 
         public List<Country> CountryList { get; private set; }
@@ -71,6 +71,12 @@ namespace Framework.Manager
         public BankConfiguration GetBankConfiguration(long bankId)
         {
             return BankConfigurationList.FirstOrDefault(b => b.BankId == bankId);
+        }
+
+        /// <summary>The text of a transaction response (action) code; the code itself when it is unknown.</summary>
+        public string GetTransactionResponseDescription(int code)
+        {
+            return GetTransactionResponse(code.ToString(), false);
         }
 
         /// <summary>The name of a transaction type in the language asked for; empty for an unknown type.</summary>

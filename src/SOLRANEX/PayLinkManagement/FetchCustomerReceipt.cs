@@ -30,18 +30,18 @@ namespace SOLRANEX.PayLinkManagement
                 responseParameter.Errors.Add(MwServerConstants.TransactionNotFound);
                 return;
             }
-            var merchant = MerchantDBHelper.GetMerchant(transaction.MerchantRefId);
+            var merchant = MerchantDBHelper.GetMerchant(transaction.MerchantRefId.GetValueOrDefault());
             var currency = CacheManager.Instance.CurrencyList.FirstOrDefault(c => c.Id == transaction.CurrencyId);
             responseParameter.TransactionId = transaction.ID;
             responseParameter.MerchantName = merchant.MerchantName;
             responseParameter.MerchantRefId = transaction.MerchantRefId.ToString();
             responseParameter.TerminalNodeId = transaction.TerminalNodeId.ToString();
             responseParameter.ReceiptNo = transaction.ExternalReceiptNo ?? transaction.ID.ToString();
-            responseParameter.TransTotalAmount = transaction.Amount + transaction.TipAmount + transaction.FeeAmount;
+            responseParameter.TransTotalAmount = transaction.Amount.GetValueOrDefault() + transaction.TipAmount.GetValueOrDefault() + transaction.FeeAmount.GetValueOrDefault();
             responseParameter.CurrencyId = transaction.CurrencyId.GetValueOrDefault();
             responseParameter.CardHolderName = transaction.CardHolderName;
             responseParameter.MaskCard = transaction.CardNo.MaskCard() ?? string.Empty;
-            responseParameter.TransactionDateTime = transaction.Date;
+            responseParameter.TransactionDateTime = transaction.Date.GetValueOrDefault();
             responseParameter.ReceiptToken = transaction.ReceiptToken;
             int decimalPlace = currency?.DecimalPlace ?? 2;
             responseParameter.NotificationObject = new NotificationData
