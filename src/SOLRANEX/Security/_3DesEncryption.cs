@@ -5,20 +5,10 @@ using System.Text;
 namespace SOLRANEX.Security
 {
     /// <summary>
-    /// TripleDES (ECB, PKCS7) for UTF-8 text as base64; with useHashing the key is MD5(UTF-8 key).
+    /// TripleDES (ECB, PKCS7) decryption of base64 into UTF-8 text; with useHashing the key is MD5(UTF-8 key).
     /// </summary>
     public static class _3DesEncryption
     {
-        public static string Encrypt(string toEncrypt, string key, bool useHashing)
-        {
-            byte[] input = Encoding.UTF8.GetBytes(toEncrypt);
-            using (TripleDES tdes = Create(key, useHashing))
-            using (ICryptoTransform transform = tdes.CreateEncryptor())
-            {
-                return Convert.ToBase64String(transform.TransformFinalBlock(input, 0, input.Length));
-            }
-        }
-
         public static string Decrypt(string cipherString, string key, bool useHashing)
         {
             byte[] input = Convert.FromBase64String(cipherString);
