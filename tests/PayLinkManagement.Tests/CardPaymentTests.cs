@@ -13,26 +13,10 @@ namespace PayLinkManagement.Tests
     public class CardPaymentTests
     {
         private static readonly string Expiry = DateTime.Now.AddYears(2).ToString("yyMM");
-        private static readonly Random random = new Random();
-
-        /// <summary>A new card number of the prefix with a right check digit, so that the card switch opens it with 5000.00.</summary>
-        private static string NewCard(string prefix = "4")
-        {
-            string body = prefix + string.Concat(Enumerable.Range(0, 15 - prefix.Length).Select(_ => random.Next(10)));
-            int sum = body.Reverse().Select((c, i) => i % 2 == 1 ? c - '0' : ((c - '0') * 2 > 9 ? (c - '0') * 2 - 9 : (c - '0') * 2)).Sum();
-            return body + (10 - sum % 10) % 10;
-        }
-
-        private static JObject Call(TestMerchant merchant, string service, object body)
-        {
-            var request = JObject.FromObject(body);
-            request["DateTimeLocalTrxn"] = NewDateTimeLocalTrxn();
-            return Post(service, request, Basic(merchant.UserName));
-        }
 
         private static JObject Pay(TestMerchant merchant, string pan, decimal amount, bool authorizeOnly = false, string expiry = null)
         {
-            return Call(merchant, "PayByCardService", new { AmountTrxn = amount, PAN = pan, DateExpiration = expiry ?? Expiry, cvv2 = "123", CardHolderName = "Test Holder", AuthorizeOnly = authorizeOnly });
+            return Call("PayByCardService", merchant, new { AmountTrxn = amount, PAN = pan, DateExpiration = expiry ?? Expiry, cvv2 = "123", CardHolderName = "Test Holder", AuthorizeOnly = authorizeOnly });
         }
 
         private static JObject PostToStandIn(string url, object body)
@@ -62,10 +46,10 @@ namespace PayLinkManagement.Tests
             var merchant = CreateMerchant();
             string pan = NewCard();
             Assert.True((bool)Pay(merchant, pan, 250)["Success"]);
-            var balance = Call(merchant, "BalanceInquiryService", new { PAN = pan, DateExpiration = Expiry, CurrencyCode = "818" });
+            var balance = Call("BalanceInquiryService", merchant, new { PAN = pan, DateExpiration = Expiry, CurrencyCode = "818" });
             Assert.True((bool)balance["Success"], (string)balance["Message"]);
             Assert.Equal(4750m, (decimal)balance["Amount"]);
-            Assert.Equal("Invalid card number", (string)Call(merchant, "BalanceInquiryService", new { PAN = "4000000000000001", DateExpiration = Expiry, CurrencyCode = "818" })["Message"]);
+            Assert.Equal("Invalid card number", (string)Call("BalanceInquiryService", merchant, new { PAN = "4000000000000001", DateExpiration = Expiry, CurrencyCode = "818" })["Message"]);
         }
 
         [Fact]
@@ -76,13 +60,13 @@ namespace PayLinkManagement.Tests
             var auth = Pay(merchant, pan, 300, authorizeOnly: true);
             Assert.True((bool)auth["Success"], (string)auth["Message"]);
             var capture = new { SystemReference = (string)auth["SystemReference"], NetworkReference = (string)auth["NetworkReference"], AmountTrxn = 250 };
-            var captured = Call(merchant, "CaptureService", capture);
+            var captured = Call("CaptureService", merchant, capture);
             Assert.True((bool)captured["Success"], (string)captured["Message"]);
             Assert.Equal("00", (string)captured["ActionCode"]);
             Assert.Equal(true, Scalar("select \"IsCaptured\" from \"Transaction\" where \"ID\" = @id", ("id", long.Parse((string)auth["SystemReference"]))));
-            Assert.Equal(4750m, (decimal)Call(merchant, "BalanceInquiryService", new { PAN = pan, DateExpiration = Expiry, CurrencyCode = "818" })["Amount"]);
+            Assert.Equal(4750m, (decimal)Call("BalanceInquiryService", merchant, new { PAN = pan, DateExpiration = Expiry, CurrencyCode = "818" })["Amount"]);
 
-            Assert.Equal("The transaction is already captured or voided", (string)Call(merchant, "CaptureService", capture)["Message"]);
+            Assert.Equal("The transaction is already captured or voided", (string)Call("CaptureService", merchant, capture)["Message"]);
         }
 
         [Fact]
@@ -91,11 +75,11 @@ namespace PayLinkManagement.Tests
             var merchant = CreateMerchant();
             string pan = NewCard();
             var auth = Pay(merchant, pan, 200, authorizeOnly: true);
-            var voided = Call(merchant, "VoidAuthTransactionService", new { TransactionId = (string)auth["SystemReference"] });
+            var voided = Call("VoidAuthTransactionService", merchant, new { TransactionId = (string)auth["SystemReference"] });
             Assert.True((bool)voided["Success"], (string)voided["Message"]);
-            Assert.Equal(5000m, (decimal)Call(merchant, "BalanceInquiryService", new { PAN = pan, DateExpiration = Expiry, CurrencyCode = "818" })["Amount"]);
+            Assert.Equal(5000m, (decimal)Call("BalanceInquiryService", merchant, new { PAN = pan, DateExpiration = Expiry, CurrencyCode = "818" })["Amount"]);
 
-            Assert.Equal("Transaction not found", (string)Call(merchant, "VoidAuthTransactionService", new { TransactionId = "999999999" })["Message"]);
+            Assert.Equal("Transaction not found", (string)Call("VoidAuthTransactionService", merchant, new { TransactionId = "999999999" })["Message"]);
         }
 
         [Fact]
@@ -107,27 +91,27 @@ namespace PayLinkManagement.Tests
             var sale = Pay(merchant, pan, 400);
             Assert.True((bool)sale["Success"], (string)sale["Message"]);
 
-            var fetched = Call(merchant, "Fetch3DSTransaction", new { TransactionToken = (string)sale["ThreeDSTransactionToken"] });
+            var fetched = Call("Fetch3DSTransaction", merchant, new { TransactionToken = (string)sale["ThreeDSTransactionToken"] });
             Assert.True((bool)fetched["Success"], (string)fetched["Message"]);
             Assert.Equal(pan, (string)fetched["CardNumber"]);
             Assert.Equal("Egyptian Pound", (string)fetched["IsoCurrency"]);
 
             var compose = new { AmountTrxn = 400, CurrencyCodeTrxn = 818, PAN = pan, DateExpiration = Expiry, CVV2 = "123", MerchantReference = "ref-1", ReturnURL = "http://shop.example/back" };
-            var fields = Call(merchant, "Compose3DSTransactionService", compose);
+            var fields = Call("Compose3DSTransactionService", merchant, compose);
             Assert.True((bool)fields["Success"], (string)fields["Message"]);
             Assert.Equal(3, (int)fields["GatewayType"]);
             var result = PostToStandIn((string)fields["PaymentServerURL"], new { Amount = (string)fields["Amount"], CardNum = pan, CardExp = Expiry, AccessCode = (string)fields["AccessCode"],
                 Currency = (string)fields["Currency"], MerchantName = (string)fields["MerchantName"], MerchTxnRef = (string)fields["MerchTxnRef"], SecureHash = (string)fields["SecureHash"] });
 
-            var processed = Call(merchant, "Process3DSTransactionService", new { ThreeDSResponseData = (string)result["ThreeDSResponseData"], GatewayType = 3 });
+            var processed = Call("Process3DSTransactionService", merchant, new { ThreeDSResponseData = (string)result["ThreeDSResponseData"], GatewayType = 3 });
             Assert.True((bool)processed["Success"], (string)processed["Message"]);
             Assert.False(string.IsNullOrEmpty((string)processed["VerToken"]));
 
             var forged = JObject.Parse(Encoding.ASCII.GetString(Convert.FromBase64String((string)result["ThreeDSResponseData"])));
             forged["Amount"] = "1";
-            Assert.Equal("The signature of the 3-D Secure result is wrong", (string)Call(merchant, "Process3DSTransactionService",
+            Assert.Equal("The signature of the 3-D Secure result is wrong", (string)Call("Process3DSTransactionService", merchant,
                 new { ThreeDSResponseData = Convert.ToBase64String(Encoding.ASCII.GetBytes(forged.ToString())), GatewayType = 3 })["Message"]);
-            Assert.Equal("Request fields required: CVV2", (string)Call(merchant, "Compose3DSTransactionService", new { AmountTrxn = 400, PAN = pan, DateExpiration = Expiry })["Message"]);
+            Assert.Equal("Request fields required: CVV2", (string)Call("Compose3DSTransactionService", merchant, new { AmountTrxn = 400, PAN = pan, DateExpiration = Expiry })["Message"]);
         }
 
         [Fact]
@@ -136,18 +120,18 @@ namespace PayLinkManagement.Tests
             var merchant = CreateMerchant();
             Scalar("insert into \"MPGSAccount\" (\"MerchantRefId\", \"BankId\", \"MerchantName\") select \"MerchantRefId\", 1, \"MerchantName\" from \"Merchant\" where \"MerchantId\" = @m::numeric",
                 ("m", merchant.MerchantId));
-            var fields = Call(merchant, "Compose3DSTransactionService", new { AmountTrxn = 75, CurrencyCodeTrxn = 818, PAN = NewCard("512345"), DateExpiration = Expiry, CVV2 = "123",
+            var fields = Call("Compose3DSTransactionService", merchant, new { AmountTrxn = 75, CurrencyCodeTrxn = 818, PAN = NewCard("512345"), DateExpiration = Expiry, CVV2 = "123",
                 OrderId = "order-7", ReturnURL = "http://shop.example/back" });
             Assert.True((bool)fields["Success"], (string)fields["Message"]);
             Assert.Equal(1, (int)fields["GatewayType"]);
             var acs = PostToStandIn((string)fields["PaymentServerURL"], new { PaReq = (string)fields["Command"] });
 
             var process = new { ThreeDSResponseData = (string)acs["PaRes"], GatewayType = 1 };
-            var processed = Call(merchant, "Process3DSTransactionService", process);
+            var processed = Call("Process3DSTransactionService", merchant, process);
             Assert.True((bool)processed["Success"], (string)processed["Message"]);
             Assert.Equal("02", (string)processed["ThreeDSECI"]);
             Assert.Equal("Y", (string)processed["ThreeDSstatus"]);
-            Assert.Equal("The 3-D Secure response is unknown or already used", (string)Call(merchant, "Process3DSTransactionService", process)["Message"]);
+            Assert.Equal("The 3-D Secure response is unknown or already used", (string)Call("Process3DSTransactionService", merchant, process)["Message"]);
         }
     }
 }

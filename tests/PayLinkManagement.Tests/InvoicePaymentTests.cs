@@ -12,12 +12,6 @@ namespace PayLinkManagement.Tests
     /// <summary>Bills and invoices through the invoice cloud (the /invc stand-in, set up through its /setup routes), called as the merchant app does.</summary>
     public class InvoicePaymentTests
     {
-        private static JObject Cloud(string route, object body)
-        {
-            var content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            return JObject.Parse(new HttpClient().PostAsync("http://127.0.0.1:8090/invc/setup/" + route, content).Result.Content.ReadAsStringAsync().Result);
-        }
-
         /// <summary>An invoice-cloud merchant with an account of the given balance and credit at the cloud.</summary>
         private static TestMerchant InvoiceMerchant(decimal balance = 500, decimal credit = 0)
         {
@@ -37,15 +31,6 @@ namespace PayLinkManagement.Tests
             return (string)Cloud("invoice", new { ServiceId = serviceId, Account = account, AccountName = "Ahmed Ali", Title = "March bill", InvoiceAmount = amount, InvoiceFees = fees })["InvoiceNo"];
         }
 
-        private static JObject Call(string service, TestMerchant merchant, object fields = null)
-        {
-            var body = fields == null ? new JObject() : JObject.FromObject(fields);
-            body["MerchantId"] = merchant.MerchantId;
-            body["TerminalId"] = merchant.TerminalId;
-            body["DateTimeLocalTrxn"] = NewDateTimeLocalTrxn();
-            return Post(service, body, Basic(merchant.UserName));
-        }
-
         private static object Inquiry(int serviceId, string account)
         {
             return new { ServiceId = serviceId, CurrentPage = 1, PageSize = 10, Fields = new[] { new { Id = 1, Value = account, Name = "Meter" } } };
@@ -56,17 +41,17 @@ namespace PayLinkManagement.Tests
         {
             var merchant = InvoiceMerchant();
             int bill = NewService("Delta Water"), cashOut = NewService("Delta Wallet", cashOut: true);
-            var res = Call("BillersInqService", merchant);
+            var res = TerminalCall("BillersInqService", merchant);
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Contains(res["Payments"], p => (int)p["Id"] == bill && (string)p["Fields"][0]["FieldName"] == "Meter");
             Assert.DoesNotContain(res["Payments"], p => (int)p["Id"] == cashOut);
             Assert.Contains(res["Categories"], c => c["Billers"].Any(b => (string)b["Name"] == "Delta Water"));
 
-            res = Call("BillersInqService", merchant, new { GetCashOutServices = true });
+            res = TerminalCall("BillersInqService", merchant, new { GetCashOutServices = true });
             Assert.True((bool)res["IsCashOutServices"]);
             Assert.Contains(res["Payments"], p => (int)p["Id"] == cashOut);
 
-            Assert.Equal("The merchant is not registered with the invoice cloud", (string)Call("BillersInqService", CreateMerchant())["Message"]);
+            Assert.Equal("The merchant is not registered with the invoice cloud", (string)TerminalCall("BillersInqService", CreateMerchant())["Message"]);
         }
 
         [Fact]
@@ -76,7 +61,7 @@ namespace PayLinkManagement.Tests
             int service = NewService("Giza Gas");
             string first = NewInvoice(service, "G-1", 40, 2);
             NewInvoice(service, "G-1", 30);
-            var res = Call("InvoiceInqService", merchant, new { ServiceId = service, CurrentPage = 1, PageSize = 1, Fields = new[] { new { Id = 1, Value = "G-1", Name = "Meter" } } });
+            var res = TerminalCall("InvoiceInqService", merchant, new { ServiceId = service, CurrentPage = 1, PageSize = 1, Fields = new[] { new { Id = 1, Value = "G-1", Name = "Meter" } } });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal("Ahmed Ali", (string)res["AccountName"]);
             Assert.Equal(2, (int)res["TotalCount"]);
@@ -84,7 +69,7 @@ namespace PayLinkManagement.Tests
             Assert.Equal(first, (string)invoice["InvoiceNo"]);
             Assert.Equal(42m, (decimal)invoice["Amount"]);
 
-            res = Call("InvoiceInqService", merchant, Inquiry(service, "G-404"));
+            res = TerminalCall("InvoiceInqService", merchant, Inquiry(service, "G-404"));
             Assert.False((bool)res["Success"]);
             Assert.StartsWith("INVC-", (string)res["InvErrorTicket"]);
         }
@@ -95,9 +80,9 @@ namespace PayLinkManagement.Tests
             var merchant = InvoiceMerchant();
             int service = NewService("Cairo Power");
             string invoiceNo = NewInvoice(service, "P-9", 80, 2.5m), mobile = "2012" + merchant.MerchantId;
-            Assert.Equal("Invalid request", (string)Call("PayInvoiceService", merchant, new { Amount = 0, PaymentMethod = 1, InvoiceNo = invoiceNo })["Message"]);
+            Assert.Equal("Invalid request", (string)TerminalCall("PayInvoiceService", merchant, new { Amount = 0, PaymentMethod = 1, InvoiceNo = invoiceNo })["Message"]);
 
-            var res = Call("PayInvoiceService", merchant, new { Amount = 82.5m, PaymentMethod = 1, InvoiceNo = invoiceNo, MobileNo = mobile });
+            var res = TerminalCall("PayInvoiceService", merchant, new { Amount = 82.5m, PaymentMethod = 1, InvoiceNo = invoiceNo, MobileNo = mobile });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal(invoiceNo, (string)res["InvoiceNumber"]);
             Assert.Equal("8250|41|4|" + mobile, Scalar("select \"Amount\" || '|' || \"TxnTypeId\" || '|' || \"TransactionMethodId\" || '|' || \"Mobile\" from \"Transaction\" where \"InvoiceNumber\" = @i", ("i", invoiceNo)));
@@ -112,8 +97,8 @@ namespace PayLinkManagement.Tests
             Assert.EndsWith("/Receipt?id=" + Scalar("select \"MessageId\" from \"Transaction\" where \"InvoiceNumber\" = @i", ("i", invoiceNo)),
                 (string)Scalar("select \"LongUrl\" from \"ShortUrl\" where \"Code\" = @c", ("c", code)));
 
-            Assert.Empty(Call("InvoiceInqService", merchant, Inquiry(service, "P-9"))["Invoices"]);
-            Assert.Equal("The invoice is already paid", (string)Call("PayInvoiceService", merchant, new { Amount = 82.5m, PaymentMethod = 1, InvoiceNo = invoiceNo })["Message"]);
+            Assert.Empty(TerminalCall("InvoiceInqService", merchant, Inquiry(service, "P-9"))["Invoices"]);
+            Assert.Equal("The invoice is already paid", (string)TerminalCall("PayInvoiceService", merchant, new { Amount = 82.5m, PaymentMethod = 1, InvoiceNo = invoiceNo })["Message"]);
         }
 
         [Fact]
@@ -121,8 +106,8 @@ namespace PayLinkManagement.Tests
         {
             var merchant = InvoiceMerchant(balance: 50, credit: 100);
             string invoiceNo = NewInvoice(NewService("Alex Water"), "W-3", 70);
-            Assert.True((bool)Call("PayInvoiceService", merchant, new { Amount = 70, PaymentMethod = 1, InvoiceNo = invoiceNo })["Success"]);
-            var res = Call("GetMerchantInvoiceBalanceService", merchant);
+            Assert.True((bool)TerminalCall("PayInvoiceService", merchant, new { Amount = 70, PaymentMethod = 1, InvoiceNo = invoiceNo })["Success"]);
+            var res = TerminalCall("GetMerchantInvoiceBalanceService", merchant);
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal(0m, (decimal)res["AvailableBalance"]);
             Assert.Equal(80m, (decimal)res["AvaliableCreditLimit"]);

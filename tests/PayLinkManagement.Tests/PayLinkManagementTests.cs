@@ -16,26 +16,6 @@ namespace PayLinkManagement.Tests
             Environment.SetEnvironmentVariable("PAYLINK_AESGCM256_KEY", "Q+KPYBLfNDG0uhD3CbSnpxObJ1wImn7+FTJ2pZO8pck=");
         }
 
-        private static JObject Call(string service, TestMerchant merchant, object fields)
-        {
-            var body = JObject.FromObject(fields);
-            body["MerchantId"] = merchant.MerchantId;
-            body["TerminalId"] = merchant.TerminalId;
-            body["DateTimeLocalTrxn"] = NewDateTimeLocalTrxn();
-            return Post(service, body, Basic(merchant.UserName));
-        }
-
-        private static object MerchantRefId(TestMerchant merchant)
-        {
-            return Scalar("select \"MerchantRefId\" from \"Merchant\" where \"MerchantId\" = @m::numeric", ("m", merchant.MerchantId));
-        }
-
-        private static JObject Cloud(string route, object body)
-        {
-            var content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json");
-            return JObject.Parse(new HttpClient().PostAsync("http://127.0.0.1:8090/invc/setup/" + route, content).Result.Content.ReadAsStringAsync().Result);
-        }
-
         private static TestMerchant InvoiceMerchant()
         {
             var merchant = CreateMerchant();
@@ -51,26 +31,26 @@ namespace PayLinkManagement.Tests
             int service = (int)Cloud("service", new { Category = "Local", Biller = "Own", Name = "Own invoices" })["ServiceId"];
             string number = "7" + merchant.MerchantId;
             Cloud("invoice", new { ServiceId = service, InvoiceNo = number, merchant.MerchantId, Account = "C-1", AccountName = "Sara Adel", InvoiceAmount = 40m, AllowPartialPayment = true });
-            var res = Call("GetLocalInvoiceService", merchant, new { InvoiceId = long.Parse(number) });
+            var res = TerminalCall("GetLocalInvoiceService", merchant, new { InvoiceId = long.Parse(number) });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal("Sara Adel", (string)res["AccountName"]);
             Assert.Equal(40m, (decimal)res["Amount"]);
             Assert.Equal(818, (int)res["CurrencyCode"]);
 
-            Assert.Equal("Invoice not found", (string)Call("GetLocalInvoiceService", merchant, new { InvoiceId = 99 })["Message"]);
-            Assert.Equal("The merchant is not registered with the invoice cloud", (string)Call("GetLocalInvoiceService", CreateMerchant(), new { InvoiceId = 99 })["Message"]);
+            Assert.Equal("Invoice not found", (string)TerminalCall("GetLocalInvoiceService", merchant, new { InvoiceId = 99 })["Message"]);
+            Assert.Equal("The merchant is not registered with the invoice cloud", (string)TerminalCall("GetLocalInvoiceService", CreateMerchant(), new { InvoiceId = 99 })["Message"]);
         }
 
         [Fact]
         public void GenerateMerchantCashOTP_sends_the_code_by_SMS_and_refuses_an_unknown_OTP_type()
         {
             var merchant = InvoiceMerchant();
-            var res = Call("GenerateMerchantCashOTPService", merchant, new { Amount = 25m, OtpType = 1 });
+            var res = TerminalCall("GenerateMerchantCashOTPService", merchant, new { Amount = 25m, OtpType = 1 });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             var sms = JArray.Parse(new HttpClient().GetStringAsync("http://127.0.0.1:8090/sms/messages?mobile=2012" + merchant.MerchantId).Result);
             Assert.StartsWith("Your code to take 25", (string)sms.Last["Text"]);
 
-            Assert.Equal("Invalid OTP type", (string)Call("GenerateMerchantCashOTPService", merchant, new { Amount = 25m, OtpType = 5 })["Message"]);
+            Assert.Equal("Invalid OTP type", (string)TerminalCall("GenerateMerchantCashOTPService", merchant, new { Amount = 25m, OtpType = 5 })["Message"]);
         }
 
         [Fact]
@@ -101,12 +81,12 @@ namespace PayLinkManagement.Tests
             var account = Scalar("insert into \"MomoPayAccount\" (\"BankId\", \"MomoPayMobileNumber\", \"IsMaster\") values (1, '23324' || @m, true) returning \"Id\"", ("m", master.MerchantId));
             Scalar("update \"Merchant\" set \"IsMoMoPay\" = true, \"MomoPayAccountId\" = @a where \"MerchantId\" = @m::numeric", ("a", account), ("m", master.MerchantId));
             string mobile = "23355" + master.MerchantId;
-            var res = Call("MoMoPayRegisterService", master, new { MobileNumber = mobile, CallBackURL = "http://127.0.0.1/registered" });
+            var res = TerminalCall("MoMoPayRegisterService", master, new { MobileNumber = mobile, CallBackURL = "http://127.0.0.1/registered" });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal(mobile, Scalar("select \"MobileNumber\" from \"MomoPayCallBackRequest\" where \"IdGuid\" = @g and \"CallBackType\" = 8 and \"CallBackStatus\" = 0",
                 ("g", Guid.Parse((string)res["ReferenceNumber"]))));
 
-            Assert.Equal("Invalid merchant", (string)Call("MoMoPayRegisterService", CreateMerchant(), new { MobileNumber = mobile })["Message"]);
+            Assert.Equal("Invalid merchant", (string)TerminalCall("MoMoPayRegisterService", CreateMerchant(), new { MobileNumber = mobile })["Message"]);
         }
 
         [Fact]
@@ -116,12 +96,12 @@ namespace PayLinkManagement.Tests
             Scalar("insert into \"BenefitAccount\" values (@r, @id, @pw, @key, @url, @iv)", ("r", MerchantRefId(merchant)), ("id", Rc4("tp-" + merchant.MerchantId)),
                 ("pw", Rc4("tp-secret")), ("key", Rc4("resource-key")), ("url", Rc4("http://127.0.0.1:8090/benefit")), ("iv", Rc4("PGKEYENCDECIVSPC")));
             Scalar("insert into \"AMSBalance\" (\"MerchantRefId\", \"Balance\") values (@r, 100000)", ("r", MerchantRefId(merchant)));
-            var res = Call("PayByBenefitService", merchant, new { AmountTrxn = "12.500", Currency = "48", OrderId = "ORD-1", MerchantReference = "INV-9" });
+            var res = TerminalCall("PayByBenefitService", merchant, new { AmountTrxn = "12.500", Currency = "48", OrderId = "ORD-1", MerchantReference = "INV-9" });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal("1", (string)res["Status"]);
             Assert.StartsWith("http://127.0.0.1:8090/benefit/pay?PaymentID=", (string)res["Result"]);
 
-            res = Call("PayByBenefitService", merchant, new { AmountTrxn = "0", Currency = "48", OrderId = "ORD-2" });
+            res = TerminalCall("PayByBenefitService", merchant, new { AmountTrxn = "0", Currency = "48", OrderId = "ORD-2" });
             Assert.Equal("2", (string)res["Status"]);
             Assert.Equal("Invalid amount", (string)res["ErrorText"]);
         }
@@ -130,29 +110,29 @@ namespace PayLinkManagement.Tests
         public void LastPushOrder_and_PushOrderStatus_read_the_terminals_orders()
         {
             var merchant = CreateMerchant();
-            Assert.Equal("There is no open order for this terminal", (string)Call("LastPushOrderService", merchant, new { })["Message"]);
-            var order = Call("PushPaymentOrderService", merchant, new { AmountTrxn = 75.25m, Currency = 818, MerchantReference = "INV-7", MobileNumber = "201001234567" });
+            Assert.Equal("There is no open order for this terminal", (string)TerminalCall("LastPushOrderService", merchant, new { })["Message"]);
+            var order = TerminalCall("PushPaymentOrderService", merchant, new { AmountTrxn = 75.25m, Currency = 818, MerchantReference = "INV-7", MobileNumber = "201001234567" });
             Assert.True((bool)order["Success"], (string)order["Message"]);
 
-            var last = Call("LastPushOrderService", merchant, new { });
+            var last = TerminalCall("LastPushOrderService", merchant, new { });
             Assert.Equal((long)order["OrderId"], (long)last["OrderId"]);
             Assert.Equal("INV-7", (string)last["MerchantReference"]);
-            var status = Call("PushOrderStatusService", merchant, new { OrderId = (long)order["OrderId"] });
+            var status = TerminalCall("PushOrderStatusService", merchant, new { OrderId = (long)order["OrderId"] });
             Assert.True((bool)status["Success"]);
             Assert.Equal(75.25m, (decimal)status["AmountTrxn"]);
-            Assert.False((bool)Call("PushOrderStatusService", CreateMerchant(), new { OrderId = (long)order["OrderId"] })["Success"]);
+            Assert.False((bool)TerminalCall("PushOrderStatusService", CreateMerchant(), new { OrderId = (long)order["OrderId"] })["Success"]);
         }
 
         [Fact]
         public void PayByCash_stores_an_approved_cash_transaction()
         {
             var merchant = CreateMerchant();
-            var res = Call("PayByCashService", merchant, new { AmountTrxn = 2500, CurrencyCodeTrxn = 818, MerchantReference = "CASH-1" });
+            var res = TerminalCall("PayByCashService", merchant, new { AmountTrxn = 2500, CurrencyCodeTrxn = 818, MerchantReference = "CASH-1" });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal("Approved", (string)res["Message"]);
             Assert.Equal(2500m, Scalar("select \"Amount\" from \"Transaction\" where \"ID\" = @id and \"MerchantReference\" = 'CASH-1'", ("id", (long)res["SystemReference"])));
 
-            Assert.Equal("Invalid request", (string)Call("PayByCashService", merchant, new { AmountTrxn = 0 })["Message"]);
+            Assert.Equal("Invalid request", (string)TerminalCall("PayByCashService", merchant, new { AmountTrxn = 0 })["Message"]);
         }
     }
 }

@@ -12,13 +12,6 @@ namespace PayLinkManagement.Tests
     /// <summary>Apple Pay sessions, Samsung Pay, card tokenization and loyalty points, through their stand-ins.</summary>
     public class PaymentMethodTests
     {
-        private static JObject Signed(TestMerchant merchant, object fields)
-        {
-            var body = merchant.Signed();
-            body.Merge(JObject.FromObject(fields));
-            return body;
-        }
-
         private static JObject TokenizedMerchant(out TestMerchant merchant, out string apiKey)
         {
             merchant = CreateMerchant();

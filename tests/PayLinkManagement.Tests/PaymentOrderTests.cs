@@ -19,18 +19,9 @@ namespace PayLinkManagement.Tests
             return merchant;
         }
 
-        private static JObject Call(string service, TestMerchant merchant, object fields = null)
-        {
-            var body = fields == null ? new JObject() : JObject.FromObject(fields);
-            body["MerchantId"] = merchant.MerchantId;
-            body["TerminalId"] = merchant.TerminalId;
-            body["DateTimeLocalTrxn"] = NewDateTimeLocalTrxn();
-            return Post(service, body, Basic(merchant.UserName));
-        }
-
         private static JObject NewOrder(TestMerchant merchant, decimal amount = 80m, string reference = "INV-1")
         {
-            var res = Call("InitiateOrderService", merchant, new { Amount = amount, Currency = 818, MerchantReference = reference, PayerName = "Sara Adel" });
+            var res = TerminalCall("InitiateOrderService", merchant, new { Amount = amount, Currency = 818, MerchantReference = reference, PayerName = "Sara Adel" });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             return res;
         }
@@ -46,7 +37,7 @@ namespace PayLinkManagement.Tests
         public void InitiateOrder_creates_a_card_order_and_refuses_a_terminal_with_no_payment_method()
         {
             var merchant = OrderMerchant();
-            var res = Call("InitiateOrderService", merchant, new { AmountTrxn = 2500, Currency = 818, MerchantReference = "INV-7", Message = "Two books" });
+            var res = TerminalCall("InitiateOrderService", merchant, new { AmountTrxn = 2500, Currency = 818, MerchantReference = "INV-7", Message = "Two books" });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.EndsWith("?POID=" + (string)res["OrderRefId"], (string)res["OrderURL"]);
             var order = CloudOrder(res);
@@ -55,9 +46,9 @@ namespace PayLinkManagement.Tests
             Assert.Equal(2, (int)order["PaymentMethod"]);
             Assert.Equal("Pending", (string)order["OrderStatus"]);
 
-            Assert.Equal("Invalid currency", (string)Call("InitiateOrderService", merchant, new { Amount = 10, Currency = 999 })["Message"]);
+            Assert.Equal("Invalid currency", (string)TerminalCall("InitiateOrderService", merchant, new { Amount = 10, Currency = 999 })["Message"]);
             var cashOnly = CreateMerchant(cardTerminal: false);
-            Assert.Equal("No payment method is open to this terminal", (string)Call("InitiateOrderService", cashOnly, new { Amount = 10, Currency = 818 })["Message"]);
+            Assert.Equal("No payment method is open to this terminal", (string)TerminalCall("InitiateOrderService", cashOnly, new { Amount = 10, Currency = 818 })["Message"]);
         }
 
         [Fact]
@@ -65,14 +56,14 @@ namespace PayLinkManagement.Tests
         {
             var merchant = OrderMerchant();
             var order = NewOrder(merchant, 150.5m);
-            var res = Call("FetchOrderDetailsService", merchant, new { POID = (string)order["OrderRefId"] });
+            var res = TerminalCall("FetchOrderDetailsService", merchant, new { POID = (string)order["OrderRefId"] });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal((long)order["OrderId"], (long)res["Id"]);
             Assert.Equal(150.5m, (decimal)res["Amount"]);
             Assert.Equal("12 Tahrir St - Cairo", (string)res["MerchantAddress"]);
             Assert.Equal((string)CloudOrder(order)["YallaCode"], (string)res["YallaCode"]);
 
-            Assert.Equal("Order not found", (string)Call("FetchOrderDetailsService", merchant, new { POID = "NO-SUCH-ORDER" })["Message"]);
+            Assert.Equal("Order not found", (string)TerminalCall("FetchOrderDetailsService", merchant, new { POID = "NO-SUCH-ORDER" })["Message"]);
         }
 
         [Fact]
@@ -80,12 +71,12 @@ namespace PayLinkManagement.Tests
         {
             var merchant = OrderMerchant();
             var order = NewOrder(merchant);
-            var res = Call("GetYallaOrderDetailsService", merchant, new { YallaCode = (string)CloudOrder(order)["YallaCode"] });
+            var res = TerminalCall("GetYallaOrderDetailsService", merchant, new { YallaCode = (string)CloudOrder(order)["YallaCode"] });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal((long)order["OrderId"], (long)res["Id"]);
             Assert.Equal("Pending", (string)res["OrderStatus"]);
 
-            Assert.Equal("Order not found", (string)Call("GetYallaOrderDetailsService", merchant, new { YallaCode = "1" })["Message"]);
+            Assert.Equal("Order not found", (string)TerminalCall("GetYallaOrderDetailsService", merchant, new { YallaCode = "1" })["Message"]);
         }
 
         [Fact]
@@ -93,15 +84,15 @@ namespace PayLinkManagement.Tests
         {
             var merchant = OrderMerchant();
             var order = NewOrder(merchant);
-            Assert.Equal("Request fields required: PaymentRefNumber", (string)Call("ConfirmPaymentOrderService", merchant, new { OrderId = (string)order["OrderId"] })["Message"]);
-            var res = Call("ConfirmPaymentOrderService", merchant, new { OrderId = (string)order["OrderId"], PaymentRefNumber = "RRN-1", BraroNiaTxnSource = "Card" });
+            Assert.Equal("Request fields required: PaymentRefNumber", (string)TerminalCall("ConfirmPaymentOrderService", merchant, new { OrderId = (string)order["OrderId"] })["Message"]);
+            var res = TerminalCall("ConfirmPaymentOrderService", merchant, new { OrderId = (string)order["OrderId"], PaymentRefNumber = "RRN-1", BraroNiaTxnSource = "Card" });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             var cloud = CloudOrder(order);
             Assert.Equal("Paid", (string)cloud["OrderStatus"]);
             Assert.Equal(merchant.UserName + "@shop.example", (string)cloud["Payments"][0]["MerchantEmail"]);
 
             var till = CreateMerchant();
-            Assert.Equal("This terminal cannot do this", (string)Call("ConfirmPaymentOrderService", till, new { OrderId = (string)order["OrderId"], PaymentRefNumber = "RRN-2" })["Message"]);
+            Assert.Equal("This terminal cannot do this", (string)TerminalCall("ConfirmPaymentOrderService", till, new { OrderId = (string)order["OrderId"], PaymentRefNumber = "RRN-2" })["Message"]);
         }
 
         [Fact]
@@ -109,14 +100,14 @@ namespace PayLinkManagement.Tests
         {
             var merchant = OrderMerchant();
             var order = NewOrder(merchant);
-            Call("ConfirmPaymentOrderService", merchant, new { OrderId = (string)order["OrderId"], PaymentRefNumber = "RRN-9", BraroNiaTxnSource = "Card" });
-            var res = Call("GetOrderStatusService", merchant, new { OrderId = (string)order["OrderId"] });
+            TerminalCall("ConfirmPaymentOrderService", merchant, new { OrderId = (string)order["OrderId"], PaymentRefNumber = "RRN-9", BraroNiaTxnSource = "Card" });
+            var res = TerminalCall("GetOrderStatusService", merchant, new { OrderId = (string)order["OrderId"] });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal("Paid", (string)res["OrderStatus"]);
             Assert.Equal("RRN-9", (string)res["NetworkReference"]);
             Assert.Equal("Card", (string)res["PaidThrough"]);
 
-            Assert.Equal("Order not found", (string)Call("GetOrderStatusService", merchant, new { OrderId = "1" })["Message"]);
+            Assert.Equal("Order not found", (string)TerminalCall("GetOrderStatusService", merchant, new { OrderId = "1" })["Message"]);
         }
 
         [Fact]
@@ -124,19 +115,19 @@ namespace PayLinkManagement.Tests
         {
             var merchant = OrderMerchant();
             var order = NewOrder(merchant);
-            Assert.True((bool)Call("CancelOrderService", merchant, new { OrderId = (long)order["OrderId"] })["Success"]);
+            Assert.True((bool)TerminalCall("CancelOrderService", merchant, new { OrderId = (long)order["OrderId"] })["Success"]);
             Assert.Equal("Cancelled", (string)CloudOrder(order)["OrderStatus"]);
-            Assert.Equal("Order is Cancelled", (string)Call("CancelOrderService", merchant, new { OrderId = (long)order["OrderId"] })["Message"]);
+            Assert.Equal("Order is Cancelled", (string)TerminalCall("CancelOrderService", merchant, new { OrderId = (long)order["OrderId"] })["Message"]);
         }
 
         [Fact]
         public void CheckOpenOrders_gives_the_terminals_last_open_order_in_minor_units()
         {
             var merchant = OrderMerchant();
-            Assert.Equal("The terminal has no open order", (string)Call("CheckOpenOrdersService", merchant)["Message"]);
+            Assert.Equal("The terminal has no open order", (string)TerminalCall("CheckOpenOrdersService", merchant)["Message"]);
             NewOrder(merchant, 10m, "INV-1");
             var last = NewOrder(merchant, 12.75m, "INV-2");
-            var res = Call("CheckOpenOrdersService", merchant);
+            var res = TerminalCall("CheckOpenOrdersService", merchant);
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal((long)last["OrderId"], (long)res["OrderId"]);
             Assert.Equal(1275m, (decimal)res["AmountTrxn"]);
@@ -150,8 +141,8 @@ namespace PayLinkManagement.Tests
             var paid = NewOrder(merchant, 30m, "A-1");
             NewOrder(merchant, 20m, "A-2");
             NewOrder(merchant, 5m, "B-1");
-            Call("ConfirmPaymentOrderService", merchant, new { OrderId = (string)paid["OrderId"], PaymentRefNumber = "RRN-1" });
-            var res = Call("SearchOrdersService", merchant, new { MerchantReference = "A-", PageSize = 1, CurrentPage = 1 });
+            TerminalCall("ConfirmPaymentOrderService", merchant, new { OrderId = (string)paid["OrderId"], PaymentRefNumber = "RRN-1" });
+            var res = TerminalCall("SearchOrdersService", merchant, new { MerchantReference = "A-", PageSize = 1, CurrentPage = 1 });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal(2, (int)res["TotalCount"]);
             Assert.Equal(30m, (decimal)res["TotalPaidAmount"]);
@@ -164,8 +155,8 @@ namespace PayLinkManagement.Tests
         {
             var merchant = OrderMerchant();
             var order = NewOrder(merchant, 42m);
-            Call("ConfirmPaymentOrderService", merchant, new { OrderId = (string)order["OrderId"], PaymentRefNumber = "RRN-5", BraroNiaTxnSource = "Wallet" });
-            var res = Call("SearchOrderPaymentsService", merchant, new { PageSize = 10, CurrentPage = 1 });
+            TerminalCall("ConfirmPaymentOrderService", merchant, new { OrderId = (string)order["OrderId"], PaymentRefNumber = "RRN-5", BraroNiaTxnSource = "Wallet" });
+            var res = TerminalCall("SearchOrderPaymentsService", merchant, new { PageSize = 10, CurrentPage = 1 });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal(42m, (decimal)res["TotalAmount"]);
             var payment = Assert.Single(res["PaymentsList"]);
@@ -178,8 +169,8 @@ namespace PayLinkManagement.Tests
         {
             var merchant = OrderMerchant();
             var order = NewOrder(merchant);
-            Assert.Equal("Request fields required: POID", (string)Call("PayOnDeliveryService", merchant, new { PayerName = "Mona" })["Message"]);
-            var res = Call("PayOnDeliveryService", merchant, new { OrderId = (string)order["OrderId"], PayerName = "Mona Ali", PayerAddress = "5 Nile St, Giza" });
+            Assert.Equal("Request fields required: POID", (string)TerminalCall("PayOnDeliveryService", merchant, new { PayerName = "Mona" })["Message"]);
+            var res = TerminalCall("PayOnDeliveryService", merchant, new { OrderId = (string)order["OrderId"], PayerName = "Mona Ali", PayerAddress = "5 Nile St, Giza" });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal("5 Nile St, Giza", (string)res["PayerAddress"]);
             var cloud = CloudOrder(order);
@@ -193,14 +184,14 @@ namespace PayLinkManagement.Tests
             var merchant = OrderMerchant();
             var order = NewOrder(merchant, 80m);
             string yallaCode = (string)CloudOrder(order)["YallaCode"];
-            Assert.Equal("Request fields required: YallaCode", (string)Call("PayYallaCodeOrderService", merchant, new { OrderId = (string)order["OrderId"], PaymentRefNumber = "C-1", Amount = 80 })["Message"]);
-            var res = Call("PayYallaCodeOrderService", merchant, new { OrderId = (string)order["OrderId"], YallaCode = yallaCode, PaymentRefNumber = "C-1", PaymentMethod = 4, Amount = 80, MobileNumber = "201001112223" });
+            Assert.Equal("Request fields required: YallaCode", (string)TerminalCall("PayYallaCodeOrderService", merchant, new { OrderId = (string)order["OrderId"], PaymentRefNumber = "C-1", Amount = 80 })["Message"]);
+            var res = TerminalCall("PayYallaCodeOrderService", merchant, new { OrderId = (string)order["OrderId"], YallaCode = yallaCode, PaymentRefNumber = "C-1", PaymentMethod = 4, Amount = 80, MobileNumber = "201001112223" });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal("Paid", (string)CloudOrder(order)["OrderStatus"]);
             long id = long.Parse((string)res["TransNumber"]);
             Assert.Equal("8000|818|0|" + yallaCode, Scalar("select \"Amount\" || '|' || \"CurrencyId\" || '|' || \"ResponseCode\" || '|' || \"InvoiceNumber\" from \"Transaction\" where \"ID\" = @id", ("id", id)));
 
-            res = Call("PayYallaCodeOrderService", merchant, new { OrderId = (string)order["OrderId"], YallaCode = yallaCode, PaymentRefNumber = "C-2", Amount = 80 });
+            res = TerminalCall("PayYallaCodeOrderService", merchant, new { OrderId = (string)order["OrderId"], YallaCode = yallaCode, PaymentRefNumber = "C-2", Amount = 80 });
             Assert.Equal("Order is Paid", (string)res["Message"]);
         }
 
@@ -210,16 +201,16 @@ namespace PayLinkManagement.Tests
             var merchant = OrderMerchant();
             var order = NewOrder(merchant);
             string poid = (string)order["OrderRefId"], mobile = "2011" + merchant.MerchantId;
-            var sent = Call("SendMobilePayOTPService", merchant, new { POID = poid, Amount = 80, Currency = 818, MerchantName = "Nile Books", MobileNumber = mobile });
+            var sent = TerminalCall("SendMobilePayOTPService", merchant, new { POID = poid, Amount = 80, Currency = 818, MerchantName = "Nile Books", MobileNumber = mobile });
             Assert.True((bool)sent["Success"], (string)sent["Message"]);
             var sms = JArray.Parse(new HttpClient().GetStringAsync("http://127.0.0.1:8090/sms/messages?mobile=" + mobile).Result).Last;
             string otp = Regex.Match((string)sms["Text"], @"Nile Books is (\d{6})").Groups[1].Value;
 
             object Check(string code) => new { NotificationId = (long)sent["NotificationId"], POID = poid, MobileNumber = mobile, OTP = code };
-            Assert.Equal("Invalid or expired OTP", (string)Call("CheckMobilePayOTPService", merchant, Check(otp == "000000" ? "111111" : "000000"))["Message"]);
-            Assert.True((bool)Call("CheckMobilePayOTPService", merchant, Check(otp))["Success"]);
-            Assert.False((bool)Call("CheckMobilePayOTPService", merchant, Check(otp))["Success"]);
-            Assert.Equal("Order not found", (string)Call("SendMobilePayOTPService", merchant, new { POID = "NO-SUCH-ORDER", MobileNumber = mobile })["Message"]);
+            Assert.Equal("Invalid or expired OTP", (string)TerminalCall("CheckMobilePayOTPService", merchant, Check(otp == "000000" ? "111111" : "000000"))["Message"]);
+            Assert.True((bool)TerminalCall("CheckMobilePayOTPService", merchant, Check(otp))["Success"]);
+            Assert.False((bool)TerminalCall("CheckMobilePayOTPService", merchant, Check(otp))["Success"]);
+            Assert.Equal("Order not found", (string)TerminalCall("SendMobilePayOTPService", merchant, new { POID = "NO-SUCH-ORDER", MobileNumber = mobile })["Message"]);
         }
     }
 }

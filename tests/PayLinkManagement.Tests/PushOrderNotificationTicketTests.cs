@@ -11,23 +11,11 @@ namespace PayLinkManagement.Tests
     /// <summary>Push payment orders, the merchant app's notifications and support tickets.</summary>
     public class PushOrderNotificationTicketTests
     {
-        private static JObject Call(string service, TestMerchant merchant, object body)
-        {
-            var request = JObject.FromObject(body);
-            request["DateTimeLocalTrxn"] = NewDateTimeLocalTrxn();
-            return Post(service, request, Basic(merchant.UserName));
-        }
-
         private static long PushOrder(TestMerchant merchant)
         {
             var res = Call("PushPaymentOrderService", merchant, new { AmountTrxn = 150.5m, Currency = 818, MerchantReference = "INV-1", MobileNumber = "201001234567" });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             return (long)res["OrderId"];
-        }
-
-        private static object MerchantRefId(TestMerchant merchant)
-        {
-            return Scalar("select \"MerchantRefId\" from \"Merchant\" where \"MerchantId\" = @m::numeric", ("m", merchant.MerchantId));
         }
 
         private static long AddNotification(TestMerchant merchant, string userName)

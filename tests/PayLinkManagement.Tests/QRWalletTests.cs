@@ -38,13 +38,6 @@ namespace PayLinkManagement.Tests
             return JObject.Parse(reply);
         }
 
-        private static JObject Signed(TestMerchant merchant, object fields)
-        {
-            var body = merchant.Signed();
-            body.Merge(JObject.FromObject(fields));
-            return body;
-        }
-
         [Fact]
         public void The_static_QR_parses_back_to_the_merchant()
         {

@@ -12,33 +12,18 @@ namespace PayLinkManagement.Tests
     public class RefundTests
     {
         private static readonly string Expiry = DateTime.Now.AddYears(2).ToString("yyMM");
-        private static readonly Random random = new Random();
-
-        private static string NewCard()
-        {
-            string body = "4" + string.Concat(Enumerable.Range(0, 14).Select(_ => random.Next(10)));
-            int sum = body.Reverse().Select((c, i) => i % 2 == 1 ? c - '0' : ((c - '0') * 2 > 9 ? (c - '0') * 2 - 9 : (c - '0') * 2)).Sum();
-            return body + (10 - sum % 10) % 10;
-        }
-
-        private static JObject Call(TestMerchant merchant, string service, object body)
-        {
-            var request = JObject.FromObject(body);
-            request["DateTimeLocalTrxn"] = NewDateTimeLocalTrxn();
-            return Post(service, request, Basic(merchant.UserName));
-        }
 
         /// <summary>A card sale of the merchant; its SystemReference.</summary>
         private static long Sale(TestMerchant merchant, string pan, decimal amount)
         {
-            var sale = Call(merchant, "PayByCardService", new { AmountTrxn = amount, PAN = pan, DateExpiration = Expiry, cvv2 = "123", CardHolderName = "Refund Holder" });
+            var sale = Call("PayByCardService", merchant, new { AmountTrxn = amount, PAN = pan, DateExpiration = Expiry, cvv2 = "123", CardHolderName = "Refund Holder" });
             Assert.True((bool)sale["Success"], (string)sale["Message"]);
             return long.Parse((string)sale["SystemReference"]);
         }
 
         private static JObject Refund(TestMerchant merchant, long txnId, decimal amount, string pan = null)
         {
-            return Call(merchant, "RefundTransactionService", new { TxnId = txnId, Amount = amount, PAN = pan, DateExpiration = Expiry, RefundReason = "Returned goods" });
+            return Call("RefundTransactionService", merchant, new { TxnId = txnId, Amount = amount, PAN = pan, DateExpiration = Expiry, RefundReason = "Returned goods" });
         }
 
         private static JObject StandIn(string path, object body)

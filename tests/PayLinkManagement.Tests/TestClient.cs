@@ -20,6 +20,7 @@ namespace PayLinkManagement.Tests
         private static readonly HttpClient http = new HttpClient { BaseAddress = new Uri(Environment.GetEnvironmentVariable("PAYLINK_URL") ?? "http://127.0.0.1:8080/") };
         private static readonly string connectionString = Environment.GetEnvironmentVariable("PAYLINK_DB") ?? "Host=127.0.0.1;Port=5433;Database=paylink;Username=postgres";
         private static int seconds;
+        private static readonly Random random = new Random();
         private static int nextId = new Random().Next(1000000, 9000000);
 
         private static readonly DateTime start = DateTime.Now.AddMinutes(-5);
@@ -58,6 +59,51 @@ namespace PayLinkManagement.Tests
         public static (string, string) Basic(string userName, string password = Password)
         {
             return ("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
+        }
+
+        /// <summary>A call as the merchant's user (Basic), with a fresh DateTimeLocalTrxn.</summary>
+        public static JObject Call(string service, TestMerchant merchant, object body)
+        {
+            var request = JObject.FromObject(body);
+            request["DateTimeLocalTrxn"] = NewDateTimeLocalTrxn();
+            return Post(service, request, Basic(merchant.UserName));
+        }
+
+        /// <summary>The same call with the merchant's MerchantId and TerminalId in the body.</summary>
+        public static JObject TerminalCall(string service, TestMerchant merchant, object fields = null)
+        {
+            var body = fields == null ? new JObject() : JObject.FromObject(fields);
+            body["MerchantId"] = merchant.MerchantId;
+            body["TerminalId"] = merchant.TerminalId;
+            return Call(service, merchant, body);
+        }
+
+        /// <summary>Sets up billers, invoices and merchant accounts at the invoice-cloud stand-in.</summary>
+        public static JObject Cloud(string route, object body)
+        {
+            var content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            return JObject.Parse(new HttpClient().PostAsync("http://127.0.0.1:8090/invc/setup/" + route, content).Result.Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>A new card number of the prefix with a right check digit, so that the card switch opens it with 5000.00.</summary>
+        public static string NewCard(string prefix = "4")
+        {
+            string body = prefix + string.Concat(Enumerable.Range(0, 15 - prefix.Length).Select(_ => random.Next(10)));
+            int sum = body.Reverse().Select((c, i) => i % 2 == 1 ? c - '0' : ((c - '0') * 2 > 9 ? (c - '0') * 2 - 9 : (c - '0') * 2)).Sum();
+            return body + (10 - sum % 10) % 10;
+        }
+
+        public static object MerchantRefId(TestMerchant merchant)
+        {
+            return Scalar("select \"MerchantRefId\" from \"Merchant\" where \"MerchantId\" = @m::numeric", ("m", merchant.MerchantId));
+        }
+
+        /// <summary>The merchant's signed fields with these fields merged in.</summary>
+        public static JObject Signed(TestMerchant merchant, object fields)
+        {
+            var body = merchant.Signed();
+            body.Merge(JObject.FromObject(fields));
+            return body;
         }
 
         public static string Sign(Dictionary<string, string> fields, string key)

@@ -11,13 +11,6 @@ namespace PayLinkManagement.Tests
     /// <summary>Transaction history, dashboard, receipts, mail and SMS, and the financial reports, over transactions stored as test data.</summary>
     public class TransactionHistoryTests
     {
-        private static JObject Call(string service, TestMerchant merchant, object body)
-        {
-            var request = JObject.FromObject(body);
-            request["DateTimeLocalTrxn"] = NewDateTimeLocalTrxn();
-            return Post(service, request, Basic(merchant.UserName));
-        }
-
         /// <summary>Stores an approved card transaction (type 1 sale, 2 refund) of the merchant's terminal, amounts in minor units.</summary>
         private static long AddTransaction(TestMerchant merchant, int type, long amount, int responseCode = 0, long tip = 0, long? originalId = null,
             string receiptNo = null, double hoursAgo = 1, string invoiceNo = null)
