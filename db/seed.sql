@@ -135,7 +135,8 @@ INSERT INTO "NotificationMessage" VALUES
   ('NewUserMailSubject', 'Your PayLink user', 'مستخدم PayLink الخاص بك'),
   ('NewUserMailBody', 'Dear {0}, your user name is {1} and your password is {2}. Please change it when you log in.',
    'عزيزي {0}، اسم المستخدم {1} وكلمة المرور {2}. يرجى تغييرها عند تسجيل الدخول.');
-INSERT INTO "TransactionTypes" VALUES (1, 'Card Sale', 'بيع بالبطاقة', 1, false), (2, 'Card Refund', 'استرداد بالبطاقة', 1, true);
+INSERT INTO "TransactionTypes" VALUES (1, 'Card Sale', 'بيع بالبطاقة', 1, false), (2, 'Card Refund', 'استرداد بالبطاقة', 1, true),
+  (3, 'Card Capture', 'تحصيل بالبطاقة', 1, false), (4, 'Card Authorisation', 'تفويض بالبطاقة', 1, false);
 INSERT INTO "ErrorMessage" VALUES
   ('PushedOrderIdNotFound', 'The pushed order was not found', 'لم يتم العثور على الطلب المرسل'),
   ('PushOrderExpired', 'The order has expired', 'انتهت صلاحية الطلب'),
@@ -169,7 +170,7 @@ INSERT INTO "ErrorMessage" VALUES
   ('Meeza3DSSecureHashEmpty', 'The 3-D Secure result is not signed', 'نتيجة التحقق الآمن غير موقعة'),
   ('Meeza3DSSecureHashWrong', 'The signature of the 3-D Secure result is wrong', 'توقيع نتيجة التحقق الآمن غير صحيح'),
   ('Meeza3DSVerificationStatusFailed', 'The cardholder could not be verified', 'تعذر التحقق من حامل البطاقة');
-INSERT INTO "TransactionTypes" VALUES (41, 'Cash Payment', 'دفع نقدي', 4, false);
+INSERT INTO "TransactionTypes" VALUES (41, 'Cash Payment', 'دفع نقدي', 4, false), (39, 'Cash', 'نقدي', 4, false);
 -- src/PayLinkManagement.cs: the MoMo host serves bank 1; the BENEFIT gateway; texts.
 UPDATE "Host" SET "BankId" = 1 WHERE "HostRefId" = 20;
 INSERT INTO "Host" ("HostRefId", "HostName", "MessageType", "MessageFormat", "ServerIP", "BankId") VALUES (40, 'BENEFIT', 1, 7, 'http://127.0.0.1:8090/benefit', 1);
@@ -214,7 +215,11 @@ INSERT INTO "SysConfiguration" ("Name", "BankId", "Value") VALUES ('EnableMultiR
   ('OrderPaymentARSMSTemplate', NULL, 'عزيزي {PayerName}، تم استلام دفعتك بمبلغ {TransactionAmount}. المرجع {PaymentRefNumber}'),
   ('OrderRequestENSMSTemplate', NULL, 'Dear {PayerName}, please pay {TransactionAmount}: {PayLink}'),
   ('OrderRequestARSMSTemplate', NULL, 'عزيزي {PayerName}، يرجى دفع {TransactionAmount}: {PayLink}'),
-  ('TransactionSMSTemplate', NULL, 'Paid {CUR} {AMT} by card {CRD} at {MN} ({MID}) on {DT}, receipt {RN} {RL}');
+  ('TransactionSMSTemplate', NULL, 'Paid {CUR} {AMT} by card {CRD} at {MN} ({MID}) on {DT}, receipt {RN} {RL}'),
+  ('OrderPaymentSubjectEmailTemplate', 1, 'Payment receipt {PaymentRefNumber}'),
+  ('OrderPaymentBodyEmailTemplate', 1, 'Dear {PayerName}, you paid {TransactionAmount} to {Description}. Receipt number {PaymentRefNumber}. Your receipt: {PayLink}'),
+  ('OrderRequestSubjectEmailTemplate', 1, 'Payment request of {TransactionAmount}'),
+  ('OrderRequestBodyEmailTemplate', 1, 'Dear {PayerName}, please pay {TransactionAmount}: {PayLink} {Description}');
 INSERT INTO "NotificationMessage" VALUES
   ('TransactionReceiptEmailSubject', 'Your receipt {0} from {1}', 'إيصالك {0} من {1}'),
   ('TransactionReceiptEmailBody', 'Dear customer, you paid {0} {1} to {2} on {3:dd/MM/yyyy HH:mm}. Receipt number {4}. Your receipt: {5}',

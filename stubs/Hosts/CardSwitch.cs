@@ -2,8 +2,8 @@
 // A card is approved when its check digit is right and it has not expired (Expiry is YYMM); each card it has not seen
 // opens with a balance of 5000.00 (500000 minor units). Sales (1200) and authorisations (1100) take from that balance,
 // a balance inquiry (1100, processing code 31) reads it, and the authorisations it gave are kept by their RRN so that
-// a completion (1220) captures one, up to its amount, and a reversal (1420) gives its amount back. The sales are kept by their
-// RRN too: a refund (1200, processing code 20) of one (OriginalRRN, leading zeros or not) gives back to its card up to what is left of it.
+// a completion (1220) captures one, up to its amount, and a reversal (1420) gives its amount back. The sales, and the completions,
+// are kept by their RRN too: a refund (1200, processing code 20) of one (OriginalRRN, leading zeros or not) gives back to its card up to what is left of it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -63,7 +63,7 @@ namespace Hosts
                     }
                     auth.Open = false;
                     balances[auth.Pan] += mti == "1220" ? auth.Amount - amount : auth.Amount;
-                    return Approve(null, null);
+                    return Approve(null, mti == "1220" ? new Authorization { Pan = auth.Pan, Amount = amount, Open = false } : null);
                 }
                 if (mti == "1200" && ((string)body["ProcessingCode"] ?? string.Empty).StartsWith("20"))
                 {

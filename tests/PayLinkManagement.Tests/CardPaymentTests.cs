@@ -67,6 +67,8 @@ namespace PayLinkManagement.Tests
             Assert.Equal(4750m, (decimal)Call("BalanceInquiryService", merchant, new { PAN = pan, DateExpiration = Expiry, CurrencyCode = "818" })["Amount"]);
 
             Assert.Equal("The transaction is already captured or voided", (string)Call("CaptureService", merchant, capture)["Message"]);
+            var refund = Call("RefundTransactionService", merchant, new { TxnId = (string)captured["SystemReference"], Amount = 100, PAN = pan, DateExpiration = Expiry });
+            Assert.True((bool)refund["Success"], (string)refund["Message"]);
         }
 
         [Fact]

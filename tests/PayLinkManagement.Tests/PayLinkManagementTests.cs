@@ -131,6 +131,8 @@ namespace PayLinkManagement.Tests
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal("Approved", (string)res["Message"]);
             Assert.Equal(2500m, Scalar("select \"Amount\" from \"Transaction\" where \"ID\" = @id and \"MerchantReference\" = 'CASH-1'", ("id", (long)res["SystemReference"])));
+            var refundOrder = TerminalCall("PushPaymentOrderService", merchant, new { AmountTrxn = 10, Currency = 818, TxnType = "Refund", OriginalTxnId = (long)res["SystemReference"] });
+            Assert.True((bool)refundOrder["Success"], (string)refundOrder["Message"]);
 
             Assert.Equal("Invalid request", (string)TerminalCall("PayByCashService", merchant, new { AmountTrxn = 0 })["Message"]);
         }

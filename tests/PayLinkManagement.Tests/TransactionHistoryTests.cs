@@ -57,6 +57,56 @@ namespace PayLinkManagement.Tests
             Assert.Equal("Declined", (string)res["Transactions"].SelectMany(d => d["DateTransactions"]).Single(t => (string)t["Amnt"] == "999")["Status"]);
         }
 
+        private static readonly string Expiry = DateTime.Now.AddYears(2).ToString("yyMM");
+
+        private static JObject Pay(TestMerchant merchant, decimal amount, bool authorizeOnly = false, string pan = null)
+        {
+            var res = Call("PayByCardService", merchant, new { AmountTrxn = amount, PAN = pan ?? NewCard(), DateExpiration = Expiry, cvv2 = "123",
+                CardHolderName = "Sara Adel", AuthorizeOnly = authorizeOnly });
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            return res;
+        }
+
+        [Fact]
+        public void Card_authorisation_capture_and_cash_payments_made_by_the_jobs_show_in_the_history_chart_and_reports()
+        {
+            var merchant = CreateMerchant();
+            string pan = NewCard();
+            var sale = Pay(merchant, 100, pan: pan);
+            Pay(merchant, 40);
+            var auth = Pay(merchant, 30, authorizeOnly: true);
+            Assert.True((bool)Call("CaptureService", merchant, new { SystemReference = (string)auth["SystemReference"], NetworkReference = (string)auth["NetworkReference"] })["Success"]);
+            Pay(merchant, 20, authorizeOnly: true);
+            Assert.True((bool)TerminalCall("PayByCashService", merchant, new { AmountTrxn = 2500, CurrencyCodeTrxn = 818 })["Success"]);
+            Assert.True((bool)TerminalCall("PayByCashService", merchant, new { AmountTrxn = 1500, CurrencyCodeTrxn = 818 })["Success"]);
+            var refund = Call("RefundTransactionService", merchant, new { TxnId = (string)sale["SystemReference"], Amount = 25, PAN = pan, DateExpiration = Expiry, RefundReason = "Damaged box" });
+            Assert.True((bool)refund["Success"], (string)refund["Message"]);
+
+            var history = Call("FilterTransactionsService", merchant, new { DateFrom = "20200101", DateTo = DateTime.Now.AddDays(1).ToString("yyyyMMdd") });
+            var rows = history["Transactions"].SelectMany(d => d["DateTransactions"]).ToList();
+            Assert.Equal(8, (int)history["TotalCountAllTransaction"]);
+            Assert.Equal(10000 + 4000 + 3000 + 3000 + 2000 + 2500 + 1500 - 2500, (decimal)history["TotalAmountAllTransaction"]);
+            Assert.Equal(new[] { "Card Authorisation", "Card Authorisation", "Card Capture", "Cash", "Cash" },
+                rows.Select(r => (string)r["TransType"]).Where(t => t != "Card Sale" && t != "Card Refund").OrderBy(t => t));
+            Assert.All(rows.Where(r => (string)r["TransType"] == "Card Authorisation"), r => Assert.False((bool)r["IsSend"]));
+            var refundRow = rows.Single(r => (string)r["TransType"] == "Card Refund");
+            Assert.Equal("Damaged box", (string)refundRow["RefundReason"]);
+            Assert.Equal(merchant.UserName, (string)refundRow["RefundUserCreator"]);
+            var saleRow = rows.Single(r => (string)r["TransactionId"] == (string)sale["SystemReference"]);
+            Assert.Equal(3, (int)saleRow["TxnIcon"]);
+            Assert.Equal((string)sale["NetworkReference"], (string)saleRow["ReceiptNo"]);
+
+            var chart = Call("BuildTransactionChartService", merchant, new { DateFrom = DateTime.Now.AddDays(-1).ToString("yyyyMMdd"), DateTo = DateTime.Now.AddDays(1).ToString("yyyyMMdd") });
+            Assert.Equal(2, (int)chart["TotalCountCashTransaction"]);
+            Assert.Equal(6, (int)chart["TotalCountCardTransaction"]);
+            Assert.Equal("23500", (string)chart["TotalAmountAllTransaction"]);
+
+            var report = Call("FinancialTransactionsMerchantService", merchant, new { PageSize = 20, PageNumber = 1 });
+            Assert.Equal(8, (int)report["OrderTransactions"]["TotalCount"]);
+            string name = (string)Scalar("select \"MerchantName\" from \"Merchant\" where \"MerchantId\" = @m::numeric", ("m", merchant.MerchantId));
+            Assert.Equal(8, Call("FinancialTransactionsOperationCSVService", merchant, new { BankId = 1, MerchantName = name })["OrderTransactionsRes"].Count());
+        }
+
         [Fact]
         public void FilterTransactions_pages_the_external_transactions_of_an_invoice_cloud_merchant()
         {
@@ -120,18 +170,22 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
-        public void SendEmail_fills_the_payment_link_and_requires_the_address()
+        public void SendEmail_fills_the_banks_templates_with_the_payment_link_or_the_receipt_and_requires_the_address()
         {
             var merchant = CreateMerchant();
             var res = Call("SendEmailService", merchant, new
             {
                 EmailAddress = "hany@customer.example",
-                EmailSubject = "Payment request " + merchant.MerchantId,
-                EmailBody = "<p>Dear {PayerName}, please pay {TransactionAmount}: {PayLink}</p>",
-                NotificationData = new { NotificationType = 1, TransactionAmount = "EGP 99.00", PayLink = "http://pay.example/AB12", PayerName = "Hany" }
+                EmailSubject = "Payment request",
+                NotificationData = new { NotificationType = 1, TransactionAmount = "EGP 99.00", PayLink = "http://pay.example/" + merchant.MerchantId, PayerName = "Hany" }
             });
             Assert.True((bool)res["Success"], (string)res["Message"]);
-            Assert.Contains("Dear Hany, please pay EGP 99.00: http://pay.example/AB12", Mails("Payment request " + merchant.MerchantId).Single());
+            Assert.Contains("Dear Hany, please pay EGP 99.00: http://pay.example/" + merchant.MerchantId, Mails("Payment request of EGP 99.00").Single(m => m.Contains(merchant.MerchantId)));
+
+            var sale = Pay(merchant, 64.25m);
+            Assert.True((bool)Call("SendEmailService", merchant, new { EmailAddress = "sara@customer.example", EmailSubject = "Receipt", BraroNiaRefNo = (long)sale["SystemReference"],
+                NotificationData = new { NotificationType = 2 } })["Success"]);
+            Assert.Contains("Dear Sara Adel, you paid 64.25 EGP to Test Merchant " + merchant.MerchantId, Mails("Payment receipt " + (string)sale["NetworkReference"]).Single());
             Assert.Equal("Request fields required: Email", (string)Call("SendEmailService", merchant, new { EmailSubject = "x" })["Message"]);
         }
 

@@ -21,8 +21,8 @@ namespace Common.Constants
     public enum CardTransactionType
     {
         Purchase = 1,
-        Authorization = 2,
-        Capture = 3
+        Capture = 3,
+        Authorization = 4
     }
 
     /// <summary>The calls the 3-D Secure server takes; each is posted to {ThreeDSServerUrl}/{name}.</summary>

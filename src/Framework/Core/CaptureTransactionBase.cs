@@ -44,6 +44,7 @@ namespace Framework.Core
                 RRN = decimal.TryParse(response.UniqueReferenceNumber, out decimal rrn) ? rrn : (decimal?)null,
                 STAN = auth.STAN,
                 AuthCode = response.AuthCode,
+                ExternalReceiptNo = response.UniqueReferenceNumber,
                 MerchantReference = requestParameter.MerchantReference ?? auth.MerchantReference,
                 OriginalTxnId = auth.ID
             });

@@ -79,7 +79,7 @@ namespace SOLRANEX.DBHelper
 
         /// <summary>
         /// A page of the merchant's transactions (all matching rows counted and totalled net of refunds, with tips and fees),
-        /// each with how much was refunded of it.
+        /// each with how much was refunded of it, and a refund with its reason, source and the user who made it.
         /// </summary>
         public static List<SearchTransactionByDate> SearchTransactionsByDate(SearchTransactionByDateReq req)
         {
@@ -89,12 +89,13 @@ namespace SOLRANEX.DBHelper
                 + " coalesce(sum(case when t.\"ResponseCode\" = 0 then (case when tt.\"IsRefund\" then -1 else 1 end) * (t.\"Amount\" + t.\"FeeAmount\" + t.\"TipAmount\") end) over (), 0) as \"TotalAmount\","
                 + " coalesce(sum(case when t.\"ResponseCode\" = 0 then t.\"FeeAmount\" + t.\"TipAmount\" end) over (), 0) as \"TotalFeesAmount\","
                 + " t.\"ID\", t.\"Date\", t.\"Amount\", t.\"FeeAmount\", t.\"TipAmount\", t.\"TxnTypeId\", t.\"ResponseCode\", tt.\"IsRefund\","
-                + " r.\"Refunded\" > 0 and r.\"Refunded\" >= t.\"Amount\" + t.\"FeeAmount\" + t.\"TipAmount\" as \"IsRefunded\", r.\"Refunded\" as \"TotalAmountRefunded\","
+                + " t.\"IsRefunded\", r.\"Refunded\" as \"TotalAmountRefunded\", d.\"RefundReason\", d.\"RefundSource\", u.\"UserName\" as \"RefundUserCreatorName\","
                 + " t.\"HostRefId\", t.\"CurrencyId\", c.\"Code\" as \"Currency\", t.\"CardHolderName\", t.\"AuthCode\", t.\"MerchantReference\" as \"URN\","
                 + " te.\"TerminalId\"::text as \"TerminalId\", t.\"OriginalTxnId\", t.\"TransactionMethodId\", t.\"CardNo\","
                 + " t.\"RRN\"::bigint as \"RRN\", t.\"STAN\", t.\"ExternalReceiptNo\", t.\"Mobile\", t.\"IsCaptured\""
                 + " from \"Transaction\" t join \"TransactionTypes\" tt on tt.\"TransactionTypeId\" = t.\"TxnTypeId\""
                 + " join \"Terminal\" te on te.\"NodeId\" = t.\"TerminalNodeId\" left join \"Currency\" c on c.\"Id\" = t.\"CurrencyId\""
+                + " left join \"RefundTransactionDetails\" d on d.\"OriginalTxnId\" = t.\"ID\" left join \"UserProfile\" u on u.\"UserId\" = d.\"RefundUserCreatorId\""
                 + " cross join lateral (select coalesce(sum(x.\"Amount\" + x.\"FeeAmount\" + x.\"TipAmount\"), 0) as \"Refunded\" from \"Transaction\" x"
                 + " join \"TransactionTypes\" xt on xt.\"TransactionTypeId\" = x.\"TxnTypeId\" where x.\"OriginalTxnId\" = t.\"ID\" and xt.\"IsRefund\" and x.\"ResponseCode\" = 0) r"
                 + " where t.\"MerchantRefId\" = @MerchantRefID and (@startDate::timestamp is null or t.\"Date\" >= @startDate)"

@@ -114,6 +114,7 @@ namespace SOLRANEX.PayLinkManagement
                 RRN = decimal.TryParse(response.UniqueReferenceNumber, out decimal rrn) ? rrn : (decimal?)null,
                 STAN = transaction.SystemTraceNr,
                 AuthCode = response.AuthCode,
+                ExternalReceiptNo = response.UniqueReferenceNumber,
                 MerchantReference = requestParameter.MerchantReference
             });
             responseParameter.ActionCode = response.ActionCode;
