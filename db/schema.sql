@@ -249,9 +249,6 @@ CREATE TABLE "Legs" ("TransactionId" bigint PRIMARY KEY REFERENCES "Transaction"
   "LogisticPartnerSettlement" numeric(18,0) NOT NULL DEFAULT 0, "MerchantSettlement" numeric(18,0) NOT NULL DEFAULT 0,
   "LogisticFees" numeric(18,0) NOT NULL DEFAULT 0, "MarketplaceCommission" numeric(18,0) NOT NULL DEFAULT 0,
   "SettlementDate" timestamp);
-CREATE TABLE "RequestAndResponce" ("Id" bigserial PRIMARY KEY, "TransactionId" bigint NOT NULL REFERENCES "Transaction",
-  "HostName" varchar(100), "Request" text, "Response" text, "RequestDateTime" timestamp NOT NULL DEFAULT now(),
-  "ResponseDateTime" timestamp);
 CREATE TABLE "RefundTransactionDetails" ("Id" bigserial PRIMARY KEY, "OriginalTxnId" bigint REFERENCES "Transaction",
   "RefundReason" varchar(250), "RefundSource" int NOT NULL, "RefundUserCreatorId" int);
 CREATE TABLE "TransactionsToken" ("TransactionId" bigint PRIMARY KEY REFERENCES "Transaction", "Token" varchar(100) NOT NULL);
@@ -264,4 +261,9 @@ CREATE VIEW "ExternalTransaction" AS SELECT t."ID" AS "WalletRefNumber", t."Merc
   c."Code" AS "Currency", t."Mobile", t."Date"
   FROM "Transaction" t JOIN "Merchant" m ON m."MerchantRefId" = t."MerchantRefId" LEFT JOIN "Currency" c ON c."Id" = t."CurrencyId"
   WHERE m."IsInvoiceCloud" OR EXISTS (SELECT 1 FROM "Merchant" p WHERE p."MerchantRefId" = m."MerchantParentId" AND p."IsInvoiceCloud");
+-- What a call that stored a transaction sent to its host and got back (its communication log row).
+CREATE VIEW "RequestAndResponce" AS SELECT l."Id", l."TransactionLogId" AS "TransactionId", coalesce(h."HostName", l."ServiceName") AS "HostName",
+  l."ExternalRequest" AS "Request", l."ExternalResponse" AS "Response", l."RequestDateTime", l."ResponseDateTime"
+  FROM "CommunicationLog" l JOIN "Transaction" t ON t."ID" = l."TransactionLogId" LEFT JOIN "Host" h ON h."HostRefId" = t."HostRefId"
+  WHERE l."ExternalRequest" IS NOT NULL OR l."ExternalResponse" IS NOT NULL;
 ALTER TABLE "TokenizationAccount" ADD FOREIGN KEY ("MerchantRefId") REFERENCES "Merchant";

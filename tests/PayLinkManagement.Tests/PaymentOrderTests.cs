@@ -190,6 +190,9 @@ namespace PayLinkManagement.Tests
             Assert.Equal("Paid", (string)CloudOrder(order)["OrderStatus"]);
             long id = long.Parse((string)res["TransNumber"]);
             Assert.Equal("8000|818|0|" + yallaCode, Scalar("select \"Amount\" || '|' || \"CurrencyId\" || '|' || \"ResponseCode\" || '|' || \"InvoiceNumber\" from \"Transaction\" where \"ID\" = @id", ("id", id)));
+            var exchange = TerminalCall("FinancialTransactionsOperationGetRequestAndResponceService", merchant, new { TransactionId = id })["RequestsAndResponces"].Single();
+            Assert.Equal("C-1", (string)JObject.Parse((string)exchange["Request"])["PaymentRefNumber"]);
+            Assert.True((bool)JObject.Parse((string)exchange["Response"])["Success"]);
 
             res = TerminalCall("PayYallaCodeOrderService", merchant, new { OrderId = (string)order["OrderId"], YallaCode = yallaCode, PaymentRefNumber = "C-2", Amount = 80 });
             Assert.Equal("Order is Paid", (string)res["Message"]);

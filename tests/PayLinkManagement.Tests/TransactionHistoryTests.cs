@@ -248,16 +248,19 @@ namespace PayLinkManagement.Tests
             var merchant = CreateMerchant();
             long id = AddTransaction(merchant, 1, 15050);
             Scalar("insert into \"Legs\" values (@id, 1000, 12000, 1000, 1050, null)", ("id", id));
-            Scalar("insert into \"RequestAndResponce\" (\"TransactionId\", \"HostName\", \"Request\", \"Response\") values (@id, 'NPG', '{\"MTI\":\"1200\"}', '{\"ResponseCode\":\"00\"}')", ("id", id));
 
             var legs = Call("FinancialTransactionsOperationGetLegsService", merchant, new { TransactionId = id });
             Assert.True((bool)legs["Success"], (string)legs["Message"]);
             Assert.Equal(150.5m, (decimal)legs["Total"]);
             Assert.Equal(120m, (decimal)legs["MerchantSettlement"]);
 
-            var logs = Call("FinancialTransactionsOperationGetRequestAndResponceService", merchant, new { TransactionId = id });
+            var sale = Pay(merchant, 75);
+            var logs = Call("FinancialTransactionsOperationGetRequestAndResponceService", merchant, new { TransactionId = (long)sale["SystemReference"] });
             Assert.True((bool)logs["Success"], (string)logs["Message"]);
-            Assert.Equal("{\"ResponseCode\":\"00\"}", (string)logs["RequestsAndResponces"].Single()["Response"]);
+            var exchange = logs["RequestsAndResponces"].Single();
+            Assert.Equal("Card switch (NPG)", (string)exchange["HostName"]);
+            Assert.Equal(7500, (long)JObject.Parse((string)exchange["Request"])["Amount"]);
+            Assert.Equal((string)sale["NetworkReference"], (string)JObject.Parse((string)exchange["Response"])["RRN"]);
             Assert.Equal("Transaction not found", (string)Call("FinancialTransactionsOperationGetLegsService", merchant, new { TransactionId = -1 })["Message"]);
         }
     }

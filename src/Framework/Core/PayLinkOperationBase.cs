@@ -281,6 +281,7 @@ namespace Framework.Core
             var log = base.FillCommunicationLogObj(request);
             log.MerchantRefId = requestMerchant?.MerchantRefId;
             log.TerminalNodeId = requestTerminal?.NodeId;
+            log.TransactionLogId = TransactionLogId > 0 ? TransactionLogId : (long?)null;
             return log;
         }
 

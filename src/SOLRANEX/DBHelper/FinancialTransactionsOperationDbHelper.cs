@@ -63,7 +63,7 @@ namespace SOLRANEX.DBHelper
         /// <summary>The requests the transaction sent to hosts and their responses, in order.</summary>
         public static List<RequestAndResponce> GetRequestAndResponce(long transactionId)
         {
-            return DataAccess.Query<RequestAndResponce>("select * from \"RequestAndResponce\" where \"TransactionId\" = @transactionId order by \"RequestDateTime\", \"Id\"",
+            return DataAccess.Query<RequestAndResponce>("select * from \"RequestAndResponce\" where \"TransactionId\" = @transactionId order by \"Id\"",
                 new { transactionId });
         }
     }

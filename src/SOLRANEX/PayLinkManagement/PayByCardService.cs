@@ -96,7 +96,13 @@ namespace SOLRANEX.PayLinkManagement
                 AcquiringInstID = requestMerchant.AcquirerId
             };
             var response = new ExecuteTransactionRes();
-            adapter.ConvertFromExternalResponse(NPGCommunicator.Instance.SendMessage(adapter.ConvertToExternalRequest(transaction, MessageFormat.NPG)), response);
+            var request = adapter.ConvertToExternalRequest(transaction, MessageFormat.NPG);
+            var reply = NPGCommunicator.Instance.SendMessage(request);
+            request.PAN = request.PAN.MaskCard();
+            request.CVV2 = null;
+            ExternalRequest = JsonConvert.SerializeObject(request);
+            ExternalResponse = JsonConvert.SerializeObject(reply);
+            adapter.ConvertFromExternalResponse(reply, response);
             int responseCode;
             long id = CardTransactionDBHelper.SaveTransaction(new Common.DbPropertyLayer.Transaction
             {
@@ -117,6 +123,7 @@ namespace SOLRANEX.PayLinkManagement
                 ExternalReceiptNo = response.UniqueReferenceNumber,
                 MerchantReference = requestParameter.MerchantReference
             });
+            TransactionLogId = id;
             responseParameter.ActionCode = response.ActionCode;
             if (response.Success != SuccessEnum.Success)
             {

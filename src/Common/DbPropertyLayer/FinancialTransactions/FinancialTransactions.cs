@@ -86,7 +86,7 @@ namespace Common.DbPropertyLayer.FinancialTransactions.Operation
         public decimal MarketplaceCommission { get; set; }
     }
 
-    /// <summary>A request a transaction sent to a host and the host's response (table RequestAndResponce).</summary>
+    /// <summary>A request a transaction sent to a host and the host's response (view RequestAndResponce, times as the communication log keeps them).</summary>
     public class RequestAndResponce
     {
         public long Id { get; set; }
@@ -94,7 +94,7 @@ namespace Common.DbPropertyLayer.FinancialTransactions.Operation
         public string HostName { get; set; }
         public string Request { get; set; }
         public string Response { get; set; }
-        public DateTime RequestDateTime { get; set; }
-        public DateTime? ResponseDateTime { get; set; }
+        public string RequestDateTime { get; set; }
+        public string ResponseDateTime { get; set; }
     }
 }
