@@ -69,6 +69,14 @@ namespace PayLinkManagement.Tests
             var signed = merchant.Signed();
             Assert.True((bool)Post("MerchantDetails", signed)["Success"]);
             Assert.Equal("Request is expired or replayed", (string)Post("MerchantDetails", signed)["Message"]);
+            string token = Guid.NewGuid().ToString("N");
+            Scalar("update \"UserProfile\" set \"AuthToken\" = @t, \"AuthTokenExpiration\" = now() + interval '5 minutes' where \"UserName\" = @u", ("t", token), ("u", merchant.UserName));
+            foreach (var auth in new[] { ("Authorization", "Bearer " + token), Basic(merchant.UserName) })
+            {
+                var now = Now();
+                Assert.True((bool)Post("MerchantDetails", now, auth)["Success"]);
+                Assert.Equal("Request is expired or replayed", (string)Post("MerchantDetails", now, auth)["Message"]);
+            }
 
             var old = new { DateTimeLocalTrxn = DateTime.Now.AddHours(-1).ToString("yyyyMMddHHmmss") };
             Assert.Equal("Request is expired or replayed", (string)Post("FetchCountryListService", old)["Message"]);

@@ -22,8 +22,8 @@ using System.Web.Security;
 namespace Framework.Core
 {
     /// <summary>
-    /// A PayLink service. BeforeExecute checks the replay, logs the request, authenticates the caller
-    /// (unless AllowAnonymous) and loads the merchant, terminal and merchant channel; Execute checks
+    /// A PayLink service. BeforeExecute logs the request, authenticates the caller (unless AllowAnonymous), checks
+    /// the replay for the terminal it acts for and loads the merchant, terminal and merchant channel; Execute checks
     /// the required fields and the request, then does the work in ExecuteInternal, or in CallINVCHost
     /// for a service of the invoice cloud (one with an INVC body only, or an invoice-cloud merchant).
     /// </summary>
@@ -97,7 +97,6 @@ namespace Framework.Core
 
         protected override void BeforeExecute(T requestParameter, R responseParameter)
         {
-            ValidateRequestReplay(requestParameter.TerminalId, requestParameter.DateTimeLocalTrxn, CurrCommunicationLog);
             if (LogRequest)
             {
                 FillInternalRequest(requestParameter);
@@ -106,6 +105,7 @@ namespace Framework.Core
             {
                 CheckRequestAuth(requestParameter);
             }
+            ValidateRequestReplay(requestParameter.TerminalId, requestParameter.DateTimeLocalTrxn, CurrCommunicationLog);
             if (!string.IsNullOrWhiteSpace(requestParameter.MerchantId) || !string.IsNullOrWhiteSpace(requestParameter.TerminalId))
             {
                 ValidateTerminalWithMerchant(requestParameter, out bankId);
