@@ -201,7 +201,7 @@ namespace SOLRANEX.PayLinkManagement
 
 
                 CUBELang requestLang = string.IsNullOrWhiteSpace(System.Web.HttpContext.Current.Request.Headers[MwServerConstants.AcceptLanguageHeader]) ||
-                                                                           !(System.Web.HttpContext.Current.Request.Headers[MwServerConstants.AcceptLanguageHeader] == CUBELang.ar.ToString())
+                                                                           !string.Equals(System.Web.HttpContext.Current.Request.Headers[MwServerConstants.AcceptLanguageHeader], CUBELang.ar.ToString(), StringComparison.OrdinalIgnoreCase)
                                                                            ? CUBELang.en
                                                                            : CUBELang.ar;
                 base.RequestLanguage = requestLang;

@@ -38,6 +38,18 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
+        public void Login_in_Arabic_answers_the_Arabic_survey_and_channels_and_stores_the_users_language()
+        {
+            var merchant = CreateMerchant();
+            var login = Post("LoginService", new { UserName = merchant.UserName, Password = Encrypt3Des(Password), DateTimeLocalTrxn = NewDateTimeLocalTrxn() },
+                ("ProductId", "MerchantApp"), ("Accept-Language", "ar"));
+            Assert.True((bool)login["Success"], (string)login["Message"]);
+            Assert.Contains(login["SurveyQuestions"], q => (string)q["Question"] == "ما مدى سهولة تحصيل أول دفعة لك؟");
+            Assert.Contains(login["Channels"], c => (string)c["DisplayName"] == "بطاقة");
+            Assert.Equal("ar", (string)Scalar("select \"Lang\" from \"UserProfile\" where \"UserName\" = @u", ("u", merchant.UserName)), true);
+        }
+
+        [Fact]
         public void Login_refuses_another_app_and_blocks_after_too_many_wrong_passwords()
         {
             var merchant = CreateMerchant();
