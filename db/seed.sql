@@ -131,6 +131,7 @@ INSERT INTO "BankHost" ("BankId", "HostType", "IsMaster") VALUES (1, 1, true), (
 INSERT INTO "UserProfile" ("UserName", "UserType", "BankId", "Email") VALUES ('merchantadmin', 'BankMerchantAdmin', 1, 'merchants@bank.example');
 INSERT INTO "webpages_Membership" VALUES ((SELECT "UserId" FROM "UserProfile" WHERE "UserName" = 'merchantadmin'),
   'AQIDBAUGBwgJCgsMDQ4PEAoHS/2I1JtnHtdWgSa5zPTq4CmOiNsxcz8eQqoPb16b', now(), now(), true);
+INSERT INTO "LoginTrial" ("UserId", "LastLoginDate") SELECT "UserId", now() FROM "UserProfile";
 INSERT INTO "NotificationMessage" VALUES
   ('NewUserMailSubject', 'Your PayLink user', 'مستخدم PayLink الخاص بك'),
   ('NewUserMailBody', 'Dear {0}, your user name is {1} and your password is {2}. Please change it when you log in.',

@@ -186,6 +186,19 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
+        public void A_registered_user_who_never_logged_in_counts_a_wrong_PIN_and_old_password()
+        {
+            var merchant = Registered(RegisterMerchant());
+            var userId = Scalar("select \"UserId\" from \"UserProfile\" where \"UserName\" = @u", ("u", merchant.MerchantId));
+            var pin = Post("CheckOnlinePinService", Signed(merchant, new { UserName = merchant.MerchantId, Password = Encrypt3Des("000000", "YOUR_3DES_KEY_HERE") }));
+            Assert.Equal("Invalid user name or password", (string)pin["Message"]);
+            var res = Post("ForceUpdatePasswordService", Signed(merchant, new { UserId = userId, OldPassword = Encrypt3Des("Wrong-1", "<3DES_PASSWORD_KEY>"),
+                NewPassword = Encrypt3Des("384917", "<3DES_PASSWORD_KEY>") }));
+            Assert.Equal("The old password is incorrect", (string)res["Message"]);
+            Assert.Equal(2, Scalar("select \"TrialCount\" from \"LoginTrial\" where \"UserId\" = @u", ("u", userId)));
+        }
+
+        [Fact]
         public void FetchMerchantDetails_gives_the_pay_page_a_registered_merchants_capabilities()
         {
             var merchant = Registered(RegisterMerchant());

@@ -17,13 +17,14 @@ namespace SOLRANEX.DBHelper
                 + string.Join(", @", names) + ") returning \"" + key + "\"", args));
         }
 
-        /// <summary>Creates the user with a membership account holding the password, hashed by the membership stand-in.</summary>
+        /// <summary>Creates the user with a membership account holding the password, hashed by the membership stand-in, and its login trial count.</summary>
         public static int CreateUser(UserProfile user, string password)
         {
             user.UserId = (int)Convert.ToInt64(DataAccess.Scalar("insert into \"UserProfile\" (\"UserName\", \"UserType\", \"MerchantRefId\", \"TerminalNodeId\", \"BankId\", \"Email\", \"Phone\")"
                 + " values (@UserName, @UserType, @MerchantRefId, @TerminalNodeId, @BankId, @Email, @Phone) returning \"UserId\"", user));
             DataAccess.Execute("insert into \"webpages_Membership\" (\"UserId\", \"Password\", \"CreateDate\", \"IsConfirmed\") values (@UserId, '', now(), true)", new { user.UserId });
             WebSecurity.ResetPassword(WebSecurity.GeneratePasswordResetToken(user.UserName), password);
+            LoginTrialsDBHelper.SaveLoginTrial(new LoginTrial { UserId = user.UserId, LastLoginDate = DateTime.Now });
             return user.UserId;
         }
     }
