@@ -28,7 +28,7 @@ namespace Hosts
         public string Path;               // rest of the path after the host segment, e.g. "/send"
         public NameValueCollection Query;
         public NameValueCollection Headers;
-        public JObject Body;              // empty object when there is no body
+        public JObject Body;              // empty object when there is no body; of an array, its first object
     }
 
     public class Reply
@@ -139,7 +139,8 @@ namespace Hosts
                 var text = reader.ReadToEnd();
                 try
                 {
-                    body = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
+                    var json = string.IsNullOrWhiteSpace(text) ? new JObject() : JToken.Parse(text);
+                    body = json as JObject ?? (JObject)json.First;
                 }
                 catch (JsonException ex)
                 {

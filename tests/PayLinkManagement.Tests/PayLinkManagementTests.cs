@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SOLRANEX.Security;
 using System;
@@ -90,11 +91,14 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
-        public void PayByBenefit_gets_the_payment_page_with_the_merchants_tranportal_account()
+        public void PayByBenefit_gets_the_payment_page_at_the_merchants_tranportal_account_and_is_refused_a_wrong_password()
         {
             var merchant = CreateMerchant();
+            string key = Guid.NewGuid().ToString("N");
+            new HttpClient().PostAsync("http://127.0.0.1:8090/benefit/setup/account", new StringContent(JsonConvert.SerializeObject(
+                new { Id = "tp-" + merchant.MerchantId, Password = "tp-secret", ResourceKey = key, IV = "PGKEYENCDECIVSPC" }))).Result.EnsureSuccessStatusCode();
             Scalar("insert into \"BenefitAccount\" values (@r, @id, @pw, @key, @url, @iv)", ("r", MerchantRefId(merchant)), ("id", Rc4("tp-" + merchant.MerchantId)),
-                ("pw", Rc4("tp-secret")), ("key", Rc4("resource-key")), ("url", Rc4("http://127.0.0.1:8090/benefit")), ("iv", Rc4("PGKEYENCDECIVSPC")));
+                ("pw", Rc4("tp-secret")), ("key", Rc4(key)), ("url", Rc4("http://127.0.0.1:8090/benefit/payment/API/hosted.htm")), ("iv", Rc4("PGKEYENCDECIVSPC")));
             Scalar("insert into \"AMSBalance\" (\"MerchantRefId\", \"Balance\") values (@r, 100000)", ("r", MerchantRefId(merchant)));
             var res = TerminalCall("PayByBenefitService", merchant, new { AmountTrxn = "12.500", Currency = "48", OrderId = "ORD-1", MerchantReference = "INV-9" });
             Assert.True((bool)res["Success"], (string)res["Message"]);
@@ -104,6 +108,11 @@ namespace PayLinkManagement.Tests
             res = TerminalCall("PayByBenefitService", merchant, new { AmountTrxn = "0", Currency = "48", OrderId = "ORD-2" });
             Assert.Equal("2", (string)res["Status"]);
             Assert.Equal("Invalid amount", (string)res["ErrorText"]);
+
+            Scalar("update \"BenefitAccount\" set \"Password\" = @pw where \"MerchantRefId\" = @r", ("pw", Rc4("wrong")), ("r", MerchantRefId(merchant)));
+            res = TerminalCall("PayByBenefitService", merchant, new { AmountTrxn = "12.500", Currency = "48", OrderId = "ORD-3" });
+            Assert.Equal("2", (string)res["Status"]);
+            Assert.Equal("Invalid tranportal password", (string)res["ErrorText"]);
         }
 
         [Fact]

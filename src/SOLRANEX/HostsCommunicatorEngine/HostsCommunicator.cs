@@ -52,7 +52,7 @@ namespace SOLRANEX.HostsCommunicatorEngine
             return Exchange(notification.Action, notification, out reply);
         }
 
-        /// <summary>Posts the request as JSON; the reply is the body, also of an error status. Failed when the host was not reached or refused.</summary>
+        /// <summary>Posts the request as JSON to {ServerIP}/{path}, or to path when it is a full URL; the reply is the body, also of an error status. Failed when the host was not reached or refused.</summary>
         protected RoutingResult Exchange(string path, object request, out string reply)
         {
             using (var client = new WebClient { Encoding = Encoding.UTF8 })
@@ -60,7 +60,7 @@ namespace SOLRANEX.HostsCommunicatorEngine
                 client.Headers[HttpRequestHeader.ContentType] = "application/json";
                 try
                 {
-                    reply = client.UploadString(ServerIP.TrimEnd('/') + "/" + path, JsonConvert.SerializeObject(request));
+                    reply = client.UploadString(path.Contains("://") ? path : ServerIP.TrimEnd('/') + "/" + path, JsonConvert.SerializeObject(request));
                     return RoutingResult.Success;
                 }
                 catch (WebException ex)

@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 
 namespace SOLRANEX.HostsCommunicatorEngine
@@ -73,18 +74,29 @@ namespace SOLRANEX.HostsCommunicatorEngine
         public string ExternalRequest { get; private set; }
         public string ExternalResponse { get; private set; }
 
-        /// <summary>A BENEFIT payment initiation with the merchant's tranportal credentials, posted to {ServerIP}/PaymentInit.</summary>
+        /// <summary>
+        /// A BENEFIT payment initiation, posted to the merchant's account URL: the tranportal id and, as trandata, the payment with
+        /// the id and password, AES-256-CBC encrypted with the account's resource key and IV, in hex.
+        /// </summary>
         public ExternalResponseBase SendMessage(ExternalRequestBase request, BenefitConfigurations configurations)
         {
-            var message = JObject.FromObject(request);
+            var payment = JObject.FromObject(request);
+            payment["id"] = configurations.TranportalID;
+            payment["password"] = configurations.TranportalPassword;
+            byte[] data = Encoding.UTF8.GetBytes(new JArray(payment).ToString(Formatting.None));
+            string trandata;
+            using (var aes = Aes.Create())
+            using (var encryptor = aes.CreateEncryptor(Encoding.UTF8.GetBytes(configurations.ResourceKey), Encoding.UTF8.GetBytes(configurations.IV)))
+            {
+                trandata = BitConverter.ToString(encryptor.TransformFinalBlock(data, 0, data.Length)).Replace("-", string.Empty);
+            }
+            var message = new JArray(new JObject { ["id"] = configurations.TranportalID, ["trandata"] = trandata, ["responseURL"] = payment["responseURL"], ["errorURL"] = payment["errorURL"] });
             ExternalRequest = message.ToString(Formatting.None);
-            message["id"] = configurations.TranportalID;
-            message["password"] = configurations.TranportalPassword;
             string reply;
-            Exchange("PaymentInit", message, out reply);
+            Exchange(configurations.URL, message, out reply);
             ExternalResponse = reply;
             return reply == null ? new Common.Message.IntegrationMessages.Benefit.BenefitPayRes { status = "0", Exception = "The BENEFIT gateway could not be reached" }
-                : JsonConvert.DeserializeObject<Common.Message.IntegrationMessages.Benefit.BenefitPayRes>(reply);
+                : JsonConvert.DeserializeObject<Common.Message.IntegrationMessages.Benefit.BenefitPayRes[]>(reply)[0];
         }
 
         /// <summary>An Apple Pay call: StartAttempt asks for a merchant session at {ServerIP}/paymentSession.</summary>
