@@ -130,13 +130,15 @@ namespace PayLinkManagement.Tests
             Wallet(merchant.MerchantId, new { Id = merchant.MerchantId, Name = "Corner Shop", Balance = 0 });
             Wallet(mobile, new { Id = mobile, Name = "Mona Adel", Balance = 300 });
 
-            var sent = Post("RequestToPayService", Signed(merchant, new { Amount = 42.5m, Currency = 818, MobileNumber = mobile, MerchantReference = "INV-9" }));
+            var sent = Post("RequestToPayService", Signed(merchant, new { Amount = 42.5m, Currency = 818, MobileNumber = mobile, MerchantReference = "INV-9", Tip = 2.5m, BillNumber = "B-77" }));
             Assert.True((bool)sent["Success"], (string)sent["Message"]);
             Assert.Equal("Mona Adel", (string)sent["ReceiverName"]);
             Assert.Equal("Corner Shop", (string)sent["MName"]);
             var asked = JArray.Parse(new HttpClient().GetStringAsync("http://127.0.0.1:8090/pwms/RequestToPay?mobile=" + mobile).Result);
             Assert.Equal((long)sent["SystemReference"], (long)asked[0]["SystemReference"]);
             Assert.Equal(42.5m, (decimal)asked[0]["Amount"]);
+            Assert.Equal(2.5m, (decimal)asked[0]["Tip"]);
+            Assert.Equal("B-77", (string)asked[0]["BillNumber"]);
 
             Assert.Equal("Invalid MobileNumber.", (string)Post("RequestToPayService", Signed(merchant, new { Amount = 42.5m, Currency = 818, MobileNumber = "01199" }))["Message"]);
         }

@@ -24,7 +24,19 @@ namespace Framework.Core
                 Amount = requestParameter.Amount,
                 Currency = requestParameter.Currency,
                 ISOQR = requestParameter.ISOQR,
-                MerchantReference = requestParameter.MerchantReference
+                MerchantReference = requestParameter.MerchantReference,
+                Tip = requestParameter.Tip,
+                ConvenienceFeeFixed = requestParameter.ConvenienceFeeFixed,
+                ConvenienceFeePercentage = requestParameter.ConvenienceFeePercentage,
+                BillNumber = requestParameter.BillNumber,
+                CustomerLabel = requestParameter.CustomerLabel,
+                LoyaltyNumber = requestParameter.LoyaltyNumber,
+                PurposeOfTransaction = requestParameter.PurposeOfTransaction,
+                Validity = requestParameter.Validity,
+                TxnId = requestParameter.TxnId,
+                ConsumerMobileNumber = requestParameter.ConsumerMobileNumber,
+                PayeeNote = requestParameter.PayeeNote,
+                PayerMessage = requestParameter.PayerMessage
             };
             var hashParameters = new Dictionary<string, string>
             {

@@ -163,6 +163,18 @@ namespace Common.Message.IntegrationMessages.PWMS
         public int Currency { get; set; }
         public string ISOQR { get; set; }
         public string MerchantReference { get; set; }
+        public decimal Tip { get; set; }
+        public decimal ConvenienceFeeFixed { get; set; }
+        public decimal ConvenienceFeePercentage { get; set; }
+        public string BillNumber { get; set; }
+        public string CustomerLabel { get; set; }
+        public string LoyaltyNumber { get; set; }
+        public string PurposeOfTransaction { get; set; }
+        public string Validity { get; set; }
+        public long TxnId { get; set; }
+        public string ConsumerMobileNumber { get; set; }
+        public string PayeeNote { get; set; }
+        public string PayerMessage { get; set; }
         public string SecureHash { get; set; }
     }
 
