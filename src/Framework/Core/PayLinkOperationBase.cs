@@ -55,7 +55,7 @@ namespace Framework.Core
             get { return false; }
         }
 
-        /// <summary>Before CallPWMSHost: the merchant must have a Meeza Digital wallet.</summary>
+        /// <summary>Before CallPWMSHost: the merchant must have a Meeza Digital wallet (a MoMo Pay merchant goes to MTN MoMo instead).</summary>
         protected virtual bool ValidatePWMS
         {
             get { return false; }
@@ -130,7 +130,8 @@ namespace Framework.Core
             }
             else if (Overrides(nameof(CallPWMSHost)))
             {
-                if ((ValidatePWMS && !(merchantChannel.IsTahweel && merchantChannel.WalletAccountId.HasValue)) || (CheckDigitalQrTerminal && !requestTerminal.IsDigitalQR))
+                if (((ValidatePWMS && !(merchantChannel.IsTahweel && merchantChannel.WalletAccountId.HasValue)) || (CheckDigitalQrTerminal && !requestTerminal.IsDigitalQR))
+                    && !(requestMerchant.IsMoMoPay && requestMerchant.MomoPayAccountId.HasValue))
                 {
                     throw new SOLRANEXBusinessException(MwServerConstants.MerchantNotWallet);
                 }

@@ -39,6 +39,17 @@ namespace SOLRANEX.DBHelper
                 + " and \"IsRefund\" order by \"Id\"", new { originalId });
         }
 
+        /// <summary>Stores a sub-merchant's share of a master transaction (its own DeliveryOriginalId) and the AMSTransactions row of its
+        /// transaction, whose net amount is the share less its commission.</summary>
+        public static void SaveShare(MomoPaySettelmentAfterDelivery share)
+        {
+            DataAccess.Execute("insert into \"AMSTransactions\" (\"TxnId\", \"MerchantRefID\", \"NetAmount\") values (@TransactionId, @MerchantRefId, @Amount - @CommissionAmount);"
+                + " insert into \"MomoPaySettelmentAfterDelivery\" (\"Id\", \"DeliveryOriginalId\", \"MasterTransactionId\", \"TransactionId\", \"MerchantRefId\","
+                + " \"TerminalNodeId\", \"Amount\", \"DeliveryAmount\", \"LogisticFeesAmount\", \"CommissionAmount\", \"DiscountAmount\") select n, n, @MasterTransactionId,"
+                + " @TransactionId, @MerchantRefId, @TerminalNodeId, @Amount, @DeliveryAmount, @LogisticFeesAmount, @CommissionAmount, @DiscountAmount"
+                + " from nextval(pg_get_serial_sequence('\"MomoPaySettelmentAfterDelivery\"', 'Id')) n", share);
+        }
+
         /// <summary>Records a refund of the share originalId.</summary>
         public static void SaveRefund(long originalId, long amount, long deliveryAmount, long logisticFeesAmount, long commissionAmount, long discountAmount)
         {
