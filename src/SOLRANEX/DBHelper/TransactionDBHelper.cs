@@ -52,6 +52,14 @@ namespace SOLRANEX.DBHelper
                 + " @AuthCode, @OriginalTxnId, @AggregatorId, @TahweelSchemeName, @MerchantBranchId) returning \"ID\"", transaction);
         }
 
+        /// <summary>Approves a MoMo Pay master transaction not answered yet, with its sub-merchants' shares.</summary>
+        public static void ApproveMasterTransaction(long id)
+        {
+            DataAccess.Execute("update \"Transaction\" set \"ResponseCode\" = @approved where \"ResponseCode\" is null and (\"ID\" = @id or \"ID\" in"
+                + " (select \"TransactionId\" from \"MomoPaySettelmentAfterDelivery\" where \"MasterTransactionId\" = @id))",
+                new { id, approved = ResponseCode.SUCCESSFUL_TRANSACTION });
+        }
+
         /// <summary>Adds the amount (minor units; negative to release) to the refunds under way of the transaction, while they and
         /// the refunds made stay within its amount, tip and fee; false when they would not.</summary>
         public static bool HoldRefundShadowAmount(long id, decimal amount)

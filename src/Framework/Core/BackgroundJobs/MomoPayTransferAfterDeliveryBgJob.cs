@@ -20,7 +20,7 @@ namespace Framework.Core.BackgroundJobs
     {
         /// <summary>
         /// A disbursement transfer of the net amount less what was refunded, then its status: a successful transfer settles the
-        /// share, a failed one leaves it Failed (to be retried), one still pending waits in MoMoPayCallBackManager.PendingRequests.
+        /// share, a failed one leaves it Failed (to be retried), one still pending waits in MoMoPayCallBackManager.PendingRequests for its Run.
         /// </summary>
         public static void Transfer(MomoPayTransferAfterDeliveryStatus transfer)
         {
@@ -85,18 +85,10 @@ namespace Framework.Core.BackgroundJobs
                 TransactionAmount = amount
             };
             transfer.SettlementTransactionId = referenceId;
-            if (state == "SUCCESSFUL")
+            if (state == null || state == "SUCCESSFUL" || state == "FAILED")
             {
-                transfer.Status = MomoPayTransferAfterDeliveryStatusEum.Transferred;
-                transfer.IsSettled = true;
-                callBack.CallBackStatus = (int)MomoPayCallBackStatuses.Processed;
-                AMSTransactionsDBHelper.SetSettled(transfer.TransactionId);
-                MomoPaySettelmentAfterDeliveryDbHelper.SetSettled(transfer.TransactionId);
-            }
-            else if (state == null || state == "FAILED")
-            {
-                transfer.Status = MomoPayTransferAfterDeliveryStatusEum.Failed;
-                callBack.CallBackStatus = (int)MomoPayCallBackStatuses.Failed;
+                Finish(transfer, state == "SUCCESSFUL");
+                callBack.CallBackStatus = (int)(transfer.IsSettled ? MomoPayCallBackStatuses.Processed : MomoPayCallBackStatuses.Failed);
             }
             else
             {
@@ -118,6 +110,18 @@ namespace Framework.Core.BackgroundJobs
             if (transfer.Status == MomoPayTransferAfterDeliveryStatusEum.Failed)
             {
                 throw new SOLRANEXBusinessException(string.Format(MwServerConstants.MoMoTransferFailed, reply.ResponseStr));
+            }
+        }
+
+        /// <summary>The end of a transfer: a paid one settles the share, one that failed is left Failed, to be retried.</summary>
+        public static void Finish(MomoPayTransferAfterDeliveryStatus transfer, bool paid)
+        {
+            transfer.Status = paid ? MomoPayTransferAfterDeliveryStatusEum.Transferred : MomoPayTransferAfterDeliveryStatusEum.Failed;
+            transfer.IsSettled = paid;
+            if (paid)
+            {
+                AMSTransactionsDBHelper.SetSettled(transfer.TransactionId);
+                MomoPaySettelmentAfterDeliveryDbHelper.SetSettled(transfer.TransactionId);
             }
         }
     }
