@@ -160,6 +160,7 @@ namespace SOLRANEX.PayLinkManagement
                         TransactionId = _tnx.TxnId ?? 0,
                         TransferDateTime = DateTime.Now,
                         NetAmount = long.Parse(_tnx.NetAmount.ToString()),
+                        RefundAmount = refundAmount,
                         RefundDeliveryAmount = refundDeliveryAmount,
                         RefundedLogisticFees = refundLogisticFeesAmount,
                         RefundedCommissionAmount = refundCommApiAmount
