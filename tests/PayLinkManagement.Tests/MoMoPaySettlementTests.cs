@@ -1,21 +1,28 @@
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Threading;
 using Xunit;
 using static PayLinkManagement.Tests.TestClient;
 
 namespace PayLinkManagement.Tests
 {
-    /// <summary>A master MoMo Pay transaction split between two sub-merchants: transfer after delivery, settle now, status, refunds.</summary>
+    /// <summary>A MoMo Pay split payment between two sub-merchants: request to pay, transfer after delivery, settle now, status, refunds.</summary>
     public class MoMoPaySettlementTests
     {
         private class Order
         {
             public TestMerchant Master, A, B;
             public long MasterId, TxnA, TxnB;
+            public string Reference;
         }
 
-        /// <summary>A paid master transaction of 300.00 EGP at the MTN MoMo host: 100.00 for sub-merchant A and 200.00 for B.</summary>
-        private static Order CreateOrder()
+        /// <summary>
+        /// A split payment made by RequestToPayService: 300.00 EGP asked of the customer at the MTN MoMo host, 100.00 for sub-merchant A
+        /// (80.00, with 15.00 delivery, 5.00 logistic fees and 8.00 commission) and 200.00 for B; approved here unless the test waits for
+        /// the pending-request run to approve it.
+        /// </summary>
+        private static Order CreateOrder(bool approve = true)
         {
             var o = new Order { Master = CreateMerchant(false), A = CreateMerchant(false), B = CreateMerchant(false) };
             foreach (var m in new[] { o.Master, o.A, o.B })
@@ -24,24 +31,40 @@ namespace PayLinkManagement.Tests
                     + " update \"Merchant\" set \"IsMoMoPay\" = true, \"CanRefund\" = true, \"MomoPayAccountId\" = (select \"Id\" from a) where \"MerchantId\" = @m::numeric",
                     ("m", m.MerchantId), ("master", m == o.Master));
             }
-            o.MasterId = Transaction(o.Master, 30000);
-            o.TxnA = Transaction(o.A, 10000);
-            o.TxnB = Transaction(o.B, 20000);
-            Scalar("insert into \"MomoPaySettelmentAfterDelivery\" (\"MasterTransactionId\", \"TransactionId\", \"MerchantRefId\", \"TerminalNodeId\", \"Amount\")"
-                + " select @master, \"ID\", \"MerchantRefId\", \"TerminalNodeId\", \"Amount\" from \"Transaction\" where \"ID\" in (@a, @b);"
-                + " update \"MomoPaySettelmentAfterDelivery\" set \"DeliveryOriginalId\" = \"Id\" where \"MasterTransactionId\" = @master;"
-                + " insert into \"MomoPayCallBackRequest\" (\"IdGuid\", \"CallBackType\", \"CallBackStatus\", \"MobileNumber\", \"HostRefId\", \"TransactionId\")"
-                + " values (gen_random_uuid(), 2, 2, '233249999999', 20, @master)", ("master", o.MasterId), ("a", o.TxnA), ("b", o.TxnB));
+            var shares = new { SubMerchantsData = new object[] { new { o.A.MerchantId, o.A.TerminalId, Amount = 80, DeliveryAmount = 15, LogisticFees = 5, CommissionAmount = 8 },
+                new { o.B.MerchantId, o.B.TerminalId, Amount = 200 } } };
+            var res = Post("RequestToPayService", Signed(o.Master, new { Amount = 300, Currency = 818, MobileNumber = "233249999999", MomoPaySubMerchantsDataStr = JsonConvert.SerializeObject(shares) }));
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            o.Reference = (string)res["MoMoPayR2PRef"];
+            o.MasterId = (long)res["SystemReference"];
+            o.TxnA = Share(o, o.A);
+            o.TxnB = Share(o, o.B);
+            if (approve)
+            {
+                Scalar("update \"Transaction\" set \"ResponseCode\" = 0 where \"ID\" = @id", ("id", o.MasterId));
+            }
             return o;
         }
 
-        private static long Transaction(TestMerchant m, long amount)
+        private static long Share(Order o, TestMerchant child)
         {
-            return Convert.ToInt64(Scalar("with t as (insert into \"Transaction\" (\"MerchantRefId\", \"TerminalNodeId\", \"TxnTypeId\", \"TransactionMethodId\", \"Amount\","
-                + " \"CurrencyId\", \"ResponseCode\", \"Mobile\", \"Date\", \"HostRefId\", \"URN\") select m.\"MerchantRefId\", t.\"NodeId\", 1, 1, @amount, 818, 0, '233249999999',"
-                + " now(), 20, 'URN' || @m from \"Merchant\" m, \"Terminal\" t where m.\"MerchantId\" = @m::numeric and t.\"TerminalId\" = @t::numeric"
-                + " returning \"ID\", \"MerchantRefId\", \"Amount\") insert into \"AMSTransactions\" (\"TxnId\", \"MerchantRefID\", \"NetAmount\") select * from t returning \"TxnId\"",
-                ("m", m.MerchantId), ("t", m.TerminalId), ("amount", amount)));
+            return Convert.ToInt64(Scalar("select \"TransactionId\" from \"MomoPaySettelmentAfterDelivery\" s join \"Merchant\" m using (\"MerchantRefId\")"
+                + " where s.\"MasterTransactionId\" = @id and m.\"MerchantId\" = @m::numeric", ("id", o.MasterId), ("m", child.MerchantId)));
+        }
+
+        /// <summary>Waits, a minute at most, until the pending-request run (every 5 s, from 30 s after a request) has made the query answer the value.</summary>
+        private static void WaitFor(object expected, string sql, params (string, object)[] args)
+        {
+            for (var end = DateTime.Now.AddMinutes(1); !expected.Equals(Scalar(sql, args)) && DateTime.Now < end;)
+            {
+                Thread.Sleep(1000);
+            }
+            Assert.Equal(expected, Scalar(sql, args));
+        }
+
+        private static void WaitForProcessed(string reference)
+        {
+            WaitFor(2, "select \"CallBackStatus\" from \"MomoPayCallBackRequest\" where \"IdGuid\" = @g::uuid", ("g", reference));
         }
 
         private static JObject Deliver(Order o, TestMerchant child, long masterId = 0)
@@ -68,12 +91,28 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
+        public void RequestToPay_makes_a_split_payment_that_is_approved_once_MTN_reports_it_paid_and_is_settled()
+        {
+            var o = CreateOrder(false);
+            Assert.Equal("8000/1500/500/800/7200", Scalar("select s.\"Amount\" || '/' || s.\"DeliveryAmount\" || '/' || s.\"LogisticFeesAmount\" || '/' || s.\"CommissionAmount\""
+                + " || '/' || a.\"NetAmount\" from \"MomoPaySettelmentAfterDelivery\" s join \"AMSTransactions\" a on a.\"TxnId\" = s.\"TransactionId\""
+                + " where s.\"TransactionId\" = @t and s.\"DeliveryOriginalId\" = s.\"Id\"", ("t", o.TxnA)));
+            Assert.Equal("The transaction cannot be refunded", (string)Refund("MTNRefundService", o, o.B, 50)["Message"]);
+
+            WaitForProcessed(o.Reference);
+            Assert.Equal(3L, Scalar("select count(*) from \"Transaction\" where \"ID\" in (@m, @a, @b) and \"ResponseCode\" = 0", ("m", o.MasterId), ("a", o.TxnA), ("b", o.TxnB)));
+            Deliver(o, o.A);
+            Assert.True((bool)SettleNow(o.TxnA)["Success"]);
+            Assert.Equal(7200L, Scalar("select \"TransactionAmount\" from \"MomoPayCallBackRequest\" where \"CallBackType\" = 7 and \"TransactionId\" = @t", ("t", o.TxnA)));
+        }
+
+        [Fact]
         public void TransferAfterDelivery_queues_the_share_of_a_sub_merchant()
         {
             var o = CreateOrder();
             var res = Deliver(o, o.A);
             Assert.True((bool)res["Success"], (string)res["Message"]);
-            Assert.Equal(10000L, Convert.ToInt64(Scalar("select \"NetAmount\" from \"MomoPayTransferAfterDeliveryStatus\" where \"TransactionId\" = @t and \"Status\" = 1",
+            Assert.Equal(7200L, Convert.ToInt64(Scalar("select \"NetAmount\" from \"MomoPayTransferAfterDeliveryStatus\" where \"TransactionId\" = @t and \"Status\" = 1",
                 ("t", o.TxnA))));
             Assert.Equal("Invalid transaction", (string)Deliver(o, o.A, o.MasterId + 1000000)["Message"]);
         }
@@ -116,7 +155,7 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
-        public void MTNRefund_transfers_a_share_back_to_the_customer()
+        public void MTNRefund_transfers_a_share_back_and_once_it_is_recorded_refuses_more_than_is_left_and_the_payout_is_less()
         {
             var o = CreateOrder();
             var res = Refund("MTNRefundService", o, o.B, 50);
@@ -124,9 +163,28 @@ namespace PayLinkManagement.Tests
             Assert.Equal("transfer", (string)res["refundType"]);
             Assert.Equal("Invalid amount", (string)Refund("MTNRefundService", o, o.B, 350)["Message"]);
 
+            WaitForProcessed((string)res["ReferenceId"]);
+            Assert.Equal("Invalid amount", (string)Refund("MTNRefundService", o, o.B, 160)["Message"]);
             Deliver(o, o.B);
+            Assert.True((bool)SettleNow(o.TxnB)["Success"]);
+            Assert.Equal(15000L, Scalar("select \"TransactionAmount\" from \"MomoPayCallBackRequest\" where \"CallBackType\" = 7 and \"TransactionId\" = @t", ("t", o.TxnB)));
+
             Scalar("update \"MomoPayTransferAfterDeliveryStatus\" set \"HoldReason\" = 2 where \"TransactionId\" = @t", ("t", o.TxnB));
             Assert.Equal("The transfer is on hold against a refund", (string)Refund("MTNRefundService", o, o.B, 10)["Message"]);
+        }
+
+        [Fact]
+        public void MTNRefund_refunds_a_card_share_at_the_card_switch()
+        {
+            var o = CreateOrder();
+            var sale = Call("PayByCardService", CreateMerchant(), new { AmountTrxn = 300, PAN = NewCard(), DateExpiration = DateTime.Now.AddYears(2).ToString("yyMM"), cvv2 = "123" });
+            Scalar("update \"Transaction\" t set \"HostRefId\" = s.\"HostRefId\", \"RRN\" = s.\"RRN\" from \"Transaction\" s where s.\"ID\" = @s and t.\"ID\" in (@m, @a)",
+                ("s", long.Parse((string)sale["SystemReference"])), ("m", o.MasterId), ("a", o.TxnA));
+            var res = Refund("MTNRefundService", o, o.A, 30);
+            Assert.True((bool)res["Success"], (string)res["Message"]);
+            Assert.Equal("refund", (string)res["refundType"]);
+            Assert.Equal(3000m, Scalar("select \"Amount\" from \"Transaction\" where \"OriginalTxnId\" = @a and \"TxnTypeId\" = 2", ("a", o.TxnA)));
+            Assert.Equal("Invalid amount", (string)Refund("MTNRefundService", o, o.A, 60)["Message"]);
         }
 
         [Fact]
