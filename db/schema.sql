@@ -245,10 +245,13 @@ CREATE TABLE "MomoPayHoldRefundRequest" ("Id" bigserial PRIMARY KEY, "MasterTran
   "RefundTransactionAmount" bigint NOT NULL, "Status" int NOT NULL);
 CREATE TABLE "TransactionResponse" ("Code" varchar(10) PRIMARY KEY, "Description" varchar(200) NOT NULL,
   "DescriptionAr" varchar(200));
-CREATE TABLE "Legs" ("TransactionId" bigint PRIMARY KEY REFERENCES "Transaction",
-  "LogisticPartnerSettlement" numeric(18,0) NOT NULL DEFAULT 0, "MerchantSettlement" numeric(18,0) NOT NULL DEFAULT 0,
-  "LogisticFees" numeric(18,0) NOT NULL DEFAULT 0, "MarketplaceCommission" numeric(18,0) NOT NULL DEFAULT 0,
-  "SettlementDate" timestamp);
+-- The parts of a MoMo Pay split payment, by its master transaction: the sub-merchants' shares less commission, the delivery amounts
+-- for the logistic partner, the logistic fees and the commissions; settled (at the last payout) once every share is.
+CREATE VIEW "Legs" AS SELECT s."MasterTransactionId" AS "TransactionId", sum(s."DeliveryAmount") AS "LogisticPartnerSettlement",
+  sum(s."Amount" - coalesce(s."CommissionAmount", 0)) AS "MerchantSettlement", sum(coalesce(s."LogisticFeesAmount", 0)) AS "LogisticFees",
+  sum(coalesce(s."CommissionAmount", 0)) AS "MarketplaceCommission", CASE WHEN bool_and(s."IsSettled") THEN max(d."TransferDateTime") END AS "SettlementDate"
+  FROM "MomoPaySettelmentAfterDelivery" s LEFT JOIN "MomoPayTransferAfterDeliveryStatus" d ON d."TransactionId" = s."TransactionId" AND d."IsSettled"
+  WHERE NOT s."IsRefund" GROUP BY s."MasterTransactionId";
 CREATE TABLE "RefundTransactionDetails" ("Id" bigserial PRIMARY KEY, "OriginalTxnId" bigint REFERENCES "Transaction",
   "RefundReason" varchar(250), "RefundSource" int NOT NULL, "RefundUserCreatorId" int);
 CREATE TABLE "TransactionsToken" ("TransactionId" bigint PRIMARY KEY REFERENCES "Transaction", "Token" varchar(100) NOT NULL);

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Linq;
 using System.Threading;
 using Xunit;
 using static PayLinkManagement.Tests.TestClient;
@@ -104,6 +105,14 @@ namespace PayLinkManagement.Tests
             Deliver(o, o.A);
             Assert.True((bool)SettleNow(o.TxnA)["Success"]);
             Assert.Equal(7200L, Scalar("select \"TransactionAmount\" from \"MomoPayCallBackRequest\" where \"CallBackType\" = 7 and \"TransactionId\" = @t", ("t", o.TxnA)));
+            Deliver(o, o.B);
+            Assert.True((bool)SettleNow(o.TxnB)["Success"]);
+
+            var legs = Post("FinancialTransactionsOperationGetLegsService", new { DateTimeLocalTrxn = NewDateTimeLocalTrxn(), TransactionId = o.MasterId }, Basic("bankadmin"));
+            Assert.Equal("300/272/15/5/8", string.Join("/", new[] { "Total", "MerchantSettlement", "LogisticPartnerSettlement", "LogisticFees", "MarketplaceCommission" }
+                .Select(f => ((decimal)legs[f]).ToString("0.##"))));
+            Assert.Equal(272m, (decimal)Call("FinancialTransactionsMerchantService", o.Master, new { PageSize = 1, PageNumber = 1 })["TotalTransfer"]);
+            Assert.Equal("Transaction not found", (string)Post("FinancialTransactionsOperationGetLegsService", new { DateTimeLocalTrxn = NewDateTimeLocalTrxn(), TransactionId = -1 }, Basic("bankadmin"))["Message"]);
         }
 
         [Fact]

@@ -202,20 +202,19 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
-        public void FinancialTransactionsMerchant_totals_sales_refunds_and_transfers_and_lists_the_orders()
+        public void FinancialTransactionsMerchant_totals_sales_and_refunds_and_lists_the_orders()
         {
             var merchant = CreateMerchant();
             long sale = AddTransaction(merchant, 1, 15050);
             AddTransaction(merchant, 1, 2000);
             AddTransaction(merchant, 2, 5000, originalId: sale);
-            Scalar("insert into \"Legs\" (\"TransactionId\", \"MerchantSettlement\", \"SettlementDate\") values (@id, 12000, now())", ("id", sale));
 
             var res = Call("FinancialTransactionsMerchantService", merchant, new { PageSize = 2, PageNumber = 1 });
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal(170.5m, (decimal)res["TotalSales"]);
             Assert.Equal(50m, (decimal)res["TotalCustomerRefund"]);
-            Assert.Equal(120m, (decimal)res["TotalTransfer"]);
-            Assert.Equal(0.5m, (decimal)res["AvailableBalance"]);
+            Assert.Equal(0m, (decimal)res["TotalTransfer"]);
+            Assert.Equal(120.5m, (decimal)res["AvailableBalance"]);
             Assert.Equal(3, (int)res["OrderTransactions"]["TotalCount"]);
             Assert.Equal(2, res["OrderTransactions"]["Items"].Count());
 
@@ -243,17 +242,9 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
-        public void FinancialTransactionsOperation_gives_a_transactions_legs_and_host_messages()
+        public void FinancialTransactionsOperation_gives_the_card_switch_messages_of_a_card_sale()
         {
             var merchant = CreateMerchant();
-            long id = AddTransaction(merchant, 1, 15050);
-            Scalar("insert into \"Legs\" values (@id, 1000, 12000, 1000, 1050, null)", ("id", id));
-
-            var legs = Call("FinancialTransactionsOperationGetLegsService", merchant, new { TransactionId = id });
-            Assert.True((bool)legs["Success"], (string)legs["Message"]);
-            Assert.Equal(150.5m, (decimal)legs["Total"]);
-            Assert.Equal(120m, (decimal)legs["MerchantSettlement"]);
-
             var sale = Pay(merchant, 75);
             var logs = Call("FinancialTransactionsOperationGetRequestAndResponceService", merchant, new { TransactionId = (long)sale["SystemReference"] });
             Assert.True((bool)logs["Success"], (string)logs["Message"]);
@@ -261,7 +252,7 @@ namespace PayLinkManagement.Tests
             Assert.Equal("Card switch (NPG)", (string)exchange["HostName"]);
             Assert.Equal(7500, (long)JObject.Parse((string)exchange["Request"])["Amount"]);
             Assert.Equal((string)sale["NetworkReference"], (string)JObject.Parse((string)exchange["Response"])["RRN"]);
-            Assert.Equal("Transaction not found", (string)Call("FinancialTransactionsOperationGetLegsService", merchant, new { TransactionId = -1 })["Message"]);
+            Assert.Equal("Transaction not found", (string)Call("FinancialTransactionsOperationGetRequestAndResponceService", merchant, new { TransactionId = -1 })["Message"]);
         }
     }
 }
