@@ -112,6 +112,9 @@ namespace PayLinkManagement.Tests
             Assert.Equal("300/272/15/5/8", string.Join("/", new[] { "Total", "MerchantSettlement", "LogisticPartnerSettlement", "LogisticFees", "MarketplaceCommission" }
                 .Select(f => ((decimal)legs[f]).ToString("0.##"))));
             Assert.Equal(272m, (decimal)Call("FinancialTransactionsMerchantService", o.Master, new { PageSize = 1, PageNumber = 1 })["TotalTransfer"]);
+            var exchange = Post("FinancialTransactionsOperationGetRequestAndResponceService", new { DateTimeLocalTrxn = NewDateTimeLocalTrxn(), TransactionId = o.MasterId },
+                Basic("bankadmin"))["RequestsAndResponces"].Single();
+            Assert.Equal(o.MasterId.ToString(), (string)JObject.Parse((string)exchange["Request"])["externalId"]);
             Assert.Equal("Transaction not found", (string)Post("FinancialTransactionsOperationGetLegsService", new { DateTimeLocalTrxn = NewDateTimeLocalTrxn(), TransactionId = -1 }, Basic("bankadmin"))["Message"]);
         }
 

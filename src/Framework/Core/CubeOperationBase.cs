@@ -34,6 +34,9 @@ namespace Framework.Core
 
         public long CurrCommunicationLog { get; set; }
 
+        /// <summary>The ID of the transaction this call stored; its communication log row links to it.</summary>
+        public long TransactionLogId { get; set; }
+
         public List<ExceptionDetails> ListExceptionDetails { get; } = new List<ExceptionDetails>();
 
         /// <summary>This middleware's channel at the wallet system (PWMS) and the key its requests are signed with.</summary>
@@ -108,7 +111,7 @@ namespace Framework.Core
 
         public virtual CommunicationLog FillCommunicationLogObj(T request)
         {
-            return new CommunicationLog() { RequestDateTime = DateTime.Now.ToString() };
+            return new CommunicationLog() { RequestDateTime = DateTime.Now.ToString(), TransactionLogId = TransactionLogId > 0 ? TransactionLogId : (long?)null };
         }
 
         protected void FillInternalRequest(T requestParameter)

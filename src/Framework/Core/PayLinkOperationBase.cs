@@ -43,9 +43,6 @@ namespace Framework.Core
 
         public UserProfile RequestUser { get; private set; }
 
-        /// <summary>The ID of the transaction this call stored.</summary>
-        public long TransactionLogId { get; set; }
-
         /// <summary>The wallet system's id of the transaction this call made.</summary>
         public long PWMSTxnId { get; set; }
 
@@ -282,7 +279,6 @@ namespace Framework.Core
             var log = base.FillCommunicationLogObj(request);
             log.MerchantRefId = requestMerchant?.MerchantRefId;
             log.TerminalNodeId = requestTerminal?.NodeId;
-            log.TransactionLogId = TransactionLogId > 0 ? TransactionLogId : (long?)null;
             return log;
         }
 

@@ -112,7 +112,7 @@ namespace Framework.Core
                 HostRefId = host.HostRefId,
                 Date = DateTime.Now
             });
-            long masterId = save(requestParameter.MerchantRefId, requestParameter.TerminalNodeId, requestParameter.Amount);
+            long masterId = TransactionLogId = save(requestParameter.MerchantRefId, requestParameter.TerminalNodeId, requestParameter.Amount);
             foreach (var share in shares)
             {
                 MomoPaySettelmentAfterDeliveryDbHelper.SaveShare(new MomoPaySettelmentAfterDelivery

@@ -38,7 +38,7 @@ namespace Framework.Core
                 AggregatorId = original.AggregatorId,
                 Date = DateTime.Now
             };
-            refund.ID = TransactionDBHelper.SaveTransaction(refund);
+            refund.ID = TransactionLogId = TransactionDBHelper.SaveTransaction(refund);
             var stored = TransactionDBHelper.GetTransaction(original.ID);
             stored.IsRefunded = true;
             stored.TotalAmountRefunded += amount;
