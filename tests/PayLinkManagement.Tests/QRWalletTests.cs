@@ -59,7 +59,7 @@ namespace PayLinkManagement.Tests
         {
             var merchant = CreateWalletMerchant(out _);
             string qr = (string)Post("GetStaticQRService", merchant.Signed())["ISOQR"];
-            Assert.Equal("InvalidQRField", (string)Post("ParseISOQRService", Signed(merchant, new { ISOQR = qr.Substring(0, qr.Length - 1) + "0" }))["Message"]);
+            Assert.Equal("InvalidQRField", (string)Post("ParseISOQRService", Signed(merchant, new { ISOQR = qr.Substring(0, qr.Length - 1) + (qr.EndsWith("0") ? "1" : "0") }))["Message"]);
 
             long paid = Convert.ToInt64(Scalar("insert into \"UserNotification\" (\"UserName\", \"ISOQR\", \"IsPaid\") values (@u, @q, true) returning \"Id\"",
                 ("u", merchant.UserName), ("q", qr)));

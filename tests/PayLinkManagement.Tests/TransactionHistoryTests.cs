@@ -81,30 +81,41 @@ namespace PayLinkManagement.Tests
             Assert.True((bool)TerminalCall("PayByCashService", merchant, new { AmountTrxn = 1500, CurrencyCodeTrxn = 818 })["Success"]);
             var refund = Call("RefundTransactionService", merchant, new { TxnId = (string)sale["SystemReference"], Amount = 25, PAN = pan, DateExpiration = Expiry, RefundReason = "Damaged box" });
             Assert.True((bool)refund["Success"], (string)refund["Message"]);
+            string token = Guid.NewGuid().ToString("N");
+            Scalar("update \"UserProfile\" set \"AuthToken\" = @t, \"AuthTokenExpiration\" = now() + interval '5 minutes' where \"UserName\" = @u", ("t", token), ("u", merchant.UserName));
+            var appRefund = Post("RefundTransactionService", new { TxnId = (string)sale["SystemReference"], Amount = 5, PAN = pan, DateExpiration = Expiry,
+                DateTimeLocalTrxn = NewDateTimeLocalTrxn() }, ("Authorization", "Bearer " + token));
+            Assert.True((bool)appRefund["Success"], (string)appRefund["Message"]);
+            Assert.Equal("The transaction cannot be refunded", (string)Call("RefundTransactionService", merchant, new { TxnId = (string)auth["SystemReference"], Amount = 5, PAN = pan, DateExpiration = Expiry })["Message"]);
 
             var history = Call("FilterTransactionsService", merchant, new { DateFrom = "20200101", DateTo = DateTime.Now.AddDays(1).ToString("yyyyMMdd") });
             var rows = history["Transactions"].SelectMany(d => d["DateTransactions"]).ToList();
-            Assert.Equal(8, (int)history["TotalCountAllTransaction"]);
-            Assert.Equal(10000 + 4000 + 3000 + 3000 + 2000 + 2500 + 1500 - 2500, (decimal)history["TotalAmountAllTransaction"]);
+            Assert.Equal(9, (int)history["TotalCountAllTransaction"]);
+            Assert.Equal(10000 + 4000 + 3000 + 2500 + 1500 - 2500 - 500, (decimal)history["TotalAmountAllTransaction"]);
+            Assert.Equal((decimal)history["TotalAmountAllTransaction"], history["Transactions"].Sum(d => (decimal)d["DateTotalAmount"]));
             Assert.Equal(new[] { "Card Authorisation", "Card Authorisation", "Card Capture", "Cash", "Cash" },
                 rows.Select(r => (string)r["TransType"]).Where(t => t != "Card Sale" && t != "Card Refund").OrderBy(t => t));
-            Assert.All(rows.Where(r => (string)r["TransType"] == "Card Authorisation"), r => Assert.False((bool)r["IsSend"]));
-            var refundRow = rows.Single(r => (string)r["TransType"] == "Card Refund");
+            Assert.All(rows.Where(r => (string)r["TransType"] == "Card Authorisation"), r => Assert.False((bool)r["IsSend"] || (bool)r["IsRefundEnabled"]));
+            var refundRow = rows.Single(r => (string)r["TransactionId"] == (string)refund["SystemReference"]);
             Assert.Equal("Damaged box", (string)refundRow["RefundReason"]);
             Assert.Equal(merchant.UserName, (string)refundRow["RefundUserCreator"]);
+            Assert.Equal("MerchantPortal", (string)refundRow["RefundSource"]);
+            Assert.Equal((string)refund["NetworkReference"], (string)refundRow["ReceiptNo"]);
+            Assert.Equal("MerchantApp", (string)rows.Single(r => (string)r["TransactionId"] == (string)appRefund["SystemReference"])["RefundSource"]);
             var saleRow = rows.Single(r => (string)r["TransactionId"] == (string)sale["SystemReference"]);
             Assert.Equal(3, (int)saleRow["TxnIcon"]);
             Assert.Equal((string)sale["NetworkReference"], (string)saleRow["ReceiptNo"]);
 
             var chart = Call("BuildTransactionChartService", merchant, new { DateFrom = DateTime.Now.AddDays(-1).ToString("yyyyMMdd"), DateTo = DateTime.Now.AddDays(1).ToString("yyyyMMdd") });
             Assert.Equal(2, (int)chart["TotalCountCashTransaction"]);
-            Assert.Equal(6, (int)chart["TotalCountCardTransaction"]);
-            Assert.Equal("23500", (string)chart["TotalAmountAllTransaction"]);
+            Assert.Equal(7, (int)chart["TotalCountCardTransaction"]);
+            Assert.Equal("18000", (string)chart["TotalAmountAllTransaction"]);
 
             var report = Call("FinancialTransactionsMerchantService", merchant, new { PageSize = 20, PageNumber = 1 });
-            Assert.Equal(8, (int)report["OrderTransactions"]["TotalCount"]);
+            Assert.Equal(9, (int)report["OrderTransactions"]["TotalCount"]);
+            Assert.Equal(210m, (decimal)report["TotalSales"]);
             string name = (string)Scalar("select \"MerchantName\" from \"Merchant\" where \"MerchantId\" = @m::numeric", ("m", merchant.MerchantId));
-            Assert.Equal(8, Call("FinancialTransactionsOperationCSVService", merchant, new { BankId = 1, MerchantName = name })["OrderTransactionsRes"].Count());
+            Assert.Equal(9, Call("FinancialTransactionsOperationCSVService", merchant, new { BankId = 1, MerchantName = name })["OrderTransactionsRes"].Count());
         }
 
         [Fact]
@@ -245,13 +256,17 @@ namespace PayLinkManagement.Tests
         public void FinancialTransactionsOperation_gives_the_card_switch_messages_of_a_card_sale()
         {
             var merchant = CreateMerchant();
-            var sale = Pay(merchant, 75);
+            string pan = NewCard();
+            var sale = Pay(merchant, 75, pan: pan);
             var logs = Call("FinancialTransactionsOperationGetRequestAndResponceService", merchant, new { TransactionId = (long)sale["SystemReference"] });
             Assert.True((bool)logs["Success"], (string)logs["Message"]);
             var exchange = logs["RequestsAndResponces"].Single();
             Assert.Equal("Card switch (NPG)", (string)exchange["HostName"]);
             Assert.Equal(7500, (long)JObject.Parse((string)exchange["Request"])["Amount"]);
             Assert.Equal((string)sale["NetworkReference"], (string)JObject.Parse((string)exchange["Response"])["RRN"]);
+            var refund = Call("RefundTransactionService", merchant, new { TxnId = (string)sale["SystemReference"], Amount = 5, PAN = pan, DateExpiration = Expiry });
+            logs = Call("FinancialTransactionsOperationGetRequestAndResponceService", merchant, new { TransactionId = (long)refund["SystemReference"] });
+            Assert.Equal(pan.Substring(0, 6) + "******" + pan.Substring(12), (string)JObject.Parse((string)logs["RequestsAndResponces"].Single()["Request"])["PAN"]);
             Assert.Equal("Transaction not found", (string)Call("FinancialTransactionsOperationGetRequestAndResponceService", merchant, new { TransactionId = -1 })["Message"]);
         }
     }

@@ -97,8 +97,8 @@ namespace Common.Constants
 
     public enum RefundSource
     {
-        MerchantApp = 1,
-        MerchantPortal = 2,
+        MerchantPortal = 1,
+        MerchantApp = 2,
         BackOffice = 3
     }
 

@@ -5,6 +5,7 @@ using Framework.Definitions;
 using Newtonsoft.Json;
 using SOLRANEX.Adapters;
 using SOLRANEX.DBHelper;
+using SOLRANEX.Utilities;
 
 namespace Framework.Core
 {
@@ -30,8 +31,10 @@ namespace Framework.Core
             var adapter = new NPGMessagesAdapter();
             requestParameter.OriginalNetworkReference = requestParameter.TransactionNo;
             var request = adapter.ConvertToExternalRequest(requestParameter, host.MessageFormat);
-            ExternalRequest = JsonConvert.SerializeObject(request);
             var reply = host.SendMessage(request);
+            request.PAN = request.PAN.MaskCard();
+            request.CVV2 = null;
+            ExternalRequest = JsonConvert.SerializeObject(request);
             ExternalResponse = JsonConvert.SerializeObject(reply);
             adapter.ConvertFromExternalResponse(reply, responseParameter);
             if (responseParameter.Success != SuccessEnum.Success)
@@ -46,7 +49,7 @@ namespace Framework.Core
                 RefundReason = requestParameter.RefundReason,
                 RefundSource = requestParameter.RefundSource,
                 RefundUserCreatorId = requestParameter.RefundUserCreatorId
-            }, null, decimal.TryParse(responseParameter.UniqueReferenceNumber, out rrn) ? rrn : (decimal?)null, responseParameter.AuthCode).ID;
+            }, responseParameter.UniqueReferenceNumber, decimal.TryParse(responseParameter.UniqueReferenceNumber, out rrn) ? rrn : (decimal?)null, responseParameter.AuthCode).ID;
         }
     }
 }

@@ -21,11 +21,11 @@ namespace SOLRANEX.DBHelper
 
         private const string MerchantFilter = " and t.\"MerchantRefId\" = @MerchantRefId and (@TransactionStatus::int is null or t.\"ResponseCode\" = @TransactionStatus)";
 
-        /// <summary>Sales and customer refunds approved, merchant settlements paid, refunds still pending, and what is left to pay.</summary>
+        /// <summary>Sales (not authorisations) and customer refunds approved, merchant settlements paid, refunds still pending, and what is left to pay.</summary>
         public static CalculateTotals GetCalculateTotals(CalculateTotals_Model model)
         {
             return DataAccess.QueryFirst<CalculateTotals>("select s.*, s.\"TotalSales\" - s.\"TotalCustomerRefund\" - s.\"TotalTransfer\" as \"AvailableBalance\" from (select"
-                + " coalesce(sum(t.\"Amount\") filter (where not tt.\"IsRefund\" and t.\"ResponseCode\" = 0), 0) as \"TotalSales\","
+                + " coalesce(sum(t.\"Amount\") filter (where not tt.\"IsRefund\" and t.\"ResponseCode\" = 0 and" + TransactionDBHelper.NotAuthorisation + "), 0) as \"TotalSales\","
                 + " coalesce(sum(t.\"Amount\") filter (where tt.\"IsRefund\" and t.\"ResponseCode\" = 0), 0) as \"TotalCustomerRefund\","
                 + " coalesce(sum(t.\"Amount\") filter (where tt.\"IsRefund\" and t.\"ResponseCode\" is null), 0) as \"PendingMerchantRefunds\","
                 + " coalesce(sum(l.\"MerchantSettlement\") filter (where l.\"SettlementDate\" is not null), 0) as \"TotalTransfer\""

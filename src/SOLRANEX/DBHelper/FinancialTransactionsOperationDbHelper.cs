@@ -12,11 +12,11 @@ namespace SOLRANEX.DBHelper
         private const string BankFilter = " and (@BankId::int is null or m.\"BankId\" = @BankId) and (@MerchantName::text is null or m.\"MerchantName\" ilike '%' || @MerchantName || '%')"
             + " and (@MerchantMobileNumber::text is null or m.\"CreditorAccountNumber\" = @MerchantMobileNumber)";
 
-        /// <summary>Sales and customer refunds approved, merchant settlements paid, refunds of settled transactions, and what is left to pay.</summary>
+        /// <summary>Sales (not authorisations) and customer refunds approved, merchant settlements paid, refunds of settled transactions, and what is left to pay.</summary>
         public static CalculateTotals GetCalculateTotals(CalculateTotals_Model model)
         {
             return DataAccess.QueryFirst<CalculateTotals>("select s.*, s.\"TotalSales\" - s.\"TotalCustomerRefund\" - s.\"TotalMerchantSettlement\" as \"AvailableBalance\" from (select"
-                + " coalesce(sum(t.\"Amount\") filter (where not tt.\"IsRefund\" and t.\"ResponseCode\" = 0), 0) as \"TotalSales\","
+                + " coalesce(sum(t.\"Amount\") filter (where not tt.\"IsRefund\" and t.\"ResponseCode\" = 0 and" + TransactionDBHelper.NotAuthorisation + "), 0) as \"TotalSales\","
                 + " coalesce(sum(t.\"Amount\") filter (where tt.\"IsRefund\" and t.\"ResponseCode\" = 0), 0) as \"TotalCustomerRefund\","
                 + " coalesce(sum(l.\"MerchantSettlement\") filter (where l.\"SettlementDate\" is not null), 0) as \"TotalMerchantSettlement\","
                 + " coalesce(sum(t.\"Amount\") filter (where tt.\"IsRefund\" and t.\"ResponseCode\" = 0 and o.\"SettlementDate\" <= t.\"Date\"), 0) as \"TotalReturnsAfterSettlement\""

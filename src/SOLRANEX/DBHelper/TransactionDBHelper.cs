@@ -77,13 +77,15 @@ namespace SOLRANEX.DBHelper
         }
 
         // The approved transactions of a merchant (and terminal, consumer mobile, network reference, period) whose message
-        // type is listed, unless all types are asked for; refunds count negative.
+        // type is listed, unless all types are asked for; refunds count negative, authorisations nothing.
         private const string ChartFilter = " from \"Transaction\" t join \"TransactionTypes\" tt on tt.\"TransactionTypeId\" = t.\"TxnTypeId\""
             + " join \"Terminal\" te on te.\"NodeId\" = t.\"TerminalNodeId\" where t.\"MerchantRefId\" = @merchantRefId and t.\"ResponseCode\" = 0"
             + " and (@terminalId::numeric is null or te.\"TerminalId\" = @terminalId) and (@dateFrom::timestamp is null or t.\"Date\" >= @dateFrom)"
             + " and (@dateTo::timestamp is null or t.\"Date\" <= @dateTo) and (@all or t.\"MessageTypeId\" = any(@types))"
             + " and (@consumerMobile::text is null or t.\"Mobile\" = @consumerMobile) and (@networkRef::text is null or t.\"ExternalReceiptNo\" = @networkRef)";
-        private const string NetAmount = "case when tt.\"IsRefund\" then -t.\"Amount\" else t.\"Amount\" end";
+        /// <summary>A condition on the transaction "t": it is no authorisation, whose amount is only held until its capture.</summary>
+        internal static readonly string NotAuthorisation = " t.\"TxnTypeId\" <> " + (int)CardTransactionType.Authorization;
+        private static readonly string NetAmount = "case when tt.\"IsRefund\" then -t.\"Amount\" when" + NotAuthorisation + " then t.\"Amount\" else 0 end";
 
         /// <summary>
         /// A page of the merchant's transactions (all matching rows counted and totalled net of refunds, with tips and fees),
@@ -94,7 +96,7 @@ namespace SOLRANEX.DBHelper
             string sortColumn = new[] { "\"Date\"", "\"Amount\"", "\"ID\"" }[req.SortCol >= 0 && req.SortCol < 3 ? req.SortCol : 0];
             string sortDir = "asc".Equals(req.SortDir, StringComparison.OrdinalIgnoreCase) ? "asc" : "desc";
             return DataAccess.Query<SearchTransactionByDate>("select count(*) over () as \"TotalCount\","
-                + " coalesce(sum(case when t.\"ResponseCode\" = 0 then (case when tt.\"IsRefund\" then -1 else 1 end) * (t.\"Amount\" + t.\"FeeAmount\" + t.\"TipAmount\") end) over (), 0) as \"TotalAmount\","
+                + " coalesce(sum(case when t.\"ResponseCode\" = 0 and" + NotAuthorisation + " then (case when tt.\"IsRefund\" then -1 else 1 end) * (t.\"Amount\" + t.\"FeeAmount\" + t.\"TipAmount\") end) over (), 0) as \"TotalAmount\","
                 + " coalesce(sum(case when t.\"ResponseCode\" = 0 then t.\"FeeAmount\" + t.\"TipAmount\" end) over (), 0) as \"TotalFeesAmount\","
                 + " t.\"ID\", t.\"Date\", t.\"Amount\", t.\"FeeAmount\", t.\"TipAmount\", t.\"TxnTypeId\", t.\"ResponseCode\", tt.\"IsRefund\","
                 + " t.\"IsRefunded\", r.\"Refunded\" as \"TotalAmountRefunded\", d.\"RefundReason\", d.\"RefundSource\", u.\"UserName\" as \"RefundUserCreatorName\","

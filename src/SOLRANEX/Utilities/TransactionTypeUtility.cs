@@ -7,10 +7,11 @@ namespace SOLRANEX.Utilities
 {
     public static class TransactionTypeUtility
     {
-        /// <summary>What a transaction adds to the merchant's day: amount, fee and tip when approved, negative for a refund, else 0.</summary>
+        /// <summary>What a transaction adds to the merchant's day: amount, fee and tip when approved, negative for a refund, else 0
+        /// (an authorisation adds nothing; its capture does).</summary>
         public static decimal SumTotalNet(decimal? amount, decimal? feeAmount, decimal? tipAmount, int txnTypeId, int? responseCode, bool isRefund)
         {
-            if (responseCode != (int)ResponseCode.SUCCESSFUL_TRANSACTION)
+            if (responseCode != (int)ResponseCode.SUCCESSFUL_TRANSACTION || txnTypeId == (int)CardTransactionType.Authorization)
             {
                 return 0;
             }
@@ -29,12 +30,13 @@ namespace SOLRANEX.Utilities
             return RefundTypeOf(txnTypeId) > 0 && (!isRefunded || (enableMultiRefund && totalAmountRefunded < transactionAmount));
         }
 
-        /// <summary>The refund type of the channel of a type that is not a refund itself; 0 when there is none.</summary>
+        /// <summary>The refund type of the channel of a type that is not a refund itself; 0 when there is none, and for an
+        /// authorisation, which is captured or voided instead.</summary>
         public static int RefundTypeOf(int txnTypeId)
         {
             var types = CacheManager.Instance.TransactionTypesList;
             var type = types.FirstOrDefault(t => t.TransactionTypeId == txnTypeId);
-            return type == null || type.IsRefund ? 0
+            return type == null || type.IsRefund || txnTypeId == (int)CardTransactionType.Authorization ? 0
                 : types.Where(t => t.IsRefund && t.TransactionChannel == type.TransactionChannel).Select(t => t.TransactionTypeId).FirstOrDefault();
         }
     }
