@@ -360,6 +360,14 @@ namespace SOLRANEX.PayLinkManagement
                 MomoPayCallBackRequestDBHelper.SaveMomoPayCallBackRequest(callBack);
                 #endregion
 
+                // A transfer of the share queued for payout is held until the refund is through (MoMoPayCallBackManager.Run).
+                var queuedTransfer = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(momoPaySettelmentAfterDelivery.TransactionId);
+                if (queuedTransfer != null && !queuedTransfer.IsSettled && queuedTransfer.Status != MomoPayTransferAfterDeliveryStatusEum.Transferred && !queuedTransfer.HoldReason.HasValue)
+                {
+                    queuedTransfer.HoldReason = (int)MomoPayTransferAfterDeliveryHoldReasons.Refund;
+                    MomoPayTransferAfterDeliveryStatusDbHelper.SaveMomoPayTransfetAfterDeliveryStatus(queuedTransfer);
+                }
+
 
                 PendingRequest pendingRequest = new PendingRequest()
                 {

@@ -167,22 +167,28 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
-        public void MTNRefund_transfers_a_share_back_and_once_it_is_recorded_refuses_more_than_is_left_and_the_payout_is_less()
+        public void MTNRefund_transfers_a_queued_share_back_holding_its_payout_until_it_is_through_or_has_failed_and_the_payout_is_less()
         {
             var o = CreateOrder();
+            Deliver(o, o.B);
             var res = Refund("MTNRefundService", o, o.B, 50);
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal("transfer", (string)res["refundType"]);
             Assert.Equal("Invalid amount", (string)Refund("MTNRefundService", o, o.B, 350)["Message"]);
-
-            WaitForProcessed((string)res["ReferenceId"]);
-            Assert.Equal("Invalid amount", (string)Refund("MTNRefundService", o, o.B, 160)["Message"]);
-            Deliver(o, o.B);
-            Assert.True((bool)SettleNow(o.TxnB)["Success"]);
-            Assert.Equal(15000L, Scalar("select \"TransactionAmount\" from \"MomoPayCallBackRequest\" where \"CallBackType\" = 7 and \"TransactionId\" = @t", ("t", o.TxnB)));
-
-            Scalar("update \"MomoPayTransferAfterDeliveryStatus\" set \"HoldReason\" = 2 where \"TransactionId\" = @t", ("t", o.TxnB));
             Assert.Equal("The transfer is on hold against a refund", (string)Refund("MTNRefundService", o, o.B, 10)["Message"]);
+            Assert.Equal("The transfer is on hold", (string)SettleNow(o.TxnB)["Message"]);
+            var failing = CreateOrder();
+            Deliver(failing, failing.B);
+            Scalar("update \"Transaction\" set \"Mobile\" = 'unknown' where \"ID\" = @id", ("id", failing.MasterId));
+            Assert.True((bool)Refund("MTNRefundService", failing, failing.B, 50)["Success"]);
+
+            foreach (var (order, payout) in new[] { (o, 15000L), (failing, 20000L) })
+            {
+                WaitFor(0, "select coalesce(\"HoldReason\", 0) from \"MomoPayTransferAfterDeliveryStatus\" where \"TransactionId\" = @t", ("t", order.TxnB));
+                Assert.True((bool)SettleNow(order.TxnB)["Success"]);
+                Assert.Equal(payout, Scalar("select \"TransactionAmount\" from \"MomoPayCallBackRequest\" where \"CallBackType\" = 7 and \"TransactionId\" = @t", ("t", order.TxnB)));
+            }
+            Assert.Equal("Invalid amount", (string)Refund("MTNRefundService", o, o.B, 160)["Message"]);
         }
 
         [Fact]

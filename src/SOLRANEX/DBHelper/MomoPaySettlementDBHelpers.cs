@@ -98,7 +98,7 @@ namespace SOLRANEX.DBHelper
             if (status.Id > 0)
             {
                 DataAccess.Execute("update \"MomoPayTransferAfterDeliveryStatus\" set \"Status\" = @Status, \"IsSettled\" = @IsSettled, \"RefundAmount\" = @RefundAmount,"
-                    + " \"HoldReason\" = @HoldReason, \"SettlementTransactionId\" = @SettlementTransactionId, \"RetryId\" = @RetryId where \"Id\" = @Id", status);
+                    + " \"RefundedCommissionAmount\" = @RefundedCommissionAmount, \"HoldReason\" = @HoldReason, \"SettlementTransactionId\" = @SettlementTransactionId, \"RetryId\" = @RetryId where \"Id\" = @Id", status);
                 return status.Id;
             }
             return (long)DataAccess.Scalar("insert into \"MomoPayTransferAfterDeliveryStatus\" (\"TransactionId\", \"TransferDateTime\", \"Status\", \"CallBackRequestURL\","

@@ -22,7 +22,8 @@ namespace SOLRANEX.HostsCommunicatorEngine
         /// Takes each request to pay, transfer and refund (a MomoPayCallBackTypes request) whose RunTime has come: asks MTN for its
         /// status, as MomoPayGetTransferStatusService does, and, once it is no longer pending, sets its callback row Processed or Failed
         /// with the reply. A paid request to pay approves its master transaction, a refund by transfer is recorded on the share and a
-        /// transfer of a share settles it or leaves it Failed. The other requests (authorisations) stay as they are.
+        /// transfer of a share settles it or leaves it Failed. A refund by transfer that is through takes its amount and commission off the
+        /// share's payout held for it, and lifts the hold. The other requests (authorisations) stay as they are.
         /// </summary>
         public static void Run()
         {
@@ -47,12 +48,26 @@ namespace SOLRANEX.HostsCommunicatorEngine
                         {
                             TransactionDBHelper.ApproveMasterTransaction(callBack.TransactionId.Value);
                         }
-                        else if (done && callBack.CallBackType == (int)MomoPayCallBackTypes.TransferCallback)
+                        else if (callBack.CallBackType == (int)MomoPayCallBackTypes.TransferCallback)
                         {
-                            var share = MomoPaySettelmentAfterDeliveryDbHelper.GetAllMasterTransactionSubMerchantsData(callBack.MasterTransactionId.Value)
-                                .First(x => !x.IsRefund && x.TransactionId == callBack.TransactionId);
-                            MomoPaySettelmentAfterDeliveryDbHelper.SaveRefund(share.Id, callBack.TransactionAmount ?? 0, callBack.TransactionDeliveryAmount ?? 0,
-                                callBack.TransactionLogisticFees ?? 0, callBack.TransactionCommissionAmount ?? 0, callBack.TransactionDiscountAmount ?? 0);
+                            if (done)
+                            {
+                                var share = MomoPaySettelmentAfterDeliveryDbHelper.GetAllMasterTransactionSubMerchantsData(callBack.MasterTransactionId.Value)
+                                    .First(x => !x.IsRefund && x.TransactionId == callBack.TransactionId);
+                                MomoPaySettelmentAfterDeliveryDbHelper.SaveRefund(share.Id, callBack.TransactionAmount ?? 0, callBack.TransactionDeliveryAmount ?? 0,
+                                    callBack.TransactionLogisticFees ?? 0, callBack.TransactionCommissionAmount ?? 0, callBack.TransactionDiscountAmount ?? 0);
+                            }
+                            var transfer = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(callBack.TransactionId);
+                            if (transfer != null && transfer.HoldReason == (int)MomoPayTransferAfterDeliveryHoldReasons.Refund)
+                            {
+                                if (done)
+                                {
+                                    transfer.RefundAmount += callBack.TransactionAmount ?? 0;
+                                    transfer.RefundedCommissionAmount = transfer.RefundedCommissionAmount.GetValueOrDefault() + (callBack.TransactionCommissionAmount ?? 0);
+                                }
+                                transfer.HoldReason = null;
+                                MomoPayTransferAfterDeliveryStatusDbHelper.SaveMomoPayTransfetAfterDeliveryStatus(transfer);
+                            }
                         }
                         else if (callBack.CallBackType == (int)MomoPayCallBackTypes.MerchantTransfer)
                         {
