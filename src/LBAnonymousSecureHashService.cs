@@ -40,12 +40,13 @@ namespace SOLRANEX.PayLinkManagement
             if (requestParameter.SecureHashAnonymous.ToUpper() != serverGeneratedSecureHashAnonymous.ToUpper())
                 throw new SOLRANEXBusinessException(MwServerConstants.InvalidAnonymousReq);
 
-            // The stored hash is inserted later by a background job, so two identical requests
-            // arriving before that insert runs can both pass this check.
+            // The hash is stored before the request is accepted; of two identical requests only the
+            // one that stores it passes.
             if (AnonymousSecureHashDBHelper.AnonymousSecureHashSelect(requestParameter.SecureHashAnonymous, requestMerchant.MerchantRefId, requestTerminal.NodeId))
                 throw new SOLRANEXBusinessException(MwServerConstants.RequestAlreadyExecuted);
 
-            Hangfire.BackgroundJob.Enqueue(() => AnonymousSecureHashDBHelper.AnonymousSecureHashInsert(requestParameter.SecureHashAnonymous, requestMerchant.MerchantRefId, requestTerminal.NodeId));
+            if (!AnonymousSecureHashDBHelper.AnonymousSecureHashInsert(requestParameter.SecureHashAnonymous, requestMerchant.MerchantRefId, requestTerminal.NodeId))
+                throw new SOLRANEXBusinessException(MwServerConstants.RequestAlreadyExecuted);
             responseParameter.Success = true;
         }
 

@@ -92,26 +92,26 @@ namespace PayLinkManagement.Tests
         public void LBAnonymousSecureHash_accepts_a_hash_once()
         {
             var merchant = CreateMerchant();
-            string date = NewDateTimeLocalTrxn();
-            string hash = Sign(new Dictionary<string, string> { ["MerchantId"] = merchant.MerchantId, ["TerminalId"] = merchant.TerminalId, ["DateTimeLocalTrxn"] = date, ["Amount"] = "25" }, merchant.SecureKey);
-            var requests = new Queue<JObject>(Enumerable.Range(0, 3).Select(i => merchant.Signed()));
-            JObject Check(string anonymousHash)
+            string Hash(string date) => Sign(new Dictionary<string, string> { ["MerchantId"] = merchant.MerchantId, ["TerminalId"] = merchant.TerminalId, ["DateTimeLocalTrxn"] = date, ["Amount"] = "25" }, merchant.SecureKey);
+            JObject Check(string anonymousHash, string date)
             {
-                var req = requests.Dequeue();
+                var req = merchant.Signed();
                 req["SecureHashAnonymous"] = anonymousHash;
                 req["TransactionDateAnonymous"] = date;
                 req["Amount"] = 25;
                 return Post("LBAnonymousSecureHashService", req);
             }
 
-            Assert.Equal("Invalid anonymous secure hash", (string)Check((hash[0] == '0' ? "1" : "0") + hash.Substring(1))["Message"]);
-            var first = Check(hash);
-            Assert.True((bool)first["Success"], (string)first["Message"]);
-            for (int i = 0; i < 40 && Scalar("select count(*) from \"AnonymousSecureHash\" where \"SecureHash\" = @h", ("h", hash)).ToString() == "0"; i++)
+            string first = NewDateTimeLocalTrxn(), hash = Hash(first);
+            Assert.Equal("Invalid anonymous secure hash", (string)Check((hash[0] == '0' ? "1" : "0") + hash.Substring(1), first)["Message"]);
+            foreach (string date in new[] { first }.Concat(Enumerable.Range(0, 5).Select(i => NewDateTimeLocalTrxn())).ToList())
             {
-                Thread.Sleep(250);
+                // The same request sent several times at once passes once.
+                var together = Enumerable.Range(0, 4).AsParallel().WithDegreeOfParallelism(4).Select(i => Check(Hash(date), date)).ToList();
+                Assert.Single(together, r => (bool)r["Success"]);
+                Assert.All(together.Where(r => !(bool)r["Success"]), r => Assert.Equal("Request already executed", (string)r["Message"]));
             }
-            Assert.Equal("Request already executed", (string)Check(hash)["Message"]);
+            Assert.Equal("Request already executed", (string)Check(hash, first)["Message"]);
         }
     
         private static readonly Random random = new Random();

@@ -31,11 +31,11 @@ namespace SOLRANEX.DBHelper
                 + " and \"TerminalNodeId\" = @terminalNodeId", new { secureHash, merchantRefId, terminalNodeId }) != null;
         }
 
-        /// <summary>Run by a Hangfire job after the hash was accepted.</summary>
-        public static void AnonymousSecureHashInsert(string secureHash, int merchantRefId, int terminalNodeId)
+        /// <summary>Stores the hash; false when it is stored already for this merchant and terminal.</summary>
+        public static bool AnonymousSecureHashInsert(string secureHash, int merchantRefId, int terminalNodeId)
         {
-            DataAccess.Execute("insert into \"AnonymousSecureHash\" (\"SecureHash\", \"MerchantRefId\", \"TerminalNodeId\", \"CreationDate\")"
-                + " values (@secureHash, @merchantRefId, @terminalNodeId, now()) on conflict do nothing", new { secureHash, merchantRefId, terminalNodeId });
+            return DataAccess.Execute("insert into \"AnonymousSecureHash\" (\"SecureHash\", \"MerchantRefId\", \"TerminalNodeId\", \"CreationDate\")"
+                + " values (@secureHash, @merchantRefId, @terminalNodeId, now()) on conflict do nothing", new { secureHash, merchantRefId, terminalNodeId }) > 0;
         }
     }
 }
