@@ -132,6 +132,11 @@ namespace SOLRANEX.PayLinkManagement
                                 ValidateRequestSecureHash(requestParameter, currCommunicationLog);
                             if (isRequestValid)
                             {
+                                userProfile = userProfile ?? UserProfileDBHelper.GetUserProfileByUserName(requestParameter.BankMerchantAdminUserName);
+                                if (userProfile == null)
+                                {
+                                    throw new SOLRANEXSystemException("User not found");
+                                }
                                 if (userProfile.IsDeleted)
                                 {
                                     throw new SOLRANEXSystemException("Bank Merchant Admin User is deleted");
@@ -276,7 +281,7 @@ namespace SOLRANEX.PayLinkManagement
             {
                 merchantReq.MomoPayAccount = new MomoPayAccount();
                 merchantReq.Merchant.IsMoMoPay = true;
-                merchantReq.MomoPayAccount.MomoPayMobileNumber = requestParameter.ContactPersonMobile;
+                merchantReq.MomoPayAccount.MomoPayMobileNumber = string.IsNullOrWhiteSpace(requestParameter.MoMoPayMobileNumber) ? requestParameter.ContactPersonMobile : requestParameter.MoMoPayMobileNumber;
             }
         }
         private void MPGS(T requestParameter, SaveMerchantReq merchantReq)
@@ -404,7 +409,7 @@ namespace SOLRANEX.PayLinkManagement
                         SamsungPayServiceId = GetStringSafe(masterCyberSourceAccount.SamsungPayServiceId),
                         SecretKey = GetStringSafe(masterCyberSourceAccount.SecretKey),
                         BankHostId = bankHost.Id.GetValueOrDefault(),
-                        BankId = masterCyberSourceAccount.BankHostId,
+                        BankId = requestParameter.BankId,
                         IsSubMerchant = !string.IsNullOrWhiteSpace(masterCyberSourceAccount.AggregatorId),
                         AggregatorId = masterCyberSourceAccount.AggregatorId
                     }
@@ -775,7 +780,7 @@ namespace SOLRANEX.PayLinkManagement
             {
                 errors += ",FullName have special chars.";
             }
-            var pattern = @"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z";
+            var pattern = @"(?i)\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z";
             if (!string.IsNullOrWhiteSpace(request.Email) && !IsRegexMatch(request.Email, pattern))
             {
                 errors += ",Email invalid format.";

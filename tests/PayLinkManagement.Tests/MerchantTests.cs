@@ -168,6 +168,26 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
+        public void RegisterMerchant_keeps_the_MoMoPay_number_takes_an_upper_case_email_and_a_merchant_id_of_no_MoMoPay_master()
+        {
+            string momoMobile = NewMobile();
+            var merchant = Registered(RegisterMerchant(r => { r["Email"] = "Owner@Nile.Example"; r["IsMoMoPay"] = true; r["MoMoPayMobileNumber"] = momoMobile; }));
+            Assert.Equal(momoMobile, Scalar("select a.\"MomoPayMobileNumber\" from \"MomoPayAccount\" a join \"Merchant\" m on m.\"MomoPayAccountId\" = a.\"Id\" where m.\"MerchantId\" = @m::numeric", ("m", merchant.MerchantId)));
+            Registered(RegisterMerchant(r => r["MerchantId"] = CreateMerchant().MerchantId));
+        }
+
+        [Fact]
+        public void RegisterMerchant_in_a_group_with_a_CyberSource_account_stores_it_under_the_bank()
+        {
+            var master = CreateMerchant();
+            var groupId = Scalar("with a as (insert into \"CyberSourceAccount\" (\"MerchantRefId\", \"BankId\", \"MerchantId\", \"BankHostId\") values (@r, 1, 'cs-master', 3) returning \"Id\")"
+                + " insert into \"GroupCategoryCodeAccounts\" (\"BankId\", \"GroupName\", \"SettlementCurrency\", \"CyberSourceAccountId\") select 1, 'CyberSource group', 818, \"Id\" from a returning \"Id\"",
+                ("r", MerchantRefId(master)));
+            var merchant = Registered(RegisterMerchant(r => r["GroupId"] = (int)groupId));
+            Assert.Equal(1, Scalar("select a.\"BankId\" from \"CyberSourceAccount\" a join \"Merchant\" m using (\"MerchantRefId\") where m.\"MerchantId\" = @m::numeric", ("m", merchant.MerchantId)));
+        }
+
+        [Fact]
         public void RegisterTerminal_registers_a_digital_QR_terminal_with_its_user()
         {
             var merchant = Registered(RegisterMerchant());
