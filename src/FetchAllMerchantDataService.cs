@@ -51,6 +51,7 @@ namespace SOLRANEX.PayLinkManagement
             catch (Exception ex)
             {
                 ListExceptionDetails.Add(new ExceptionDetails(ex));
+                validationEx = ex;
                 isRequestValid = false;
             }
         }
@@ -101,6 +102,7 @@ namespace SOLRANEX.PayLinkManagement
                     errorMessage = GetErrorMessage(ErrorMessagesEnum.InternalServerError);
                 }
 
+                responseParameter.Message = errorMessage;
                 InternalResponse = JsonConvert.SerializeObject(responseParameter);
                 SaveCommunicationLogsAndExceptionLogs(new CommunicationLog { RequestDateTime = requestParameter.DateTimeLocalTrxn }, out currCommunicationLog);
                 long exceptionNumber = LogManager.LogException(ex, currCommunicationLog);
@@ -126,14 +128,9 @@ namespace SOLRANEX.PayLinkManagement
             {
                 string fields = string.Empty;
 
-                if (string.IsNullOrWhiteSpace(request.SecureHash))
+                if (request.BankId <= 0)
                 {
-                    fields += "," + MwServerConstants.SecureHash;
-                }
-
-                if (string.IsNullOrWhiteSpace(request.BankId.ToString()))
-                {
-                    fields += "," + MwServerConstants.CardAcceptorTerminalID;
+                    fields += "," + MwServerConstants.BankId;
                 }
 
                 if (SysConfigurationManager.GetConfParamBool(ConfParameterConstants.SecureHashEnabled))

@@ -50,6 +50,15 @@ namespace PayLinkManagement.Tests
             Assert.Contains(res["Merchants"], m => (string)m["MerchantId"] == merchant.MerchantId && (string)m["MerchantName"] == "Test Merchant " + merchant.MerchantId);
         }
 
+        [Fact]
+        public void FetchAllMerchantData_without_a_hash_names_the_missing_field_once()
+        {
+            var res = Post("FetchAllMerchantDataService", new { BankId = 1, DateTimeLocalTrxn = NewDateTimeLocalTrxn() });
+            Assert.False((bool)res["Success"]);
+            string ticket = ((string)res["Message"]).Split(':')[0].Replace("Error ticket ", "");
+            Assert.Equal("Request fields required: SecureHash", Scalar("select \"Message\" from \"ExceptionLog\" where \"Id\" = @id", ("id", long.Parse(ticket))));
+        }
+
         private static string[] WaitForMails(string text, int count)
         {
             string dir = Path.Combine(Environment.GetEnvironmentVariable("MAILDIR_PAYLINK") ?? "", "new");
