@@ -96,7 +96,7 @@ namespace SOLRANEX.PayLinkManagement
 
                 //validate master and legs merchants.
                 var masterMerchant = MomoPayAccountDbHelper.GetMomoPayAccount((long)requestMerchant.MomoPayAccountId);
-                if (masterMerchant.IsDelivery == true || masterMerchant.IsCommission == true || masterMerchant.IsLogisticFees == true || masterMerchant.IsLogisticFees == true)
+                if (masterMerchant.IsDelivery == true || masterMerchant.IsCommission == true || masterMerchant.IsLogisticFees == true || masterMerchant.IsDiscount == true)
                 {
                     throw new SOLRANEXBusinessException(MwServerConstants.InvalidMomoPayData);
                 }

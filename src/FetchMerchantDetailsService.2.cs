@@ -57,6 +57,10 @@ namespace SOLRANEX.PayLinkManagement
                 if (requestParameter.IsQRLink)
                 {
                     requestMerchant = MerchantDBHelper.GetMerchantByMerchantId(requestParameter.MerchantId, false);
+                    if (requestMerchant == null)
+                    {
+                        throw new SOLRANEXBusinessException(MwServerConstants.MerchantNotExistsError);
+                    }
 
                     if (!requestMerchant.QRLink)
                     {
@@ -336,12 +340,12 @@ namespace SOLRANEX.PayLinkManagement
             {
                 string Message = string.Empty;
 
-                if (string.IsNullOrWhiteSpace(request.MerchantId.ToString("0")))
+                if (request.MerchantId <= 0)
                 {
                     Message = Message + "," + MwServerConstants.CardAcceptorIDcode;
                 }
 
-                if (!request.IsQRLink && string.IsNullOrWhiteSpace(request.TerminalId.ToString()))
+                if (!request.IsQRLink && request.TerminalId <= 0)
                 {
                     Message = Message + "," + MwServerConstants.CardAcceptorTerminalID;
                 }

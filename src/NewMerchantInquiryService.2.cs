@@ -46,7 +46,7 @@ namespace SOLRANEX.PayLinkManagement
 
         public override CommunicationLog FillCommunicationLogObj(T request)
         {
-            return new CommunicationLog() { RequestDateTime = request.DateTimeLocalTrxn };
+            return new CommunicationLog() { RequestDateTime = request?.DateTimeLocalTrxn };
         }
 
         /// <summary>
@@ -90,6 +90,7 @@ namespace SOLRANEX.PayLinkManagement
             catch (Exception ex)
             {
                 LogManager.LogException(ex, 0, null);
+                validationEx = ex;
                 isRequestValid = false;
             }
         }
@@ -174,9 +175,8 @@ namespace SOLRANEX.PayLinkManagement
                     }
 
                     var subject = GetNotificationMessage("NewMerchantMailSubject", RequestLanguage);
-                    // This assignment runs after the response has already been serialised, so it
-                    // does not change what the caller receives.
-                    responseParameter.Success = SendEmail(MwServerConstants.BraroNiaSignupMail, subject, bodyContent.ToString(), true, atts);
+                    // The response is not touched here: it may be serialised before or after this runs.
+                    SendEmail(MwServerConstants.BraroNiaSignupMail, subject, bodyContent.ToString(), true, atts);
 
                     var bodyThank = GetNotificationMessage("NewMerchantThankMailBody", RequestLanguage);
                     var subjectThank = GetNotificationMessage("NewMerchantThankMailSubject", RequestLanguage);

@@ -446,7 +446,7 @@ namespace SOLRANEX.PayLinkManagement
                         errors = errors + "," + "UserMobileNumber Must start with +2 or +971";
                     }
                 }
-                if (request.UserNameType == "1")
+                if (request.UserNameType == "1" && !string.IsNullOrWhiteSpace(request.UserMobileNumber))
                 {
                     var serializeMobileNumber = request.UserMobileNumber.Replace("+", string.Empty);
 
@@ -575,7 +575,7 @@ namespace SOLRANEX.PayLinkManagement
                         }
                     }
 
-                    if (!languages.Contains(request.VPOSDefaultLanguage.ToUpper()))
+                    if (!languages.Contains(request.VPOSDefaultLanguage?.ToUpper()))
                     {
                         errors = errors + "," + $"VPOSDefaultLanguage value {request.VPOSDefaultLanguage} is not exist at VPOSLanguageOption.";
                     }
@@ -597,7 +597,7 @@ namespace SOLRANEX.PayLinkManagement
                         }
                     }
 
-                    if (!tabs.Contains(request.VPOSDefaultTab.ToUpper()))
+                    if (!tabs.Contains(request.VPOSDefaultTab?.ToUpper()))
                     {
                         errors = errors + "," + $"VPOSDefaultTab value {request.VPOSDefaultTab} is not exist at VPOSAvailableTabs.";
                     }
@@ -860,7 +860,7 @@ namespace SOLRANEX.PayLinkManagement
                     errors = errors + "," + "Merchant is not allowed IsmVisa.";
                 }
 
-                if (!_bankConfiguration.DigQR_IsmVisa && !_bankConfiguration.DigQR_IsmVisa)
+                if (!_bankConfiguration.IsDigQR && !_bankConfiguration.DigQR_IsmVisa)
                 {
                     errors = errors + "," + "Bank Configuration is not allowed mVisa.";
                 }
