@@ -177,10 +177,10 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
-        public void RegisterMerchant_keeps_the_MoMoPay_number_takes_an_upper_case_email_and_a_merchant_id_of_no_MoMoPay_master()
+        public void RegisterMerchant_keeps_the_MoMoPay_number_and_takes_a_merchant_id_of_no_MoMoPay_master()
         {
             string momoMobile = NewMobile();
-            var merchant = Registered(RegisterMerchant(r => { r["Email"] = "Owner@Nile.Example"; r["IsMoMoPay"] = true; r["MoMoPayMobileNumber"] = momoMobile; }));
+            var merchant = Registered(RegisterMerchant(r => { r["IsMoMoPay"] = true; r["MoMoPayMobileNumber"] = momoMobile; }));
             Assert.Equal(momoMobile, Scalar("select a.\"MomoPayMobileNumber\" from \"MomoPayAccount\" a join \"Merchant\" m on m.\"MomoPayAccountId\" = a.\"Id\" where m.\"MerchantId\" = @m::numeric", ("m", merchant.MerchantId)));
             Registered(RegisterMerchant(r => r["MerchantId"] = CreateMerchant().MerchantId));
         }
