@@ -353,6 +353,23 @@ namespace SOLRANEX.PayLinkManagement
 
                 #region check user status
 
+                // expiry and dormancy hold on a right password too: the active account takes that status, which the switch refuses
+                if (curreUserProfile.Status == (int)UserStatusEnum.Active)
+                {
+                    if (curreUserProfile.ExpirationDate != null && curreUserProfile.ExpirationDate < DateTime.Now)
+                    {
+                        curreUserProfile.Status = (int)UserStatusEnum.Expired;
+                        UserProfileDBHelper.SaveUserProfile(curreUserProfile);
+                    }
+                    else if (curreUserProfile.LastActivityDate == null
+                        ? webpages_MembershipDBHelper.Getwebpages_Membership(curreUserProfile.UserId)?.CreateDate < DateTime.Now.AddDays(-Convert.ToInt32(SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.FirstTimeLoginDormantDuration)))
+                        : curreUserProfile.LastActivityDate < DateTime.Now.AddDays(-Convert.ToInt32(SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.UsersNotLoginForPastDays))))
+                    {
+                        curreUserProfile.Status = (int)UserStatusEnum.Dormant;
+                        UserProfileDBHelper.SaveUserProfile(curreUserProfile);
+                    }
+                }
+
                 switch (curreUserProfile.Status)
                 {
                     case (int)UserStatusEnum.Locked:

@@ -63,6 +63,18 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
+        public void Login_refuses_an_expired_or_dormant_account_with_the_right_password()
+        {
+            var expired = CreateMerchant();
+            Scalar("update \"UserProfile\" set \"ExpirationDate\" = now() - interval '1 day' where \"UserName\" = @u", ("u", expired.UserName));
+            Assert.Equal("Your account has expired", (string)Login(expired.UserName, Password)["Message"]);
+
+            var dormant = CreateMerchant();
+            Scalar("update \"UserProfile\" set \"LastActivityDate\" = now() - interval '100 days' where \"UserName\" = @u", ("u", dormant.UserName));
+            Assert.Equal("Your account is dormant, please contact your bank", (string)Login(dormant.UserName, Password)["Message"]);
+        }
+
+        [Fact]
         public void ForceUpdatePassword_changes_the_password_and_refuses_a_weak_one()
         {
             var merchant = CreateMerchant();
