@@ -34,6 +34,7 @@ namespace SOLRANEX.PayLinkManagement
                 if (!(requestMerchant.MerchantRefId == user.MerchantRefId || requestTerminal.NodeId == user.TerminalNodeId))
                 {
                     isValidUserNameAndPassword = false;
+                    user = null; // not the caller's user: its trials are not counted here
                 }
             }
             else

@@ -111,13 +111,21 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
-        public void CheckOnlinePin_accepts_the_users_pin_and_blocks_after_failures()
+        public void CheckOnlinePin_accepts_the_users_pin_and_blocks_after_failures_but_not_another_merchants_user()
         {
             var merchant = CreateMerchant();
+            var other = CreateMerchant();
+            Login(other.UserName, Password);
             var login = Login(merchant.UserName, Password);
-            object Pin(string pin) => new { UserName = merchant.UserName, Password = Encrypt3Des(pin, "YOUR_3DES_KEY_HERE"), DateTimeLocalTrxn = NewDateTimeLocalTrxn() };
+            object Pin(string pin, string userName = null) => new { UserName = userName ?? merchant.UserName, Password = Encrypt3Des(pin, "YOUR_3DES_KEY_HERE"), DateTimeLocalTrxn = NewDateTimeLocalTrxn() };
             var res = Post("CheckOnlinePinService", Pin(Password), Bearer(login));
             Assert.True((bool)res["IsValidOnlinePin"]);
+
+            foreach (string pin in new[] { "000000", "000001", "000002" })
+            {
+                Assert.False((bool)Post("CheckOnlinePinService", Pin(pin, other.UserName), Bearer(login))["IsValidOnlinePin"]);
+            }
+            Assert.True((bool)Login(other.UserName, Password)["Success"]);
 
             Post("CheckOnlinePinService", Pin("000000"), Bearer(login));
             Post("CheckOnlinePinService", Pin("000001"), Bearer(login));
