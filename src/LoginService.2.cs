@@ -877,8 +877,8 @@ namespace SOLRANEX.PayLinkManagement
 
                     if (merchant.IsSVAAccount)
                     {
-                        isM2MAllowed = SOLRANEX_App_GlobalResources.EnvironmentName.ToUpper() == EnvironmentName.Production.ToString().ToUpper();
-                        isAllowCashOut = SOLRANEX_App_GlobalResources.EnvironmentName.ToUpper() == EnvironmentName.Production.ToString().ToUpper();
+                        isM2MAllowed = merchant.AllowM2M && SOLRANEX_App_GlobalResources.EnvironmentName.ToUpper() == EnvironmentName.Production.ToString().ToUpper();
+                        isAllowCashOut = merchant.AllowCashOut && SOLRANEX_App_GlobalResources.EnvironmentName.ToUpper() == EnvironmentName.Production.ToString().ToUpper();
                     }
 
                     responseParameter.PrimaryMerchant = new PrimaryMerchant
