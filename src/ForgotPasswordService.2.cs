@@ -346,7 +346,7 @@ namespace SOLRANEX.PayLinkManagement
                     if (!string.IsNullOrWhiteSpace(requestParameter.UserEmail) && !string.IsNullOrWhiteSpace(requestParameter.UserMobileNumber))
                     {
                         isValid = !string.IsNullOrWhiteSpace(curreUserProfile.Email) && curreUserProfile.Email.ToLower() == requestParameter.UserEmail.ToLower()
-                    && !string.IsNullOrWhiteSpace(curreUserProfile.Phone) && curreUserProfile.Phone == requestParameter.UserMobileNumber;
+                    && !string.IsNullOrWhiteSpace(curreUserProfile.Phone) && curreUserProfile.Phone.Replace("+2", string.Empty) == requestParameter.UserMobileNumber;
                     }
                     else if (!string.IsNullOrWhiteSpace(requestParameter.UserEmail))
                     {

@@ -101,6 +101,11 @@ namespace PayLinkManagement.Tests
             string newPassword = Regex.Match((string)sms["Text"], @"password is (\d{6})").Groups[1].Value;
             Assert.True((bool)Login(merchant.UserName, newPassword)["Success"]);
 
+            var prefixed = CreateMerchant();
+            Scalar("update \"UserProfile\" set \"Phone\" = '+' || \"Phone\" where \"UserName\" = @u", ("u", prefixed.UserName));
+            res = Post("ForgotPasswordService", new { UserName = prefixed.UserName, UserEmail = prefixed.UserName + "@shop.example", UserMobileNumber = "010" + prefixed.MerchantId, DateTimeLocalTrxn = NewDateTimeLocalTrxn() });
+            Assert.True((bool)res["IsSendSMS"], (string)res["Message"]);
+
             var other = CreateMerchant();
             res = Post("ForgotPasswordService", new { UserName = other.UserName, UserMobileNumber = "2019999", DateTimeLocalTrxn = NewDateTimeLocalTrxn() });
             Assert.Equal("The e-mail or mobile number is not correct", (string)res["Message"]);
