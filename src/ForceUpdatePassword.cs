@@ -72,7 +72,7 @@ namespace SOLRANEX.PayLinkManagement
                     var terminals = TerminalMerchantDBHelper.GetTerminalMerchantByNodeId((int)currentUser.TerminalNodeId);
 
                     if (terminals == null ||
-                        merchant.MerchantRefId != terminals.FirstOrDefault(x => x.NodeId == currentUser.TerminalNodeId).MerchantRefId)
+                        merchant.MerchantRefId != terminals.FirstOrDefault(x => x.NodeId == currentUser.TerminalNodeId)?.MerchantRefId)
                         throw new SOLRANEXSystemException("Username is not related to this merchant");
                 }
 

@@ -174,7 +174,7 @@ namespace SOLRANEX.PayLinkManagement
 
                         return;
                     }
-                    else if (terminal != null && terminal.Status != (int)Status.Active)
+                    else if (terminal == null || terminal.Status != (int)Status.Active)
                     {
                         responseParameter.Message = GetErrorMessage(ErrorMessagesEnum.TerminalsNotActve);
 
@@ -193,7 +193,7 @@ namespace SOLRANEX.PayLinkManagement
                         if (primaryMerchant != null && merchantTerminalMappings.Count > 0)
                         {
                             merchant = MerchantDBHelper.GetMerchant(primaryMerchant.MerchantRefId, false);
-                            if (merchant != null && !merchant.IsTerminalsActive)
+                            if (merchant == null || !merchant.IsTerminalsActive)
                             {
                                 responseParameter.Message = GetErrorMessage(ErrorMessagesEnum.TerminalsNotActve);
 

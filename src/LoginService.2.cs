@@ -618,7 +618,7 @@ namespace SOLRANEX.PayLinkManagement
                                 !string.IsNullOrWhiteSpace(upgAccount.DigitalQRTerminalId));
                                 if (string.IsNullOrWhiteSpace(responseParameter.PrimaryMerchant.TahweelParentMobile))
                                 {
-                                    responseParameter.PrimaryMerchant.TahweelParentMobile = upgAccount.MerchantIdTahweel;
+                                    responseParameter.PrimaryMerchant.TahweelParentMobile = upgAccount?.MerchantIdTahweel;
                                 }
 
                             }
@@ -933,7 +933,7 @@ namespace SOLRANEX.PayLinkManagement
                                 upgAccount.IsMeezaDigitalEnabled;
                             if (string.IsNullOrWhiteSpace(responseParameter.PrimaryMerchant.TahweelParentMobile))
                             {
-                                responseParameter.PrimaryMerchant.TahweelParentMobile = upgAccount.MerchantIdTahweel;
+                                responseParameter.PrimaryMerchant.TahweelParentMobile = upgAccount?.MerchantIdTahweel;
                             }
 
                         }
@@ -1001,7 +1001,7 @@ namespace SOLRANEX.PayLinkManagement
                     if (merchant.QRLink)
                     {
                         string SiteRootValue = SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.BraroNiaRoot);
-                        string pay_link = SiteRootValue + "/?q=" + merchant.MerchantId + "_" + merchant.MerchantName;
+                        string pay_link = SiteRootValue + "/?q=" + merchant.MerchantId + "_" + Uri.EscapeDataString(merchant.MerchantName);
                         responseParameter.MerchantQRLink = pay_link;
                     }
 
@@ -1358,7 +1358,7 @@ namespace SOLRANEX.PayLinkManagement
         }
         private void InitMessage(T requestParameter, UPGReq req, MessagesAdapter adapter)
         {
-            req.DateTimeLocalTrxn = DateTime.Now.ToString("yyMMddhhmmss");
+            req.DateTimeLocalTrxn = DateTime.Now.ToString("yyMMddHHmmss");
             req.MerchantId = adapter.MerchantChannel.UPGMerchantId.ToString();
             req.SecureHash = adapter.MerchantChannel.UPGSecretKey;
             req.TerminalId = adapter.MerchantChannel.DigitalQRTerminalId;
