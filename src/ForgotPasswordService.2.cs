@@ -174,7 +174,7 @@ namespace SOLRANEX.PayLinkManagement
 
                         return;
                     }
-                    else if (terminal != null && terminal.Status != (int)Status.Active)
+                    else if (terminal == null || terminal.Status != (int)Status.Active)
                     {
                         responseParameter.Message = GetErrorMessage(ErrorMessagesEnum.TerminalsNotActve);
 
@@ -193,7 +193,7 @@ namespace SOLRANEX.PayLinkManagement
                         if (primaryMerchant != null && merchantTerminalMappings.Count > 0)
                         {
                             merchant = MerchantDBHelper.GetMerchant(primaryMerchant.MerchantRefId, false);
-                            if (merchant != null && !merchant.IsTerminalsActive)
+                            if (merchant == null || !merchant.IsTerminalsActive)
                             {
                                 responseParameter.Message = GetErrorMessage(ErrorMessagesEnum.TerminalsNotActve);
 
@@ -346,7 +346,7 @@ namespace SOLRANEX.PayLinkManagement
                     if (!string.IsNullOrWhiteSpace(requestParameter.UserEmail) && !string.IsNullOrWhiteSpace(requestParameter.UserMobileNumber))
                     {
                         isValid = !string.IsNullOrWhiteSpace(curreUserProfile.Email) && curreUserProfile.Email.ToLower() == requestParameter.UserEmail.ToLower()
-                    && !string.IsNullOrWhiteSpace(curreUserProfile.Phone) && curreUserProfile.Phone == requestParameter.UserMobileNumber;
+                    && !string.IsNullOrWhiteSpace(curreUserProfile.Phone) && curreUserProfile.Phone.Replace("+2", string.Empty) == requestParameter.UserMobileNumber;
                     }
                     else if (!string.IsNullOrWhiteSpace(requestParameter.UserEmail))
                     {

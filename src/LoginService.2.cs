@@ -353,6 +353,23 @@ namespace SOLRANEX.PayLinkManagement
 
                 #region check user status
 
+                // expiry and dormancy hold on a right password too: the active account takes that status, which the switch refuses
+                if (curreUserProfile.Status == (int)UserStatusEnum.Active)
+                {
+                    if (curreUserProfile.ExpirationDate != null && curreUserProfile.ExpirationDate < DateTime.Now)
+                    {
+                        curreUserProfile.Status = (int)UserStatusEnum.Expired;
+                        UserProfileDBHelper.SaveUserProfile(curreUserProfile);
+                    }
+                    else if (curreUserProfile.LastActivityDate == null
+                        ? webpages_MembershipDBHelper.Getwebpages_Membership(curreUserProfile.UserId)?.CreateDate < DateTime.Now.AddDays(-Convert.ToInt32(SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.FirstTimeLoginDormantDuration)))
+                        : curreUserProfile.LastActivityDate < DateTime.Now.AddDays(-Convert.ToInt32(SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.UsersNotLoginForPastDays))))
+                    {
+                        curreUserProfile.Status = (int)UserStatusEnum.Dormant;
+                        UserProfileDBHelper.SaveUserProfile(curreUserProfile);
+                    }
+                }
+
                 switch (curreUserProfile.Status)
                 {
                     case (int)UserStatusEnum.Locked:
@@ -601,7 +618,7 @@ namespace SOLRANEX.PayLinkManagement
                                 !string.IsNullOrWhiteSpace(upgAccount.DigitalQRTerminalId));
                                 if (string.IsNullOrWhiteSpace(responseParameter.PrimaryMerchant.TahweelParentMobile))
                                 {
-                                    responseParameter.PrimaryMerchant.TahweelParentMobile = upgAccount.MerchantIdTahweel;
+                                    responseParameter.PrimaryMerchant.TahweelParentMobile = upgAccount?.MerchantIdTahweel;
                                 }
 
                             }
@@ -860,8 +877,8 @@ namespace SOLRANEX.PayLinkManagement
 
                     if (merchant.IsSVAAccount)
                     {
-                        isM2MAllowed = SOLRANEX_App_GlobalResources.EnvironmentName.ToUpper() == EnvironmentName.Production.ToString().ToUpper();
-                        isAllowCashOut = SOLRANEX_App_GlobalResources.EnvironmentName.ToUpper() == EnvironmentName.Production.ToString().ToUpper();
+                        isM2MAllowed = merchant.AllowM2M && SOLRANEX_App_GlobalResources.EnvironmentName.ToUpper() == EnvironmentName.Production.ToString().ToUpper();
+                        isAllowCashOut = merchant.AllowCashOut && SOLRANEX_App_GlobalResources.EnvironmentName.ToUpper() == EnvironmentName.Production.ToString().ToUpper();
                     }
 
                     responseParameter.PrimaryMerchant = new PrimaryMerchant
@@ -916,7 +933,7 @@ namespace SOLRANEX.PayLinkManagement
                                 upgAccount.IsMeezaDigitalEnabled;
                             if (string.IsNullOrWhiteSpace(responseParameter.PrimaryMerchant.TahweelParentMobile))
                             {
-                                responseParameter.PrimaryMerchant.TahweelParentMobile = upgAccount.MerchantIdTahweel;
+                                responseParameter.PrimaryMerchant.TahweelParentMobile = upgAccount?.MerchantIdTahweel;
                             }
 
                         }
@@ -984,7 +1001,7 @@ namespace SOLRANEX.PayLinkManagement
                     if (merchant.QRLink)
                     {
                         string SiteRootValue = SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.BraroNiaRoot);
-                        string pay_link = SiteRootValue + "/?q=" + merchant.MerchantId + "_" + merchant.MerchantName;
+                        string pay_link = SiteRootValue + "/?q=" + merchant.MerchantId + "_" + Uri.EscapeDataString(merchant.MerchantName);
                         responseParameter.MerchantQRLink = pay_link;
                     }
 
@@ -1341,7 +1358,7 @@ namespace SOLRANEX.PayLinkManagement
         }
         private void InitMessage(T requestParameter, UPGReq req, MessagesAdapter adapter)
         {
-            req.DateTimeLocalTrxn = DateTime.Now.ToString("yyMMddhhmmss");
+            req.DateTimeLocalTrxn = DateTime.Now.ToString("yyMMddHHmmss");
             req.MerchantId = adapter.MerchantChannel.UPGMerchantId.ToString();
             req.SecureHash = adapter.MerchantChannel.UPGSecretKey;
             req.TerminalId = adapter.MerchantChannel.DigitalQRTerminalId;

@@ -63,6 +63,18 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
+        public void Login_refuses_an_expired_or_dormant_account_with_the_right_password()
+        {
+            var expired = CreateMerchant();
+            Scalar("update \"UserProfile\" set \"ExpirationDate\" = now() - interval '1 day' where \"UserName\" = @u", ("u", expired.UserName));
+            Assert.Equal("Your account has expired", (string)Login(expired.UserName, Password)["Message"]);
+
+            var dormant = CreateMerchant();
+            Scalar("update \"UserProfile\" set \"LastActivityDate\" = now() - interval '100 days' where \"UserName\" = @u", ("u", dormant.UserName));
+            Assert.Equal("Your account is dormant, please contact your bank", (string)Login(dormant.UserName, Password)["Message"]);
+        }
+
+        [Fact]
         public void ForceUpdatePassword_changes_the_password_and_refuses_a_weak_one()
         {
             var merchant = CreateMerchant();
@@ -89,6 +101,11 @@ namespace PayLinkManagement.Tests
             string newPassword = Regex.Match((string)sms["Text"], @"password is (\d{6})").Groups[1].Value;
             Assert.True((bool)Login(merchant.UserName, newPassword)["Success"]);
 
+            var prefixed = CreateMerchant();
+            Scalar("update \"UserProfile\" set \"Phone\" = '+' || \"Phone\" where \"UserName\" = @u", ("u", prefixed.UserName));
+            res = Post("ForgotPasswordService", new { UserName = prefixed.UserName, UserEmail = prefixed.UserName + "@shop.example", UserMobileNumber = "010" + prefixed.MerchantId, DateTimeLocalTrxn = NewDateTimeLocalTrxn() });
+            Assert.True((bool)res["IsSendSMS"], (string)res["Message"]);
+
             var other = CreateMerchant();
             res = Post("ForgotPasswordService", new { UserName = other.UserName, UserMobileNumber = "2019999", DateTimeLocalTrxn = NewDateTimeLocalTrxn() });
             Assert.Equal("The e-mail or mobile number is not correct", (string)res["Message"]);
@@ -99,13 +116,21 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
-        public void CheckOnlinePin_accepts_the_users_pin_and_blocks_after_failures()
+        public void CheckOnlinePin_accepts_the_users_pin_and_blocks_after_failures_but_not_another_merchants_user()
         {
             var merchant = CreateMerchant();
+            var other = CreateMerchant();
+            Login(other.UserName, Password);
             var login = Login(merchant.UserName, Password);
-            object Pin(string pin) => new { UserName = merchant.UserName, Password = Encrypt3Des(pin, "YOUR_3DES_KEY_HERE"), DateTimeLocalTrxn = NewDateTimeLocalTrxn() };
+            object Pin(string pin, string userName = null) => new { UserName = userName ?? merchant.UserName, Password = Encrypt3Des(pin, "YOUR_3DES_KEY_HERE"), DateTimeLocalTrxn = NewDateTimeLocalTrxn() };
             var res = Post("CheckOnlinePinService", Pin(Password), Bearer(login));
             Assert.True((bool)res["IsValidOnlinePin"]);
+
+            foreach (string pin in new[] { "000000", "000001", "000002" })
+            {
+                Assert.False((bool)Post("CheckOnlinePinService", Pin(pin, other.UserName), Bearer(login))["IsValidOnlinePin"]);
+            }
+            Assert.True((bool)Login(other.UserName, Password)["Success"]);
 
             Post("CheckOnlinePinService", Pin("000000"), Bearer(login));
             Post("CheckOnlinePinService", Pin("000001"), Bearer(login));
