@@ -188,7 +188,7 @@ namespace SOLRANEX.PayLinkManagement
                     Expiry = requestParameter.DateExpiration,
                     ResponseUrl = requestParameter.ReturnURL,
                     TotalAmount = requestParameter.AmountTrxn,
-                    DateTimeLocalTrxn = DateTime.Now.ToString("yyyyMMddhhmmss"),
+                    DateTimeLocalTrxn = DateTime.Now.ToString("yyyyMMddHHmmss"),
                     MD = requestParameter.OrderId,
                     CurrencyCodeTrxn = requestParameter.CurrencyCodeTrxn,
                     SecureHash = requestParameter.SecureHash,

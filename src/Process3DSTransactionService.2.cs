@@ -65,8 +65,6 @@ namespace SOLRANEX.PayLinkManagement
                 {
                     throw new SOLRANEXSystemException(MPGSConstants.MerchantNotMPGS);
                 }
-                // The timestamp uses "hh", a 12-hour clock, so 14:05 and 02:05 give the same
-                // value. InitiateOrder and GetOrderStatus use "HH".
                 Process3DSRes response = new Process3DS() { AllowAnonymous = true }.ExecuteOperation(new Process3DSReq()
                 {
                     MerchantId = requestParameter.MerchantId,
@@ -74,7 +72,7 @@ namespace SOLRANEX.PayLinkManagement
                     GatewayId = (int)requestParameter.GatewayType,
                     PaRes = paRes,
                     ThreeDSId = threeDSId,
-                    DateTimeLocalTrxn = DateTime.Now.ToString("yyyyMMddhhmmss"),
+                    DateTimeLocalTrxn = DateTime.Now.ToString("yyyyMMddHHmmss"),
                     SecureHash = requestParameter.SecureHash,
                 });
                 if (response.Success != Framework.Definitions.SuccessEnum.Success)
@@ -221,10 +219,12 @@ namespace SOLRANEX.PayLinkManagement
 
                     responseParameter.VerToken = hhsResponses.ContainsKey("VerificationToken") ? hhsResponses["VerificationToken"] : string.Empty;
                 }
-                
+                else
+                {
+                    // No other gateway's result can be verified here, so it is refused.
+                    throw new SOLRANEXSystemException(MwServerConstants.InvalidRequest);
+                }
             }
-            // This line is also reached for a gateway type other than MPGS, MiGS or Meeza. That
-            // payload is decoded but not verified.
             responseParameter.Success = true;
         }
 
@@ -242,24 +242,21 @@ namespace SOLRANEX.PayLinkManagement
                     return string.Empty;
                 string secureHash = string.Empty;
                 string queryString = string.Empty;
-                int pointer = 0;
                 foreach (KeyValuePair<string, string> kp in requestParameters)
                 {
                     if (kp.Key == MiGSConstants.vpc_SecureHash || kp.Key == MiGSConstants.vpc_SecureHashType)
                     {
-                        pointer++;
                         continue;
                     }
                     if ((kp.Value != null) && (!string.IsNullOrWhiteSpace(kp.Value)))
                     {
                         if (kp.Key.StartsWith(MiGSConstants.strVpc) || (kp.Key.StartsWith(MiGSConstants.strUser)))
                         {
-                            // The "&" is left off only when this entry is last in the whole list.
-                            // If the last entry is skipped or blank, the string ends with "&", and
-                            // the gateway must build its hash the same way.
-                            if (pointer < requestParameters.Count - 1)
+                            // The "&" goes before every entry but the first one taken, so the
+                            // string never ends with "&", whichever entries are skipped.
+                            if (queryString.Length > 0)
                             {
-                                queryString += string.Format("{0}={1}&", kp.Key, kp.Value);
+                                queryString += string.Format("&{0}={1}", kp.Key, kp.Value);
                             }
                             else
                             {
@@ -267,7 +264,6 @@ namespace SOLRANEX.PayLinkManagement
                             }
                         }
                     }
-                    pointer++;
 
                 }
                 // The key must be hex. An odd-length key makes Substring throw, and that goes to

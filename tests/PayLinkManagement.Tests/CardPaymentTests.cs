@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -134,6 +135,26 @@ namespace PayLinkManagement.Tests
             Assert.Equal("02", (string)processed["ThreeDSECI"]);
             Assert.Equal("Y", (string)processed["ThreeDSstatus"]);
             Assert.Equal("The 3-D Secure response is unknown or already used", (string)Call("Process3DSTransactionService", merchant, process)["Message"]);
+        }
+
+        [Fact]
+        public void A_MiGS_result_counts_only_with_its_signature_and_a_result_of_another_gateway_is_refused()
+        {
+            var merchant = CreateMerchant();
+            // The MiGS key is hex; these are the bytes of "migs-key", which Sign takes as text.
+            Scalar("insert into \"MiGSAccount\" (\"MerchantRefId\", \"BankId\", \"AMASecretHashKey\") values (@r, 1, @k)", ("r", MerchantRefId(merchant)), ("k", Rc4("6D6967732D6B6579")));
+            var result = new Dictionary<string, string> { ["vpc_3DSECI"] = "05", ["vpc_TxnResponseCode"] = "0", ["vpc_VerStatus"] = "Y" };
+            result["vpc_SecureHash"] = Sign(result, "migs-key");
+            result["vpc_SecureHashType"] = "SHA256";
+            result["vpc_VerType"] = "";
+            Func<object, string> encode = data => Convert.ToBase64String(Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(data)));
+
+            var processed = Call("Process3DSTransactionService", merchant, new { ThreeDSResponseData = encode(result), GatewayType = 2 });
+            Assert.True((bool)processed["Success"], (string)processed["Message"]);
+            Assert.Equal("05", (string)processed["ThreeDSECI"]);
+            result["vpc_3DSECI"] = "07";
+            Assert.Equal("3DS Response Hash Error", (string)Call("Process3DSTransactionService", merchant, new { ThreeDSResponseData = encode(result), GatewayType = 2 })["Message"]);
+            Assert.Equal("Invalid request", (string)Call("Process3DSTransactionService", merchant, new { ThreeDSResponseData = encode(new { Status = "Y" }), GatewayType = 4 })["Message"]);
         }
     }
 }
