@@ -494,9 +494,9 @@ namespace SOLRANEX.PayLinkManagement
                 try
                 {
                     var paymentTokenRequest = new GetPaymentTokenReq();
-                    // This timestamp uses the 12-hour "hh" format. It has to be exactly the same
-                    // value in the hash input and in the token request, so it is computed once.
-                    string DateTimeLocalTrxn = DateTime.Now.ToString("yyMMddhhmmss");
+                    // This timestamp has to be exactly the same value in the hash input and in the
+                    // token request, so it is computed once.
+                    string DateTimeLocalTrxn = DateTime.Now.ToString("yyMMddHHmmss");
 
                     #region  TokenRequest_SecureHash
                     Dictionary<string, string> mpiFields = new Dictionary<string, string>
@@ -697,14 +697,14 @@ namespace SOLRANEX.PayLinkManagement
                 else
                 {
                     // For every other host, the refund is sent as a generic ISO transaction. The
-                    // amount is in minor units, and the time is again in "yyMMddhhmmss".
+                    // amount is in minor units, and the time is again in "yyMMddHHmmss".
                     var req = new ExecuteTransactionReq
                     {
                         PAN = requestParameter.PAN,
                         cvv2 = requestParameter.CVV2,
                         DateExpiration = requestParameter.DateExpiration,
                         AmountTrxn = Convert.ToString(AmountConverter.ConvertToPiaster(requestParameter.Amount, decimalFraction)),
-                        DateTimeLocalTrxn = DateTime.Now.ToString("yyMMddhhmmss"),
+                        DateTimeLocalTrxn = DateTime.Now.ToString("yyMMddHHmmss"),
                     };
 
                     #region ISO
@@ -1107,6 +1107,16 @@ namespace SOLRANEX.PayLinkManagement
             ExternalRequest = JsonConvert.SerializeObject(externalReq);
             //get upg payLinkResponse
             externalRes = upgHost.SendMessage(externalReq);
+            if (externalRes == null)
+            {
+                // With no response the reserved balance is released before the connection error
+                // is thrown.
+                if (consumedBalanceLimit)
+                {
+                    UpdateShadowBalanceFail(transaction, requestMerchant);
+                }
+                throw new SOLRANEXSystemException(MwServerConstants.ServerConnectionError);
+            }
 
             //init upg payLinkResponse
             InitResponse(responseParameter, externalRes);
@@ -1265,10 +1275,11 @@ namespace SOLRANEX.PayLinkManagement
         private void InitResponse(R responseParameter, ExternalUPGResponseBase responseResult)
         {
             responseParameter.Message = responseResult.Message;
-            // UPG returns Success and SystemTxnId as strings. If either cannot be parsed, this
-            // throws.
-            responseParameter.Success = bool.Parse(responseResult.Success);
-            responseParameter.SystemTxnId = int.Parse(responseResult.SystemTxnId);
+            // UPG returns Success and SystemTxnId as strings. One that cannot be parsed reads as
+            // false or 0, so a failed refund still releases the reserved balance.
+            responseParameter.Success = bool.TryParse(responseResult.Success, out bool success) && success;
+            int.TryParse(responseResult.SystemTxnId, out int systemTxnId);
+            responseParameter.SystemTxnId = systemTxnId;
             responseParameter.ActionCode = responseResult.ActionCode;
             responseParameter.AuthCode = responseResult.AuthCode;
             responseParameter.ExternalTxnId = responseResult.ExternalTxnId;
