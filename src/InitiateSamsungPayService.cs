@@ -43,7 +43,7 @@ namespace SOLRANEX.PayLinkManagement
             var cyberSourceAccounts = CyberSourceAccountDBHelper.GetCyberSourceAccountByMerchantRefId(merchantChannel.MerchantRefIdForSupportServices,requestMerchant.BankId.Value);
             // The first account with a Samsung Pay service id is used; an empty id counts as not
             // configured.
-            var bankCyberSource = cyberSourceAccounts.FirstOrDefault(s => s.SamsungPayServiceId != null);
+            var bankCyberSource = cyberSourceAccounts.FirstOrDefault(s => !string.IsNullOrWhiteSpace(s.SamsungPayServiceId));
             if (bankCyberSource == null || string.IsNullOrWhiteSpace(bankCyberSource.SamsungPayServiceId))
             {
                 throw new SOLRANEXBusinessException(GetErrorMessage(ErrorMessagesEnum.HostNotDefaultForBank));

@@ -63,6 +63,9 @@ namespace SOLRANEX.PayLinkManagement
 
             AllCardsForCustomerRes res = BraroniaTokenizationCommunicator.Instance.SendRequest<AllCardsForCustomerRes>(request, BraroniaTokenizationCommunicatorControllers.Token, BraroniaTokenizationCommunicatorActions.GetAllCards, RequestLanguage, accounts.ApiKey);
 
+            if (res is null || !res.Success)
+                throw new Exception("Tokenization Request error");
+
             responseParameter.cardsLists = new List<CardsListData>();
 
             if (res != null && res.Success && (res.cardsLists?.Any() ?? false))

@@ -23,8 +23,8 @@ namespace SOLRANEX.PayLinkManagement
             });
 
             responseParameter.Message = res != null && res.Errors != null ? res.Errors.FirstOrDefault() : "";
-            responseParameter.ExternalTxnId = res.ExternalTxnId;
-            responseParameter.Success = (res.Success == Framework.Definitions.SuccessEnum.Yes) ? true : false;
+            responseParameter.ExternalTxnId = res?.ExternalTxnId;
+            responseParameter.Success = (res?.Success == Framework.Definitions.SuccessEnum.Yes) ? true : false;
 
         }
     }
