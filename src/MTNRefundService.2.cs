@@ -76,6 +76,8 @@ namespace SOLRANEX.PayLinkManagement
                 {
                     #region Validate Orignial Transaction
 
+                    // Every entry of this sub-merchant in the request counts against what is left of its share.
+                    var merchantItems = requestParameter.RefundMerchants.Where(x => x.MerchantId == item.MerchantId);
                     if (item.Amount == 0M) throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
 
                     if (notAllowedForPTS)
@@ -108,14 +110,14 @@ namespace SOLRANEX.PayLinkManagement
                     {
                         var refundedAmount = previousRefundTransactions.Sum(x => x.Amount);
 
-                        var refundAmountFromRequest = AmountConverter.ConvertToLongPiaster(item.Amount, decimalFraction);
+                        var refundAmountFromRequest = AmountConverter.ConvertToLongPiaster(merchantItems.Sum(x => x.Amount), decimalFraction);
                         if (refundAmountFromRequest > 0 && subMerchantRequest.Amount == refundedAmount) throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
                         if (refundAmountFromRequest > subMerchantRequest.Amount - refundedAmount) throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
 
                         if (item.DeliveryAmount.HasValue && item.DeliveryAmount > 0)
                         {
                             var previousRefundedDelivery = previousRefundTransactions.Sum(x => x.DeliveryAmount);
-                            var deliveryAmount = AmountConverter.ConvertToLongPiaster(item.DeliveryAmount, decimalFraction);
+                            var deliveryAmount = AmountConverter.ConvertToLongPiaster(merchantItems.Sum(x => x.DeliveryAmount), decimalFraction);
                             if (deliveryAmount > subMerchantRequest.DeliveryAmount) throw new SOLRANEXBusinessException(MwServerConstants.InvalidDeliveryAmount);
                             if (deliveryAmount > subMerchantRequest.DeliveryAmount - previousRefundedDelivery) throw new SOLRANEXBusinessException(MwServerConstants.InvalidDeliveryAmount);
                         }
@@ -123,7 +125,7 @@ namespace SOLRANEX.PayLinkManagement
                         if (item.CommissionAmount.HasValue && item.CommissionAmount > 0)
                         {
                             var previousRefundCommission = previousRefundTransactions.Sum(x => x.CommissionAmount ?? 0);
-                            var refundCommissionAmount = AmountConverter.ConvertToLongPiaster(item.CommissionAmount, decimalFraction);
+                            var refundCommissionAmount = AmountConverter.ConvertToLongPiaster(merchantItems.Sum(x => x.CommissionAmount), decimalFraction);
                             if (refundCommissionAmount > subMerchantRequest.CommissionAmount) throw new SOLRANEXBusinessException(MwServerConstants.InvalidCommissionAmount);
                             if (refundCommissionAmount > subMerchantRequest.CommissionAmount - previousRefundCommission) throw new SOLRANEXBusinessException(MwServerConstants.InvalidCommissionAmount);
                         }
@@ -131,7 +133,7 @@ namespace SOLRANEX.PayLinkManagement
                         if (item.DiscountAmount.HasValue && item.DiscountAmount != 0)
                         {
                             long previousRefundDiscount = previousRefundTransactions.Sum(x => x.DiscountAmount ?? 0);
-                            long discountAmount = AmountConverter.ConvertToLongPiaster(item.DiscountAmount, decimalFraction);
+                            long discountAmount = AmountConverter.ConvertToLongPiaster(merchantItems.Sum(x => x.DiscountAmount), decimalFraction);
                             long? masterTxnDiscountAmount = subMerchantRequest.DiscountAmount;
                             if (masterTxnDiscountAmount < 0)
                             {
@@ -148,7 +150,7 @@ namespace SOLRANEX.PayLinkManagement
                         {
                             long previousRefundedLogisticFees = previousRefundTransactions.Sum(x => x.LogisticFeesAmount ?? 0);
 
-                            long logisticFeesAmount = AmountConverter.ConvertToLongPiaster(item.LogisticFees, decimalFraction);
+                            long logisticFeesAmount = AmountConverter.ConvertToLongPiaster(merchantItems.Sum(x => x.LogisticFees), decimalFraction);
 
                             long? masterTxnLogisticFees = subMerchantRequest.LogisticFeesAmount;
                             if (masterTxnLogisticFees < 0)
@@ -165,7 +167,7 @@ namespace SOLRANEX.PayLinkManagement
 
                     if (item.LogisticFees.HasValue && item.LogisticFees != 0)
                     {
-                        long logisticFeesAmount = AmountConverter.ConvertToLongPiaster(item.LogisticFees, decimalFraction);
+                        long logisticFeesAmount = AmountConverter.ConvertToLongPiaster(merchantItems.Sum(x => x.LogisticFees), decimalFraction);
 
                         if (subMerchantRequest.LogisticFeesAmount < 0)
                         {
@@ -177,21 +179,23 @@ namespace SOLRANEX.PayLinkManagement
                         }
                     }
 
+                    if (AmountConverter.ConvertToLongPiaster(merchantItems.Sum(x => x.Amount), decimalFraction) > subMerchantRequest.Amount) throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
+
                     if (item.DeliveryAmount.HasValue && item.DeliveryAmount > 0)
                     {
-                        var deliveryAmount = AmountConverter.ConvertToLongPiaster(item.DeliveryAmount, decimalFraction);
+                        var deliveryAmount = AmountConverter.ConvertToLongPiaster(merchantItems.Sum(x => x.DeliveryAmount), decimalFraction);
                         if (deliveryAmount > subMerchantRequest.DeliveryAmount) throw new SOLRANEXBusinessException(MwServerConstants.InvalidDeliveryAmount);
                     }
 
                     if (item.CommissionAmount.HasValue && item.CommissionAmount > 0)
                     {
-                        var refundCommissionAmount = AmountConverter.ConvertToLongPiaster(item.CommissionAmount, decimalFraction);
+                        var refundCommissionAmount = AmountConverter.ConvertToLongPiaster(merchantItems.Sum(x => x.CommissionAmount), decimalFraction);
                         if (refundCommissionAmount > subMerchantRequest.CommissionAmount) throw new SOLRANEXBusinessException(MwServerConstants.InvalidCommissionAmount);
                     }
 
                     if (item.DiscountAmount.HasValue && item.DiscountAmount != 0)
                     {
-                        var discountAmount = AmountConverter.ConvertToLongPiaster(item.DiscountAmount, decimalFraction);
+                        var discountAmount = AmountConverter.ConvertToLongPiaster(merchantItems.Sum(x => x.DiscountAmount), decimalFraction);
 
                         if (subMerchantRequest.DiscountAmount < 0)
                         {

@@ -184,10 +184,12 @@ namespace SOLRANEX.PayLinkManagement
                     var momoPaySettlementAfterDeliveryOriginalTxn = MomoPaySettelmentAfterDeliveryDbHelper.GetSettelmentAfterDeliveryTransactionsByOriginalId(momoPaySettlementAfterDeliveryTxn.Id);
                     {
                         // Remaining = original amount minus what was already refunded, compared in
-                        // minor units. Example with 2 decimals: original 10000 and refunded 3000
-                        // leave 7000, so a request of 80.00 (8000) is rejected.
+                        // minor units with every entry of this sub-merchant in the request. Example
+                        // with 2 decimals: original 10000 and refunded 3000 leave 7000, so a request
+                        // of 80.00 (8000) is rejected.
+                        var merchantItems = requestParameter.RefundMerchants.Where(x => x.MerchantId == item.MerchantId);
                         var sumOfAmounts = momoPaySettlementAfterDeliveryOriginalTxn?.Sum(x => x.Amount) ?? 0;
-                        var converterAmount = AmountConverter.ConvertToPiaster(item.Amount, (int)decimalFraction);
+                        var converterAmount = AmountConverter.ConvertToPiaster(merchantItems.Sum(x => x.Amount), (int)decimalFraction);
                         if (converterAmount > (momoPaySettlementAfterDeliveryTxn.Amount - sumOfAmounts))
                         {
                             throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
@@ -200,7 +202,7 @@ namespace SOLRANEX.PayLinkManagement
                             {
                                 var sumOfDeliveryAmounts = momoPaySettlementAfterDeliveryOriginalTxn?.Sum(x => x.DeliveryAmount) ?? 0;
 
-                                var converterDeliveryAmount = AmountConverter.ConvertToPiaster(item.DeliveryAmount, (int)decimalFraction);
+                                var converterDeliveryAmount = AmountConverter.ConvertToPiaster(merchantItems.Sum(x => x.DeliveryAmount), (int)decimalFraction);
                                 if (converterDeliveryAmount > (momoPaySettlementAfterDeliveryTxn.DeliveryAmount - sumOfDeliveryAmounts))
                                 {
                                     throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
@@ -210,7 +212,7 @@ namespace SOLRANEX.PayLinkManagement
                             {
                                 var sumOfLogisticFeesAmounts = momoPaySettlementAfterDeliveryOriginalTxn?.Sum(x => x.LogisticFeesAmount) ?? 0;
 
-                                var converterLogisticFeesAmount = AmountConverter.ConvertToPiaster(item.LogisticFees, (int)decimalFraction);
+                                var converterLogisticFeesAmount = AmountConverter.ConvertToPiaster(merchantItems.Sum(x => x.LogisticFees), (int)decimalFraction);
                                 if (converterLogisticFeesAmount > (momoPaySettlementAfterDeliveryTxn.LogisticFeesAmount - sumOfLogisticFeesAmounts))
                                 {
                                     throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);

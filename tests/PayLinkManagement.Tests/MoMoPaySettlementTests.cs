@@ -87,8 +87,17 @@ namespace PayLinkManagement.Tests
 
         private static JObject Refund(string service, Order o, TestMerchant child, decimal amount)
         {
-            return Post(service, new { o.Master.MerchantId, o.Master.TerminalId, TransactionId = o.MasterId, Amount = amount,
-                RefundMerchants = new[] { new { MerchantId = decimal.Parse(child.MerchantId), TerminalId = decimal.Parse(child.TerminalId), Amount = amount } } });
+            return Refund(service, o, Item(child, amount));
+        }
+
+        private static JObject Refund(string service, Order o, params object[] items)
+        {
+            return Post(service, new { o.Master.MerchantId, o.Master.TerminalId, TransactionId = o.MasterId, RefundMerchants = items });
+        }
+
+        private static object Item(TestMerchant child, decimal amount, decimal? logisticFees = null, decimal? discount = null)
+        {
+            return new { MerchantId = decimal.Parse(child.MerchantId), TerminalId = decimal.Parse(child.TerminalId), Amount = amount, LogisticFees = logisticFees, DiscountAmount = discount };
         }
 
         [Fact]
@@ -189,6 +198,17 @@ namespace PayLinkManagement.Tests
                 Assert.Equal(payout, Scalar("select \"TransactionAmount\" from \"MomoPayCallBackRequest\" where \"CallBackType\" = 7 and \"TransactionId\" = @t", ("t", order.TxnB)));
             }
             Assert.Equal("Invalid amount", (string)Refund("MTNRefundService", o, o.B, 160)["Message"]);
+        }
+
+        [Fact]
+        public void A_refund_keeps_to_the_share_with_every_entry_of_its_sub_merchant_and_to_the_fees_it_had()
+        {
+            var o = CreateOrder();
+            Assert.Equal("Invalid amount", (string)Refund("MTNRefundService", o, o.B, 250)["Message"]);
+            foreach (var service in new[] { "MTNRefundService", "MomoPayRefundTransferService" })
+            {
+                Assert.Equal("Invalid amount", (string)Refund(service, o, Item(o.B, 150), Item(o.B, 150))["Message"]);
+            }
         }
 
         [Fact]
