@@ -238,6 +238,9 @@ namespace SOLRANEX.PayLinkManagement
                     else
                         Refund_CardTransaction(item, momoPaySettelmentAfterDelivery, responseParameter);
 
+                    // A refund that failed stops the request: no settlement for it, and no later merchant hides the failure.
+                    if (!responseParameter.Success) break;
+
                     if (momoPaySettelmentAfterDelivery.IsSettled) 
                     {
                         SettlementBetweenMerchantAndOVA(item);

@@ -275,8 +275,8 @@ namespace SOLRANEX.PayLinkManagement
         }
 
         /// <summary>
-        /// Each item overwrites responseParameter, so with several sub-merchants the response
-        /// describes the last item processed.
+        /// Each item overwrites responseParameter and one that fails stops the loop, so the response
+        /// describes the failed item or, when all went through, the last item processed.
         /// </summary>
         private void RefundUsingRefundAPI(T requestParameter, R responseParameter)
         {
@@ -320,6 +320,7 @@ namespace SOLRANEX.PayLinkManagement
                             CallRefundAPI(momoPaySettlementAfterDeliveryTxn, item, responseParameter);
                         }
                     }
+                    if (!responseParameter.Success) break;
                 }
                 catch (Exception ex)
                 {
@@ -400,6 +401,8 @@ namespace SOLRANEX.PayLinkManagement
                     //r2p
                     R2pFromSubMerchant(momoPaySettlementAfterDeliveryTxn, item, responseParameter);
                 }
+                // A failed item stops the refund, so no later item shows it as a success.
+                if (!responseParameter.Success) break;
             }
         }
 
@@ -630,6 +633,8 @@ namespace SOLRANEX.PayLinkManagement
                     //call refund
                     CallRefundForCardTransactionBeforeSettled(item, momoPaySettlementAfterDeliveryTxn, responseParameter);
                 }
+                // A failed item stops the refund, so no later item shows it as a success.
+                if (!responseParameter.Success) break;
             }
         }
 

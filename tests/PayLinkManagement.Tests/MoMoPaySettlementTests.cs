@@ -216,13 +216,18 @@ namespace PayLinkManagement.Tests
         {
             var o = CreateOrder();
             var sale = Call("PayByCardService", CreateMerchant(), new { AmountTrxn = 300, PAN = NewCard(), DateExpiration = DateTime.Now.AddYears(2).ToString("yyMM"), cvv2 = "123" });
-            Scalar("update \"Transaction\" t set \"HostRefId\" = s.\"HostRefId\", \"RRN\" = s.\"RRN\" from \"Transaction\" s where s.\"ID\" = @s and t.\"ID\" in (@m, @a)",
-                ("s", long.Parse((string)sale["SystemReference"])), ("m", o.MasterId), ("a", o.TxnA));
+            Scalar("update \"Transaction\" t set \"HostRefId\" = s.\"HostRefId\", \"RRN\" = case when t.\"ID\" = @b then null else s.\"RRN\" end from \"Transaction\" s"
+                + " where s.\"ID\" = @s and t.\"ID\" in (@m, @a, @b)", ("s", long.Parse((string)sale["SystemReference"])), ("m", o.MasterId), ("a", o.TxnA), ("b", o.TxnB));
             var res = Refund("MTNRefundService", o, o.A, 30);
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal("refund", (string)res["refundType"]);
             Assert.Equal(3000m, Scalar("select \"Amount\" from \"Transaction\" where \"OriginalTxnId\" = @a and \"TxnTypeId\" = 2", ("a", o.TxnA)));
             Assert.Equal("Invalid amount", (string)Refund("MTNRefundService", o, o.A, 60)["Message"]);
+
+            // B's transaction is unknown at the switch: its refund fails, and so does the request, whatever A's refund gives.
+            Assert.False((bool)Refund("MTNRefundService", o, Item(o.B, 20), Item(o.A, 10))["Success"]);
+            Deliver(o, o.A);
+            Assert.False((bool)Refund("MomoPayRefundTransferService", o, Item(o.B, 20), Item(o.A, 10))["Success"]);
         }
 
         [Fact]
