@@ -177,6 +177,7 @@ namespace SOLRANEX.PayLinkManagement
                         {
                             if (logisticFeesAmount > subMerchantRequest.LogisticFeesAmount) throw new SOLRANEXBusinessException(MwServerConstants.InvalidLogisticFees);
                         }
+                        else throw new SOLRANEXBusinessException(MwServerConstants.InvalidLogisticFees);
                     }
 
                     if (AmountConverter.ConvertToLongPiaster(merchantItems.Sum(x => x.Amount), decimalFraction) > subMerchantRequest.Amount) throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
@@ -205,6 +206,7 @@ namespace SOLRANEX.PayLinkManagement
                         {
                             if (discountAmount > subMerchantRequest.DiscountAmount) throw new SOLRANEXBusinessException(MwServerConstants.InvalidDiscounts);
                         }
+                        else throw new SOLRANEXBusinessException(MwServerConstants.InvalidDiscounts);
                     }
 
                     #endregion

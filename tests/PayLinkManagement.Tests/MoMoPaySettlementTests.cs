@@ -209,6 +209,8 @@ namespace PayLinkManagement.Tests
             {
                 Assert.Equal("Invalid amount", (string)Refund(service, o, Item(o.B, 150), Item(o.B, 150))["Message"]);
             }
+            Assert.Equal("Invalid logistic fees", (string)Refund("MTNRefundService", o, Item(o.B, 10, logisticFees: 5))["Message"]);
+            Assert.Equal("Invalid discounts", (string)Refund("MTNRefundService", o, Item(o.B, 10, discount: 5))["Message"]);
         }
 
         [Fact]
