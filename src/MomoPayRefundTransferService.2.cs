@@ -530,10 +530,10 @@ namespace SOLRANEX.PayLinkManagement
                     TransactionType = MOMOPayConstants.MOMOPayTransactionType.Transfer,
                     RequestReferenceId = requestReferenceId.ToString()
                 };
-                // The fractional part is dropped. Example: 10.75 + 2.50 + 0 = 13.25 is sent as 13.
-                decimal amount =decimal.Truncate( item.Amount
+                // The amount and both fees are sent whole. Example: 10.75 + 2.50 + 0 = 13.25 is sent as 13.25.
+                decimal amount = item.Amount
                     + (item.DeliveryAmount ?? 0)
-                    + (item.LogisticFees ?? 0));
+                    + (item.LogisticFees ?? 0);
 
                 TransferReq transferRequestToRecieveCash = new TransferReq
                 {
