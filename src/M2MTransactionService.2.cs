@@ -134,9 +134,20 @@ namespace SOLRANEX.PayLinkManagement
             m2mRequest.SecureHash = SecureHash.GenerateSecureHash(hashData, CubePwmsSecretKey);
 
             ExternalRequest = JsonConvert.SerializeObject(m2mRequest);
-            M2MResponse m2mResponse = PWMSCommunicator.Instance.SendRequest<M2MResponse>(m2mRequest, PWMSCommunicatorActions.M2MTransfer, RequestLanguage);
+            M2MResponse m2mResponse;
+            try
+            {
+                m2mResponse = PWMSCommunicator.Instance.SendRequest<M2MResponse>(m2mRequest, PWMSCommunicatorActions.M2MTransfer, RequestLanguage);
+            }
+            catch
+            {
+                // No reply from the wallet system: the held shadow balance is given back.
+                ShadowBalanceFailTahweel(requestParameter);
+                throw;
+            }
             if (m2mResponse == null)
             {
+                ShadowBalanceFailTahweel(requestParameter);
                 throw new SOLRANEXSystemException(MwServerConstants.ServerConnectionError);
             }
             ExternalResponse = JsonConvert.SerializeObject(m2mResponse);
