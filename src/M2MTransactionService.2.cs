@@ -15,6 +15,7 @@ using SOLRANEX.Security;
 using SOLRANEX.Utilities;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Web;
 
@@ -247,9 +248,9 @@ namespace SOLRANEX.PayLinkManagement
                 if (field.Name.Equals(QRConstants.PurposeOfTransaction) && hasValue)
                     template.PurposeOfTransaction = field.Value;
                 if (field.Name.Equals(QRConstants.Tips) && hasValue)
-                    tipAmount = Convert.ToDecimal(AmountConverter.FormatToDecimalAmount(Convert.ToDecimal(field.Value), 2));
+                    tipAmount = Convert.ToDecimal(AmountConverter.FormatToDecimalAmount(Convert.ToDecimal(field.Value, CultureInfo.InvariantCulture), 2));
                 if (field.Name.Equals(QRConstants.ConvenienceFee) && hasValue)
-                    feeAmount = Convert.ToDecimal(AmountConverter.FormatToDecimalAmount(Convert.ToDecimal(field.Value), 2));
+                    feeAmount = Convert.ToDecimal(AmountConverter.FormatToDecimalAmount(Convert.ToDecimal(field.Value, CultureInfo.InvariantCulture), 2));
             }
 
             ILVItem composedItem = Parser.ComposeAdditionalDataFieldTemplate(template);

@@ -7,6 +7,7 @@ using MeezaDigitalIntegrationAdapter.QRParser;
 using SOLRANEX.DBHelper;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Framework.Manager;
 
@@ -69,9 +70,9 @@ namespace SOLRANEX.PayLinkManagement
                 var qrData = Parser.ComposeQrData(requestParameter.ISOQR);
                 CheckQRData(qrData);
                 responseParameter.MName = !string.IsNullOrWhiteSpace(qrData.MerchantName) ? qrData.MerchantName.Trim() : string.Empty;
-                // Convert.ToDecimal uses the current culture. A null amount gives 0, and text that
-                // cannot be parsed throws into the catch below.
-                responseParameter.Amount = Convert.ToDecimal(qrData.TransactionAmount);
+                // The QR's amount has a '.' decimal point whatever the server's culture. A null
+                // amount gives 0, and text that cannot be parsed throws into the catch below.
+                responseParameter.Amount = Convert.ToDecimal(qrData.TransactionAmount, CultureInfo.InvariantCulture);
                 responseParameter.Currency = qrData.TransactionCurrency;
                 int temp = 0;
                 // A currency name is optional. If the code is not numeric or is missing from the
@@ -164,7 +165,7 @@ namespace SOLRANEX.PayLinkManagement
                                 PlaceHolder = GetNotificationMessage(NotificationMessagesEnum.ConvenienceFeePlaceholder, CUBELang.En),
                                 PlaceHolderAr = GetNotificationMessage(NotificationMessagesEnum.ConvenienceFeePlaceholder, CUBELang.Ar),
                                 IsDisplay = true,
-                                Value = qrData.TipOrConvenienceIndicator.Equals("02") ? qrData.ValueOfConvenienceFeeFixed : Convert.ToString(Convert.ToDecimal(qrData.ValueOfConvenienceFeePercentage) / 100 * responseParameter.Amount),
+                                Value = qrData.TipOrConvenienceIndicator.Equals("02") ? qrData.ValueOfConvenienceFeeFixed : Convert.ToString(Convert.ToDecimal(qrData.ValueOfConvenienceFeePercentage, CultureInfo.InvariantCulture) / 100 * responseParameter.Amount, CultureInfo.InvariantCulture),
                                 IsDisabled = true,
                                 Id = feeFields.Count + 1,
                                 IsAmount = true
