@@ -190,8 +190,11 @@ namespace PayLinkManagement.Tests
             Deliver(failing, failing.B);
             Scalar("update \"Transaction\" set \"Mobile\" = 'unknown' where \"ID\" = @id", ("id", failing.MasterId));
             Assert.True((bool)Refund("MTNRefundService", failing, failing.B, 50)["Success"]);
+            var twice = CreateOrder();
+            Deliver(twice, twice.B);
+            Assert.True((bool)Refund("MTNRefundService", twice, Item(twice.B, 20), Item(twice.B, 30))["Success"]);
 
-            foreach (var (order, payout) in new[] { (o, 15000L), (failing, 20000L) })
+            foreach (var (order, payout) in new[] { (o, 15000L), (failing, 20000L), (twice, 15000L) })
             {
                 WaitFor(0, "select coalesce(\"HoldReason\", 0) from \"MomoPayTransferAfterDeliveryStatus\" where \"TransactionId\" = @t", ("t", order.TxnB));
                 Assert.True((bool)SettleNow(order.TxnB)["Success"]);

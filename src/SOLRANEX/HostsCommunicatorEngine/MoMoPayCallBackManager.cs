@@ -23,7 +23,7 @@ namespace SOLRANEX.HostsCommunicatorEngine
         /// status, as MomoPayGetTransferStatusService does, and, once it is no longer pending, sets its callback row Processed or Failed
         /// with the reply. A paid request to pay approves its master transaction, a refund by transfer is recorded on the share and a
         /// transfer of a share settles it or leaves it Failed. A refund by transfer that is through takes its amount and commission off the
-        /// share's payout held for it, and lifts the hold. The other requests (authorisations) stay as they are.
+        /// share's payout held for it, and lifts the hold once no other refund of the share waits. The other requests (authorisations) stay as they are.
         /// </summary>
         public static void Run()
         {
@@ -65,7 +65,11 @@ namespace SOLRANEX.HostsCommunicatorEngine
                                     transfer.RefundAmount += callBack.TransactionAmount ?? 0;
                                     transfer.RefundedCommissionAmount = transfer.RefundedCommissionAmount.GetValueOrDefault() + (callBack.TransactionCommissionAmount ?? 0);
                                 }
-                                transfer.HoldReason = null;
+                                // Lifted once no other refund of the share in the same request is still waiting.
+                                if (!PendingRequests.Any(p => p.Key != pending.Key && p.Value.CallBackType == (int)MomoPayCallBackTypes.TransferCallback && p.Value.TransactionId == callBack.TransactionId))
+                                {
+                                    transfer.HoldReason = null;
+                                }
                                 MomoPayTransferAfterDeliveryStatusDbHelper.SaveMomoPayTransfetAfterDeliveryStatus(transfer);
                             }
                         }
