@@ -228,6 +228,7 @@ namespace PayLinkManagement.Tests
             Assert.Equal("refund", (string)res["refundType"]);
             Assert.Equal(3000m, Scalar("select \"Amount\" from \"Transaction\" where \"OriginalTxnId\" = @a and \"TxnTypeId\" = 2", ("a", o.TxnA)));
             Assert.Equal("Invalid amount", (string)Refund("MTNRefundService", o, o.A, 60)["Message"]);
+            Assert.True((bool)Refund("MomoPayRefundTransferService", o, o.A, 10)["Success"]);
 
             // B's transaction is unknown at the switch: its refund fails, and so does the request, whatever A's refund gives.
             Assert.False((bool)Refund("MTNRefundService", o, Item(o.B, 20), Item(o.A, 10))["Success"]);

@@ -19,7 +19,9 @@ namespace SOLRANEX.PayLinkManagement
         {
             var transaction = TransactionDBHelper.GetTransaction(requestParameter.TransactionId);
             var merchant = MerchantDBHelper.GetMerchantByMerchantId(requestParameter.MerchantId, false);
-            if (transaction == null || merchant == null || transaction.MerchantRefId != merchant.MerchantRefId)
+            // The share's own merchant asks for it (MTNRefundService), or the master merchant of its payment (MomoPayRefundTransferService).
+            if (transaction == null || merchant == null || (transaction.MerchantRefId != merchant.MerchantRefId
+                && TransactionDBHelper.GetTransaction(requestParameter.MasterTransactionId)?.MerchantRefId != merchant.MerchantRefId))
             {
                 throw new SOLRANEXBusinessException(MwServerConstants.TransactionNotFound);
             }
