@@ -64,8 +64,7 @@ namespace SOLRANEX.PayLinkManagement
             // A merchant without a BankId is looked up as bank 0.
             BankConfiguration bankConfiguration = CacheManager.Instance.BankConfigurationlist.Where(s => s.BankId == requestMerchant.BankId.GetValueOrDefault()).FirstOrDefault();
 
-            // When no configuration exists for the bank, the method returns without throwing and
-            // without filling the response.
+            // When no configuration exists for the bank, the request fails with the not-allowed error.
             if (bankConfiguration != null)
             {
                 // QR generation needs the bank flag, a linked mobile-money account and that
@@ -135,6 +134,10 @@ namespace SOLRANEX.PayLinkManagement
                 {
                     throw new SOLRANEXBusinessException(MtnQrGeneratorConstants.MtnQrGeneratorServiceNotAllowed);
                 }
+            }
+            else
+            {
+                throw new SOLRANEXBusinessException(MtnQrGeneratorConstants.MtnQrGeneratorServiceNotAllowed);
             }
         }
     }

@@ -83,9 +83,8 @@ namespace SOLRANEX.PayLinkManagement
                 // A number already linked to a merchant is refused.
                 if (merchant != null)
                 {
-                    // This exception type is not the business one, so it reaches the generic
-                    // handler and the caller gets the generic error message.
-                    throw new SOLRANEXException(MwServerConstants.MerchantIdAlreadyExist);
+                    // A business error, so the caller gets the merchant-already-exists message.
+                    throw new SOLRANEXBusinessException(MwServerConstants.MerchantIdAlreadyExist);
                 }
 
                 Guid callbackReference;
@@ -108,6 +107,11 @@ namespace SOLRANEX.PayLinkManagement
                             responseParameter.Success = true;
                         }
                     }
+                }
+                // No processed user-info callback of this number under the reference.
+                if (!responseParameter.Success)
+                {
+                    throw new SOLRANEXBusinessException(MwServerConstants.InvalidRequest);
                 }
             }
             catch (SOLRANEXBusinessException ex)
