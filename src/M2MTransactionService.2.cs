@@ -15,6 +15,7 @@ using SOLRANEX.Security;
 using SOLRANEX.Utilities;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Web;
 
@@ -134,9 +135,20 @@ namespace SOLRANEX.PayLinkManagement
             m2mRequest.SecureHash = SecureHash.GenerateSecureHash(hashData, CubePwmsSecretKey);
 
             ExternalRequest = JsonConvert.SerializeObject(m2mRequest);
-            M2MResponse m2mResponse = PWMSCommunicator.Instance.SendRequest<M2MResponse>(m2mRequest, PWMSCommunicatorActions.M2MTransfer, RequestLanguage);
+            M2MResponse m2mResponse;
+            try
+            {
+                m2mResponse = PWMSCommunicator.Instance.SendRequest<M2MResponse>(m2mRequest, PWMSCommunicatorActions.M2MTransfer, RequestLanguage);
+            }
+            catch
+            {
+                // No reply from the wallet system: the held shadow balance is given back.
+                ShadowBalanceFailTahweel(requestParameter);
+                throw;
+            }
             if (m2mResponse == null)
             {
+                ShadowBalanceFailTahweel(requestParameter);
                 throw new SOLRANEXSystemException(MwServerConstants.ServerConnectionError);
             }
             ExternalResponse = JsonConvert.SerializeObject(m2mResponse);
@@ -236,9 +248,9 @@ namespace SOLRANEX.PayLinkManagement
                 if (field.Name.Equals(QRConstants.PurposeOfTransaction) && hasValue)
                     template.PurposeOfTransaction = field.Value;
                 if (field.Name.Equals(QRConstants.Tips) && hasValue)
-                    tipAmount = Convert.ToDecimal(AmountConverter.FormatToDecimalAmount(Convert.ToDecimal(field.Value), 2));
+                    tipAmount = Convert.ToDecimal(AmountConverter.FormatToDecimalAmount(Convert.ToDecimal(field.Value, CultureInfo.InvariantCulture), 2));
                 if (field.Name.Equals(QRConstants.ConvenienceFee) && hasValue)
-                    feeAmount = Convert.ToDecimal(AmountConverter.FormatToDecimalAmount(Convert.ToDecimal(field.Value), 2));
+                    feeAmount = Convert.ToDecimal(AmountConverter.FormatToDecimalAmount(Convert.ToDecimal(field.Value, CultureInfo.InvariantCulture), 2));
             }
 
             ILVItem composedItem = Parser.ComposeAdditionalDataFieldTemplate(template);

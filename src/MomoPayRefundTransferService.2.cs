@@ -184,10 +184,12 @@ namespace SOLRANEX.PayLinkManagement
                     var momoPaySettlementAfterDeliveryOriginalTxn = MomoPaySettelmentAfterDeliveryDbHelper.GetSettelmentAfterDeliveryTransactionsByOriginalId(momoPaySettlementAfterDeliveryTxn.Id);
                     {
                         // Remaining = original amount minus what was already refunded, compared in
-                        // minor units. Example with 2 decimals: original 10000 and refunded 3000
-                        // leave 7000, so a request of 80.00 (8000) is rejected.
+                        // minor units with every entry of this sub-merchant in the request. Example
+                        // with 2 decimals: original 10000 and refunded 3000 leave 7000, so a request
+                        // of 80.00 (8000) is rejected.
+                        var merchantItems = requestParameter.RefundMerchants.Where(x => x.MerchantId == item.MerchantId);
                         var sumOfAmounts = momoPaySettlementAfterDeliveryOriginalTxn?.Sum(x => x.Amount) ?? 0;
-                        var converterAmount = AmountConverter.ConvertToPiaster(item.Amount, (int)decimalFraction);
+                        var converterAmount = AmountConverter.ConvertToPiaster(merchantItems.Sum(x => x.Amount), (int)decimalFraction);
                         if (converterAmount > (momoPaySettlementAfterDeliveryTxn.Amount - sumOfAmounts))
                         {
                             throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
@@ -200,7 +202,7 @@ namespace SOLRANEX.PayLinkManagement
                             {
                                 var sumOfDeliveryAmounts = momoPaySettlementAfterDeliveryOriginalTxn?.Sum(x => x.DeliveryAmount) ?? 0;
 
-                                var converterDeliveryAmount = AmountConverter.ConvertToPiaster(item.DeliveryAmount, (int)decimalFraction);
+                                var converterDeliveryAmount = AmountConverter.ConvertToPiaster(merchantItems.Sum(x => x.DeliveryAmount), (int)decimalFraction);
                                 if (converterDeliveryAmount > (momoPaySettlementAfterDeliveryTxn.DeliveryAmount - sumOfDeliveryAmounts))
                                 {
                                     throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
@@ -210,7 +212,7 @@ namespace SOLRANEX.PayLinkManagement
                             {
                                 var sumOfLogisticFeesAmounts = momoPaySettlementAfterDeliveryOriginalTxn?.Sum(x => x.LogisticFeesAmount) ?? 0;
 
-                                var converterLogisticFeesAmount = AmountConverter.ConvertToPiaster(item.LogisticFees, (int)decimalFraction);
+                                var converterLogisticFeesAmount = AmountConverter.ConvertToPiaster(merchantItems.Sum(x => x.LogisticFees), (int)decimalFraction);
                                 if (converterLogisticFeesAmount > (momoPaySettlementAfterDeliveryTxn.LogisticFeesAmount - sumOfLogisticFeesAmounts))
                                 {
                                     throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
@@ -273,8 +275,8 @@ namespace SOLRANEX.PayLinkManagement
         }
 
         /// <summary>
-        /// Each item overwrites responseParameter, so with several sub-merchants the response
-        /// describes the last item processed.
+        /// Each item overwrites responseParameter and one that fails stops the loop, so the response
+        /// describes the failed item or, when all went through, the last item processed.
         /// </summary>
         private void RefundUsingRefundAPI(T requestParameter, R responseParameter)
         {
@@ -318,6 +320,7 @@ namespace SOLRANEX.PayLinkManagement
                             CallRefundAPI(momoPaySettlementAfterDeliveryTxn, item, responseParameter);
                         }
                     }
+                    if (!responseParameter.Success) break;
                 }
                 catch (Exception ex)
                 {
@@ -398,6 +401,8 @@ namespace SOLRANEX.PayLinkManagement
                     //r2p
                     R2pFromSubMerchant(momoPaySettlementAfterDeliveryTxn, item, responseParameter);
                 }
+                // A failed item stops the refund, so no later item shows it as a success.
+                if (!responseParameter.Success) break;
             }
         }
 
@@ -525,10 +530,10 @@ namespace SOLRANEX.PayLinkManagement
                     TransactionType = MOMOPayConstants.MOMOPayTransactionType.Transfer,
                     RequestReferenceId = requestReferenceId.ToString()
                 };
-                // The fractional part is dropped. Example: 10.75 + 2.50 + 0 = 13.25 is sent as 13.
-                decimal amount =decimal.Truncate( item.Amount
+                // The amount and both fees are sent whole. Example: 10.75 + 2.50 + 0 = 13.25 is sent as 13.25.
+                decimal amount = item.Amount
                     + (item.DeliveryAmount ?? 0)
-                    + (item.LogisticFees ?? 0));
+                    + (item.LogisticFees ?? 0);
 
                 TransferReq transferRequestToRecieveCash = new TransferReq
                 {
@@ -628,6 +633,8 @@ namespace SOLRANEX.PayLinkManagement
                     //call refund
                     CallRefundForCardTransactionBeforeSettled(item, momoPaySettlementAfterDeliveryTxn, responseParameter);
                 }
+                // A failed item stops the refund, so no later item shows it as a success.
+                if (!responseParameter.Success) break;
             }
         }
 

@@ -87,8 +87,17 @@ namespace PayLinkManagement.Tests
 
         private static JObject Refund(string service, Order o, TestMerchant child, decimal amount)
         {
-            return Post(service, new { o.Master.MerchantId, o.Master.TerminalId, TransactionId = o.MasterId, Amount = amount,
-                RefundMerchants = new[] { new { MerchantId = decimal.Parse(child.MerchantId), TerminalId = decimal.Parse(child.TerminalId), Amount = amount } } });
+            return Refund(service, o, Item(child, amount));
+        }
+
+        private static JObject Refund(string service, Order o, params object[] items)
+        {
+            return Post(service, new { o.Master.MerchantId, o.Master.TerminalId, TransactionId = o.MasterId, RefundMerchants = items });
+        }
+
+        private static object Item(TestMerchant child, decimal amount, decimal? logisticFees = null, decimal? discount = null)
+        {
+            return new { MerchantId = decimal.Parse(child.MerchantId), TerminalId = decimal.Parse(child.TerminalId), Amount = amount, LogisticFees = logisticFees, DiscountAmount = discount };
         }
 
         [Fact]
@@ -181,8 +190,11 @@ namespace PayLinkManagement.Tests
             Deliver(failing, failing.B);
             Scalar("update \"Transaction\" set \"Mobile\" = 'unknown' where \"ID\" = @id", ("id", failing.MasterId));
             Assert.True((bool)Refund("MTNRefundService", failing, failing.B, 50)["Success"]);
+            var twice = CreateOrder();
+            Deliver(twice, twice.B);
+            Assert.True((bool)Refund("MTNRefundService", twice, Item(twice.B, 20), Item(twice.B, 30))["Success"]);
 
-            foreach (var (order, payout) in new[] { (o, 15000L), (failing, 20000L) })
+            foreach (var (order, payout) in new[] { (o, 15000L), (failing, 20000L), (twice, 15000L) })
             {
                 WaitFor(0, "select coalesce(\"HoldReason\", 0) from \"MomoPayTransferAfterDeliveryStatus\" where \"TransactionId\" = @t", ("t", order.TxnB));
                 Assert.True((bool)SettleNow(order.TxnB)["Success"]);
@@ -192,17 +204,36 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
+        public void A_refund_keeps_to_the_share_with_every_entry_of_its_sub_merchant_and_to_the_fees_it_had()
+        {
+            var o = CreateOrder();
+            Assert.Equal("Invalid amount", (string)Refund("MTNRefundService", o, o.B, 250)["Message"]);
+            foreach (var service in new[] { "MTNRefundService", "MomoPayRefundTransferService" })
+            {
+                Assert.Equal("Invalid amount", (string)Refund(service, o, Item(o.B, 150), Item(o.B, 150))["Message"]);
+            }
+            Assert.Equal("Invalid logistic fees", (string)Refund("MTNRefundService", o, Item(o.B, 10, logisticFees: 5))["Message"]);
+            Assert.Equal("Invalid discounts", (string)Refund("MTNRefundService", o, Item(o.B, 10, discount: 5))["Message"]);
+        }
+
+        [Fact]
         public void MTNRefund_refunds_a_card_share_at_the_card_switch()
         {
             var o = CreateOrder();
             var sale = Call("PayByCardService", CreateMerchant(), new { AmountTrxn = 300, PAN = NewCard(), DateExpiration = DateTime.Now.AddYears(2).ToString("yyMM"), cvv2 = "123" });
-            Scalar("update \"Transaction\" t set \"HostRefId\" = s.\"HostRefId\", \"RRN\" = s.\"RRN\" from \"Transaction\" s where s.\"ID\" = @s and t.\"ID\" in (@m, @a)",
-                ("s", long.Parse((string)sale["SystemReference"])), ("m", o.MasterId), ("a", o.TxnA));
+            Scalar("update \"Transaction\" t set \"HostRefId\" = s.\"HostRefId\", \"RRN\" = case when t.\"ID\" = @b then null else s.\"RRN\" end from \"Transaction\" s"
+                + " where s.\"ID\" = @s and t.\"ID\" in (@m, @a, @b)", ("s", long.Parse((string)sale["SystemReference"])), ("m", o.MasterId), ("a", o.TxnA), ("b", o.TxnB));
             var res = Refund("MTNRefundService", o, o.A, 30);
             Assert.True((bool)res["Success"], (string)res["Message"]);
             Assert.Equal("refund", (string)res["refundType"]);
             Assert.Equal(3000m, Scalar("select \"Amount\" from \"Transaction\" where \"OriginalTxnId\" = @a and \"TxnTypeId\" = 2", ("a", o.TxnA)));
             Assert.Equal("Invalid amount", (string)Refund("MTNRefundService", o, o.A, 60)["Message"]);
+            Assert.True((bool)Refund("MomoPayRefundTransferService", o, o.A, 10)["Success"]);
+
+            // B's transaction is unknown at the switch: its refund fails, and so does the request, whatever A's refund gives.
+            Assert.False((bool)Refund("MTNRefundService", o, Item(o.B, 20), Item(o.A, 10))["Success"]);
+            Deliver(o, o.A);
+            Assert.False((bool)Refund("MomoPayRefundTransferService", o, Item(o.B, 20), Item(o.A, 10))["Success"]);
         }
 
         [Fact]
