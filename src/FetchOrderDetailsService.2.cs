@@ -131,7 +131,7 @@ namespace SOLRANEX.PayLinkManagement
                 responseParameter.MerchantId = response.MerchantId;
                 responseParameter.MerchantName = RequestLanguage == CUBELang.Arabic && !string.IsNullOrWhiteSpace(requestMerchant.MerchantNameAr)
                     ? requestMerchant.MerchantNameAr : requestMerchant.MerchantName;
-                responseParameter.MerchantAddress = requestMerchant.Address1 + " - " + CacheManager.Instance.StateList.FirstOrDefault(x => x.Id == requestMerchant.StateId).Name;
+                responseParameter.MerchantAddress = requestMerchant.Address1 + " - " + CacheManager.Instance.StateList.FirstOrDefault(x => x.Id == requestMerchant.StateId)?.Name;
                 responseParameter.NotificationMethod = response.NotificationMethod;
                 responseParameter.NotificationValue = response.NotificationValue;
                 responseParameter.PayerName = response.PayerName;
@@ -185,7 +185,7 @@ namespace SOLRANEX.PayLinkManagement
                         if(node != null)
                         {
                             
-                            IsTahweel = bankConfiguration.DigQR_IsTahweel && bankConfiguration.DigQR_IsTahweel && term.IsTahweel && node.IsTahweel && !node.SuspendTahweel;
+                            IsTahweel = bankConfiguration.IsDigQR && bankConfiguration.DigQR_IsTahweel && term.IsTahweel && node.IsTahweel && !node.SuspendTahweel;
                             IsmVisa = bankConfiguration.IsDigQR && bankConfiguration.DigQR_IsmVisa && term.IsMVisa && node.IsMVisa && !node.SuspendmVisa;
                         }
                     }

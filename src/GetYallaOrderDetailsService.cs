@@ -125,9 +125,9 @@ namespace SOLRANEX.PayLinkManagement
                 responseParameter.IsPaid = res.IsPaid;
                 responseParameter.MerchantId = res.MerchantId;
                 responseParameter.MerchantName = res.MerchantName;
-                // The state name comes from the cached list by the merchant's StateId. If no state
-                // matches, FirstOrDefault gives null and reading Name throws.
-                responseParameter.MerchantAddress = $"{orderMerchant.Address1} - {CacheManager.Instance.StateList.FirstOrDefault(x => x.Id == orderMerchant.StateId).Name}";
+                // The state name comes from the cached list by the merchant's StateId; it is empty
+                // when no state matches.
+                responseParameter.MerchantAddress = $"{orderMerchant.Address1} - {CacheManager.Instance.StateList.FirstOrDefault(x => x.Id == orderMerchant.StateId)?.Name}";
                 responseParameter.NotificationMethod = res.NotificationMethod;
                 responseParameter.NotificationValue = res.NotificationValue;
                 responseParameter.PayerName = res.PayerName;

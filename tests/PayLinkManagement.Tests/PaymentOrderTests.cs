@@ -80,6 +80,20 @@ namespace PayLinkManagement.Tests
         }
 
         [Fact]
+        public void Order_details_of_a_merchant_with_no_state_give_its_address_alone()
+        {
+            var merchant = OrderMerchant();
+            Scalar("update \"Merchant\" set \"StateId\" = null where \"MerchantId\" = @m::numeric", ("m", merchant.MerchantId));
+            var order = NewOrder(merchant);
+            foreach (var res in new[] { TerminalCall("FetchOrderDetailsService", merchant, new { POID = (string)order["OrderRefId"] }),
+                TerminalCall("GetYallaOrderDetailsService", merchant, new { YallaCode = (string)CloudOrder(order)["YallaCode"] }) })
+            {
+                Assert.True((bool)res["Success"], (string)res["Message"]);
+                Assert.Equal("12 Tahrir St - ", (string)res["MerchantAddress"]);
+            }
+        }
+
+        [Fact]
         public void ConfirmPaymentOrder_pays_the_order_at_the_cloud_from_a_PayLink_terminal_only()
         {
             var merchant = OrderMerchant();
