@@ -288,11 +288,10 @@ namespace SOLRANEX.PayLinkManagement
                     {
                         foreach (int day in Enum.GetValues(typeof(WeekDaysForTransactionChartEnum)))
                         {
-                            // The enum value is added to the week's start day-of-month. For
-                            // example, start 12 with value 2 matches group "14". The sum is not
-                            // wrapped at the month end, so a week crossing into the next month
-                            // looks for day numbers such as 32.
-                            int curDay = startDate.Value.Day + day;
+                            // The enum value is added to the week's start date, and its day-of-month
+                            // is matched. For example, start 12 with value 2 matches group "14", and
+                            // start 30 with value 2 in a 31-day month matches group "1".
+                            int curDay = startDate.Value.AddDays(day).Day;
                             var allTransDay = dayWeekMonthTrans.Find(x => x.GroupName == curDay.ToString());
                             if (allTransDay != null)
                             {
@@ -356,9 +355,8 @@ namespace SOLRANEX.PayLinkManagement
                 SortedList<DateTime, long> points = new SortedList<DateTime, long>();
 
                 List<TransactionSelectByMerchantRefDate> tTransactionSelectByMerchantRefIdAndTerminalId_NEWDate = TransactionDBHelper.GetTransactionSelectByMerchantRefIdAndTerminalId_NEWDate(dtMTTypeList, selectAllChannels, requestMerchant.MerchantRefId, terminalId, dateFrom, dateTo, merchantNode: null, consumerMobile: requestParameter.ConsumerMobile);
-                // Only the months are compared, not the years. A range from January of one year to
-                // January of the next is also marked as days.
-                if (dateFrom.HasValue && dateTo.HasValue && dateFrom.Value.Month == dateTo.Value.Month)
+                // A range within one calendar month (same year and month) is marked as days.
+                if (dateFrom.HasValue && dateTo.HasValue && dateFrom.Value.Year == dateTo.Value.Year && dateFrom.Value.Month == dateTo.Value.Month)
                 {
                     responseParameter.IsDays = true;
                 }

@@ -205,9 +205,7 @@ namespace SOLRANEX.PayLinkManagement
 
       if (merchanTransactions != null)
       {
-        // Rows with a null Date are grouped under today's date here, but the filter below matches
-        // only rows that have a Date. Dateless rows therefore show up nowhere, and today's group
-        // may be empty with a total of 0.
+        // Rows with a null Date are grouped under today's date, here and in the filter below.
         var txnDates = merchanTransactions.Select(d => d.Date.HasValue ? d.Date.Value.Date : DateTime.Now.Date).Distinct();
 
         foreach (var txnDate in txnDates)
@@ -216,9 +214,7 @@ namespace SOLRANEX.PayLinkManagement
 
           // This query is deferred, so the Sum and the foreach below each enumerate the list
           // again.
-          var grouppedTransactions = merchanTransactions.Where(d => d.Date.HasValue && d.Date.Value.Year == txnDate.Date.Year
-                                                && d.Date.Value.Month == txnDate.Date.Month
-                                                && d.Date.Value.Day == txnDate.Date.Day);
+          var grouppedTransactions = merchanTransactions.Where(d => (d.Date.HasValue ? d.Date.Value.Date : DateTime.Now.Date) == txnDate);
 
           tScaleDataList.Date = txnDate.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
           // The day total is a net figure from SumTotalNet, which takes type, response code and

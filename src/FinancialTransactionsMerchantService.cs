@@ -28,6 +28,9 @@ namespace SOLRANEX.PayLinkManagement
 
             if ( !string.IsNullOrWhiteSpace(requestParameter.MerchantId))
             merchant = MerchantDBHelper.GetMerchantByMerchantId(Convert.ToDecimal(requestParameter.MerchantId), false); 
+
+            if (merchant == null)
+                throw new SOLRANEXBusinessException(MwServerConstants.MerchantNotExistsError);
         }
 
         protected override void ExecuteInternal(T requestParameter, R responseParameter)

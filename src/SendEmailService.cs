@@ -49,6 +49,7 @@ namespace SOLRANEX.PayLinkManagement
             string payLinkUrl = null;
             string payerName = null;
             string merchantMessage = null;
+            string virtualCustomResource = null;
             if (!string.IsNullOrWhiteSpace(requestParameter.EmailAttachment))
             {
                 var bytes = Convert.FromBase64String(requestParameter.EmailAttachment);
@@ -61,9 +62,9 @@ namespace SOLRANEX.PayLinkManagement
                 }
                 else if (requestParameter.AttachmentType == AttachmentType.Image)
                 {
-                    var virtualCustomResource = HttpContext.Current.Server.MapPath("~/TempHTML/" + Guid.NewGuid().ToString() + ".png");
-                    var headerImg = Image.FromStream(memoryStream);
-                    headerImg.Save(virtualCustomResource);
+                    virtualCustomResource = HttpContext.Current.Server.MapPath("~/TempHTML/" + Guid.NewGuid().ToString() + ".png");
+                    using (var headerImg = Image.FromStream(memoryStream))
+                        headerImg.Save(virtualCustomResource);
                     headerImage = new LinkedResource(virtualCustomResource);
                     headerImage.ContentId = requestParameter.EmailAttachmentName;
                     headerImage.ContentType.Name = requestParameter.EmailAttachmentName;
@@ -137,12 +138,12 @@ namespace SOLRANEX.PayLinkManagement
                             }
                         }
                     }
-                    merchantName = receipt?.MerchantName;
-                    merchantRefId = receipt?.MerchantRefId;
-                    terminalNodeId = receipt?.TerminalNodeId;
-                    paymentRefNumber = receipt?.ReceiptNo;
+                    merchantName = receipt?.MerchantName ?? merchantName;
+                    merchantRefId = receipt?.MerchantRefId ?? merchantRefId;
+                    terminalNodeId = receipt?.TerminalNodeId ?? terminalNodeId;
+                    paymentRefNumber = receipt?.ReceiptNo ?? paymentRefNumber;
                     action = BankNotificationManagementConstants.Sale;
-                    transAmount = receipt != null ? receipt.TransTotalAmount.ToString() : null;
+                    transAmount = receipt != null ? receipt.TransTotalAmount.ToString() : transAmount;
                 }
                 if (string.IsNullOrWhiteSpace(requestParameter.NotificationData.PayerName))
                     requestParameter.NotificationData.PayerName = "Customer";
@@ -173,9 +174,14 @@ namespace SOLRANEX.PayLinkManagement
                 }
             }
 
-            responseParameter.Success = SendEmail(requestParameter.EmailAddress, mailSubject, mailBody, sendIfNoAck: true, isFormated ? null : attachments, bankId: bankId, headerImage: headerImage, htmlBody: isFormated, bankNotification: bankNotification);
+            responseParameter.Success = SendEmail(requestParameter.EmailAddress, mailSubject, mailBody, sendIfNoAck: true, attachments, bankId: bankId, headerImage: headerImage, htmlBody: isFormated, bankNotification: bankNotification);
             if (embededAttachment != null)
                 embededAttachment.Dispose();
+            if (headerImage != null)
+            {
+                headerImage.Dispose();
+                File.Delete(virtualCustomResource);
+            }
         }
     }
 }

@@ -1,9 +1,11 @@
 using Common.Constants;
 using Common.DbPropertyLayer;
+using Common.Exceptions;
 using Common.Message.BankNotificationManagement;
 using Common.Message.CubeMessages.PayLink;
 using Common.Message.TransactionMessages;
 using Framework.Core;
+using Framework.Definitions;
 using Framework.Manager;
 using SOLRANEX.Utilities;
 using System;
@@ -106,7 +108,7 @@ namespace SOLRANEX.PayLinkManagement
                     TransactionId = requestParameter.TransactionId
                 };
                 var message = SysConfigurationManager.GetConfParameterValue(RequestLanguage == CUBELang.Arabic ? ConfParameterConstants.OrderPaymentARSMSTemplate : ConfParameterConstants.OrderPaymentENSMSTemplate, bankId);
-                if (!string.IsNullOrWhiteSpace(message))
+                if (!string.IsNullOrWhiteSpace(message) || requestParameter.NotificationData?.NotificationType == NotificationType.Transaction)
                 {
                     receipt = fetchCustomerReceipt.ExecuteOperation(fetchCustomerReceiptReq);
                     if (requestParameter.NotificationData == null || requestParameter.NotificationData.NotificationType != NotificationType.Transaction)
@@ -129,7 +131,11 @@ namespace SOLRANEX.PayLinkManagement
             if (requestParameter.NotificationData != null)
             {
                 if (requestParameter.NotificationData.NotificationType == NotificationType.Transaction)
+                {
+                    if (receipt?.Success != SuccessEnum.Success)
+                        throw new SOLRANEXBusinessException(MwServerConstants.TransactionNotFound);
                     smsMessage = ComposeSMS(smsMessage, requestParameter.MerchantId, receipt);
+                }
                 else
                     smsMessage = smsMessage.ReplaceMailTemplete(requestParameter.NotificationData);
             }

@@ -198,6 +198,10 @@ namespace PayLinkManagement.Tests
                 NotificationData = new { NotificationType = 2 } })["Success"]);
             Assert.Contains("Dear Sara Adel, you paid 64.25 EGP to Test Merchant " + merchant.MerchantId, Mails("Payment receipt " + (string)sale["NetworkReference"]).Single());
             Assert.Equal("Request fields required: Email", (string)Call("SendEmailService", merchant, new { EmailSubject = "x" })["Message"]);
+
+            Assert.True((bool)Call("SendEmailService", merchant, new { EmailAddress = "doc@customer.example", EmailSubject = "Statement " + merchant.MerchantId, EmailBody = "Attached",
+                EmailAttachment = "JVBERg==", AttachmentType = 1, EmailAttachmentMediaType = "application/pdf", EmailAttachmentName = "statement.pdf" })["Success"]);
+            Assert.Contains("JVBERg==", Mails("Statement " + merchant.MerchantId).Single());
         }
 
         [Fact]
@@ -210,6 +214,7 @@ namespace PayLinkManagement.Tests
             var sms = JArray.Parse(new HttpClient().GetStringAsync("http://127.0.0.1:8090/sms/messages?mobile=" + mobile).Result).Last;
             Assert.Equal("Dear MONA ALI, your payment of 150.50 EGP was received. Ref S" + merchant.MerchantId, (string)sms["Text"]);
             Assert.Equal("Request fields required: SmsMessage", (string)Call("SendSmsService", merchant, new { MobileNumber = mobile })["Message"]);
+            Assert.Equal("Transaction not found", (string)Call("SendSmsService", merchant, new { MobileNumber = mobile, NotificationData = new { NotificationType = 3 } })["Message"]);
         }
 
         [Fact]
@@ -231,6 +236,7 @@ namespace PayLinkManagement.Tests
 
             var csv = Call("FinancialTransactionsMerchantCSVService", merchant, new { OrderId = "ORD-15050" });
             Assert.Equal(150.5m, (decimal)csv["OrderTransactionsRes"].Single()["Amount"]);
+            Assert.Equal("Merchant does not exist", (string)Post("FinancialTransactionsMerchantService", new { DateTimeLocalTrxn = NewDateTimeLocalTrxn(), PageSize = 2, PageNumber = 1 }, Basic("bankadmin"))["Message"]);
         }
 
         [Fact]
