@@ -13,6 +13,7 @@ using SOLRANEX.SupportTicketManagement;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using Common.Message.LookupMessages;
+using Common.Constants.Resources;
 
 namespace SOLRANEX.PayLinkManagement
 {
@@ -39,7 +40,9 @@ namespace SOLRANEX.PayLinkManagement
             if (response.Success == SuccessEnum.Success)
                 responseParameter.ServerityListLookup = response.Lookup;
 
-            responseParameter.Success = true;
+            responseParameter.Success = fetchLookupRes.Success == SuccessEnum.Success && response.Success == SuccessEnum.Success;
+            if (!responseParameter.Success)
+                responseParameter.Message = ErrorMessages.ErrorOccured;
         }
 
     }

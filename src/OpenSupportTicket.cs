@@ -80,12 +80,13 @@ namespace SOLRANEX.PayLinkManagement
                     if (saveTicketMessageRes.Errors != null && saveTicketMessageRes.Errors.Any())
                     {
 
-                        if (!string.IsNullOrEmpty(saveSupportTicketRes.ErrorTicket))
-                            responseParameter.Message = saveSupportTicketRes.ErrorTicket + ": " + ErrorMessages.ErrorOccured;
+                        if (!string.IsNullOrEmpty(saveTicketMessageRes.ErrorTicket))
+                            responseParameter.Message = saveTicketMessageRes.ErrorTicket + ": " + ErrorMessages.ErrorOccured;
                         else
                             responseParameter.Message = ErrorMessages.ErrorOccured;
                        
                     }
+                    responseParameter.Success = false;
                 }
                 else
                 {

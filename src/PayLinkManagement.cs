@@ -456,6 +456,8 @@ namespace SOLRANEX.PayLinkManagement
             }
 
 
+            if (generateOTPres == null) throw new SOLRANEXSystemException(MwServerConstants.ServerConnectionError);
+
             ExternalResponse =Newtonsoft.Json.JsonConvert.SerializeObject(generateOTPres);
 
             if (!generateOTPres.Success)

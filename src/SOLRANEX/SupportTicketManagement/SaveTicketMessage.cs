@@ -1,7 +1,10 @@
+using Common.Constants;
 using Common.Message.SupportTicketMessages;
 using Framework.Core;
 using Framework.Definitions;
+using Framework.Manager;
 using SOLRANEX.DBHelper;
+using System;
 
 namespace SOLRANEX.SupportTicketManagement
 {
@@ -12,6 +15,12 @@ namespace SOLRANEX.SupportTicketManagement
         {
             responseParameter.MerchantRequestMessageId = MerchantRequestMessageDBHelper.SaveMerchantRequestMessage(requestParameter.MerchantRequestMessage);
             responseParameter.Success = SuccessEnum.Success;
+        }
+
+        protected override void FillErrorResponse(SaveTicketMessageRes responseParameter, Exception ex)
+        {
+            responseParameter.ErrorTicket = string.Format(MwServerConstants.ErrorTicketFormat, LogManager.LogException(ex, CurrCommunicationLog));
+            responseParameter.Errors.Add(responseParameter.ErrorTicket);
         }
     }
 }

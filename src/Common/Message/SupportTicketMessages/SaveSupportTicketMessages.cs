@@ -21,8 +21,10 @@ namespace Common.Message.SupportTicketMessages
         public bool IsFromMerchantApp { get; set; }
     }
 
+    /// <summary>ErrorTicket is the id of the logged exception when the message could not be saved.</summary>
     public class SaveTicketMessageRes : ResponseBase
     {
+        public string ErrorTicket { get; set; }
         public long MerchantRequestMessageId { get; set; }
     }
 }
