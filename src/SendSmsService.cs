@@ -111,6 +111,8 @@ namespace SOLRANEX.PayLinkManagement
                 if (!string.IsNullOrWhiteSpace(message) || requestParameter.NotificationData?.NotificationType == NotificationType.Transaction)
                 {
                     receipt = fetchCustomerReceipt.ExecuteOperation(fetchCustomerReceiptReq);
+                    if (receipt.Success != SuccessEnum.Success)
+                        throw new SOLRANEXBusinessException(MwServerConstants.TransactionNotFound);
                     if (requestParameter.NotificationData == null || requestParameter.NotificationData.NotificationType != NotificationType.Transaction)
                     {
                         smsMessage = message;
@@ -132,7 +134,7 @@ namespace SOLRANEX.PayLinkManagement
             {
                 if (requestParameter.NotificationData.NotificationType == NotificationType.Transaction)
                 {
-                    if (receipt?.Success != SuccessEnum.Success)
+                    if (receipt == null)
                         throw new SOLRANEXBusinessException(MwServerConstants.TransactionNotFound);
                     smsMessage = ComposeSMS(smsMessage, requestParameter.MerchantId, receipt);
                 }

@@ -215,6 +215,7 @@ namespace PayLinkManagement.Tests
             Assert.Equal("Dear MONA ALI, your payment of 150.50 EGP was received. Ref S" + merchant.MerchantId, (string)sms["Text"]);
             Assert.Equal("Request fields required: SmsMessage", (string)Call("SendSmsService", merchant, new { MobileNumber = mobile })["Message"]);
             Assert.Equal("Transaction not found", (string)Call("SendSmsService", merchant, new { MobileNumber = mobile, NotificationData = new { NotificationType = 3 } })["Message"]);
+            Assert.Equal("Transaction not found", (string)Call("SendSmsService", merchant, new { MobileNumber = mobile, TransactionId = "0" })["Message"]);
         }
 
         [Fact]
