@@ -96,6 +96,7 @@ namespace SOLRANEX.PayLinkManagement
             catch (Exception ex)
             {
                 LogManager.LogException(ex, 0);
+                validationEx = ex;
                 isRequestValid = false;
             }
         }
@@ -159,9 +160,11 @@ namespace SOLRANEX.PayLinkManagement
                 {
                   checkUserAndPass = Membership.ValidateUser(userName, encryptedPassowrd);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    checkUserAndPass = false;
+                    // The password could not be checked (e.g. the database is down): this is no
+                    // failed trial.
+                    throw new SOLRANEXSystemException(MwServerConstants.ServerConnectionError, ex);
                 }
 
                 curreUserProfile = UserProfileDBHelper.GetUserProfileByUserName(userName);

@@ -853,8 +853,8 @@ namespace SOLRANEX.PayLinkManagement
                 isEnableRefund = false;
             }
             // The remaining amount is the original amount minus refunds already stored, plus tips,
-            // plus convenience fees when they are refundable. The recorded total may not yet
-            // include the current refund.
+            // plus convenience fees when they are refundable. The stored refunds include the
+            // current one.
             var amount = checkTransactionForRefundReq.TransactionAmount - TotalAmountRefundForTransaction;
             var aMSTransactions = AMSTransactionsDBHelper.GetAMSTransactionByTxnId(checkTransactionForRefundReq.TransactionId);
             if (aMSTransactions != null)
@@ -867,9 +867,8 @@ namespace SOLRANEX.PayLinkManagement
 
 
             }
-            // Amount is in major units while amount is in minor units, so the comparison mixes
-            // units.
-            if (requestParameter.Amount > amount)
+            // The remaining amount is in minor units, as is the 1-minor-unit probe.
+            if (checkTransactionForRefundReq.Amount > amount)
             {
                 isEnableRefund = false;
             }
@@ -1106,7 +1105,19 @@ namespace SOLRANEX.PayLinkManagement
             externalReq.ServiceURl = "paylink.svc/api/RefundTransaction";
             ExternalRequest = JsonConvert.SerializeObject(externalReq);
             //get upg payLinkResponse
-            externalRes = upgHost.SendMessage(externalReq);
+            try
+            {
+                externalRes = upgHost.SendMessage(externalReq);
+            }
+            catch
+            {
+                // UPG could not be reached or answered an error: the reserved balance is released.
+                if (consumedBalanceLimit)
+                {
+                    UpdateShadowBalanceFail(transaction, requestMerchant);
+                }
+                throw;
+            }
             if (externalRes == null)
             {
                 // With no response the reserved balance is released before the connection error

@@ -10,14 +10,14 @@ namespace Framework.Core
     /// </summary>
     public class ValidateShadowBalance
     {
-        /// <summary>Holds the debit (amount, tip and fee) in the shadow balance; a credit holds nothing, and ignoreBalance holds it uncovered.</summary>
-        public ValidateShadowBalanceRes ShadowBalanceCheckLimit(ValidateShadowBalanceReq request, bool isCredit, bool ignoreBalance)
+        /// <summary>Holds the debit (amount, tip and fee) in the shadow balance; excludeBalanceLimit holds it uncovered, and withoutBalanceUpdate holds nothing.</summary>
+        public ValidateShadowBalanceRes ShadowBalanceCheckLimit(ValidateShadowBalanceReq request, bool excludeBalanceLimit, bool withoutBalanceUpdate)
         {
-            if (isCredit)
+            if (withoutBalanceUpdate)
             {
                 return new ValidateShadowBalanceRes { Success = true };
             }
-            bool held = AMSBalanceDBHelper.HoldShadowBalance(request.CurrentMerchant.MerchantRefId, Total(request), ignoreBalance);
+            bool held = AMSBalanceDBHelper.HoldShadowBalance(request.CurrentMerchant.MerchantRefId, Total(request), excludeBalanceLimit);
             return new ValidateShadowBalanceRes { Success = held, IsShadowUpdated = held, ErrorMessage = held ? null : MwServerConstants.InsufficientBalance };
         }
 
