@@ -63,8 +63,8 @@ namespace SOLRANEX.PayLinkManagement
             bool.TryParse(SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.NotAllowedForPts, bankId), out isNotAllowedForPTS);
             if (isNotAllowedForPTS == true)
             {
-                int currenceCode = Convert.ToInt32(SysConfigurationManager.GetDefaultCurrency(requestMerchant.BankId.GetValueOrDefault()).ParamValue);
-                int fracion = CurrencyManagement.GetDecimalFraction(currenceCode);
+                int currencyCode = Convert.ToInt32(SysConfigurationManager.GetDefaultCurrency(requestMerchant.BankId.GetValueOrDefault()).ParamValue);
+                int fraction = CurrencyManagement.GetDecimalFraction(currencyCode);
                 if (decimal.Parse(requestParameter.Amount) % 1 > 0)
                 {
                     responseParameter.InvalidPtsAmount=(true);
