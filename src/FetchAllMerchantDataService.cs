@@ -64,7 +64,7 @@ namespace SOLRANEX.PayLinkManagement
                     throw validationEx;
 
                 List<Merchant> merchantsList = MerchantDBHelper.GetAllMerchants(false);
-                List<MerchantDataModel> merchatnListResponse = new List<MerchantDataModel>();
+                List<MerchantDataModel> merchantListResponse = new List<MerchantDataModel>();
 
                 if (merchantsList != null && merchantsList.Any())
                 {
@@ -76,10 +76,10 @@ namespace SOLRANEX.PayLinkManagement
                         merchantDataModel.ContactPersonPhone = merchant.ContactPersonPhone;
                         merchantDataModel.Lat = merchant.Lat;
                         merchantDataModel.Lang = merchant.Lang;
-                        merchatnListResponse.Add(merchantDataModel);
+                        merchantListResponse.Add(merchantDataModel);
                     }
                 }
-                responseParameter.Merchants = merchatnListResponse;
+                responseParameter.Merchants = merchantListResponse;
                 responseParameter.Message = SuccessEnum.Success.ToString();
                 responseParameter.Success = true;
                 InternalResponse = JsonConvert.SerializeObject(responseParameter);
