@@ -75,9 +75,9 @@ namespace SOLRANEX.PayLinkManagement
         {
             if (isRequestValid)
             {
-                var bankGrouos = GroupCategoryCodeRelationDbHelper.GetBankGroupsWithCategoryCodes((long)requestParameter.BankId);
+                var bankGroups = GroupCategoryCodeRelationDbHelper.GetBankGroupsWithCategoryCodes((long)requestParameter.BankId);
 
-                if (bankGrouos == null)
+                if (bankGroups == null)
                 {
                     responseParameter.Success = true;
                     responseParameter.Message = "Empty Records";
@@ -86,13 +86,13 @@ namespace SOLRANEX.PayLinkManagement
                 {
                     responseParameter.GroupCodes = new List<GroupCodes>();
 
-                    var activeGroups = bankGrouos.OrderBy(x => x.GroupId)
+                    var activeGroups = bankGroups.OrderBy(x => x.GroupId)
                                                  .Select(y => new { groupId = y.GroupId, groupName = y.GroupName })
                                                  .Distinct().ToList();
 
                     foreach (var item in activeGroups)
                     {
-                        var categoryCodes = bankGrouos.Where(x => x.GroupId == item.groupId)
+                        var categoryCodes = bankGroups.Where(x => x.GroupId == item.groupId)
                                                               .Select(x => new MerchantCategoryCode()
                                                               {
                                                                   Id = x.CategoryCodeId,
@@ -128,19 +128,19 @@ namespace SOLRANEX.PayLinkManagement
                 dicParameters.Add("DateTimeLocalTrxn", request.DateTimeLocalTrxn);
                 dicParameters.Add(MwServerConstants.BankId, request.BankId.ToString());
                 var strData = ComposeData(dicParameters);
-                string gernSecurHashNewVal;
+                string generatedSecureHash;
                 string bankSecretKey;
                 try
                 {
                     bankSecretKey = SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.BankSecretKey, request.BankId);
-                    gernSecurHashNewVal = SecureHash.GenerateSecureHash(strData, bankSecretKey);
+                    generatedSecureHash = SecureHash.GenerateSecureHash(strData, bankSecretKey);
                 }
                 catch (Exception ex)
                 {
                     LogManager.LogException(ex, communicationLogId);
                     throw new SOLRANEXSystemException(MwServerConstants.SecureHashError);
                 }
-                if (request.SecureHash != gernSecurHashNewVal)
+                if (request.SecureHash != generatedSecureHash)
                 {
                     throw new SOLRANEXSystemException(MwServerConstants.InvalidRequest);
                 }
