@@ -77,9 +77,9 @@ namespace SOLRANEX.PayLinkManagement
 
             // The merchant is looked up again by ID here, so a non-numeric ID silently falls back
             // to the version-one field set.
-            if (decimal.TryParse(MerchantId, out decimal merchantIdInt))
+            if (decimal.TryParse(MerchantId, out decimal merchantIdValue))
             {
-                Merchant merchant = MerchantDBHelper.GetMerchantByMerchantId(merchantIdInt, false);
+                Merchant merchant = MerchantDBHelper.GetMerchantByMerchantId(merchantIdValue, false);
                 if (merchant != null)
                 {
                     if (merchant.IsLBAnonymousSecureHashVersionTwo)
