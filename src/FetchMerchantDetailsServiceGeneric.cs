@@ -258,12 +258,12 @@ namespace SOLRANEX.PayLinkManagement
                             {
                                 if (bankCommunicator.HostsOrderEcommerce != null)
                                 {
-                                    var hostsOrderATM = bankCommunicator.HostsOrderEcommerce;
-                                    if (hostsOrderATM != null && hostsOrderATM.Any())
+                                    var hostsOrderEcommerce = bankCommunicator.HostsOrderEcommerce;
+                                    if (hostsOrderEcommerce != null && hostsOrderEcommerce.Any())
                                     {
                                         var isEqual = false;
 
-                                        foreach (int hostRefId in hostsOrderATM)
+                                        foreach (int hostRefId in hostsOrderEcommerce)
                                         {
                                             isEqual = ValidateHostWithBankConfg(hostRefId, true, bankConfiguration, requestMerchant, true);
                                             if (isEqual)
@@ -326,8 +326,8 @@ namespace SOLRANEX.PayLinkManagement
                     responseParameter.Message = errorMessage;
                     if (currCommunicationLog > 0)
                     {
-                        string jsonResponse = RC5DataEncryption.EncryptData(JsonConvert.SerializeObject(responseParameter));
-                        LogManager.LogCommunicationMessageAsync(null, jsonResponse, null, null, 0, null, null, null, null, 0, null, currCommunicationLog, null);
+                        string encryptedResponse = RC5DataEncryption.EncryptData(JsonConvert.SerializeObject(responseParameter));
+                        LogManager.LogCommunicationMessageAsync(null, encryptedResponse, null, null, 0, null, null, null, null, 0, null, currCommunicationLog, null);
                     }
                 }
 
