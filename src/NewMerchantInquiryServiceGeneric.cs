@@ -33,7 +33,7 @@ namespace SOLRANEX.PayLinkManagement
         protected bool isRequestValid = false;
         protected Exception validationEx = null;
 
-        UserProfile curreUserProfile = null;
+        UserProfile currentUserProfile = null;
 
         /// <summary>
         /// User-supplied fields go into an HTML mail body, so each is encoded; a null value becomes
