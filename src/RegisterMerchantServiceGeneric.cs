@@ -30,7 +30,7 @@ namespace SOLRANEX.PayLinkManagement
         protected bool isRequestValid = false;
         protected UserProfile userProfile = null;
         protected Merchant aggMerchant = null;
-        protected Merchant partentMerchant = null;
+        protected Merchant parentMerchant = null;
 
         private BankConfiguration bankConfiguration;
         private decimal merchantId;
@@ -244,8 +244,8 @@ namespace SOLRANEX.PayLinkManagement
                         responseParameter.Message = msg;
                         if (this.currCommunicationLog > 0)
                         {
-                            var newHostMessage = RC5DataEncryption.EncryptData(JsonConvert.SerializeObject(responseParameter));
-                            LogManager.LogCommunicationMessageAsync(null, newHostMessage, null, null, 0,
+                            var encryptedResponse = RC5DataEncryption.EncryptData(JsonConvert.SerializeObject(responseParameter));
+                            LogManager.LogCommunicationMessageAsync(null, encryptedResponse, null, null, 0,
                                 null, null, null, null, 0, null, currCommunicationLog, null);
                         }
                     }
@@ -449,9 +449,9 @@ namespace SOLRANEX.PayLinkManagement
             {
                 merchantReq.Merchant.AggregatorId = aggMerchant.MerchantRefId;
             }
-            if(!requestParameter.IsAggregator && partentMerchant != null)
+            if(!requestParameter.IsAggregator && parentMerchant != null)
             {
-                merchantReq.Merchant.MerchantParentId = partentMerchant.MerchantRefId;
+                merchantReq.Merchant.MerchantParentId = parentMerchant.MerchantRefId;
             }
             merchantReq.Merchant.AcquirerId = requestParameter.AcquirerMerchantId;
             merchantReq.Merchant.CommercialRegNo = requestParameter.CommercialRegistrationNo;
@@ -734,8 +734,8 @@ namespace SOLRANEX.PayLinkManagement
             }
             if (!request.IsAggregator && request.ParentMerchantId != null && request.ParentMerchantId > 0)
             {
-                partentMerchant = MerchantDBHelper.GetMerchantByMerchantId((decimal)request.ParentMerchantId, false);
-                if (partentMerchant == null || partentMerchant.BankId != request.BankId)
+                parentMerchant = MerchantDBHelper.GetMerchantByMerchantId((decimal)request.ParentMerchantId, false);
+                if (parentMerchant == null || parentMerchant.BankId != request.BankId)
                 {
                     errors = errors + "," + MwServerConstants.ParentMerchant;
                 }
