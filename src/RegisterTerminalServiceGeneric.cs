@@ -164,9 +164,9 @@ namespace SOLRANEX.PayLinkManagement
                         responseParameter.Message = responseMessage;
                         if (this.currCommunicationLog > 0)
                         {
-                            string strInternalRequest = RC5DataEncryption.EncryptData(JsonConvert.SerializeObject(responseParameter));
+                            string encryptedResponse = RC5DataEncryption.EncryptData(JsonConvert.SerializeObject(responseParameter));
 
-                            LogManager.LogCommunicationMessageAsync(null, strInternalRequest, null, null, 0, default(int?), default(int?), default(int?), default(int?), 0, null, this.currCommunicationLog, null);
+                            LogManager.LogCommunicationMessageAsync(null, encryptedResponse, null, null, 0, default(int?), default(int?), default(int?), default(int?), 0, null, this.currCommunicationLog, null);
                         }
                     }
                 }
