@@ -33,15 +33,15 @@ namespace SOLRANEX.PayLinkManagement
         {
             if(requestParameter.Id > 0)
             {
-                var countries = CacheManager.Instance.CountryList.FirstOrDefault(s => s.Id == requestParameter.Id);
-                if(countries != null)
+                var country = CacheManager.Instance.CountryList.FirstOrDefault(s => s.Id == requestParameter.Id);
+                if(country != null)
                 {
                     responseParameter.CountryList = new List<CountryData>();
                     CountryData countryData = new CountryData();
-                    countryData.Id = countries.Id;
-                    countryData.Iso = countries.Iso;
-                    countryData.Name= countries.Name;
-                    countryData.PhoneCode = countries.PhoneCode;
+                    countryData.Id = country.Id;
+                    countryData.Iso = country.Iso;
+                    countryData.Name= country.Name;
+                    countryData.PhoneCode = country.PhoneCode;
                     responseParameter.CountryList.Add(countryData);
                 }
             }
