@@ -54,10 +54,10 @@ namespace SOLRANEX.PayLinkManagement
                     if (lastAppVersion != null && requestParameter.AppVersion != lastAppVersion.VersionNo)
                     {
                         responseParameter.NewAppVersion = true;
-                        var versiondet = AppVersionDBHelper.GetAppVersionByVersion(requestParameter.AppVersion, productId);
-                        if (versiondet != null)
+                        var requestedAppVersion = AppVersionDBHelper.GetAppVersionByVersion(requestParameter.AppVersion, productId);
+                        if (requestedAppVersion != null)
                         {
-                            responseParameter.ForceUpdate = versiondet.ForceUpdate;
+                            responseParameter.ForceUpdate = requestedAppVersion.ForceUpdate;
                         }
                     }
                     else
