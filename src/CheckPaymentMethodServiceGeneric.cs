@@ -253,8 +253,8 @@ namespace SOLRANEX.PayLinkManagement
                     {
                         responseParameter.IsValidPayByCardFromWeb=(true);
                     }
-                    responseParameter.Is3DS=((bool)merchantChannel.Enforce3DSecure);
-                    responseParameter.IsBenefit=(bool)(merchantChannel.IsBenefit);
+                    responseParameter.Is3DS = merchantChannel.Enforce3DSecure;
+                    responseParameter.IsBenefit = merchantChannel.IsBenefit;
                 }
                 Common.DbPropertyLayer.MerchantSettlement merchantSettlement = MerchantSettlementDBHelper.GetMerchantSettlement(requestMerchant.SettlementId.GetValueOrDefault());
                 if (merchantSettlement != null)
@@ -264,14 +264,14 @@ namespace SOLRANEX.PayLinkManagement
             }
             if (requestMerchant != null)
             {
-                responseParameter.IsAnonymousSecureHash=(bool)(requestMerchant.IsLBAnonymousSecureHash);
-                responseParameter.IsAnonymousSecureHashVersionTwo=(bool)(requestMerchant.IsLBAnonymousSecureHashVersionTwo);
+                responseParameter.IsAnonymousSecureHash = requestMerchant.IsLBAnonymousSecureHash;
+                responseParameter.IsAnonymousSecureHashVersionTwo = requestMerchant.IsLBAnonymousSecureHashVersionTwo;
                 responseParameter.MerchantSecureKey=(RC4DataEncryption.DecryptData(requestMerchant.MerchantSecureKey));
                 responseParameter.MomoAccountNumber=requestMerchant?.MomoPayAccountId?.ToString("0");
             }
             responseParameter.PaymentMobileNumber=(requestParameter.PaymentMobileNumber);
             responseParameter.Domain=(requestTerminal.WT_Domain);
-            responseParameter.IsPayOnDelivery=((bool)requestTerminal.IsPayOnDelivery);
+            responseParameter.IsPayOnDelivery = requestTerminal.IsPayOnDelivery;
             responseParameter.MerchantLogo=(requestMerchant.Logo != null ? string.Format("data:image/gif;base64,{0}", Convert.ToBase64String(requestMerchant.Logo)) : null);
             responseParameter.Success = true;
         }

@@ -443,7 +443,7 @@ namespace SOLRANEX.PayLinkManagement
             bankId = null;
             try
             {
-                long terminalId = Convert.ToInt64(transaction.TerminalId);
+                long terminalId = transaction.TerminalId;
                 long merchantId = Convert.ToInt64(transaction.MerchantId);
 
                 requestMerchant = MerchantDBHelper.GetMerchantByMerchantId(merchantId, false);

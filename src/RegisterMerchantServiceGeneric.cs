@@ -110,7 +110,7 @@ namespace SOLRANEX.PayLinkManagement
                                 var currentMomoPayAccount = MomoPayAccountDbHelper.GetMomoPayAccount(requestMerchant.MomoPayAccountId.Value);
                                 if (currentMomoPayAccount != null && currentMomoPayAccount.IsMaster)
                                 {
-                                    if (requestMerchant.BankId.GetValueOrDefault() != Convert.ToInt64(requestParameter.BankId))
+                                    if (requestMerchant.BankId.GetValueOrDefault() != requestParameter.BankId)
                                     {
                                         throw new SOLRANEXSystemException("Invalid Bank Id");
                                     }
@@ -956,7 +956,7 @@ namespace SOLRANEX.PayLinkManagement
                 var secretKey = string.Empty;
                 try
                 {
-                    secretKey = SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.BankSecretKey, new long?(request.BankId));
+                    secretKey = SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.BankSecretKey, request.BankId);
                     secureHash = SecureHash.GenerateSecureHash(data, secretKey);
                 }
                 catch (Exception ex)

@@ -230,7 +230,7 @@ namespace SOLRANEX.PayLinkManagement
 
             if (!string.IsNullOrWhiteSpace(requestParamter.BranchCode))
             {
-                var branch = MerchantBranchDBHelper.GetMerchantBranchByCodeOrName(long.Parse(merchant.MerchantRefId.ToString()), requestParamter.BranchCode, null);
+                var branch = MerchantBranchDBHelper.GetMerchantBranchByCodeOrName(merchant.MerchantRefId, requestParamter.BranchCode, null);
                 req.MerchantsBranch = new string[] { $"{branch.MerchantRefId}-{branch.Id}" };
             }
 
@@ -751,7 +751,7 @@ namespace SOLRANEX.PayLinkManagement
                         {
                             if (merchant != null)
                             {
-                                digitalQR = TerminalDBHelper.GetMerchantDigitalQRTerminalByTerminalID((long)merchant.MerchantRefId,
+                                digitalQR = TerminalDBHelper.GetMerchantDigitalQRTerminalByTerminalID(merchant.MerchantRefId,
                                     digitalTerminalQRId);
                                 if (digitalQR == null)
                                 {
@@ -812,7 +812,7 @@ namespace SOLRANEX.PayLinkManagement
 
             if (!string.IsNullOrWhiteSpace(request.BranchCode))
             {
-                var branches = MerchantBranchDBHelper.GetMerchantBranchesByMerchantRefId((long)(merchant != null ? merchant.MerchantRefId : 0));
+                var branches = MerchantBranchDBHelper.GetMerchantBranchesByMerchantRefId(merchant != null ? merchant.MerchantRefId : 0);
                 if (branches != null && !branches.Any(x => x.Code == request.BranchCode && !x.IsDeleted))
                 {
                     errors = errors + "," + "Merchant Branch not found.";
