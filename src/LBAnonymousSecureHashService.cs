@@ -92,8 +92,7 @@ namespace SOLRANEX.PayLinkManagement
                 }
             }
             var dataToBeHashed = SecureHash.ComposeData(paramsForHashing);
-            string FINAL_SECURE_HASH = SecureHash.GenerateSecureHash(dataToBeHashed, merchantSecureKey);
-            return FINAL_SECURE_HASH;
+            return SecureHash.GenerateSecureHash(dataToBeHashed, merchantSecureKey);
         }
     }
 }

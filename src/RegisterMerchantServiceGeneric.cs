@@ -993,13 +993,12 @@ namespace SOLRANEX.PayLinkManagement
         }
         public override CommunicationLog FillCommunicationLogObj(T request)
         {
-            var commLogObj = new CommunicationLog()
+            return new CommunicationLog()
             {
                 RequestDateTime = System.DateTime.Now.ToString(),
                 MerchantRefId = requestMerchant == null ? (int?)null : requestMerchant.MerchantRefId,
                 TerminalNodeId = requestTerminal == null ? (int?)null : requestTerminal.NodeId
             };
-            return commLogObj;
         }
 
         public bool IsRegexMatch(string value, string regex)
