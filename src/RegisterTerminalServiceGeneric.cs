@@ -173,40 +173,40 @@ namespace SOLRANEX.PayLinkManagement
             }
         }
 
-        private void FillTerminalData(DeployTerminalReq req, T requestParamter)
+        private void FillTerminalData(DeployTerminalReq req, T requestParameter)
         {
             decimal merchantId;
-            decimal.TryParse(requestParamter.MerchantId, out merchantId);
+            decimal.TryParse(requestParameter.MerchantId, out merchantId);
             merchant = MerchantDBHelper.GetMerchantByMerchantId(merchantId);
             req.Terminal = new Terminal();
             req.CurrentUserId = _userProfile.UserId;
             req.PrimaryMerchantRefId = merchant.MerchantRefId;
 
-            if (!string.IsNullOrWhiteSpace(requestParamter.UserEmail))
+            if (!string.IsNullOrWhiteSpace(requestParameter.UserEmail))
             {
-                req.Email = requestParamter.UserEmail;
+                req.Email = requestParameter.UserEmail;
             }
-            if (!string.IsNullOrWhiteSpace(requestParamter.UserMobileNumber))
+            if (!string.IsNullOrWhiteSpace(requestParameter.UserMobileNumber))
             {
-                req.FullName = requestParamter.UserFullName;
+                req.FullName = requestParameter.UserFullName;
             }
-            if (!string.IsNullOrWhiteSpace(requestParamter.UserMobileNumber))
+            if (!string.IsNullOrWhiteSpace(requestParameter.UserMobileNumber))
             {
-                req.Phone = requestParamter.UserMobileNumber;
+                req.Phone = requestParameter.UserMobileNumber;
             }
-            req.NotificationMethod = (requestParamter.NotificationMethod == "1") ? 3 : (requestParamter.NotificationMethod == "2") ? 2 : (requestParamter.NotificationMethod == "3") ? 4 : 1;
-            if (!string.IsNullOrWhiteSpace(requestParamter.UserNameType) && requestParamter.TerminalType != (int)TerminalType.WebTerminal)
+            req.NotificationMethod = (requestParameter.NotificationMethod == "1") ? 3 : (requestParameter.NotificationMethod == "2") ? 2 : (requestParameter.NotificationMethod == "3") ? 4 : 1;
+            if (!string.IsNullOrWhiteSpace(requestParameter.UserNameType) && requestParameter.TerminalType != (int)TerminalType.WebTerminal)
             {
-                req.RegisterUserByMobile = requestParamter.UserNameType == "1";
+                req.RegisterUserByMobile = requestParameter.UserNameType == "1";
             }
 
             decimal digitalTerminalQRId;
-            decimal.TryParse(requestParamter.DigitalTerminalQRId, out digitalTerminalQRId);
+            decimal.TryParse(requestParameter.DigitalTerminalQRId, out digitalTerminalQRId);
 
-            req.Terminal.IsTahweel = requestParamter.MeezaDigitalEnabled;
-            req.Terminal.IsCard = requestParamter.CardEnabled;
-            req.Terminal.IsMVisa = requestParamter.mVisaEnabled;
-            req.Terminal.AcquirerTerminalId = req.AcquirerTerminalId = requestParamter.TerminalAcquiringID;
+            req.Terminal.IsTahweel = requestParameter.MeezaDigitalEnabled;
+            req.Terminal.IsCard = requestParameter.CardEnabled;
+            req.Terminal.IsMVisa = requestParameter.mVisaEnabled;
+            req.Terminal.AcquirerTerminalId = req.AcquirerTerminalId = requestParameter.TerminalAcquiringID;
             req.Terminal.BankId = _userProfile.BankId;
             req.Terminal.DeployDate = DateTime.Now;
 
@@ -219,18 +219,18 @@ namespace SOLRANEX.PayLinkManagement
                 }
             }
 
-            req.Terminal.Name = requestParamter.TerminalName;
+            req.Terminal.Name = requestParameter.TerminalName;
             req.Terminal.Status = (int)TerminalStatusEnum.Pending;
             req.Terminal.mVisaAccountId = 0;
-            req.Terminal.TerminalTypeId = (requestParamter.TerminalType == (int)TerminalType.WebTerminal) ? 103 :
-                (requestParamter.TerminalType == (int)TerminalType.DigitalQR) ? 104 :
-                (requestParamter.TerminalType == (int)TerminalType.mPos) ? 102 :
-                (requestParamter.TerminalType == (int)TerminalType.POS) ? 101 :
-                (requestParamter.TerminalType == (int)TerminalType.VirtualPOS) ? 105 : 0;
+            req.Terminal.TerminalTypeId = (requestParameter.TerminalType == (int)TerminalType.WebTerminal) ? 103 :
+                (requestParameter.TerminalType == (int)TerminalType.DigitalQR) ? 104 :
+                (requestParameter.TerminalType == (int)TerminalType.mPos) ? 102 :
+                (requestParameter.TerminalType == (int)TerminalType.POS) ? 101 :
+                (requestParameter.TerminalType == (int)TerminalType.VirtualPOS) ? 105 : 0;
 
-            if (!string.IsNullOrWhiteSpace(requestParamter.BranchCode))
+            if (!string.IsNullOrWhiteSpace(requestParameter.BranchCode))
             {
-                var branch = MerchantBranchDBHelper.GetMerchantBranchByCodeOrName(merchant.MerchantRefId, requestParamter.BranchCode, null);
+                var branch = MerchantBranchDBHelper.GetMerchantBranchByCodeOrName(merchant.MerchantRefId, requestParameter.BranchCode, null);
                 req.MerchantsBranch = new string[] { $"{branch.MerchantRefId}-{branch.Id}" };
             }
 
@@ -246,14 +246,14 @@ namespace SOLRANEX.PayLinkManagement
                 throw new SOLRANEXBusinessException("Can't Generate New TerminalId");
             }
 
-            if (requestParamter.TerminalType == (int)TerminalType.WebTerminal)
+            if (requestParameter.TerminalType == (int)TerminalType.WebTerminal)
             {
-                req.Terminal.WT_Domain = requestParamter.WebTerminalDomain;
+                req.Terminal.WT_Domain = requestParameter.WebTerminalDomain;
             }
 
-            if (requestParamter.TerminalType == (int)TerminalType.POS || requestParamter.TerminalType == (int)TerminalType.mPos)
+            if (requestParameter.TerminalType == (int)TerminalType.POS || requestParameter.TerminalType == (int)TerminalType.mPos)
             {
-                var terminalTempInventory = InventoryTerminalDBHelper.GetInventoryTerminalBySerialNumber(requestParamter.TerminalSerial);
+                var terminalTempInventory = InventoryTerminalDBHelper.GetInventoryTerminalBySerialNumber(requestParameter.TerminalSerial);
                 if (terminalTempInventory != null)
                 {
                     req.InventoryId = terminalTempInventory.Id;
@@ -263,7 +263,7 @@ namespace SOLRANEX.PayLinkManagement
                     throw new SOLRANEXBusinessException("Couldn't find terminal template.");
                 }
 
-                var template = TerminalTemplateDBHelper.CheckTerminalTemplateName(0, requestParamter.TemplateName);
+                var template = TerminalTemplateDBHelper.CheckTerminalTemplateName(0, requestParameter.TemplateName);
                 if (template != null)
                 {
                     req.Terminal.TerminalTemplateId = template.Id;
@@ -276,7 +276,7 @@ namespace SOLRANEX.PayLinkManagement
                 var appVersions = ApplicationVersionsDBHelper.GetAllApplicationVersionsByBank(_userProfile.BankId.GetValueOrDefault());
                 if (appVersions != null)
                 {
-                    var appVersion = appVersions.FirstOrDefault(x => x.VersionNo == requestParamter.AppVersionNo);
+                    var appVersion = appVersions.FirstOrDefault(x => x.VersionNo == requestParameter.AppVersionNo);
                     if (appVersion != null)
                     {
                         req.Terminal.ApplicationVersionId = appVersion.Id;
@@ -292,27 +292,27 @@ namespace SOLRANEX.PayLinkManagement
                 }
             }
 
-            if (requestParamter.TerminalType == (int)TerminalType.VirtualPOS)
+            if (requestParameter.TerminalType == (int)TerminalType.VirtualPOS)
             {
                 var linkedAppNameConf = SysConfigurationManager.GetConfParametersByBank(_userProfile.BankId.GetValueOrDefault())
                                                                           .FirstOrDefault(x => x.ParamKey == ConfParameterConstants.LinkedAppName);
 
                 req.vposTerminalConfig = new VposTerminalConfig
                 {
-                    AvailableTabs = requestParamter.VPOSAvailableTabs,
-                    DefaultTab = requestParamter.VPOSDefaultTab,
-                    LangaugeOption = requestParamter.VPOSLanguageOption,
-                    DefaultLanguage = requestParamter.VPOSDefaultLanguage,
-                    ManualEntry = requestParamter.VPOSManualEntryEnabled,
-                    Force3DS = (requestParamter.VPOSManualEntryEnabled && requestParamter.VPOSForce3DSEnabled),
-                    RefundEnabled = requestParamter.VPOSRefundEnabled,
-                    NFCEnabled = requestParamter.VPOSNFCEnabled,
-                    PaylinkEnabled = requestParamter.VPOSPayLinkEnabled,
-                    QREnable = requestParamter.VPOSQREnabled,
-                    VASEnabled = requestParamter.VPOSVASEnabled,
-                    VoidEnabled = requestParamter.VPOSVoidEnabled,
-                    YallaServicesEnabled = requestParamter.VPOSYallaServicesEnabled,
-                    IsPresent = requestParamter.VPOSIsPresent                 
+                    AvailableTabs = requestParameter.VPOSAvailableTabs,
+                    DefaultTab = requestParameter.VPOSDefaultTab,
+                    LangaugeOption = requestParameter.VPOSLanguageOption,
+                    DefaultLanguage = requestParameter.VPOSDefaultLanguage,
+                    ManualEntry = requestParameter.VPOSManualEntryEnabled,
+                    Force3DS = (requestParameter.VPOSManualEntryEnabled && requestParameter.VPOSForce3DSEnabled),
+                    RefundEnabled = requestParameter.VPOSRefundEnabled,
+                    NFCEnabled = requestParameter.VPOSNFCEnabled,
+                    PaylinkEnabled = requestParameter.VPOSPayLinkEnabled,
+                    QREnable = requestParameter.VPOSQREnabled,
+                    VASEnabled = requestParameter.VPOSVASEnabled,
+                    VoidEnabled = requestParameter.VPOSVoidEnabled,
+                    YallaServicesEnabled = requestParameter.VPOSYallaServicesEnabled,
+                    IsPresent = requestParameter.VPOSIsPresent                 
 
                 };
 
