@@ -983,13 +983,13 @@ namespace SOLRANEX.PayLinkManagement
         {
             if (requestParameters == null)
                 return string.Empty;
-            var auth = string.Empty;
+            var data = string.Empty;
             requestParameters = requestParameters.OrderBy(pair => pair.Key).ToDictionary(pair => pair.Key, pair => pair.Value);
             foreach (var param in requestParameters)
             {
-                auth += string.Format("{0}={1}&", param.Key, param.Value);
+                data += string.Format("{0}={1}&", param.Key, param.Value);
             }
-            return auth.Trim(new char[] { '&' });
+            return data.Trim(new char[] { '&' });
         }
         public override CommunicationLog FillCommunicationLogObj(T request)
         {

@@ -980,16 +980,16 @@ namespace SOLRANEX.PayLinkManagement
                 return string.Empty;
             }
 
-            var internalRequest = string.Empty;
+            var data = string.Empty;
 
             requestParameters = requestParameters.OrderBy(pair => pair.Key).ToDictionary(pair => pair.Key, pair => pair.Value);
 
             foreach (var item in requestParameters)
             {
-                internalRequest += string.Format("{0}={1}&", item.Key, item.Value);
+                data += string.Format("{0}={1}&", item.Key, item.Value);
             }
 
-            return internalRequest.Trim(new char[] { '&' });
+            return data.Trim(new char[] { '&' });
         }
 
         private DeployTerminalRes SaveTerminal(DeployTerminal saveTerminal, DeployTerminalReq req)
