@@ -222,12 +222,12 @@ namespace SOLRANEX.PayLinkManagement
 
                     if (!autoReset)
                     {
-                        int requessTypeId = 0;
+                        int requestTypeId = 0;
                         if (merchantRequestTypes != null && merchantRequestTypes.Any())
                         {
                             MerchantRequestType resetPasswordReqType = merchantRequestTypes.FirstOrDefault(s => s.RequestName == MwServerConstants.ForgetPassword);
                             if (resetPasswordReqType != null)
-                                requessTypeId = resetPasswordReqType.Id;
+                                requestTypeId = resetPasswordReqType.Id;
                         }
 
                         SearchSupportTicketReq searchReq = new SearchSupportTicketReq();
@@ -235,7 +235,7 @@ namespace SOLRANEX.PayLinkManagement
                         searchReq.DisplayStart = 0;
                         searchReq.IsAll = false;
                         searchReq.CreatorId = curreUserProfile.UserId;
-                        searchReq.ProblemTypeId = requessTypeId;
+                        searchReq.ProblemTypeId = requestTypeId;
 
                         List<SearchSupportTicket> merchantRequestRes = MerchantRequestsDBHelper.SearchMerchantRequest(searchReq);
 
@@ -254,7 +254,7 @@ namespace SOLRANEX.PayLinkManagement
 
                         string msgDetails = string.Format(MwServerConstants.ResetUserForTerminal, terminal.Name);
 
-                        responseParameter.MerchantRequestId = SaveSupportTicket(curreUserProfile.UserId, msgDetails, merchant.MerchantRefId, terminal.NodeId, requessTypeId, DateTime.Now);
+                        responseParameter.MerchantRequestId = SaveSupportTicket(curreUserProfile.UserId, msgDetails, merchant.MerchantRefId, terminal.NodeId, requestTypeId, DateTime.Now);
                     }
                 }
                 else if (curreUserProfile.UserType == "Merchant" || curreUserProfile.UserType == "AggregatorMerchantAdmin"
@@ -304,12 +304,12 @@ namespace SOLRANEX.PayLinkManagement
 
                     if (!autoReset)
                     {
-                        int requessTypeId = 0;
+                        int requestTypeId = 0;
                         if (merchantRequestTypes != null && merchantRequestTypes.Any())
                         {
                             MerchantRequestType resetPasswordReqType = merchantRequestTypes.FirstOrDefault(s => s.RequestName == MwServerConstants.ForgetPassword);
                             if (resetPasswordReqType != null)
-                                requessTypeId = resetPasswordReqType.Id;
+                                requestTypeId = resetPasswordReqType.Id;
                         }
 
                         SearchSupportTicketReq searchReq = new SearchSupportTicketReq();
@@ -317,7 +317,7 @@ namespace SOLRANEX.PayLinkManagement
                         searchReq.DisplayStart = 0;
                         searchReq.IsAll = false;
                         searchReq.CreatorId = curreUserProfile.UserId;
-                        searchReq.ProblemTypeId = requessTypeId;
+                        searchReq.ProblemTypeId = requestTypeId;
 
                         List<SearchSupportTicket> merchantRequestRes = MerchantRequestsDBHelper.SearchMerchantRequest(searchReq);
 
@@ -336,7 +336,7 @@ namespace SOLRANEX.PayLinkManagement
 
                         string merchantNameMessage = string.Format(MwServerConstants.ResetUserForMerchant, merchant.MerchantName);
 
-                        responseParameter.MerchantRequestId = SaveSupportTicket(curreUserProfile.UserId, merchantNameMessage, merchant.MerchantRefId, int.Parse(merchantTerminals.First().NodeId), requessTypeId, DateTime.Now);
+                        responseParameter.MerchantRequestId = SaveSupportTicket(curreUserProfile.UserId, merchantNameMessage, merchant.MerchantRefId, int.Parse(merchantTerminals.First().NodeId), requestTypeId, DateTime.Now);
                     }
                 }
 
@@ -382,11 +382,11 @@ namespace SOLRANEX.PayLinkManagement
                         passwordExistedBefore = MemebrshipManager.IsNewPasswordExistInPasswordsHistory(newPasswordHashed, curreUserProfile.UserId);
                     }
 
-                    int? notivicationMethodType = null;
+                    int? notificationMethodType = null;
                     if (!string.IsNullOrWhiteSpace(requestParameter.UserMobileNumber))
-                        notivicationMethodType = (int)NotificationMethodTypes.SMS;
+                        notificationMethodType = (int)NotificationMethodTypes.SMS;
                     else if (!string.IsNullOrWhiteSpace(requestParameter.UserEmail))
-                        notivicationMethodType = (int)NotificationMethodTypes.EMail;
+                        notificationMethodType = (int)NotificationMethodTypes.EMail;
 
                     ResetPassword resetPassword = new ResetPassword();
                     resetPassword.AllowAnonymous = true;
@@ -398,7 +398,7 @@ namespace SOLRANEX.PayLinkManagement
                             UserId = curreUserProfile.UserId,
                             NewPassword = newPassword,
                             ConfirmPassword = newPassword,
-                            NotificationMethod = notivicationMethodType
+                            NotificationMethod = notificationMethodType
                         });
 
                     if (resetPasswordRes == null || resetPasswordRes.Success != ThreeState.True)
@@ -480,7 +480,7 @@ namespace SOLRANEX.PayLinkManagement
                 severityTypeId = allSeverityTypes.First().Id;
             }
 
-            long requesTID = MerchantRequestsDBHelper.SaveMerchantRequest(new MerchantRequest
+            long merchantRequestId = MerchantRequestsDBHelper.SaveMerchantRequest(new MerchantRequest
             {
                 RequestTypeId = requestTypeId,
                 RequestDateTime = date,
@@ -496,10 +496,10 @@ namespace SOLRANEX.PayLinkManagement
                 MessageDetails = message,
                 MessageDate = date,
                 UserId = userId,
-                MerchantRequestId = (int)requesTID
+                MerchantRequestId = (int)merchantRequestId
             });
 
-            return requesTID;
+            return merchantRequestId;
         }
         #endregion
     }
