@@ -155,10 +155,10 @@ namespace SOLRANEX.PayLinkManagement
                 string password = requestParameter.Password;
                 string userName = requestParameter.UserName;
 
-                string encryptedPassowrd = requestParameter.Version == 2 ? AesGcm256.decrypt(password) : _3DesEncryption.Decrypt(password, "<3DES_KEY_PLACEHOLDER>", true);
+                string decryptedPassword = requestParameter.Version == 2 ? AesGcm256.decrypt(password) : _3DesEncryption.Decrypt(password, "<3DES_KEY_PLACEHOLDER>", true);
                 try
                 {
-                  checkUserAndPass = Membership.ValidateUser(userName, encryptedPassowrd);
+                  checkUserAndPass = Membership.ValidateUser(userName, decryptedPassword);
                 }
                 catch (Exception ex)
                 {
