@@ -528,12 +528,12 @@ namespace SOLRANEX.PayLinkManagement
                             }
                         }
 
-                        WalletAccount wallletAccount = null;
+                        WalletAccount walletAccount = null;
 
                         if (loggedInTerminal.WalletAccountId != null && loggedInTerminal.IsTahweel == true && loggedInTerminal.SuspendTahweel == false)
                         {
                             //Check if Terminal MerchantId Mapped To tahweel Account and get MerchantId 
-                            wallletAccount = WalletAccountDBHelper.GetWalletAccountById(Convert.ToInt64(loggedInTerminal.WalletAccountId));
+                            walletAccount = WalletAccountDBHelper.GetWalletAccountById(Convert.ToInt64(loggedInTerminal.WalletAccountId));
                         }
 
                         string mVisaMerchantId = string.Empty;
@@ -555,7 +555,7 @@ namespace SOLRANEX.PayLinkManagement
                             MerchantNameAR = string.IsNullOrEmpty(merchant.MerchantNameAr) ? merchant.MerchantName : merchant.MerchantNameAr,
                             MVisaMerchantId = mVisaMerchantId,
                             IsSVA = merchant.IsSVAAccount,
-                            TahweelParentMobile = wallletAccount != null ? wallletAccount.MerchantIdTahweel : string.Empty,
+                            TahweelParentMobile = walletAccount != null ? walletAccount.MerchantIdTahweel : string.Empty,
                             IsAllowCyberSource = merchant.IsCyberSource,
 
                         };
@@ -594,9 +594,9 @@ namespace SOLRANEX.PayLinkManagement
                             };
                         }
 
-                        if (wallletAccount != null)
+                        if (walletAccount != null)
                         {
-                            responseParameter.DigQrTerminal.MerchantIdTahweel = string.IsNullOrWhiteSpace(wallletAccount.MerchantIdTahweel) ? $"002{wallletAccount.MobileNumber}" : wallletAccount.MerchantIdTahweel;
+                            responseParameter.DigQrTerminal.MerchantIdTahweel = string.IsNullOrWhiteSpace(walletAccount.MerchantIdTahweel) ? $"002{walletAccount.MobileNumber}" : walletAccount.MerchantIdTahweel;
                         }
 
 
@@ -642,7 +642,7 @@ namespace SOLRANEX.PayLinkManagement
                         {
 
                             // generate static qr and save in merchant session
-                            responseParameter.StaticIsoQr = GenerateStaticQR(loggedInTerminal.NodeId, merchant.MerchantRefId, wallletAccount != null ? (long?)wallletAccount.Id : null, out merchantMVisaId);
+                            responseParameter.StaticIsoQr = GenerateStaticQR(loggedInTerminal.NodeId, merchant.MerchantRefId, walletAccount != null ? (long?)walletAccount.Id : null, out merchantMVisaId);
 
                         }
 
@@ -1181,13 +1181,13 @@ namespace SOLRANEX.PayLinkManagement
         }
 
         #region private methods
-        private string GenerateStaticQR(int terminalNodelId, int merchantRefId, long? walletAccId, out string mVisaMerchantId)
+        private string GenerateStaticQR(int terminalNodeId, int merchantRefId, long? walletAccId, out string mVisaMerchantId)
         {
             mVisaMerchantId = string.Empty;
             GetBraroNiaCodeRes getBraroNiaCodeRes = new GetBraroNiaCode() { AllowAnonymous = true }.ExecuteOperation(new GetBraroNiaCodeReq()
             {
                 MerchantRefId = merchantRefId,
-                TerminalNodeId = terminalNodelId,
+                TerminalNodeId = terminalNodeId,
                 WalletAccountId = walletAccId,
             });
             if (getBraroNiaCodeRes.Success != 0)
