@@ -41,7 +41,7 @@ namespace SOLRANEX.PayLinkManagement
                     // balance is stored in minor units, so with two decimals 12345 is shown as
                     // "123.45".
                     var decimalFraction = CurrencyManagement.GetDecimalFraction(Convert.ToInt32(SysConfigurationManager.GetDefaultCurrency((long)merchant.BankId.Value).ParamValue));
-                    responseParameter.MerchantBalance = AmountConverter.ConvertFromPiaster(Convert.ToDecimal(merchantBalance.Balance), decimalFraction).ToString("N" + decimalFraction);
+                    responseParameter.MerchantBalance = AmountConverter.ConvertFromPiaster(merchantBalance.Balance, decimalFraction).ToString("N" + decimalFraction);
                 }
                 responseParameter.Success = true;
             }

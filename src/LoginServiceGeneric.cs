@@ -467,7 +467,7 @@ namespace SOLRANEX.PayLinkManagement
                     #endregion
 
 
-                    List<TerminalMerchantDetails> terminalMerchants = TerminalMerchantDBHelper.GetTerminalMerchantByNodeId((int)loggedInTerminal.NodeId);
+                    List<TerminalMerchantDetails> terminalMerchants = TerminalMerchantDBHelper.GetTerminalMerchantByNodeId(loggedInTerminal.NodeId);
                     TerminalMerchantDetails terminalMerchantDetails = terminalMerchants.FirstOrDefault(m => m.IsPrimary);
 
                     if (terminalMerchants.Count > 0 && terminalMerchantDetails != null)
