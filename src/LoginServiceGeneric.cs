@@ -1190,7 +1190,7 @@ namespace SOLRANEX.PayLinkManagement
                 TerminalNodeId = terminalNodeId,
                 WalletAccountId = walletAccId,
             });
-            if (getBraroNiaCodeRes.Success != 0)
+            if (getBraroNiaCodeRes.Success != SuccessEnum.Success)
                 return String.Empty;
 
             mVisaMerchantId = getBraroNiaCodeRes.mVisaMerchantId;

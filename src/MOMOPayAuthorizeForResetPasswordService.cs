@@ -105,15 +105,15 @@ namespace SOLRANEX.PayLinkManagement
 
                     IdGuid = requestGuid,
                     RequestStr = ExternalRequest,
-                    CallBackType = 3,
-                    CallBackStatus = 1,
+                    CallBackType = (int)MoMoPayCallBackTypeEum.AuthorizeForResetPassword,
+                    CallBackStatus = (int)MoMoPayCallBackStatusEum.New,
                     MobileNumber = requestParameter.MobileNumber
                 });
 
                 MoMoPayCallBackManager.PendingRequests.TryAdd(requestGuid, new PendingRequest()
                 {
                     RunTime = DateTime.Now.AddMinutes(5),
-                    CallBackType = 3,
+                    CallBackType = (int)MoMoPayCallBackTypeEum.AuthorizeForResetPassword,
                     AuthReqId = response.UniqueReferenceNumber,
                     MobileNumber = requestParameter.MobileNumber,
                     FBToken = requestParameter.FBToken,
