@@ -45,9 +45,9 @@ namespace SOLRANEX.PayLinkManagement
                 }
                 responseParameter.Success = true;
             }
-            catch (Exception x1)
+            catch (Exception ex)
             {
-                LogManager.LogException(x1);
+                LogManager.LogException(ex);
                 responseParameter.Success = false;
                 responseParameter.NotificationCount = 0;
                 throw new SOLRANEXSystemException(MwServerConstants.RequestError);
