@@ -42,9 +42,9 @@ namespace SOLRANEX.PayLinkManagement
             {
                 oldPassword = requestParameter.Version == 2 ? AesGcm256.decrypt(requestParameter.OldPassword) : _3DesEncryption.Decrypt(requestParameter.OldPassword, PasswordKey3Des, true);
                 newPassword = requestParameter.Version == 2 ? AesGcm256.decrypt(requestParameter.NewPassword) : _3DesEncryption.Decrypt(requestParameter.NewPassword, PasswordKey3Des, true);
-                Regex StrongPasswordRegex = new Regex("(012|123|234|345|456|567|678|789|210|321|432|654|765|876|987)");
+                Regex sequentialDigitsRegex = new Regex("(012|123|234|345|456|567|678|789|210|321|432|654|765|876|987)");
 
-                if (!(newPassword.Length == 6 && int.TryParse(newPassword, out _)) || StrongPasswordRegex.Match(newPassword).Success)
+                if (!(newPassword.Length == 6 && int.TryParse(newPassword, out _)) || sequentialDigitsRegex.Match(newPassword).Success)
                 {
                     errors.Add(MwServerConstants.InvalidNewPassword);
                 }
