@@ -41,13 +41,13 @@ namespace SOLRANEX.PayLinkManagement
                     // balance is stored in minor units, so with two decimals 12345 is shown as
                     // "123.45".
                     var decimalFraction = CurrencyManagement.GetDecimalFraction(Convert.ToInt32(SysConfigurationManager.GetDefaultCurrency((long)merchant.BankId.Value).ParamValue));
-                    responseParameter.MerchantBalance = AmountConverter.ConvertFromPiaster(Convert.ToDecimal(merchantBalance.Balance), decimalFraction).ToString("N" + decimalFraction);
+                    responseParameter.MerchantBalance = AmountConverter.ConvertFromPiaster(merchantBalance.Balance, decimalFraction).ToString("N" + decimalFraction);
                 }
                 responseParameter.Success = true;
             }
-            catch (Exception x1)
+            catch (Exception ex)
             {
-                LogManager.LogException(x1);
+                LogManager.LogException(ex);
                 responseParameter.Success = false;
                 responseParameter.NotificationCount = 0;
                 throw new SOLRANEXSystemException(MwServerConstants.RequestError);
