@@ -49,9 +49,9 @@ namespace SOLRANEX.PayLinkManagement
                 throw new Exception("Tokenization is not configured for this merchant");
             }
 
-            TokenizationAccount accounts = TokenizationAccountDBHelper.GetTokenizationAccount((int)requestMerchant.TokenizationAccountId);
+            TokenizationAccount account = TokenizationAccountDBHelper.GetTokenizationAccount((int)requestMerchant.TokenizationAccountId);
 
-            if (accounts is null || string.IsNullOrEmpty(accounts.ApiKey))
+            if (account is null || string.IsNullOrEmpty(account.ApiKey))
                 throw new Exception("Tokenization is not configured for this merchant");
 
             var request = new AllCardsForCustomerReq()
@@ -61,7 +61,7 @@ namespace SOLRANEX.PayLinkManagement
                 SessionId = requestParameter.SessionId
             };
 
-            AllCardsForCustomerRes res = BraroniaTokenizationCommunicator.Instance.SendRequest<AllCardsForCustomerRes>(request, BraroniaTokenizationCommunicatorControllers.Token, BraroniaTokenizationCommunicatorActions.GetAllCards, RequestLanguage, accounts.ApiKey);
+            AllCardsForCustomerRes res = BraroniaTokenizationCommunicator.Instance.SendRequest<AllCardsForCustomerRes>(request, BraroniaTokenizationCommunicatorControllers.Token, BraroniaTokenizationCommunicatorActions.GetAllCards, RequestLanguage, account.ApiKey);
 
             if (res is null || !res.Success)
                 throw new Exception("Tokenization Request error");

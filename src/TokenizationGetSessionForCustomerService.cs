@@ -35,9 +35,9 @@ namespace SOLRANEX.PayLinkManagement
                 throw new Exception("Tokenize is not configured for this merchant");
             }
 
-            TokenizationAccount accounts = TokenizationAccountDBHelper.GetTokenizationAccount((int)requestMerchant.TokenizationAccountId);
+            TokenizationAccount account = TokenizationAccountDBHelper.GetTokenizationAccount((int)requestMerchant.TokenizationAccountId);
 
-            if (accounts is null || string.IsNullOrEmpty(accounts.ApiKey))
+            if (account is null || string.IsNullOrEmpty(account.ApiKey))
                 throw new Exception("Tokenize is not configured for this merchant");
 
             var request = new CreatePaymentSessionReq()
@@ -47,7 +47,7 @@ namespace SOLRANEX.PayLinkManagement
             };
 
 
-            CreatePaymentSessionRes res = BraroniaTokenizationCommunicator.Instance.SendRequest<CreatePaymentSessionRes>(request, BraroniaTokenizationCommunicatorControllers.Token, BraroniaTokenizationCommunicatorActions.CreateUserPaymentSession, RequestLanguage, accounts.ApiKey);
+            CreatePaymentSessionRes res = BraroniaTokenizationCommunicator.Instance.SendRequest<CreatePaymentSessionRes>(request, BraroniaTokenizationCommunicatorControllers.Token, BraroniaTokenizationCommunicatorActions.CreateUserPaymentSession, RequestLanguage, account.ApiKey);
 
             if (res is null || !res.Success)
                 throw new Exception(res?.Message ?? "Tokenization Request error");
