@@ -49,26 +49,26 @@ namespace SOLRANEX.PayLinkManagement
                 throw new SOLRANEXBusinessException(GetErrorMessage(ErrorMessagesEnum.HostNotDefaultForBank));
 
             }
-            var bankConfig = MWServer.Instance.BankFactory.GetBank(bankId);
+            var bank = MWServer.Instance.BankFactory.GetBank(bankId);
 
 
-            if (bankConfig == null || bankConfig.HostsOrderEcommerce == null || !bankConfig.HostsOrderEcommerce.Any())
+            if (bank == null || bank.HostsOrderEcommerce == null || !bank.HostsOrderEcommerce.Any())
             {
                 throw new SOLRANEXBusinessException(GetErrorMessage(ErrorMessagesEnum.HostNotDefaultForBank));
             }
             int cybersourceHostId = 0;
-            List<int> hosts = bankConfig.HostsOrderEcommerce;
+            List<int> hosts = bank.HostsOrderEcommerce;
             if (hosts != null && hosts.Any())
             {
                 bool isHostValid = false;
-                var bankConfigurations = CacheManager.Instance.GetBankConfiguration(requestMerchant.BankId.Value);
+                var bankConfiguration = CacheManager.Instance.GetBankConfiguration(requestMerchant.BankId.Value);
 
                 // Hosts are tried in the bank's e-commerce order, and the first valid one is kept;
                 // the id is assigned before the check, so when none is valid it holds the last
                 // host tried, and the throw below stops that value from being used.
                 foreach (var hostId in hosts)
                 {
-                    isHostValid = ValidateHostWithBankConfg(hostId, true, bankConfigurations, requestMerchant, true);
+                    isHostValid = ValidateHostWithBankConfg(hostId, true, bankConfiguration, requestMerchant, true);
                     cybersourceHostId = hostId;
                     if (isHostValid)
                     {
@@ -94,13 +94,13 @@ namespace SOLRANEX.PayLinkManagement
             {
                 throw new SOLRANEXBusinessException(GetErrorMessage(ErrorMessagesEnum.HostNotDefaultForBank));
             }
-            var operationManager = MessagesAdapter.CreateAdapter(hostWithVariables.MessageType, hostWithVariables.MessageFormat);
-            operationManager.IsWebRequest = true;
-            operationManager.TransactionMerchant = requestMerchant;
-            operationManager.TransactionTerminal = requestTerminal;
-            operationManager.MerchantChannel = merchantChannel;
-            operationManager.SamsungTxnTypeId = SamsungConstants.TrasnactionType.WEB;
-            operationManager.SamsungServiceId = bankCyberSource.SamsungPayServiceId;
+            var messagesAdapter = MessagesAdapter.CreateAdapter(hostWithVariables.MessageType, hostWithVariables.MessageFormat);
+            messagesAdapter.IsWebRequest = true;
+            messagesAdapter.TransactionMerchant = requestMerchant;
+            messagesAdapter.TransactionTerminal = requestTerminal;
+            messagesAdapter.MerchantChannel = merchantChannel;
+            messagesAdapter.SamsungTxnTypeId = SamsungConstants.TrasnactionType.WEB;
+            messagesAdapter.SamsungServiceId = bankCyberSource.SamsungPayServiceId;
             // This id is the token in both URLs and the key of the stored 3-D Secure transaction,
             // so the links and the record stay tied together.
             Guid newTxnId = Guid.NewGuid();
@@ -116,7 +116,7 @@ namespace SOLRANEX.PayLinkManagement
                            + "&MID=" + requestMerchant.MerchantId
                            + "&TID=" + requestTerminal.TerminalId;
 
-            var request = operationManager.ConvertToExternalRequest(new ExecuteTransactionReq()
+            var request = messagesAdapter.ConvertToExternalRequest(new ExecuteTransactionReq()
             {
                 AmountTrxn = requestParameter.AmountTrxn.ToString(),
                 CurrencyCodeTrxn = requestParameter.CurrencyCodeTrxn,
@@ -132,16 +132,16 @@ namespace SOLRANEX.PayLinkManagement
             {
                 throw new SOLRANEXSystemException(MwServerConstants.ErrorInReadingMessageFromServer);
             }
-            var obj = JsonConvert.DeserializeObject<CreateTransactionRes>(samsungResponse.Response);
-            if (obj == null)
+            var createTransactionRes = JsonConvert.DeserializeObject<CreateTransactionRes>(samsungResponse.Response);
+            if (createTransactionRes == null)
             {
                 throw new SOLRANEXSystemException(MwServerConstants.ErrorInReadingMessageFromServer);
             }
             // Only result code "0" together with message "SUCCESS" counts as accepted; any other
             // pair raises an error carrying the gateway's message.
-            if (string.IsNullOrWhiteSpace(obj.resultCode) || obj.resultCode != "0" || obj.resultMessage != "SUCCESS")
+            if (string.IsNullOrWhiteSpace(createTransactionRes.resultCode) || createTransactionRes.resultCode != "0" || createTransactionRes.resultMessage != "SUCCESS")
             {
-                throw new SOLRANEXSystemException(obj.resultMessage);
+                throw new SOLRANEXSystemException(createTransactionRes.resultMessage);
             }
             // These host ids are set on the request before the pending transaction is created from
             // it.
@@ -158,7 +158,7 @@ namespace SOLRANEX.PayLinkManagement
                 PaymentServerURL = cyberSourceHost.SamsungPaySDKJS,
                 MerchTxnRef = (bankCyberSource.SamsungPayServiceId),
                 OrderInfo = this.RequestLanguage == CUBELang.AR ? SamsungConstants.ArabicLang : SamsungConstants.EnglishLang,
-                Command = JsonConvert.SerializeObject(obj),
+                Command = JsonConvert.SerializeObject(createTransactionRes),
             };
             // The pending record is written only after the gateway accepted the request, so a
             // failed call leaves nothing stored.
