@@ -50,9 +50,9 @@ namespace SOLRANEX.PayLinkManagement
             {
                 throw new SOLRANEXSystemException(response.Message);
             }
-            int deciamlFraction = CurrencyManagement.GetDecimalFraction(Convert.ToInt32(requestParameter.CurrencyCode));
+            int decimalFraction = CurrencyManagement.GetDecimalFraction(Convert.ToInt32(requestParameter.CurrencyCode));
             // The host amount is in minor units and is scaled by the currency's decimal fraction.
-            responseParameter.Amount = SOLRANEX.Utilities.AmountConverter.ConvertFromPiaster(Convert.ToDecimal(response.AmountTrxn), deciamlFraction);
+            responseParameter.Amount = SOLRANEX.Utilities.AmountConverter.ConvertFromPiaster(Convert.ToDecimal(response.AmountTrxn), decimalFraction);
             responseParameter.Success = true;
         }
 

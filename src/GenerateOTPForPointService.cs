@@ -139,15 +139,15 @@ namespace SOLRANEX.PayLinkManagement
                 AmountTrxn = amount.ToString() 
             };
 
-            RENMETECTouchPointsConfigurations addtionalChannelData = new RENMETECTouchPointsConfigurations();
-            addtionalChannelData.RENMETECTouchPointsTransactionType = EnvironmentSettings.RenmetecTouchPointPaymentInitiationTrxType;
-            addtionalChannelData.IsWebRequest = true;
-            addtionalChannelData.SubMerchantId = subMerchantId;
-            addtionalChannelData.SubMerchantName = subMerchantName;
+            RENMETECTouchPointsConfigurations additionalChannelData = new RENMETECTouchPointsConfigurations();
+            additionalChannelData.RENMETECTouchPointsTransactionType = EnvironmentSettings.RenmetecTouchPointPaymentInitiationTrxType;
+            additionalChannelData.IsWebRequest = true;
+            additionalChannelData.SubMerchantId = subMerchantId;
+            additionalChannelData.SubMerchantName = subMerchantName;
 
             ExternalRequestBase externalRequest = messagesAdapter.ConvertToExternalRequest(executeTransactionReq, host.MessageFormat);
             this.ExternalRequest = externalRequest?.ToString();
-            ExternalResponseBase externalResponse = host.SendMessage(externalRequest, addtionalChannelData);
+            ExternalResponseBase externalResponse = host.SendMessage(externalRequest, additionalChannelData);
 
             PaymentInitiationRes paymentInitiationRes = null;
             if (externalResponse != null)
