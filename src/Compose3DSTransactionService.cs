@@ -97,7 +97,7 @@ namespace SOLRANEX.PayLinkManagement
             {
                 // A route matched by the card's first six digits takes priority. The bank's
                 // e-commerce host order is tried only when no route returns a host id above zero.
-                int hostId = CheckTransactionRouts(requestParameter);
+                int hostId = CheckTransactionRoutes(requestParameter);
                 if (hostId > 0)
                 {
                     // If the routed host fails validation, host stays null and the fallback list
@@ -262,19 +262,19 @@ namespace SOLRANEX.PayLinkManagement
                     throw new SOLRANEXSystemException(MwServerConstants.Currency);
                 }
 
-                MiGSAccountVM mpgsVM = MiGSAccountDBHelper.GetMiGSAccountByMerchantRefIdTxn(merchantChannel.MerchantRefIdForSupportServices, requestMerchant.BankId.GetValueOrDefault(), host.HostRefId);
-                if (mpgsVM != null)
+                MiGSAccountVM migsAccount = MiGSAccountDBHelper.GetMiGSAccountByMerchantRefIdTxn(merchantChannel.MerchantRefIdForSupportServices, requestMerchant.BankId.GetValueOrDefault(), host.HostRefId);
+                if (migsAccount != null)
                 {
                     // The stored account values are RC4-encrypted and are decrypted only for this
                     // request. An empty stored value is sent as an empty string.
-                    vpcParams[MiGSConstants.vpc_Merchant] = !string.IsNullOrWhiteSpace(mpgsVM.AMAMerchantId) ? RC4DataEncryption.DecryptData(mpgsVM.AMAMerchantId) : string.Empty;
-                    vpcParams[MiGSConstants.vpc_AccessCode] = !string.IsNullOrWhiteSpace(mpgsVM.AMAAccessCode) ? RC4DataEncryption.DecryptData(mpgsVM.AMAAccessCode) : string.Empty;
+                    vpcParams[MiGSConstants.vpc_Merchant] = !string.IsNullOrWhiteSpace(migsAccount.AMAMerchantId) ? RC4DataEncryption.DecryptData(migsAccount.AMAMerchantId) : string.Empty;
+                    vpcParams[MiGSConstants.vpc_AccessCode] = !string.IsNullOrWhiteSpace(migsAccount.AMAAccessCode) ? RC4DataEncryption.DecryptData(migsAccount.AMAAccessCode) : string.Empty;
 
-                    if (!string.IsNullOrWhiteSpace(mpgsVM.AMASecretHashKey))
+                    if (!string.IsNullOrWhiteSpace(migsAccount.AMASecretHashKey))
                     {
                         // The hash must be computed last, after every other vpc field is set,
                         // because it signs the values already in the list.
-                        vpcParams[MiGSConstants.vpc_SecureHash] = GenerateSecureHash(vpcParams, RC4DataEncryption.DecryptData(mpgsVM.AMASecretHashKey));
+                        vpcParams[MiGSConstants.vpc_SecureHash] = GenerateSecureHash(vpcParams, RC4DataEncryption.DecryptData(migsAccount.AMASecretHashKey));
                     }
                 }
 
@@ -314,7 +314,7 @@ namespace SOLRANEX.PayLinkManagement
         /// Returns the host id of the first route stored for the card's first six digits, or 0 when
         /// there is none.
         /// </summary>
-        protected int CheckTransactionRouts(T requestParameter)
+        protected int CheckTransactionRoutes(T requestParameter)
         {
             string iin = string.Empty;
             if (!string.IsNullOrEmpty(requestParameter.PAN))
@@ -325,13 +325,13 @@ namespace SOLRANEX.PayLinkManagement
 
             if (!string.IsNullOrWhiteSpace(iin))
             {
-                var trxnRout = TransactionRouteDBHelper.GetTransactionRoutes(iin, bankId, merchantChannel.MerchantRefIdForSupportServices);
-                if (trxnRout != null && trxnRout.Any())
+                var transactionRoutes = TransactionRouteDBHelper.GetTransactionRoutes(iin, bankId, merchantChannel.MerchantRefIdForSupportServices);
+                if (transactionRoutes != null && transactionRoutes.Any())
                 {
-                    var mpgTrxnRoute = trxnRout.FirstOrDefault();
-                    if (mpgTrxnRoute != null && mpgTrxnRoute.HostId > 0)
+                    var transactionRoute = transactionRoutes.FirstOrDefault();
+                    if (transactionRoute != null && transactionRoute.HostId > 0)
                     {
-                        return mpgTrxnRoute.HostId.GetValueOrDefault();
+                        return transactionRoute.HostId.GetValueOrDefault();
                     }
                 }
             }
@@ -382,10 +382,10 @@ namespace SOLRANEX.PayLinkManagement
                 responseParameter.CardSecurityCode = new String('X', responseParameter.CardSecurityCode.Length);
             }
 
-            string requestLog = JsonConvert.SerializeObject(responseParameter);
+            string responseLog = JsonConvert.SerializeObject(responseParameter);
             responseParameter.CardNum = tmpPAN;
             responseParameter.CardSecurityCode = tmpCVV;
-            return requestLog;
+            return responseLog;
         }
 
 
