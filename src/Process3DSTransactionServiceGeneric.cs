@@ -57,10 +57,10 @@ namespace SOLRANEX.PayLinkManagement
                 {
                     throw new SOLRANEXSystemException(MPGSConstants.MerchantNotMPGS);
                 }
-                List<MPGSAccountVM> MiGSAccountList = MPGSAccountDBHelper.GetMPGSAccountByMerchantRefId(merchantChannel.MerchantRefIdForSupportServices, requestMerchant.BankId.GetValueOrDefault());
+                List<MPGSAccountVM> MPGSAccountList = MPGSAccountDBHelper.GetMPGSAccountByMerchantRefId(merchantChannel.MerchantRefIdForSupportServices, requestMerchant.BankId.GetValueOrDefault());
                 // Only the first MPGS account found for the merchant and bank is used. It is only
                 // checked for existence and is not otherwise read.
-                MPGSAccountVM TerminalAccount = MiGSAccountList.FirstOrDefault();
+                MPGSAccountVM TerminalAccount = MPGSAccountList.FirstOrDefault();
                 if (TerminalAccount == null)
                 {
                     throw new SOLRANEXSystemException(MPGSConstants.MerchantNotMPGS);
