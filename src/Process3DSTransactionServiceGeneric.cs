@@ -126,7 +126,7 @@ namespace SOLRANEX.PayLinkManagement
                         {
                             // The stored key is RC4-decrypted and then read as hex, giving the
                             // HMAC key bytes.
-                            secureHash = Process3DSTransactionService<T, R>.GenerateSecureHash(responses, RC4DataEncryption.DecryptData(TerminalAccount.AMASecretHashKey));
+                            secureHash = GenerateSecureHash(responses, RC4DataEncryption.DecryptData(TerminalAccount.AMASecretHashKey));
                         }
                     }
 
