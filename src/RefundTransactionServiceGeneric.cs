@@ -713,8 +713,8 @@ namespace SOLRANEX.PayLinkManagement
                     req.CardAcceptorIDcode = requestMerchant.MerchantId.ToString("0");
                     // The trace number is random and padded to 4 digits, for example 42 becomes
                     // "0042". Because it is random, two refunds can produce the same value.
-                    int MIP = new Random().Next(0, 9999);
-                    req.SystemTraceNr = MIP.ToString("D4");
+                    int traceNumber = new Random().Next(0, 9999);
+                    req.SystemTraceNr = traceNumber.ToString("D4");
                     // By default the original RRN identifies the transaction being refunded. China
                     // Union and INVA_Russia hosts use the external receipt number instead.
                     req.TransactionNo = Convert.ToString(txnData.RRN);
@@ -995,7 +995,7 @@ namespace SOLRANEX.PayLinkManagement
             isShadowUpdated = res.IsShadowUpdated;
         }
 
-        private void CheckShadowBalanceLimit(T requestParameter, Merchant cuurentMerchant, Transaction txn)
+        private void CheckShadowBalanceLimit(T requestParameter, Merchant currentMerchant, Transaction txn)
         {
             ValidateShadowBalance validateShadowBalance = new ValidateShadowBalance();
             var res = validateShadowBalance.ShadowBalanceCheckLimit(new Common.Message.BalanceManagement.ValidateShadowBalanceReq()
@@ -1080,7 +1080,7 @@ namespace SOLRANEX.PayLinkManagement
             UPGMessagesAdapter upgMessagesAdapter = new UPGMessagesAdapter();
             ExternalUPGRequestBase externalReq = null;
             ExternalUPGResponseBase externalRes = null;
-            var upgRes = new UPGReq();
+            var upgReq = new UPGReq();
             HostsCommunicatorWithVariables upgHost = MWServer.Instance.HostsFactory.GetHost(UPGConstants.UPGHost);
 
 
@@ -1097,10 +1097,10 @@ namespace SOLRANEX.PayLinkManagement
             FillAdapterData(requestParameter, upgMessagesAdapter, upgHost);
 
             //init payLinkRequest
-            InitMessage(requestParameter, upgRes, transaction);
+            InitMessage(requestParameter, upgReq, transaction);
 
             //convert upg payLinkRequest
-            externalReq = upgMessagesAdapter.ConvertToExternalRequest(upgRes, Common.Constants.MessageFormat.UPG);
+            externalReq = upgMessagesAdapter.ConvertToExternalRequest(upgReq, Common.Constants.MessageFormat.UPG);
             // This is the relative UPG endpoint for the refund call.
             externalReq.ServiceURl = "paylink.svc/api/RefundTransaction";
             ExternalRequest = JsonConvert.SerializeObject(externalReq);
