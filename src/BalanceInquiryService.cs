@@ -86,10 +86,10 @@ namespace SOLRANEX.PayLinkManagement
             // Builds a fixed-width 40-character merchant name field: name 22, state 13, three
             // blanks, country 2.
             var merchantName = string.Format("{0}{1}{2}{3}",
-                                              Convert.ToString(requestMerchant.MerchantName).PadRightExact(22),
-                                               Convert.ToString(state).PadRightExact(13),
+                                              requestMerchant.MerchantName.PadRightExact(22),
+                                               state.PadRightExact(13),
                                                 string.Empty.PadRightExact(3),
-                                                 Convert.ToString(country).PadRightExact(2));
+                                                 country.PadRightExact(2));
             transaction.MerchantName = merchantName;
             transaction.AcquiringInstID = requestMerchant.AcquirerId;
             transaction.BankId = requestMerchant.BankId.GetValueOrDefault().ToString();

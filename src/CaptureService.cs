@@ -88,7 +88,7 @@ namespace SOLRANEX.PayLinkManagement
                 MobileNo = requestParameter.MobileNo,
                 NotifyOrderPayment = requestParameter.NotifyOrderPayment,
                 email = requestParameter.email
-            }) as CaptureTransactionBaseRes;
+            });
             if (response != null)
             {
                 if (response.Errors != null && response.Errors.Any())

@@ -988,7 +988,7 @@ namespace SOLRANEX.PayLinkManagement
                 TxnAmount = AmountConverter.ConvertToPiaster(requestParameter.Amount, decimalFraction).ToString(),
                 TerminalId = Convert.ToString(requestParameter.TerminalId),
                 TxnTypeId = this.GetRefundTypeForTahweel(txn.TxnTypeId),
-                CurrencyId = (int?)txn.CurrencyId,
+                CurrencyId = txn.CurrencyId,
                 IsShadowUpdated = isShadowUpdated,
             });
 
@@ -1004,7 +1004,7 @@ namespace SOLRANEX.PayLinkManagement
                 TxnAmount = AmountConverter.ConvertToPiaster(requestParameter.Amount, decimalFraction).ToString(),
                 TerminalId = Convert.ToString(requestParameter.TerminalId),
                 TxnTypeId = this.GetRefundTypeForTahweel(txn.TxnTypeId),
-                CurrencyId = (int?)txn.CurrencyId
+                CurrencyId = txn.CurrencyId
             },false,false);
             isShadowUpdated = res.IsShadowUpdated;
 
@@ -1193,7 +1193,7 @@ namespace SOLRANEX.PayLinkManagement
             if (fbTokenObj != null)
             {
                 PushNotificationManager.NotifyAsync(fbTokenObj.FBToken,
-                                                       Convert.ToInt32(txn.TxnTypeId),
+                                                       txn.TxnTypeId,
                                                        (fbTokenObj.Lang != null && fbTokenObj.Lang != CUBELang.en.ToString()) ? notification.MessageAr : notification.Message,
                                                        notification.Id,
                                                        (fbTokenObj.Lang != null && fbTokenObj.Lang != CUBELang.en.ToString()) ? CUBELang.ar : CUBELang.en,
@@ -1330,7 +1330,7 @@ namespace SOLRANEX.PayLinkManagement
                 amsService.GetAcquirerFees(Convert.ToDecimal(transaction.Amount), currMerchant.MerchantRefId, currMerchant.BankId, transaction.TxnTypeId, transaction.CurrencyId), mdrValue, currMerchant.BankId.GetValueOrDefault()),
                 MDRValue = mdrValue,
                 Transaction = transaction,
-                CurrencyId = (int?)transaction.CurrencyId
+                CurrencyId = transaction.CurrencyId
             }, true);
         }
 
@@ -1345,7 +1345,7 @@ namespace SOLRANEX.PayLinkManagement
                 TxnAmount = transaction.Amount.ToString(),
                 TerminalId = Convert.ToString(terminal.TerminalId),
                 TxnTypeId = GetTransactionType(transaction.TxnTypeId),
-                CurrencyId=(int?)transaction.CurrencyId
+                CurrencyId=transaction.CurrencyId
             }, excludeBalanceLimit, withoutBalanceUpdate);
 
             return res.IsShadowUpdated;
@@ -1401,7 +1401,7 @@ namespace SOLRANEX.PayLinkManagement
                 amsService.GetAcquirerFees(Convert.ToDecimal(transaction.Amount), currMerchant.MerchantRefId, currMerchant.BankId, transaction.TxnTypeId, transaction.CurrencyId), mdrValue, currMerchant.BankId.GetValueOrDefault()),
                 MDRValue = mdrValue,
                 Transaction = transaction,
-                CurrencyId = (int?)transaction.CurrencyId
+                CurrencyId = transaction.CurrencyId
             }, Convert.ToDecimal(currMerchant.MerchantRefId));
         }
 
