@@ -1231,8 +1231,7 @@ namespace SOLRANEX.PayLinkManagement
 
         protected string FormatAmount(string amount, string currencyCode)
         {
-            var value = string.Format("{0} {1}", currencyCode, amount);
-            return value;
+            return string.Format("{0} {1}", currencyCode, amount);
         }
 
         private void TransactionIsRefund(Transaction transaction)
