@@ -92,18 +92,18 @@ namespace SOLRANEX.PayLinkManagement
                 // Base64 throws FormatException, and a JSON value that is not a string fails
                 // deserialization.
                 string strResponseData = Encoding.ASCII.GetString(Convert.FromBase64String(requestParameter.ThreeDSResponseData ));
-                SortedList<string, string> hhsResponses = JsonConvert.DeserializeObject<SortedList<string, string>>(strResponseData);
+                SortedList<string, string> responseFields = JsonConvert.DeserializeObject<SortedList<string, string>>(strResponseData);
                 // The hash fields are left out of this copy so that it holds exactly the data that
                 // was signed. The copy is sorted with VPCStringComparer, and that order decides
                 // the hashed string.
                 SortedList<string, string> responses = new SortedList<string, string>(new VPCStringComparer());
-                foreach (string key in hhsResponses.Keys)
+                foreach (string key in responseFields.Keys)
                 {
                     // The field names are compared case-sensitively. If a hash field arrives with
                     // different casing, it stays in the data being hashed.
                     if (!key.Equals(MiGSConstants.vpc_SecureHash) && !key.Equals(MiGSConstants.vpc_SecureHashType) && !key.Equals("SecureHash"))
                     {
-                        responses.Add(key, hhsResponses[key]);
+                        responses.Add(key, responseFields[key]);
                     }
                 }
 
@@ -130,24 +130,24 @@ namespace SOLRANEX.PayLinkManagement
                         }
                     }
 
-                    if (hhsResponses.ContainsKey(MiGSConstants.vpc_SecureHash))
+                    if (responseFields.ContainsKey(MiGSConstants.vpc_SecureHash))
                     {
                         // The comparison is ordinal and case-sensitive. GenerateSecureHash returns
                         // uppercase hex, so the gateway must send its hash in uppercase as well.
-                        if (string.IsNullOrEmpty(secureHash) || !secureHash.Equals(hhsResponses[MiGSConstants.vpc_SecureHash]))
+                        if (string.IsNullOrEmpty(secureHash) || !secureHash.Equals(responseFields[MiGSConstants.vpc_SecureHash]))
                         {
                             throw new SOLRANEXSystemException("3DS Response Hash Error");
                         }
                     }
                     string strTxnResponseCode = null;
                     string strVerStatus = null;
-                    if (hhsResponses.ContainsKey(MiGSConstants.vpc_TxnResponseCode))
+                    if (responseFields.ContainsKey(MiGSConstants.vpc_TxnResponseCode))
                     {
-                        strTxnResponseCode = hhsResponses[MiGSConstants.vpc_TxnResponseCode];
+                        strTxnResponseCode = responseFields[MiGSConstants.vpc_TxnResponseCode];
                     }
-                    if (hhsResponses.ContainsKey(MiGSConstants.vpc_VerStatus))
+                    if (responseFields.ContainsKey(MiGSConstants.vpc_VerStatus))
                     {
-                        strVerStatus = hhsResponses[MiGSConstants.vpc_VerStatus];
+                        strVerStatus = responseFields[MiGSConstants.vpc_VerStatus];
                     }
                     // Only a response code of "0" or "N" counts as accepted. On failure the
                     // VerStatus description is preferred over the response-code description when a
@@ -169,24 +169,24 @@ namespace SOLRANEX.PayLinkManagement
 
                     // Payloads without vpc_SecureHash skip the hash comparison above, so they are
                     // rejected here, after the status checks.
-                    if (!hhsResponses.ContainsKey(MiGSConstants.vpc_SecureHash))
+                    if (!responseFields.ContainsKey(MiGSConstants.vpc_SecureHash))
                     {
                         throw new SOLRANEXSystemException("3DS Response Hash Error");
                     }
 
-                    responseParameter.VerType = hhsResponses.ContainsKey(MiGSConstants.vpc_VerType) ? hhsResponses[MiGSConstants.vpc_VerType] : string.Empty;
-                    responseParameter.VerToken = hhsResponses.ContainsKey(MiGSConstants.vpc_VerToken) ? hhsResponses[MiGSConstants.vpc_VerToken] : string.Empty;
-                    responseParameter.ThreeDSXID = hhsResponses.ContainsKey(MiGSConstants.vpc_3DSXID) ? hhsResponses[MiGSConstants.vpc_3DSXID] : string.Empty;
-                    responseParameter.ThreeDSECI = hhsResponses.ContainsKey(MiGSConstants.vpc_3DSECI) ? hhsResponses[MiGSConstants.vpc_3DSECI] : string.Empty;
-                    responseParameter.ThreeDSenrolled = hhsResponses.ContainsKey(MiGSConstants.vpc_3DSenrolled) ? hhsResponses[MiGSConstants.vpc_3DSenrolled] : string.Empty;
-                    responseParameter.ThreeDSstatus = hhsResponses.ContainsKey(MiGSConstants.vpc_3DSstatus) ? hhsResponses[MiGSConstants.vpc_3DSstatus] : string.Empty;
+                    responseParameter.VerType = responseFields.ContainsKey(MiGSConstants.vpc_VerType) ? responseFields[MiGSConstants.vpc_VerType] : string.Empty;
+                    responseParameter.VerToken = responseFields.ContainsKey(MiGSConstants.vpc_VerToken) ? responseFields[MiGSConstants.vpc_VerToken] : string.Empty;
+                    responseParameter.ThreeDSXID = responseFields.ContainsKey(MiGSConstants.vpc_3DSXID) ? responseFields[MiGSConstants.vpc_3DSXID] : string.Empty;
+                    responseParameter.ThreeDSECI = responseFields.ContainsKey(MiGSConstants.vpc_3DSECI) ? responseFields[MiGSConstants.vpc_3DSECI] : string.Empty;
+                    responseParameter.ThreeDSenrolled = responseFields.ContainsKey(MiGSConstants.vpc_3DSenrolled) ? responseFields[MiGSConstants.vpc_3DSenrolled] : string.Empty;
+                    responseParameter.ThreeDSstatus = responseFields.ContainsKey(MiGSConstants.vpc_3DSstatus) ? responseFields[MiGSConstants.vpc_3DSstatus] : string.Empty;
 
                 }
                 else if (requestParameter.GatewayType == ThreeDSGatewayType.Meeza)
                 {
                     // Meeza signs with the bare key "SecureHash", not the vpc_ key. This is why
                     // "SecureHash" was also left out of the data to hash.
-                    if (!hhsResponses.ContainsKey("SecureHash") || string.IsNullOrEmpty(hhsResponses["SecureHash"]))
+                    if (!responseFields.ContainsKey("SecureHash") || string.IsNullOrEmpty(responseFields["SecureHash"]))
                     {
                         throw new SOLRANEXSystemException(GetErrorMessage(ErrorMessagesEnum.Meeza3DSSecureHashEmpty));
                     }
@@ -200,15 +200,15 @@ namespace SOLRANEX.PayLinkManagement
                     {
                         secureHash = SecureHash.GenerateSecureHash(SecureHash.ComposeData(responses), secretKey);
                     }
-                    if (!secureHash.Equals(hhsResponses["SecureHash"]))
+                    if (!secureHash.Equals(responseFields["SecureHash"]))
                     {
                         throw new SOLRANEXSystemException(GetErrorMessage(ErrorMessagesEnum.Meeza3DSSecureHashWrong));
                     }
 
                     string verificationStatus = null;
-                    if (hhsResponses.ContainsKey("VerificationStatus"))
+                    if (responseFields.ContainsKey("VerificationStatus"))
                     {
-                        verificationStatus = hhsResponses["VerificationStatus"];
+                        verificationStatus = responseFields["VerificationStatus"];
                     }
                     // Both Y and N are accepted. Any other value, or a missing value, fails the
                     // request.
@@ -217,7 +217,7 @@ namespace SOLRANEX.PayLinkManagement
                         throw new SOLRANEXSystemException(GetErrorMessage(ErrorMessagesEnum.Meeza3DSVerificationStatusFailed));
                     }
 
-                    responseParameter.VerToken = hhsResponses.ContainsKey("VerificationToken") ? hhsResponses["VerificationToken"] : string.Empty;
+                    responseParameter.VerToken = responseFields.ContainsKey("VerificationToken") ? responseFields["VerificationToken"] : string.Empty;
                 }
                 else
                 {
