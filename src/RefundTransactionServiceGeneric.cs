@@ -660,8 +660,8 @@ namespace SOLRANEX.PayLinkManagement
                 {
                     #region Lywd Refund
 
-                    var nbdOperation = new RefundSaleNPG() { AllowAnonymous = true };
-                    var nbdRequest = new RefundSaleNPGReq()
+                    var lywdOperation = new RefundSaleNPG() { AllowAnonymous = true };
+                    var lywdRequest = new RefundSaleNPGReq()
                     {
                         Amount = requestParameter.Amount,
                         CVV = requestParameter.CVV2,
@@ -672,24 +672,24 @@ namespace SOLRANEX.PayLinkManagement
                     };
                     if (cardToken != null)
                     {
-                        nbdRequest.PAN = cardToken.CardNumber;
-                        nbdRequest.Track2Data = cardToken.Track2Data;
-                        nbdRequest.ICCardSystemRelatedData = cardToken.ICCardSystemRelatedData;
-                        nbdRequest.PinBlock = cardToken.PinBlock;
-                        nbdRequest.DateExpiration = cardToken.ExpDate;
-                        nbdRequest.CVV = Convert.ToString(cardToken.CVV);
+                        lywdRequest.PAN = cardToken.CardNumber;
+                        lywdRequest.Track2Data = cardToken.Track2Data;
+                        lywdRequest.ICCardSystemRelatedData = cardToken.ICCardSystemRelatedData;
+                        lywdRequest.PinBlock = cardToken.PinBlock;
+                        lywdRequest.DateExpiration = cardToken.ExpDate;
+                        lywdRequest.CVV = Convert.ToString(cardToken.CVV);
                     }
-                    var nbdResponse = nbdOperation.ExecuteOperation(nbdRequest);
-                    if (nbdResponse == null)
+                    var lywdResponse = lywdOperation.ExecuteOperation(lywdRequest);
+                    if (lywdResponse == null)
                     {
                         throw new SOLRANEXBusinessException(MwServerConstants.ServerConnectionError);
                     }
-                    if (nbdResponse.Success != SuccessEnum.Success)
+                    if (lywdResponse.Success != SuccessEnum.Success)
                     {
-                        throw new SOLRANEXBusinessException(nbdResponse.Errors.FirstOrDefault());
+                        throw new SOLRANEXBusinessException(lywdResponse.Errors.FirstOrDefault());
                     }
                     responseParameter.Success = true;
-                    responseParameter.RefNumber = nbdResponse.ExternalTxnId;
+                    responseParameter.RefNumber = lywdResponse.ExternalTxnId;
                     responseParameter.Message = CacheManager.Instance.GetTransactionResponseDescription((int)ActionCodes.Success);
 
                     #endregion
