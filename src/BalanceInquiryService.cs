@@ -50,9 +50,9 @@ namespace SOLRANEX.PayLinkManagement
             {
                 throw new SOLRANEXSystemException(response.Message);
             }
-            int deciamlFraction = CurrencyManagement.GetDecimalFraction(Convert.ToInt32(requestParameter.CurrencyCode));
+            int decimalFraction = CurrencyManagement.GetDecimalFraction(Convert.ToInt32(requestParameter.CurrencyCode));
             // The host amount is in minor units and is scaled by the currency's decimal fraction.
-            responseParameter.Amount = SOLRANEX.Utilities.AmountConverter.ConvertFromPiaster(Convert.ToDecimal(response.AmountTrxn), deciamlFraction);
+            responseParameter.Amount = SOLRANEX.Utilities.AmountConverter.ConvertFromPiaster(Convert.ToDecimal(response.AmountTrxn), decimalFraction);
             responseParameter.Success = true;
         }
 
@@ -86,10 +86,10 @@ namespace SOLRANEX.PayLinkManagement
             // Builds a fixed-width 40-character merchant name field: name 22, state 13, three
             // blanks, country 2.
             var merchantName = string.Format("{0}{1}{2}{3}",
-                                              Convert.ToString(requestMerchant.MerchantName).PadRightExact(22),
-                                               Convert.ToString(state).PadRightExact(13),
+                                              requestMerchant.MerchantName.PadRightExact(22),
+                                               state.PadRightExact(13),
                                                 string.Empty.PadRightExact(3),
-                                                 Convert.ToString(country).PadRightExact(2));
+                                                 country.PadRightExact(2));
             transaction.MerchantName = merchantName;
             transaction.AcquiringInstID = requestMerchant.AcquirerId;
             transaction.BankId = requestMerchant.BankId.GetValueOrDefault().ToString();

@@ -660,8 +660,8 @@ namespace SOLRANEX.PayLinkManagement
                 {
                     #region Lywd Refund
 
-                    var nbdOperation = new RefundSaleNPG() { AllowAnonymous = true };
-                    var nbdRequest = new RefundSaleNPGReq()
+                    var lywdOperation = new RefundSaleNPG() { AllowAnonymous = true };
+                    var lywdRequest = new RefundSaleNPGReq()
                     {
                         Amount = requestParameter.Amount,
                         CVV = requestParameter.CVV2,
@@ -672,24 +672,24 @@ namespace SOLRANEX.PayLinkManagement
                     };
                     if (cardToken != null)
                     {
-                        nbdRequest.PAN = cardToken.CardNumber;
-                        nbdRequest.Track2Data = cardToken.Track2Data;
-                        nbdRequest.ICCardSystemRelatedData = cardToken.ICCardSystemRelatedData;
-                        nbdRequest.PinBlock = cardToken.PinBlock;
-                        nbdRequest.DateExpiration = cardToken.ExpDate;
-                        nbdRequest.CVV = Convert.ToString(cardToken.CVV);
+                        lywdRequest.PAN = cardToken.CardNumber;
+                        lywdRequest.Track2Data = cardToken.Track2Data;
+                        lywdRequest.ICCardSystemRelatedData = cardToken.ICCardSystemRelatedData;
+                        lywdRequest.PinBlock = cardToken.PinBlock;
+                        lywdRequest.DateExpiration = cardToken.ExpDate;
+                        lywdRequest.CVV = Convert.ToString(cardToken.CVV);
                     }
-                    var nbdResponse = nbdOperation.ExecuteOperation(nbdRequest);
-                    if (nbdResponse == null)
+                    var lywdResponse = lywdOperation.ExecuteOperation(lywdRequest);
+                    if (lywdResponse == null)
                     {
                         throw new SOLRANEXBusinessException(MwServerConstants.ServerConnectionError);
                     }
-                    if (nbdResponse.Success != SuccessEnum.Success)
+                    if (lywdResponse.Success != SuccessEnum.Success)
                     {
-                        throw new SOLRANEXBusinessException(nbdResponse.Errors.FirstOrDefault());
+                        throw new SOLRANEXBusinessException(lywdResponse.Errors.FirstOrDefault());
                     }
                     responseParameter.Success = true;
-                    responseParameter.RefNumber = nbdResponse.ExternalTxnId;
+                    responseParameter.RefNumber = lywdResponse.ExternalTxnId;
                     responseParameter.Message = CacheManager.Instance.GetTransactionResponseDescription((int)ActionCodes.Success);
 
                     #endregion
@@ -713,8 +713,8 @@ namespace SOLRANEX.PayLinkManagement
                     req.CardAcceptorIDcode = requestMerchant.MerchantId.ToString("0");
                     // The trace number is random and padded to 4 digits, for example 42 becomes
                     // "0042". Because it is random, two refunds can produce the same value.
-                    int MIP = new Random().Next(0, 9999);
-                    req.SystemTraceNr = MIP.ToString("D4");
+                    int traceNumber = new Random().Next(0, 9999);
+                    req.SystemTraceNr = traceNumber.ToString("D4");
                     // By default the original RRN identifies the transaction being refunded. China
                     // Union and INVA_Russia hosts use the external receipt number instead.
                     req.TransactionNo = Convert.ToString(txnData.RRN);
@@ -988,14 +988,14 @@ namespace SOLRANEX.PayLinkManagement
                 TxnAmount = AmountConverter.ConvertToPiaster(requestParameter.Amount, decimalFraction).ToString(),
                 TerminalId = Convert.ToString(requestParameter.TerminalId),
                 TxnTypeId = this.GetRefundTypeForTahweel(txn.TxnTypeId),
-                CurrencyId = (int?)txn.CurrencyId,
+                CurrencyId = txn.CurrencyId,
                 IsShadowUpdated = isShadowUpdated,
             });
 
             isShadowUpdated = res.IsShadowUpdated;
         }
 
-        private void CheckShadowBalanceLimit(T requestParameter, Merchant cuurentMerchant, Transaction txn)
+        private void CheckShadowBalanceLimit(T requestParameter, Merchant currentMerchant, Transaction txn)
         {
             ValidateShadowBalance validateShadowBalance = new ValidateShadowBalance();
             var res = validateShadowBalance.ShadowBalanceCheckLimit(new Common.Message.BalanceManagement.ValidateShadowBalanceReq()
@@ -1004,7 +1004,7 @@ namespace SOLRANEX.PayLinkManagement
                 TxnAmount = AmountConverter.ConvertToPiaster(requestParameter.Amount, decimalFraction).ToString(),
                 TerminalId = Convert.ToString(requestParameter.TerminalId),
                 TxnTypeId = this.GetRefundTypeForTahweel(txn.TxnTypeId),
-                CurrencyId = (int?)txn.CurrencyId
+                CurrencyId = txn.CurrencyId
             },false,false);
             isShadowUpdated = res.IsShadowUpdated;
 
@@ -1080,7 +1080,7 @@ namespace SOLRANEX.PayLinkManagement
             UPGMessagesAdapter upgMessagesAdapter = new UPGMessagesAdapter();
             ExternalUPGRequestBase externalReq = null;
             ExternalUPGResponseBase externalRes = null;
-            var upgRes = new UPGReq();
+            var upgReq = new UPGReq();
             HostsCommunicatorWithVariables upgHost = MWServer.Instance.HostsFactory.GetHost(UPGConstants.UPGHost);
 
 
@@ -1097,10 +1097,10 @@ namespace SOLRANEX.PayLinkManagement
             FillAdapterData(requestParameter, upgMessagesAdapter, upgHost);
 
             //init payLinkRequest
-            InitMessage(requestParameter, upgRes, transaction);
+            InitMessage(requestParameter, upgReq, transaction);
 
             //convert upg payLinkRequest
-            externalReq = upgMessagesAdapter.ConvertToExternalRequest(upgRes, Common.Constants.MessageFormat.UPG);
+            externalReq = upgMessagesAdapter.ConvertToExternalRequest(upgReq, Common.Constants.MessageFormat.UPG);
             // This is the relative UPG endpoint for the refund call.
             externalReq.ServiceURl = "paylink.svc/api/RefundTransaction";
             ExternalRequest = JsonConvert.SerializeObject(externalReq);
@@ -1193,7 +1193,7 @@ namespace SOLRANEX.PayLinkManagement
             if (fbTokenObj != null)
             {
                 PushNotificationManager.NotifyAsync(fbTokenObj.FBToken,
-                                                       Convert.ToInt32(txn.TxnTypeId),
+                                                       txn.TxnTypeId,
                                                        (fbTokenObj.Lang != null && fbTokenObj.Lang != CUBELang.en.ToString()) ? notification.MessageAr : notification.Message,
                                                        notification.Id,
                                                        (fbTokenObj.Lang != null && fbTokenObj.Lang != CUBELang.en.ToString()) ? CUBELang.ar : CUBELang.en,
@@ -1231,8 +1231,7 @@ namespace SOLRANEX.PayLinkManagement
 
         protected string FormatAmount(string amount, string currencyCode)
         {
-            var value = string.Format("{0} {1}", currencyCode, amount);
-            return value;
+            return string.Format("{0} {1}", currencyCode, amount);
         }
 
         private void TransactionIsRefund(Transaction transaction)
@@ -1330,7 +1329,7 @@ namespace SOLRANEX.PayLinkManagement
                 amsService.GetAcquirerFees(Convert.ToDecimal(transaction.Amount), currMerchant.MerchantRefId, currMerchant.BankId, transaction.TxnTypeId, transaction.CurrencyId), mdrValue, currMerchant.BankId.GetValueOrDefault()),
                 MDRValue = mdrValue,
                 Transaction = transaction,
-                CurrencyId = (int?)transaction.CurrencyId
+                CurrencyId = transaction.CurrencyId
             }, true);
         }
 
@@ -1345,7 +1344,7 @@ namespace SOLRANEX.PayLinkManagement
                 TxnAmount = transaction.Amount.ToString(),
                 TerminalId = Convert.ToString(terminal.TerminalId),
                 TxnTypeId = GetTransactionType(transaction.TxnTypeId),
-                CurrencyId=(int?)transaction.CurrencyId
+                CurrencyId=transaction.CurrencyId
             }, excludeBalanceLimit, withoutBalanceUpdate);
 
             return res.IsShadowUpdated;
@@ -1401,7 +1400,7 @@ namespace SOLRANEX.PayLinkManagement
                 amsService.GetAcquirerFees(Convert.ToDecimal(transaction.Amount), currMerchant.MerchantRefId, currMerchant.BankId, transaction.TxnTypeId, transaction.CurrencyId), mdrValue, currMerchant.BankId.GetValueOrDefault()),
                 MDRValue = mdrValue,
                 Transaction = transaction,
-                CurrencyId = (int?)transaction.CurrencyId
+                CurrencyId = transaction.CurrencyId
             }, Convert.ToDecimal(currMerchant.MerchantRefId));
         }
 
