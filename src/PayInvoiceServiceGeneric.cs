@@ -167,8 +167,8 @@ namespace SOLRANEX.PayLinkManagement
                         MerchantId = requestParameter?.MerchantId,
                         TerminalId = requestParameter?.TerminalId,
                         MerchantName = requestMerchant?.MerchantName,
-                        TransactionAmount = (requestParameter as PayInvoiceReq)?.Amount.ToString(),
-                        HostRefId = (requestParameter as PayInvoiceReq)?.InvoiceNo,
+                        TransactionAmount = requestParameter?.Amount.ToString(),
+                        HostRefId = requestParameter?.InvoiceNo,
                         MerchantRefId = requestMerchant?.MerchantRefId.ToString(),
                         TerminalNodeId = requestTerminal?.NodeId.ToString()
                     };

@@ -512,7 +512,7 @@ namespace SOLRANEX.PayLinkManagement
 
                 if (origTxn != null)
                 {
-                    ((LastPushOrderRes)responseParameter).OriginalTxnRef = origTxn.RRN?.ToString("0");
+                    responseParameter.OriginalTxnRef = origTxn.RRN?.ToString("0");
                 }
             }
             responseParameter.OrderId = pushPaymentOrder.Id;

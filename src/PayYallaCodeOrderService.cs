@@ -79,7 +79,7 @@ namespace SOLRANEX.PayLinkManagement
             // The amount is scaled by the decimal places of the bank's default currency. This
             // needs requestMerchant.BankId to have a value.
             var decimalFraction = CurrencyManagement.GetDecimalFraction(Convert.ToInt32(SysConfigurationManager.GetDefaultCurrency(requestMerchant.BankId.Value).ParamValue));
-            var plainAmount = (long)AmountConverter.ConvertToPiaster(requestParameter.Amount, decimalFraction);
+            var plainAmount = AmountConverter.ConvertToPiaster(requestParameter.Amount, decimalFraction);
 
             // A new GUID is used per call, so repeating a call stores a second transaction.
             TransactionLogId = StoreCashTransaction(plainAmount, requestMerchant, requestTerminal, Guid.NewGuid().ToString(), requestParameter.MobileNumber, null, requestParameter.YallaCode, null, requestParameter.OrderId, requestParameter.Email, requestParameter.PaymentRefNumber, TransactionTypeLookup.XProcess, null, (int)ResponseCode.SUCCESSFUL_TRANSACTION);
