@@ -218,7 +218,7 @@ namespace SOLRANEX.PayLinkManagement
                 responseParameter.TermsAndConditions = merchantChannel.TermsAndConditions;
                 responseParameter.TermsAndConditionsEnabled = merchantChannel.TermsAndConditionsEnabled;
 
-                if (requestMerchant.Logo != null && requestMerchant.Logo != null)
+                if (requestMerchant.Logo != null)
                 {
                     responseParameter.MerchantLogo = string.Format("data:image/gif;base64,{0}", Convert.ToBase64String(requestMerchant.Logo));
 

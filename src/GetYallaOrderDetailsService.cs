@@ -147,7 +147,7 @@ namespace SOLRANEX.PayLinkManagement
                 var bk = CacheManager.Instance.GetBankConfiguration(orderMerchant.BankId.GetValueOrDefault());
                 // YallaPay is true only when the bank, the merchant and the terminal all enable
                 // it.
-                responseParameter.YallaPay = (bk.YallaPay && orderMerchant.YallaPay && t.YallaPay) ? true : false;
+                responseParameter.YallaPay = bk.YallaPay && orderMerchant.YallaPay && t.YallaPay;
             }
         }
 

@@ -392,7 +392,7 @@ namespace SOLRANEX.PayLinkManagement
             responseParameter.InvoiceNo = invoice.InvoiceNo;
             responseParameter.IsPaid = invoice.IsPaid;
 
-            if (requestMerchant.Logo != null && requestMerchant.Logo != null)
+            if (requestMerchant.Logo != null)
             {
                 responseParameter.MerchantLogo = $"data:image/gif;base64,{Convert.ToBase64String(requestMerchant.Logo)}";
             }
