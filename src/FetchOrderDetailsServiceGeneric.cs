@@ -174,12 +174,12 @@ namespace SOLRANEX.PayLinkManagement
 
                     BankConfiguration bankConfiguration = CacheManager.Instance.GetBankConfiguration(requestMerchant.BankId.GetValueOrDefault());
 
-                    if (term.TerminalTypeId == 104 && (term.IsTahweel || term.IsMVisa) && (bankConfiguration.DigQR_IsmVisa || bankConfiguration.DigQR_IsTahweel))
+                    if (term.TerminalTypeId == (int)TerminalTypes.STATIC && (term.IsTahweel || term.IsMVisa) && (bankConfiguration.DigQR_IsmVisa || bankConfiguration.DigQR_IsTahweel))
                     {
                         IsTahweel = bankConfiguration.IsDigQR && bankConfiguration.DigQR_IsTahweel && term.IsTahweel && !term.SuspendTahweel;
                         IsmVisa = bankConfiguration.IsDigQR && bankConfiguration.DigQR_IsmVisa && term.IsMVisa && !term.SuspendmVisa;
                     }
-                    else if (term.TerminalTypeId != 104 && (term.IsTahweel || term.IsMVisa) && (bankConfiguration.DigQR_IsmVisa || bankConfiguration.DigQR_IsTahweel))
+                    else if (term.TerminalTypeId != (int)TerminalTypes.STATIC && (term.IsTahweel || term.IsMVisa) && (bankConfiguration.DigQR_IsmVisa || bankConfiguration.DigQR_IsTahweel))
                     {
                         var node = TerminalDBHelper.GetTerminal(term.DigQRNodeId.GetValueOrDefault());
                         if(node != null)
