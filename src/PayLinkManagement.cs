@@ -94,14 +94,14 @@ namespace SOLRANEX.PayLinkManagement
                 }
 
 
-                var registerationMsg = new Common.Message.IntegrationMessages.Identity.RegisterRequest()
+                var registrationMsg = new Common.Message.IntegrationMessages.Identity.RegisterRequest()
                 {
                     Password = strPassword,
                     RoleType = requestParameter.RoleType,
                     UserName = requestParameter.UserName
                 };
 
-                var result = IdentityCommunicator.Instance.SendRequest<Common.Message.CubeMessages.PayLink.RegisterRes>(registerationMsg, IdentityCommunicatorActions.Register, this.RequestLanguage);
+                var result = IdentityCommunicator.Instance.SendRequest<Common.Message.CubeMessages.PayLink.RegisterRes>(registrationMsg, IdentityCommunicatorActions.Register, this.RequestLanguage);
                 if (result == null || !result.Success)
                 {
                     if (!string.IsNullOrWhiteSpace(result?.Message))
@@ -266,7 +266,7 @@ namespace SOLRANEX.PayLinkManagement
 
 
             Common.Message.IntegrationMessages.Benefit.BenefitPayRes outRes = (Common.Message.IntegrationMessages.Benefit.BenefitPayRes)dstHost.SendMessage(extReq, benefitConf);
-            FillListExceptionDetailsFromAdapterAndHostCommuicator(dstHost, adapt);
+            FillListExceptionDetailsFromAdapterAndHostCommunicator(dstHost, adapt);
 
             if (outRes.GetStatus() == "1")
             {
@@ -290,7 +290,7 @@ namespace SOLRANEX.PayLinkManagement
 
         }
 
-        private void FillListExceptionDetailsFromAdapterAndHostCommuicator(HostsCommunicatorWithVariables dstHost, MessagesAdapter adapt)
+        private void FillListExceptionDetailsFromAdapterAndHostCommunicator(HostsCommunicatorWithVariables dstHost, MessagesAdapter adapt)
         {
             if (!string.IsNullOrWhiteSpace(dstHost.ExternalRequest) && (string.IsNullOrWhiteSpace(ExternalRequest)))
             {

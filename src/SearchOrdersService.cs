@@ -112,7 +112,7 @@ namespace SOLRANEX.PayLinkManagement
                         fileName = orderDoc.DocumentFileName;
                         fileDesc = orderDoc.FileDescription;
                     }
-                    PaymentOrderModel reponseOrder = new PaymentOrderModel
+                    PaymentOrderModel responseOrder = new PaymentOrderModel
                     {
                         Amount = innerOrder.Amount,
                         BillerRefNumber = innerOrder.BillerRefNumber,
@@ -133,7 +133,7 @@ namespace SOLRANEX.PayLinkManagement
                         FileDescription = fileDesc,
                         Currency = innerOrder.Currency
                     };
-                    responseParameter.OrdersList.Add(reponseOrder);
+                    responseParameter.OrdersList.Add(responseOrder);
                 }
             }
             responseParameter.Success = true;
