@@ -195,9 +195,9 @@ namespace SOLRANEX.PayLinkManagement
                 {
                     if (merchantChannel.IsUPG)
                     {
-                        var UPGAccountData = UPGAccountDataDBHelper.GetUPGAccountData(merchantChannel.UPGAccountId);
-                        IsTahweel = UPGAccountData.IsMeezaDigitalEnabled;
-                        IsmVisa = UPGAccountData.IsmVisaEnabled;
+                        var upgAccountData = UPGAccountDataDBHelper.GetUPGAccountData(merchantChannel.UPGAccountId);
+                        IsTahweel = upgAccountData.IsMeezaDigitalEnabled;
+                        IsmVisa = upgAccountData.IsmVisaEnabled;
                     }
                     responseParameter.InstallmentBinList = InstallmentBinDBHelper.GetInstallmentBinByBankId(bankId.Value).Select(s => s.Bin).ToList();
                 }

@@ -111,7 +111,7 @@ namespace SOLRANEX.PayLinkManagement
             if (responseParameter.Success)
             {
                 var orderMerchant = MerchantDBHelper.GetMerchantByMerchantId(Convert.ToDecimal(res.MerchantId), false);
-                var t = TerminalDBHelper.GetTerminalByTerminalId(Convert.ToDecimal(res.TerminalId));
+                var orderTerminal = TerminalDBHelper.GetTerminalByTerminalId(Convert.ToDecimal(res.TerminalId));
                 // bankId is set here because the consumer-email flag below is read per bank.
                 bankId = orderMerchant.BankId;
 
@@ -138,16 +138,16 @@ namespace SOLRANEX.PayLinkManagement
                 responseParameter.MaxNumberOfPayment = res.MaxNumberOfPayment;
                 responseParameter.PayerAddress = res.PayerAddress;
                 responseParameter.PreferredDate = res.PreferredDate;
-                responseParameter.IsPayOnDelivery = t.IsPayOnDelivery;
+                responseParameter.IsPayOnDelivery = orderTerminal.IsPayOnDelivery;
                 responseParameter.ExpiryDateTime = res.ExpiryDateTime;
                 responseParameter.CreationTime = res.CreationTime;
                 responseParameter.Description = res.Description;
                 responseParameter.YallaCode = res.YallaCode;
                 responseParameter.ForceSendEmailToConsumer = SysConfigurationManager.GetConfParamBool(ConfParameterConstants.ForceSendOrderNotificationToConsumer, bankId);
-                var bk = CacheManager.Instance.GetBankConfiguration(orderMerchant.BankId.GetValueOrDefault());
+                var bankConfig = CacheManager.Instance.GetBankConfiguration(orderMerchant.BankId.GetValueOrDefault());
                 // YallaPay is true only when the bank, the merchant and the terminal all enable
                 // it.
-                responseParameter.YallaPay = bk.YallaPay && orderMerchant.YallaPay && t.YallaPay;
+                responseParameter.YallaPay = bankConfig.YallaPay && orderMerchant.YallaPay && orderTerminal.YallaPay;
             }
         }
 

@@ -94,11 +94,11 @@ namespace SOLRANEX.PayLinkManagement
                 }
                 else if (requestTerminal.DigQRNodeId != null)
                 {
-                    var mVisaTerminal = TerminalDBHelper.GetTerminal(requestTerminal.DigQRNodeId.Value);
-                    if (mVisaTerminal != null)
+                    var digQRTerminal = TerminalDBHelper.GetTerminal(requestTerminal.DigQRNodeId.Value);
+                    if (digQRTerminal != null)
                     {
-                        mvisa = requestTerminal.Status == ((int)MerchantStatusLookUp.Active) && mVisaTerminal.Status == ((int)MerchantStatusLookUp.Active) && ismVisaEnabled && !mVisaTerminal.SuspendmVisa && mVisaTerminal.IsMVisa;
-                        tahweel = requestTerminal.Status == ((int)MerchantStatusLookUp.Active) && mVisaTerminal.Status == ((int)MerchantStatusLookUp.Active) && isTahweelEnabled && !mVisaTerminal.SuspendTahweel && mVisaTerminal.IsTahweel;
+                        mvisa = requestTerminal.Status == ((int)MerchantStatusLookUp.Active) && digQRTerminal.Status == ((int)MerchantStatusLookUp.Active) && ismVisaEnabled && !digQRTerminal.SuspendmVisa && digQRTerminal.IsMVisa;
+                        tahweel = requestTerminal.Status == ((int)MerchantStatusLookUp.Active) && digQRTerminal.Status == ((int)MerchantStatusLookUp.Active) && isTahweelEnabled && !digQRTerminal.SuspendTahweel && digQRTerminal.IsTahweel;
                     }
                 }
             }
