@@ -174,12 +174,12 @@ namespace SOLRANEX.PayLinkManagement
 
                     BankConfiguration bankConfiguration = CacheManager.Instance.GetBankConfiguration(requestMerchant.BankId.GetValueOrDefault());
 
-                    if (term.TerminalTypeId == 104 && (term.IsTahweel || term.IsMVisa) && (bankConfiguration.DigQR_IsmVisa || bankConfiguration.DigQR_IsTahweel))
+                    if (term.TerminalTypeId == (int)TerminalTypes.STATIC && (term.IsTahweel || term.IsMVisa) && (bankConfiguration.DigQR_IsmVisa || bankConfiguration.DigQR_IsTahweel))
                     {
                         IsTahweel = bankConfiguration.IsDigQR && bankConfiguration.DigQR_IsTahweel && term.IsTahweel && !term.SuspendTahweel;
                         IsmVisa = bankConfiguration.IsDigQR && bankConfiguration.DigQR_IsmVisa && term.IsMVisa && !term.SuspendmVisa;
                     }
-                    else if (term.TerminalTypeId != 104 && (term.IsTahweel || term.IsMVisa) && (bankConfiguration.DigQR_IsmVisa || bankConfiguration.DigQR_IsTahweel))
+                    else if (term.TerminalTypeId != (int)TerminalTypes.STATIC && (term.IsTahweel || term.IsMVisa) && (bankConfiguration.DigQR_IsmVisa || bankConfiguration.DigQR_IsTahweel))
                     {
                         var node = TerminalDBHelper.GetTerminal(term.DigQRNodeId.GetValueOrDefault());
                         if(node != null)
@@ -195,9 +195,9 @@ namespace SOLRANEX.PayLinkManagement
                 {
                     if (merchantChannel.IsUPG)
                     {
-                        var UPGAccountData = UPGAccountDataDBHelper.GetUPGAccountData(merchantChannel.UPGAccountId);
-                        IsTahweel = UPGAccountData.IsMeezaDigitalEnabled;
-                        IsmVisa = UPGAccountData.IsmVisaEnabled;
+                        var upgAccountData = UPGAccountDataDBHelper.GetUPGAccountData(merchantChannel.UPGAccountId);
+                        IsTahweel = upgAccountData.IsMeezaDigitalEnabled;
+                        IsmVisa = upgAccountData.IsmVisaEnabled;
                     }
                     responseParameter.InstallmentBinList = InstallmentBinDBHelper.GetInstallmentBinByBankId(bankId.Value).Select(s => s.Bin).ToList();
                 }
@@ -218,7 +218,7 @@ namespace SOLRANEX.PayLinkManagement
                 responseParameter.TermsAndConditions = merchantChannel.TermsAndConditions;
                 responseParameter.TermsAndConditionsEnabled = merchantChannel.TermsAndConditionsEnabled;
 
-                if (requestMerchant.Logo != null && requestMerchant.Logo != null)
+                if (requestMerchant.Logo != null)
                 {
                     responseParameter.MerchantLogo = string.Format("data:image/gif;base64,{0}", Convert.ToBase64String(requestMerchant.Logo));
 
