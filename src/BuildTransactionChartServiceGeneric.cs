@@ -134,26 +134,26 @@ namespace SOLRANEX.PayLinkManagement
             dtMTTypeList.Columns.Add("ID", typeof(long));
             switch (channel)
             {
-                case 1:
+                case (int)TransactionChannel.CreditCard:
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT200);
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT100);
                     // MT900 is part of channel 1 and is also the whole of channel 5.
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT900);
                     break;
-                case 2:
+                case (int)TransactionChannel.Meeza:
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT700);
                     break;
-                case 3:
+                case (int)TransactionChannel.E_Voucher:
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT600);
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT610);
                     break;
-                case 4:
+                case (int)TransactionChannel.SmsPay:
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT300);
                     break;
-                case 5:
+                case (int)TransactionChannel.QR:
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT900);
                     break;
-                case 6:
+                case (int)TransactionChannel.REWARD:
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT220);
                     break;
                 default:
@@ -336,7 +336,7 @@ namespace SOLRANEX.PayLinkManagement
                             // A custom range collapses to a single total under one label. If
                             // nothing is returned, the dictionary stays empty instead of holding a
                             // zero entry.
-                            transactionRes.Add(((TotalDaysForTransactionChartEnum)1).ToString(), totalAmountAllTrxByDate);
+                            transactionRes.Add(TotalDaysForTransactionChartEnum.Total.ToString(), totalAmountAllTrxByDate);
                         }
                     }
                     responseParameter.TransactionsByDurationCategory.ChartDataMobile = transactionRes;
