@@ -82,27 +82,27 @@ namespace SOLRANEX.PayLinkManagement
         /// </summary>
         private int MapTransactionTypeToChannel(int typeId)
         {
-            int transactionTye = 0;
+            int channel = 0;
             if (typeId > 0)
             {
                 if (typeId == MessageTypeConstants.MT200)
                 {
-                    transactionTye = 1;
+                    channel = (int)TransactionChannel.CreditCard;
                 }
                 else if (typeId == MessageTypeConstants.MT700)
                 {
-                    transactionTye = 2;
+                    channel = (int)TransactionChannel.Meeza;
                 }
                 else if (typeId == MessageTypeConstants.MT600)
                 {
-                    transactionTye = 3;
+                    channel = (int)TransactionChannel.E_Voucher;
                 }
                 else if (typeId == MessageTypeConstants.MT220)
                 {
-                    transactionTye = 6;
+                    channel = (int)TransactionChannel.REWARD;
                 }
             }
-            return transactionTye;
+            return channel;
         }
     }
 }
