@@ -61,7 +61,7 @@ namespace SOLRANEX.PayLinkManagement
                             Currency = currency,
                             Amount = string.Format("{0} {1:N" + item.DecimalPlace.ToString() + "}", currency, amount),
                             TxnAmount = amount,
-                            TxnId = item.TransId.HasValue ? Convert.ToInt64(item.TransId) : 0,
+                            TxnId = item.TransId.HasValue ? item.TransId.Value : 0,
                             From = item.From,
                             FromName = item.FromName,
                             To = !string.IsNullOrWhiteSpace(item.To) ? item.To : item.ToName,

@@ -184,7 +184,7 @@ namespace SOLRANEX.PayLinkManagement
                     var currency = CacheManager.Instance.CurrencyList.First(s => s.Id == receipt.CurrencyId);
                     smsMessage = smsMessage.Replace(MiGSConstants.CUR, currency.Describtion);
                     var decimalFormat = "N" + currency.DecimalPlace.ToString();
-                    var amount = String.Format("{0:" + decimalFormat + "}", AmountConverter.ConvertFromPiaster(Convert.ToDecimal(receipt.TransTotalAmount), currency.DecimalPlace));
+                    var amount = String.Format("{0:" + decimalFormat + "}", AmountConverter.ConvertFromPiaster(receipt.TransTotalAmount, currency.DecimalPlace));
                     smsMessage = smsMessage.Replace(MiGSConstants.AMT, amount);
                     receipt.MerchantName = string.IsNullOrWhiteSpace(receipt.MerchantName) ? string.Empty : receipt.MerchantName;
                     smsMessage = smsMessage.Replace(MiGSConstants.MN, receipt.MerchantName);
