@@ -37,7 +37,7 @@ namespace SOLRANEX.PayLinkManagement
                 {
                     // The id is converted to Int32 here but to Int64 for the lookup. Ids above
                     // Int32 range throw, which becomes RequestError.
-                    var result = UserNotificationDBHelper.ChangeNotification(Convert.ToInt32(requestParameter.NotificationId));
+                    UserNotificationDBHelper.ChangeNotification(Convert.ToInt32(requestParameter.NotificationId));
                     responseParameter.Success = true;
                     responseParameter.Ischanging = true;
                 }
