@@ -23,16 +23,16 @@ namespace SOLRANEX.PayLinkManagement
     {
          protected override void ExecuteInternal(T requestParameter, R responseParameter)
          {
-            SOLRANEX.LookupManagement.FetchLookup list = new SOLRANEX.LookupManagement.FetchLookup();
-            list.AllowAnonymous = true;
-            FetchLookupRes fetchLookupRes = list.ExecuteOperation(new FetchLookupReq()
+            SOLRANEX.LookupManagement.FetchLookup fetchLookup = new SOLRANEX.LookupManagement.FetchLookup();
+            fetchLookup.AllowAnonymous = true;
+            FetchLookupRes fetchLookupRes = fetchLookup.ExecuteOperation(new FetchLookupReq()
             {
                 Entity = LookupEntities.MerchantRequestType,
                 Language = RequestLanguage.ToString()
             });
             if (fetchLookupRes.Success == SuccessEnum.Success)
                 responseParameter.MerchantrequestTypesLookup = fetchLookupRes.Lookup.Where(x => x.DisplayName != "نسيت كلمة المرور" && x.DisplayName != "Forget Password" && x.DisplayName != "طلب لفات الورق" && x.DisplayName != "Paper rolls request" && x.DisplayName != "ماكينة مكسورة" && x.DisplayName != "Broken terminal" && x.DisplayName != "ماكينة غير متصلة" && x.DisplayName != "Offline POS Temrinal" && x.DisplayName != "مشكلة فى الماكينة" && x.DisplayName != "Terminal problem").ToList();
-            FetchLookupRes response = list.ExecuteOperation(new FetchLookupReq()
+            FetchLookupRes response = fetchLookup.ExecuteOperation(new FetchLookupReq()
             {
                 Entity = LookupEntities.ServeityType,
                 Language = RequestLanguage.ToString()
