@@ -38,7 +38,7 @@ namespace SOLRANEX.PayLinkManagement
 
         protected override void ExecuteInternal(T requestParameter, R responseParameter)
         {
-            Attachment embededAttachment = null;
+            Attachment embeddedAttachment = null;
             LinkedResource headerImage = null;
             string merchantName = null;
             string merchantRefId = null;
@@ -49,23 +49,23 @@ namespace SOLRANEX.PayLinkManagement
             string payLinkUrl = null;
             string payerName = null;
             string merchantMessage = null;
-            string virtualCustomResource = null;
+            string headerImagePath = null;
             if (!string.IsNullOrWhiteSpace(requestParameter.EmailAttachment))
             {
                 var bytes = Convert.FromBase64String(requestParameter.EmailAttachment);
                 var memoryStream = new MemoryStream(bytes);
                 if (requestParameter.AttachmentType == AttachmentType.Document)
                 {
-                    embededAttachment = new Attachment(memoryStream, requestParameter.EmailAttachmentMediaType);
-                    var attchmentDisposition = embededAttachment.ContentDisposition;
-                    attchmentDisposition.FileName = requestParameter.EmailAttachmentName;
+                    embeddedAttachment = new Attachment(memoryStream, requestParameter.EmailAttachmentMediaType);
+                    var attachmentDisposition = embeddedAttachment.ContentDisposition;
+                    attachmentDisposition.FileName = requestParameter.EmailAttachmentName;
                 }
                 else if (requestParameter.AttachmentType == AttachmentType.Image)
                 {
-                    virtualCustomResource = HttpContext.Current.Server.MapPath("~/TempHTML/" + Guid.NewGuid().ToString() + ".png");
+                    headerImagePath = HttpContext.Current.Server.MapPath("~/TempHTML/" + Guid.NewGuid().ToString() + ".png");
                     using (var headerImg = Image.FromStream(memoryStream))
-                        headerImg.Save(virtualCustomResource);
-                    headerImage = new LinkedResource(virtualCustomResource);
+                        headerImg.Save(headerImagePath);
+                    headerImage = new LinkedResource(headerImagePath);
                     headerImage.ContentId = requestParameter.EmailAttachmentName;
                     headerImage.ContentType.Name = requestParameter.EmailAttachmentName;
                     headerImage.ContentType.MediaType = requestParameter.EmailAttachmentMediaType;
@@ -73,13 +73,13 @@ namespace SOLRANEX.PayLinkManagement
                 }
             }
             var attachments = new List<Attachment>();
-            if (embededAttachment != null)
+            if (embeddedAttachment != null)
             {
-                attachments.Add(embededAttachment);
+                attachments.Add(embeddedAttachment);
             }
             string mailSubject = requestParameter.EmailSubject;
             string mailBody = requestParameter.EmailBody;
-            var isFormated = true;
+            var isFormatted = true;
             if (requestParameter.NotificationData != null)
             {
                 merchantName = requestMerchant?.MerchantName;
@@ -94,7 +94,7 @@ namespace SOLRANEX.PayLinkManagement
                     {
                         mailSubject = mailTemplate;
                         mailBody = SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.OrderRequestBodyEmailTemplate, bankId);
-                        isFormated = false;
+                        isFormatted = false;
                     }
                     merchantName = requestMerchant.MerchantName;
                     merchantRefId = requestMerchant.MerchantRefId.ToString();
@@ -113,7 +113,7 @@ namespace SOLRANEX.PayLinkManagement
                     {
                         mailSubject = mailTemplate;
                         mailBody = SysConfigurationManager.GetConfParameterValue(ConfParameterConstants.OrderPaymentBodyEmailTemplate, bankId);
-                        isFormated = false;
+                        isFormatted = false;
                         if (requestParameter.BraroNiaRefNo.GetValueOrDefault() > 0)
                         {
                             var fetchCustomerReceipt = new FetchCustomerReceipt
@@ -174,13 +174,13 @@ namespace SOLRANEX.PayLinkManagement
                 }
             }
 
-            responseParameter.Success = SendEmail(requestParameter.EmailAddress, mailSubject, mailBody, sendIfNoAck: true, attachments, bankId: bankId, headerImage: headerImage, htmlBody: isFormated, bankNotification: bankNotification);
-            if (embededAttachment != null)
-                embededAttachment.Dispose();
+            responseParameter.Success = SendEmail(requestParameter.EmailAddress, mailSubject, mailBody, sendIfNoAck: true, attachments, bankId: bankId, headerImage: headerImage, htmlBody: isFormatted, bankNotification: bankNotification);
+            if (embeddedAttachment != null)
+                embeddedAttachment.Dispose();
             if (headerImage != null)
             {
                 headerImage.Dispose();
-                File.Delete(virtualCustomResource);
+                File.Delete(headerImagePath);
             }
         }
     }
