@@ -22,7 +22,7 @@ namespace SOLRANEX.PayLinkManagement
   {
     protected override void ExecuteInternal(T requestParameter, R responseParameter)
     {
-      var merchanTransactions = new List<CommonTransactionDataList>();
+      var merchantTransactions = new List<CommonTransactionDataList>();
       var searchRequest = ComposeSearchTxnRequest(requestParameter);
       var merchantSearchTransactionsObject = TransactionDBHelper.SearchTransactionsByDate(searchRequest);
 
@@ -47,7 +47,7 @@ namespace SOLRANEX.PayLinkManagement
 
         // The refund flag is per bank, with a null BankId read as bank 0.
         var isEnableRefund = SysConfigurationManager.EnableMultiRefundTransactionPerBank(requestMerchant.BankId ?? 0);
-        merchanTransactions = MapTransaction(requestParameter, merchantSearchTransactionsObject, isEnableRefund);
+        merchantTransactions = MapTransaction(requestParameter, merchantSearchTransactionsObject, isEnableRefund);
       }
       else
       {
@@ -59,7 +59,7 @@ namespace SOLRANEX.PayLinkManagement
 
         return;
       }
-      responseParameter.Transactions = merchanTransactions;
+      responseParameter.Transactions = merchantTransactions;
       responseParameter.Success = true;
     }
 
@@ -199,14 +199,14 @@ namespace SOLRANEX.PayLinkManagement
     }
 
     private List<CommonTransactionDataList> MapTransaction(T requestParameter,
-        List<SearchTransactionByDate> merchanTransactions, bool isEnableRefund)
+        List<SearchTransactionByDate> merchantTransactions, bool isEnableRefund)
     {
       List<CommonTransactionDataList> listTransactionDataList = new List<CommonTransactionDataList>();
 
-      if (merchanTransactions != null)
+      if (merchantTransactions != null)
       {
         // Rows with a null Date are grouped under today's date, here and in the filter below.
-        var txnDates = merchanTransactions.Select(d => d.Date.HasValue ? d.Date.Value.Date : DateTime.Now.Date).Distinct();
+        var txnDates = merchantTransactions.Select(d => d.Date.HasValue ? d.Date.Value.Date : DateTime.Now.Date).Distinct();
 
         foreach (var txnDate in txnDates)
         {
@@ -214,16 +214,16 @@ namespace SOLRANEX.PayLinkManagement
 
           // This query is deferred, so the Sum and the foreach below each enumerate the list
           // again.
-          var grouppedTransactions = merchanTransactions.Where(d => (d.Date.HasValue ? d.Date.Value.Date : DateTime.Now.Date) == txnDate);
+          var groupedTransactions = merchantTransactions.Where(d => (d.Date.HasValue ? d.Date.Value.Date : DateTime.Now.Date) == txnDate);
 
           tScaleDataList.Date = txnDate.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
           // The day total is a net figure from SumTotalNet, which takes type, response code and
           // refund flag into account. It is not the plain sum of the amounts shown per row.
-          tScaleDataList.DateTotalAmount = grouppedTransactions.Sum(t => TransactionTypeUtility.SumTotalNet(t.Amount, t.FeeAmount, t.TipAmount, t.TxnTypeId, t.ResponseCode, t.IsRefund)).ToString();
+          tScaleDataList.DateTotalAmount = groupedTransactions.Sum(t => TransactionTypeUtility.SumTotalNet(t.Amount, t.FeeAmount, t.TipAmount, t.TxnTypeId, t.ResponseCode, t.IsRefund)).ToString();
 
           var tScaleDataLists = new List<CommonTransactionData>();
 
-          foreach (var transactionData in grouppedTransactions)
+          foreach (var transactionData in groupedTransactions)
           {
             MessageFormat? messageFormat = null;
             // The host lookup runs once per row. Rows whose host is not configured keep a null
