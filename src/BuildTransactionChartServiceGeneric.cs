@@ -401,11 +401,11 @@ namespace SOLRANEX.PayLinkManagement
                 // pt point. tt is their sum for the current date.
                 long cd = 0; long th = 0; long tt = 0; long cs = 0; long mv = 0; long ds = 0; long pt = 0;
 
-                foreach (var tTransactionByMerchantRefI in tTransactionSelectByMerchantRefIdAndTerminalId_NEWDate)
+                foreach (var channelTotal in tTransactionSelectByMerchantRefIdAndTerminalId_NEWDate)
                 {
                     // When the date changes, the values gathered for the previous date are written
                     // first, and only then does the current row start the new date.
-                    if (DateTime.Compare(tTransactionByMerchantRefI.TDate, cMonth) != 0)
+                    if (DateTime.Compare(channelTotal.TDate, cMonth) != 0)
                     {
                         allChannels.Add(cMonth, tt);
                         cards.Add(cMonth, cd);
@@ -414,23 +414,23 @@ namespace SOLRANEX.PayLinkManagement
                         cashes.Add(cMonth, cs);
                         disputes.Add(cMonth, ds);
                         points.Add(cMonth, pt);
-                        cMonth = tTransactionByMerchantRefI.TDate;
+                        cMonth = channelTotal.TDate;
                         tt = 0;
                     }
                     // Amounts are truncated to whole units by the long cast. For example, 10.99
                     // becomes 10.
-                    if (tTransactionByMerchantRefI.GroupName == TransactionChannel.Card.ToString())
-                        cd = (long)tTransactionByMerchantRefI.TotalAmount;
-                    else if (tTransactionByMerchantRefI.GroupName == TransactionChannel.Tahweel.ToString())
-                        th = (long)tTransactionByMerchantRefI.TotalAmount;
-                    else if (tTransactionByMerchantRefI.GroupName == TransactionChannel.mVisa.ToString())
-                        mv = (long)tTransactionByMerchantRefI.TotalAmount;
-                    else if (tTransactionByMerchantRefI.GroupName == TransactionChannel.Cash.ToString())
-                        cs = (long)tTransactionByMerchantRefI.TotalAmount;
-                    else if (tTransactionByMerchantRefI.GroupName == TransactionChannel.Dispute.ToString())
-                        ds = (long)tTransactionByMerchantRefI.TotalAmount;
-                    else if (tTransactionByMerchantRefI.GroupName == TransactionChannel.Point.ToString())
-                        pt = (long)tTransactionByMerchantRefI.TotalAmount;
+                    if (channelTotal.GroupName == TransactionChannel.Card.ToString())
+                        cd = (long)channelTotal.TotalAmount;
+                    else if (channelTotal.GroupName == TransactionChannel.Tahweel.ToString())
+                        th = (long)channelTotal.TotalAmount;
+                    else if (channelTotal.GroupName == TransactionChannel.mVisa.ToString())
+                        mv = (long)channelTotal.TotalAmount;
+                    else if (channelTotal.GroupName == TransactionChannel.Cash.ToString())
+                        cs = (long)channelTotal.TotalAmount;
+                    else if (channelTotal.GroupName == TransactionChannel.Dispute.ToString())
+                        ds = (long)channelTotal.TotalAmount;
+                    else if (channelTotal.GroupName == TransactionChannel.Point.ToString())
+                        pt = (long)channelTotal.TotalAmount;
                     tt = cd + th + mv + cs + ds + pt;
                 }
 
