@@ -313,8 +313,7 @@ namespace SOLRANEX.PayLinkManagement
                         for (int i = 1; i <= numberOfWeeksInCalMonth; i++)
                         {
                             decimal totalAmountTrxByDate = default;
-                            List<TransactionChartByDurationType> allTransDay = new List<TransactionChartByDurationType>();
-                            allTransDay = dayWeekMonthTrans.FindAll(x => x.GroupName == i.ToString());
+                            List<TransactionChartByDurationType> allTransDay = dayWeekMonthTrans.FindAll(x => x.GroupName == i.ToString());
                             if (allTransDay.Count > 0)
                             {
                                 totalAmountTrxByDate = allTransDay.Sum(x => x.TotalAmount);
@@ -328,8 +327,7 @@ namespace SOLRANEX.PayLinkManagement
                     }
                     else if (requestParameter.DurationType == DurationType.Custome)
                     {
-                        List<TransactionChartByDurationType> allTransDay = new List<TransactionChartByDurationType>();
-                        allTransDay = dayWeekMonthTrans;
+                        List<TransactionChartByDurationType> allTransDay = dayWeekMonthTrans;
                         if (allTransDay.Count > 0)
                         {
                             totalAmountAllTrxByDate = allTransDay.Sum(x => x.TotalAmount);
