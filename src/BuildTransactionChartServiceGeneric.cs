@@ -134,26 +134,26 @@ namespace SOLRANEX.PayLinkManagement
             dtMTTypeList.Columns.Add("ID", typeof(long));
             switch (channel)
             {
-                case 1:
+                case (int)TransactionChannel.CreditCard:
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT200);
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT100);
                     // MT900 is part of channel 1 and is also the whole of channel 5.
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT900);
                     break;
-                case 2:
+                case (int)TransactionChannel.Meeza:
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT700);
                     break;
-                case 3:
+                case (int)TransactionChannel.E_Voucher:
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT600);
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT610);
                     break;
-                case 4:
+                case (int)TransactionChannel.SmsPay:
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT300);
                     break;
-                case 5:
+                case (int)TransactionChannel.QR:
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT900);
                     break;
-                case 6:
+                case (int)TransactionChannel.REWARD:
                     dtMTTypeList.Rows.Add(MessageTypeConstants.MT220);
                     break;
                 default:
@@ -313,8 +313,7 @@ namespace SOLRANEX.PayLinkManagement
                         for (int i = 1; i <= numberOfWeeksInCalMonth; i++)
                         {
                             decimal totalAmountTrxByDate = default;
-                            List<TransactionChartByDurationType> allTransDay = new List<TransactionChartByDurationType>();
-                            allTransDay = dayWeekMonthTrans.FindAll(x => x.GroupName == i.ToString());
+                            List<TransactionChartByDurationType> allTransDay = dayWeekMonthTrans.FindAll(x => x.GroupName == i.ToString());
                             if (allTransDay.Count > 0)
                             {
                                 totalAmountTrxByDate = allTransDay.Sum(x => x.TotalAmount);
@@ -328,15 +327,14 @@ namespace SOLRANEX.PayLinkManagement
                     }
                     else if (requestParameter.DurationType == DurationType.Custome)
                     {
-                        List<TransactionChartByDurationType> allTransDay = new List<TransactionChartByDurationType>();
-                        allTransDay = dayWeekMonthTrans;
+                        List<TransactionChartByDurationType> allTransDay = dayWeekMonthTrans;
                         if (allTransDay.Count > 0)
                         {
                             totalAmountAllTrxByDate = allTransDay.Sum(x => x.TotalAmount);
                             // A custom range collapses to a single total under one label. If
                             // nothing is returned, the dictionary stays empty instead of holding a
                             // zero entry.
-                            transactionRes.Add(((TotalDaysForTransactionChartEnum)1).ToString(), totalAmountAllTrxByDate);
+                            transactionRes.Add(TotalDaysForTransactionChartEnum.Total.ToString(), totalAmountAllTrxByDate);
                         }
                     }
                     responseParameter.TransactionsByDurationCategory.ChartDataMobile = transactionRes;
@@ -401,11 +399,11 @@ namespace SOLRANEX.PayLinkManagement
                 // pt point. tt is their sum for the current date.
                 long cd = 0; long th = 0; long tt = 0; long cs = 0; long mv = 0; long ds = 0; long pt = 0;
 
-                foreach (var tTransactionByMerchantRefI in tTransactionSelectByMerchantRefIdAndTerminalId_NEWDate)
+                foreach (var channelTotal in tTransactionSelectByMerchantRefIdAndTerminalId_NEWDate)
                 {
                     // When the date changes, the values gathered for the previous date are written
                     // first, and only then does the current row start the new date.
-                    if (DateTime.Compare(tTransactionByMerchantRefI.TDate, cMonth) != 0)
+                    if (DateTime.Compare(channelTotal.TDate, cMonth) != 0)
                     {
                         allChannels.Add(cMonth, tt);
                         cards.Add(cMonth, cd);
@@ -414,23 +412,23 @@ namespace SOLRANEX.PayLinkManagement
                         cashes.Add(cMonth, cs);
                         disputes.Add(cMonth, ds);
                         points.Add(cMonth, pt);
-                        cMonth = tTransactionByMerchantRefI.TDate;
+                        cMonth = channelTotal.TDate;
                         tt = 0;
                     }
                     // Amounts are truncated to whole units by the long cast. For example, 10.99
                     // becomes 10.
-                    if (tTransactionByMerchantRefI.GroupName == TransactionChannel.Card.ToString())
-                        cd = (long)tTransactionByMerchantRefI.TotalAmount;
-                    else if (tTransactionByMerchantRefI.GroupName == TransactionChannel.Tahweel.ToString())
-                        th = (long)tTransactionByMerchantRefI.TotalAmount;
-                    else if (tTransactionByMerchantRefI.GroupName == TransactionChannel.mVisa.ToString())
-                        mv = (long)tTransactionByMerchantRefI.TotalAmount;
-                    else if (tTransactionByMerchantRefI.GroupName == TransactionChannel.Cash.ToString())
-                        cs = (long)tTransactionByMerchantRefI.TotalAmount;
-                    else if (tTransactionByMerchantRefI.GroupName == TransactionChannel.Dispute.ToString())
-                        ds = (long)tTransactionByMerchantRefI.TotalAmount;
-                    else if (tTransactionByMerchantRefI.GroupName == TransactionChannel.Point.ToString())
-                        pt = (long)tTransactionByMerchantRefI.TotalAmount;
+                    if (channelTotal.GroupName == TransactionChannel.Card.ToString())
+                        cd = (long)channelTotal.TotalAmount;
+                    else if (channelTotal.GroupName == TransactionChannel.Tahweel.ToString())
+                        th = (long)channelTotal.TotalAmount;
+                    else if (channelTotal.GroupName == TransactionChannel.mVisa.ToString())
+                        mv = (long)channelTotal.TotalAmount;
+                    else if (channelTotal.GroupName == TransactionChannel.Cash.ToString())
+                        cs = (long)channelTotal.TotalAmount;
+                    else if (channelTotal.GroupName == TransactionChannel.Dispute.ToString())
+                        ds = (long)channelTotal.TotalAmount;
+                    else if (channelTotal.GroupName == TransactionChannel.Point.ToString())
+                        pt = (long)channelTotal.TotalAmount;
                     tt = cd + th + mv + cs + ds + pt;
                 }
 
