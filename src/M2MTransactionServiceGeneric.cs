@@ -186,7 +186,7 @@ namespace SOLRANEX.PayLinkManagement
             {
                 CurrentMerchant = requestMerchant,
                 TxnAmount = AmountConverter.ConvertToPiaster(requestParameter.Amount, decimalFraction).ToString(),
-                TerminalId = Convert.ToString(requestParameter.TerminalId),
+                TerminalId = requestParameter.TerminalId,
                 TxnTypeId = 7,
                 IsShadowUpdated = isShadowUpdated,
                 TipAmount = AmountConverter.ConvertToPiaster(requestParameter.TipAmount, decimalFraction).ToString(),
@@ -204,7 +204,7 @@ namespace SOLRANEX.PayLinkManagement
             {
                 CurrentMerchant = requestMerchant,
                 TxnAmount = AmountConverter.ConvertToPiaster(requestParameter.Amount, decimalFraction).ToString(),
-                TerminalId = Convert.ToString(requestParameter.TerminalId),
+                TerminalId = requestParameter.TerminalId,
                 TxnTypeId = 7,
                 TipAmount = AmountConverter.ConvertToPiaster(requestParameter.TipAmount, decimalFraction).ToString(),
                 FeeAmount = AmountConverter.ConvertToPiaster(requestParameter.FeesAmount, decimalFraction).ToString(),
@@ -248,9 +248,9 @@ namespace SOLRANEX.PayLinkManagement
                 if (field.Name.Equals(QRConstants.PurposeOfTransaction) && hasValue)
                     template.PurposeOfTransaction = field.Value;
                 if (field.Name.Equals(QRConstants.Tips) && hasValue)
-                    tipAmount = Convert.ToDecimal(AmountConverter.FormatToDecimalAmount(Convert.ToDecimal(field.Value, CultureInfo.InvariantCulture), 2));
+                    tipAmount = AmountConverter.FormatToDecimalAmount(Convert.ToDecimal(field.Value, CultureInfo.InvariantCulture), 2);
                 if (field.Name.Equals(QRConstants.ConvenienceFee) && hasValue)
-                    feeAmount = Convert.ToDecimal(AmountConverter.FormatToDecimalAmount(Convert.ToDecimal(field.Value, CultureInfo.InvariantCulture), 2));
+                    feeAmount = AmountConverter.FormatToDecimalAmount(Convert.ToDecimal(field.Value, CultureInfo.InvariantCulture), 2);
             }
 
             ILVItem composedItem = Parser.ComposeAdditionalDataFieldTemplate(template);

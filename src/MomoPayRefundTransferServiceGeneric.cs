@@ -99,7 +99,7 @@ namespace SOLRANEX.PayLinkManagement
                 throw new SOLRANEXBusinessException(MwServerConstants.TransactionIsNotValidToRefund);
             }
 
-            decimalFraction = Framework.Core.CurrencyManagement.GetDecimalFraction((int?)masterTransaction.CurrencyId);
+            decimalFraction = Framework.Core.CurrencyManagement.GetDecimalFraction(masterTransaction.CurrencyId);
 
             // The host is taken from the master transaction's HostRefId. Its MessageFormat later
             // decides between the mobile-money and card refund paths.
@@ -339,7 +339,7 @@ namespace SOLRANEX.PayLinkManagement
                     throw new SOLRANEXBusinessException($"Master transaction not found for id: {momoPaySettelmentAfterDelivery.MasterTransactionId}");
                 }
 
-                var currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == (int?)masterTransaction.CurrencyId);
+                var currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == masterTransaction.CurrencyId);
                 if (currency == null)
                 {
                     throw new SOLRANEXBusinessException($"Currency not found for id: {masterTransaction.CurrencyId}");
@@ -421,7 +421,7 @@ namespace SOLRANEX.PayLinkManagement
 
             if (host != null)
             {
-                var currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == (int?)childTransaction.CurrencyId);
+                var currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == childTransaction.CurrencyId);
                 // This GUID is the provider reference, the callback row IdGuid and the
                 // pending-request key, so all three must stay the same value.
                 var requestReferenceId = Guid.NewGuid();
@@ -516,12 +516,12 @@ namespace SOLRANEX.PayLinkManagement
         /// </summary>
         private void TransferFromMerchant(MomoPaySettelmentAfterDelivery momoPaySettelmentAfterDelivery, RefundMerchant item, R responseParameter)
         {
-            var masterTransaction = TransactionDBHelper.GetTransaction((long)momoPaySettelmentAfterDelivery.MasterTransactionId);
+            var masterTransaction = TransactionDBHelper.GetTransaction(momoPaySettelmentAfterDelivery.MasterTransactionId);
 
             HostsCommunicator host = MWServer.Instance.HostsFactory?.HostsList?.Where(s => s.MessageFormat == MessageFormat.MoMoPay)?.Where(s => s.BankId == requestMerchant.BankId)?.FirstOrDefault();
             if (host != null)
             {
-                var currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == (int?)masterTransaction.CurrencyId);
+                var currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == masterTransaction.CurrencyId);
                 var requestReferenceId = Guid.NewGuid();
 
                
@@ -577,11 +577,11 @@ namespace SOLRANEX.PayLinkManagement
                     MobileNumber = masterTransaction.Mobile,
                     TransactionId = momoPaySettelmentAfterDelivery.TransactionId,
                     HostRefId = host.HostRefId,
-                    TransactionAmount = long.Parse(AmountConverter.ConvertToPiaster(amount, (int)currency.DecimalPlace).ToString()),
+                    TransactionAmount = long.Parse(AmountConverter.ConvertToPiaster(amount, currency.DecimalPlace).ToString()),
                     MasterTransactionId = masterTransaction.ID,
                     MerchantReference = masterTransaction.URN,
-                    TransactionLogisticFees = long.Parse(AmountConverter.ConvertToPiaster(item.LogisticFees, (int)currency.DecimalPlace).ToString()),
-                    TransactionDeliveryAmount = long.Parse(AmountConverter.ConvertToPiaster(item.DeliveryAmount, (int)currency.DecimalPlace).ToString()),
+                    TransactionLogisticFees = long.Parse(AmountConverter.ConvertToPiaster(item.LogisticFees, currency.DecimalPlace).ToString()),
+                    TransactionDeliveryAmount = long.Parse(AmountConverter.ConvertToPiaster(item.DeliveryAmount, currency.DecimalPlace).ToString()),
                 };
                 MomoPayCallBackRequestDBHelper.SaveMomoPayCallBackRequest(momoPayCallBackRequestTransferFromMasterMerchant);
 
@@ -615,7 +615,7 @@ namespace SOLRANEX.PayLinkManagement
             foreach (var item in requestParameter.RefundMerchants)
             {
                 var subMerchant = merchantList.FirstOrDefault(x => x.MerchantId == item.MerchantId);
-                var terminalSubMerchant = TerminalDBHelper.GetTerminalByTerminalId((decimal)item.TerminalId);
+                var terminalSubMerchant = TerminalDBHelper.GetTerminalByTerminalId(item.TerminalId);
                 var momoPaySettlementAfterDeliveryTxn = momoPaySettelmentAfterDeliveryTxns.FirstOrDefault(x =>
                          x.MerchantRefId == subMerchant.MerchantRefId &&
                          x.MasterTransactionId == requestParameter.TransactionId &&

@@ -154,9 +154,9 @@ namespace SOLRANEX.PayLinkManagement
                     {
                         BankId = requestMerchant.BankId ?? 0,
                         CallBackRequestURL = requestParameter.CallBackRequestURL,
-                        CurrencyId = (int)transaction.CurrencyId.GetValueOrDefault(),
-                        MerchantRefId = (long)merchantId,
-                        Status = (MomoPayTransferAfterDeliveryStatusEum)MomoPayTransferAfterDeliveryStatusEum.Ready,
+                        CurrencyId = transaction.CurrencyId.GetValueOrDefault(),
+                        MerchantRefId = merchantId,
+                        Status = MomoPayTransferAfterDeliveryStatusEum.Ready,
                         TransactionId = _tnx.TxnId ?? 0,
                         TransferDateTime = DateTime.Now,
                         NetAmount = long.Parse(_tnx.NetAmount.ToString()),

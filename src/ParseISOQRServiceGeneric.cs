@@ -385,7 +385,7 @@ namespace SOLRANEX.PayLinkManagement
                 if (country != null)
                     responseParameter.ReceiverCountryId = country.Id;
 
-                ((PayLinkResponseBase)(object)responseParameter).Success = true;
+                responseParameter.Success = true;
             }
             catch (Exception ex)
             {

@@ -114,13 +114,13 @@ namespace Framework.PayLinkManagement
             // caller's Amount is kept.
             if (requestParameter.AmountTrxn > 0)
             {
-                int deciamlFraction = CurrencyManagement.GetDecimalFraction(Convert.ToInt32(requestParameter.Currency));
+                int deciamlFraction = CurrencyManagement.GetDecimalFraction(requestParameter.Currency);
                 requestParameter.Amount = SOLRANEX.Utilities.AmountConverter.ConvertFromPiaster(requestParameter.AmountTrxn, deciamlFraction);
             }
             // A positive SystemReference takes precedence over any TxnId the caller sent.
             if (requestParameter.SystemReference > 0)
             {
-                requestParameter.TxnId = (long)requestParameter.SystemReference;
+                requestParameter.TxnId = requestParameter.SystemReference;
             }
             var operation = new R2PReq
             {
