@@ -64,7 +64,7 @@ namespace SOLRANEX.PayLinkManagement
                 throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
             }
 
-            if (string.IsNullOrWhiteSpace(requestParameter.Currency) || requestParameter.Currency != "818")
+            if (string.IsNullOrWhiteSpace(requestParameter.Currency) || requestParameter.Currency != SOLRANEXConstants.EGPCurrencyCode)
             {
                 throw new SOLRANEXBusinessException(MwServerConstants.InvalidCurrency);
             }

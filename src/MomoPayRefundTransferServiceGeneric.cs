@@ -94,7 +94,7 @@ namespace SOLRANEX.PayLinkManagement
 
             // Only a transaction with response code 0 can be refunded; a missing code is rejected
             // as well.
-            if (masterTransaction.ResponseCode == null || masterTransaction.ResponseCode != 0)
+            if (masterTransaction.ResponseCode == null || masterTransaction.ResponseCode != (int)MwServerResponseCode.ValidRequest)
             {
                 throw new SOLRANEXBusinessException(MwServerConstants.TransactionIsNotValidToRefund);
             }
@@ -348,7 +348,7 @@ namespace SOLRANEX.PayLinkManagement
                 // The refund carries the IdGuid of a non-failed callback of this master
                 // transaction as its R2P reference. Without such a callback, it throws before
                 // calling the refund service.
-                var callBackRequest = MomoPayCallBackRequestDBHelper.GetNotFailedMomoPayCallBackByTransactionIdAndCallBackType(momoPaySettelmentAfterDelivery.MasterTransactionId, 2);
+                var callBackRequest = MomoPayCallBackRequestDBHelper.GetNotFailedMomoPayCallBackByTransactionIdAndCallBackType(momoPaySettelmentAfterDelivery.MasterTransactionId, (int)MomoPayCallBackTypes.PayToMerchant);
                 if(callBackRequest==null)
                 {
                     throw new SOLRANEXBusinessException($"Callback request not found for transaction id: {momoPaySettelmentAfterDelivery.TransactionId} and type: R2P");

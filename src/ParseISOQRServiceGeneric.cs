@@ -406,7 +406,7 @@ namespace SOLRANEX.PayLinkManagement
             // Only currency code "818" is accepted. The comparison is exact text, so a value with
             // padding or different formatting is refused.
             if (string.IsNullOrWhiteSpace(qrData.TransactionCurrency)
-                || qrData.TransactionCurrency != "818")
+                || qrData.TransactionCurrency != SOLRANEXConstants.EGPCurrencyCode)
             {
                 throw new SOLRANEXBusinessException(Common.Constants.MwServerConstants.InvalidCurrency);
             }
