@@ -56,8 +56,8 @@ namespace SOLRANEX.PayLinkManagement
                 if (requestParameter.RefundMerchants == null || !requestParameter.RefundMerchants.Any()) throw new SOLRANEXBusinessException(MwServerConstants.InvalidRequest);
 
                 decimal? totalMerchantsAmounts = requestParameter.RefundMerchants.Sum(x => x.Amount + x.DiscountAmount.GetValueOrDefault());
-                decimal originalTransactionAmout = AmountConverter.ConvertFromPiaster(masterTransaction.Amount, decimalFraction);
-                if (totalMerchantsAmounts > originalTransactionAmout) throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
+                decimal originalTransactionAmount = AmountConverter.ConvertFromPiaster(masterTransaction.Amount, decimalFraction);
+                if (totalMerchantsAmounts > originalTransactionAmount) throw new SOLRANEXBusinessException(MwServerConstants.InvalidAmount);
                 #endregion
 
                 subMerchantRequests = MomoPaySettelmentAfterDeliveryDbHelper.GetAllMasterTransactionSubMerchantsData(requestParameter.TransactionId);
@@ -71,7 +71,7 @@ namespace SOLRANEX.PayLinkManagement
                     if (requestParameter.Amount % 1 > 0) throw new SOLRANEXBusinessException(MwServerConstants.NotAlowedForFractionalAmount);
                 }
 
-                MomoPayAccount masterMERChantMomoPayAccount = MomoPayAccountDbHelper.GetMomoPayAccount(requestMerchant.MomoPayAccountId.Value);
+                MomoPayAccount masterMerchantMomoPayAccount = MomoPayAccountDbHelper.GetMomoPayAccount(requestMerchant.MomoPayAccountId.Value);
                 foreach (var item in requestParameter.RefundMerchants)
                 {
                     #region Validate Orignial Transaction
@@ -334,15 +334,15 @@ namespace SOLRANEX.PayLinkManagement
 
                 ExternalResponse = JsonConvert.SerializeObject(externalResponse);
 
-                var extermalTransferRes = (MOMOPayExternalRes)externalResponse;
+                var externalTransferRes = (MOMOPayExternalRes)externalResponse;
 
-                if (extermalTransferRes == null || extermalTransferRes.ResponseCode != HttpStatusCode.Accepted)
+                if (externalTransferRes == null || externalTransferRes.ResponseCode != HttpStatusCode.Accepted)
                 {
                     responseParameter.Success = false;
                     responseParameter.refundType = MOMOPayConstants.RefundType.Transfer;
                     responseParameter.TransactionId = masterTransaction.ID.ToString();
                     responseParameter.ReferenceId = transferGuid.ToString();
-                    responseParameter.Message = $"Error while refund amount to customer with MTN error message {extermalTransferRes?.ResponseStr}";
+                    responseParameter.Message = $"Error while refund amount to customer with MTN error message {externalTransferRes?.ResponseStr}";
                     throw new SOLRANEXException(MwServerConstants.ErrorInReadingMessageFromServer);
                 }
 

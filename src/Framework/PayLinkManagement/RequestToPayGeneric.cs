@@ -114,8 +114,8 @@ namespace Framework.PayLinkManagement
             // caller's Amount is kept.
             if (requestParameter.AmountTrxn > 0)
             {
-                int deciamlFraction = CurrencyManagement.GetDecimalFraction(requestParameter.Currency);
-                requestParameter.Amount = SOLRANEX.Utilities.AmountConverter.ConvertFromPiaster(requestParameter.AmountTrxn, deciamlFraction);
+                int decimalFraction = CurrencyManagement.GetDecimalFraction(requestParameter.Currency);
+                requestParameter.Amount = SOLRANEX.Utilities.AmountConverter.ConvertFromPiaster(requestParameter.AmountTrxn, decimalFraction);
             }
             // A positive SystemReference takes precedence over any TxnId the caller sent.
             if (requestParameter.SystemReference > 0)
