@@ -74,13 +74,13 @@ namespace SOLRANEX.PayLinkManagement
             GenerateQuickCodeRequest generateQuickCodeRequest = new GenerateQuickCodeRequest();
 
             //Compose This Data object 
-            Dictionary<string, string> datadict = new Dictionary<string, string>();
+            Dictionary<string, string> secureHashData = new Dictionary<string, string>();
             // Only the channel ID is hashed, so amount, merchant and terminal are not covered by
             // the secure hash.
-            datadict.Add(SecureHashKeys.ChannelId.ToString(), this.CubePwmsChannelId.ToString());
+            secureHashData.Add(SecureHashKeys.ChannelId.ToString(), this.CubePwmsChannelId.ToString());
 
 
-            string dataToBeHashed = SecureHashGenerator.ComposeData(datadict);
+            string dataToBeHashed = SecureHashGenerator.ComposeData(secureHashData);
             generateQuickCodeRequest.MerchantId = requestParameter.MerchantId;
             generateQuickCodeRequest.TerminalId = requestParameter.TerminalId;
             // The currency is always sent as EGP whatever the merchant uses.
