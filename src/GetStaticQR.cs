@@ -21,9 +21,9 @@ namespace SOLRANEX.PayLinkManagement
          {
             if(merchantChannel.WalletAccountId.HasValue || merchantChannel.mVisaAccountId.HasValue)
             {
-                GetBraroNiaCode get = new GetBraroNiaCode();
-                get.AllowAnonymous = true;
-                Common.Message.MerchantMessages.GetBraroNiaCodeRes getBraroNiaCodeRes = get.ExecuteOperation(new GetBraroNiaCodeReq
+                GetBraroNiaCode getBraroNiaCode = new GetBraroNiaCode();
+                getBraroNiaCode.AllowAnonymous = true;
+                Common.Message.MerchantMessages.GetBraroNiaCodeRes getBraroNiaCodeRes = getBraroNiaCode.ExecuteOperation(new GetBraroNiaCodeReq
                 {
                     MerchantRefId = merchantChannel.MerchantRefIdForSupportServices
                 });
