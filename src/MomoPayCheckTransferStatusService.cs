@@ -22,11 +22,11 @@ namespace SOLRANEX.PayLinkManagement
             var childMerchant = MerchantDBHelper.GetMerchantByMerchantId(requestParameter.ChildMerchantId, false);
             if (childMerchant != null)
             {
-                var isSettled = MomoPaySettelmentAfterDeliveryDbHelper.GetByMasterTxnIdAndMerchantRefId(requestParameter.MasterTransactionId, childMerchant.MerchantRefId);
+                var settlements = MomoPaySettelmentAfterDeliveryDbHelper.GetByMasterTxnIdAndMerchantRefId(requestParameter.MasterTransactionId, childMerchant.MerchantRefId);
 
-                if (isSettled != null && isSettled.Any())
+                if (settlements != null && settlements.Any())
                 {
-                    isSuccess = isSettled.FirstOrDefault().IsSettled;
+                    isSuccess = settlements.FirstOrDefault().IsSettled;
                 }
             }
             if (!isSuccess)
