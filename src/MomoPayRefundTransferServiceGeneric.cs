@@ -181,14 +181,14 @@ namespace SOLRANEX.PayLinkManagement
                     }
                     // Earlier refunds against this row, found by its Id. Their sums are what has
                     // already been given back.
-                    var momoPaySettlementAfterDeliveryOriginalTxn = MomoPaySettelmentAfterDeliveryDbHelper.GetSettelmentAfterDeliveryTransactionsByOriginalId(momoPaySettlementAfterDeliveryTxn.Id);
+                    var previousRefundTransactions = MomoPaySettelmentAfterDeliveryDbHelper.GetSettelmentAfterDeliveryTransactionsByOriginalId(momoPaySettlementAfterDeliveryTxn.Id);
                     {
                         // Remaining = original amount minus what was already refunded, compared in
                         // minor units with every entry of this sub-merchant in the request. Example
                         // with 2 decimals: original 10000 and refunded 3000 leave 7000, so a request
                         // of 80.00 (8000) is rejected.
                         var merchantItems = requestParameter.RefundMerchants.Where(x => x.MerchantId == item.MerchantId);
-                        var sumOfAmounts = momoPaySettlementAfterDeliveryOriginalTxn?.Sum(x => x.Amount) ?? 0;
+                        var sumOfAmounts = previousRefundTransactions?.Sum(x => x.Amount) ?? 0;
                         var converterAmount = AmountConverter.ConvertToPiaster(merchantItems.Sum(x => x.Amount), (int)decimalFraction);
                         if (converterAmount > (momoPaySettlementAfterDeliveryTxn.Amount - sumOfAmounts))
                         {
@@ -200,7 +200,7 @@ namespace SOLRANEX.PayLinkManagement
                         {
                             if (item.DeliveryAmount != null && item.DeliveryAmount > 0)
                             {
-                                var sumOfDeliveryAmounts = momoPaySettlementAfterDeliveryOriginalTxn?.Sum(x => x.DeliveryAmount) ?? 0;
+                                var sumOfDeliveryAmounts = previousRefundTransactions?.Sum(x => x.DeliveryAmount) ?? 0;
 
                                 var converterDeliveryAmount = AmountConverter.ConvertToPiaster(merchantItems.Sum(x => x.DeliveryAmount), (int)decimalFraction);
                                 if (converterDeliveryAmount > (momoPaySettlementAfterDeliveryTxn.DeliveryAmount - sumOfDeliveryAmounts))
@@ -210,7 +210,7 @@ namespace SOLRANEX.PayLinkManagement
                             }
                             if (item.LogisticFees != null && item.LogisticFees > 0)
                             {
-                                var sumOfLogisticFeesAmounts = momoPaySettlementAfterDeliveryOriginalTxn?.Sum(x => x.LogisticFeesAmount) ?? 0;
+                                var sumOfLogisticFeesAmounts = previousRefundTransactions?.Sum(x => x.LogisticFeesAmount) ?? 0;
 
                                 var converterLogisticFeesAmount = AmountConverter.ConvertToPiaster(merchantItems.Sum(x => x.LogisticFees), (int)decimalFraction);
                                 if (converterLogisticFeesAmount > (momoPaySettlementAfterDeliveryTxn.LogisticFeesAmount - sumOfLogisticFeesAmounts))
@@ -310,8 +310,8 @@ namespace SOLRANEX.PayLinkManagement
                     }
                     else
                     {
-                        var tGTransfer = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(momoPaySettlementAfterDeliveryTxn.TransactionId.GetValueOrDefault());
-                        if(tGTransfer!= null)
+                        var transferAfterDeliveryStatus = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(momoPaySettlementAfterDeliveryTxn.TransactionId.GetValueOrDefault());
+                        if(transferAfterDeliveryStatus!= null)
                         {
                             R2pFromSubMerchant(momoPaySettlementAfterDeliveryTxn, item, responseParameter, true);
                         }
@@ -387,11 +387,11 @@ namespace SOLRANEX.PayLinkManagement
                     x.MasterTransactionId == requestParameter.TransactionId &&
                     x.IsRefund == false &&
                     x.DeliveryOriginalId != null);
-                var tGTransfer = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(momoPaySettlementAfterDeliveryTxn.TransactionId.GetValueOrDefault());
+                var transferAfterDeliveryStatus = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(momoPaySettlementAfterDeliveryTxn.TransactionId.GetValueOrDefault());
                 // A transfer to the customer happens only while the row is unsettled and no
                 // transfer-after-delivery record exists. Every other case asks the sub-merchant
                 // through a request-to-pay.
-                if (momoPaySettlementAfterDeliveryTxn.IsSettled==false && tGTransfer==null)
+                if (momoPaySettlementAfterDeliveryTxn.IsSettled==false && transferAfterDeliveryStatus==null)
                 {
                     //transfer
                     TransferFromMerchant(momoPaySettlementAfterDeliveryTxn, item, responseParameter);
@@ -621,10 +621,10 @@ namespace SOLRANEX.PayLinkManagement
                          x.MasterTransactionId == requestParameter.TransactionId &&
                          x.IsRefund == false &&
                          x.DeliveryOriginalId != null);
-                var tGTransfer = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(momoPaySettlementAfterDeliveryTxn.TransactionId.GetValueOrDefault());
+                var transferAfterDeliveryStatus = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(momoPaySettlementAfterDeliveryTxn.TransactionId.GetValueOrDefault());
                 // This is the mirror of the transfer rule: settled rows or rows with a transfer
                 // record use request-to-pay. Only untouched rows get a direct card refund.
-                if (momoPaySettlementAfterDeliveryTxn.IsSettled || tGTransfer!= null)
+                if (momoPaySettlementAfterDeliveryTxn.IsSettled || transferAfterDeliveryStatus!= null)
                 {
                     R2pFromSubMerchant(momoPaySettlementAfterDeliveryTxn, item, responseParameter);
                 }
@@ -645,7 +645,7 @@ namespace SOLRANEX.PayLinkManagement
         private void CallRefundForCardTransactionBeforeSettled(RefundMerchant item, MomoPaySettelmentAfterDelivery momoPaySettlmentAfterDeliveryTxn, MomoPayRefundTransferRes responseParameter)
         {
             decimal refundtransactionSubMerchananmountHandel = item.Amount;
-            CubeRefundReq refundReqHandel = new CubeRefundReq
+            CubeRefundReq cubeRefundReq = new CubeRefundReq
             {
                 TransactionAmount = long.Parse(AmountConverter.ConvertToPiaster(refundtransactionSubMerchananmountHandel, (int)decimalFraction).ToString()),
                 TransactionDeliveryAmount = long.Parse(AmountConverter.ConvertToPiaster(item.DeliveryAmount ?? 0, (int)decimalFraction).ToString()),
@@ -657,14 +657,14 @@ namespace SOLRANEX.PayLinkManagement
             };
 
             var cubeRefundTransaction = new CubeRefundTransaction();
-            var refundSubMerchanttxnResHandel = cubeRefundTransaction.ExecuteOperation(refundReqHandel);
+            var cubeRefundRes = cubeRefundTransaction.ExecuteOperation(cubeRefundReq);
             // Success requires the service's success flag and also the success action code.
             // Anything else reports failure without throwing.
-            if (refundSubMerchanttxnResHandel != null && refundSubMerchanttxnResHandel.Success && refundSubMerchanttxnResHandel.ActionCode == MiGSConstants.SuccessActionCode)
+            if (cubeRefundRes != null && cubeRefundRes.Success && cubeRefundRes.ActionCode == MiGSConstants.SuccessActionCode)
             {
                 responseParameter.Success = true;
                 responseParameter.Message = "Transaction Refunded Successfully";
-                responseParameter.TransactionId = refundSubMerchanttxnResHandel.TransactionId;
+                responseParameter.TransactionId = cubeRefundRes.TransactionId;
             }
             else
             {
