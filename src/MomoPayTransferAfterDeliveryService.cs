@@ -50,9 +50,9 @@ namespace SOLRANEX.PayLinkManagement
         protected override void ValidateRequest(T requestParameter)
         {
             // Check if transaction has been already settled
-            AMSTransactions tnx = AMSTransactionsDBHelper.GetAMSTransactionByTxnId(requestParameter.MasterTransactionId);
+            AMSTransactions masterAmsTransaction = AMSTransactionsDBHelper.GetAMSTransactionByTxnId(requestParameter.MasterTransactionId);
             // Rejects a master transaction already marked settled before execution starts.
-            if (tnx?.IsSettled == true)
+            if (masterAmsTransaction?.IsSettled == true)
             {
                 throw new SOLRANEXBusinessException(MwServerConstants.TransactionAlreadySetteled);
             }
@@ -102,21 +102,21 @@ namespace SOLRANEX.PayLinkManagement
                     throw new SOLRANEXBusinessException(MwServerConstants.TransactionAlreadySetteled);
                 }
                 //getting transaction from the AMSTransaction using the txn from the momoPaySettlementAfterDelivery
-                AMSTransactions _tnx = AMSTransactionsDBHelper.GetAMSTransactionByTxnId(momoPaySettlementAfterDelivery.TransactionId ?? 0);
+                AMSTransactions childAmsTransaction = AMSTransactionsDBHelper.GetAMSTransactionByTxnId(momoPaySettlementAfterDelivery.TransactionId ?? 0);
                 //cheching if txn not found or it's already settled
-                if (_tnx == null || _tnx.IsSettled)
+                if (childAmsTransaction == null || childAmsTransaction.IsSettled)
                 {
                     throw new SOLRANEXBusinessException(MwServerConstants.InvalidTransaction);
                 }
                 // Missing merchant or transaction ids fall back to zero rather than failing.
-                int merchantId = _tnx.MerchantRefID ?? 0;
-                long txnId = _tnx.TxnId ?? 0;
+                int merchantRefId = childAmsTransaction.MerchantRefID ?? 0;
+                long txnId = childAmsTransaction.TxnId ?? 0;
                 bool doAction = true;
                 //getting the moMoPayTransfer object using the txnId
                 MomoPayTransferAfterDeliveryStatus moMoPayTransfer =
                     MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(txnId);
                 //checking if moMoPayTransfer it's not null and the merchant is match and the transfer status is not hold
-                if (moMoPayTransfer != null && moMoPayTransfer.MerchantRefId == merchantId &&
+                if (moMoPayTransfer != null && moMoPayTransfer.MerchantRefId == merchantRefId &&
                     moMoPayTransfer.Status != MomoPayTransferAfterDeliveryStatusEum.Hold)
                 {
                     // A transfer for this transaction and merchant that is not on Hold already
@@ -133,7 +133,7 @@ namespace SOLRANEX.PayLinkManagement
                     long refundDeliveryAmount = 0;
                     //initializing the refundLogisticFeesAmount
                     long refundLogisticFeesAmount = 0;
-                    long refundCommApiAmount = 0;
+                    long refundCommissionAmount = 0;
 
                     // All settlement rows for the pair are read again and only refund rows are
                     // kept; with none, every refund total stays zero.
@@ -148,22 +148,22 @@ namespace SOLRANEX.PayLinkManagement
                         refundAmount = refundTransactions.Sum(x => x.Amount);
                         refundDeliveryAmount = refundTransactions.Sum(x => x.DeliveryAmount);
                         refundLogisticFeesAmount = refundTransactions.Sum(x => x.LogisticFeesAmount ?? 0);
-                        refundCommApiAmount = refundTransactions.Sum(x => x.CommissionAmount ?? 0);
+                        refundCommissionAmount = refundTransactions.Sum(x => x.CommissionAmount ?? 0);
                     }
                     var newMoMoPayTransferStatus = new MomoPayTransferAfterDeliveryStatus()
                     {
                         BankId = requestMerchant.BankId ?? 0,
                         CallBackRequestURL = requestParameter.CallBackRequestURL,
                         CurrencyId = transaction.CurrencyId.GetValueOrDefault(),
-                        MerchantRefId = merchantId,
+                        MerchantRefId = merchantRefId,
                         Status = MomoPayTransferAfterDeliveryStatusEum.Ready,
-                        TransactionId = _tnx.TxnId ?? 0,
+                        TransactionId = childAmsTransaction.TxnId ?? 0,
                         TransferDateTime = DateTime.Now,
-                        NetAmount = long.Parse(_tnx.NetAmount.ToString()),
+                        NetAmount = long.Parse(childAmsTransaction.NetAmount.ToString()),
                         RefundAmount = refundAmount,
                         RefundDeliveryAmount = refundDeliveryAmount,
                         RefundedLogisticFees = refundLogisticFeesAmount,
-                        RefundedCommissionAmount = refundCommApiAmount
+                        RefundedCommissionAmount = refundCommissionAmount
                     };
 
                     // Any existing Hold transfer for the child merchant marks the new Ready
