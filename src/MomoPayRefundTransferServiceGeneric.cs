@@ -486,8 +486,7 @@ namespace SOLRANEX.PayLinkManagement
                         // the key is a fresh GUID.
                         MomoPayCallBackRequestDBHelper.SaveMomoPayCallBackRequest(momoPayCallBackRequest);
                         //prepare data to handle callBack
-                        ConcurrentDictionary<Guid, PendingRequest> myPendingRequests = MoMoPayCallBackManager.PendingRequests;
-                        myPendingRequests.TryAdd(requestReferenceId, new PendingRequest()
+                        MoMoPayCallBackManager.PendingRequests.TryAdd(requestReferenceId, new PendingRequest()
                         {
                             RunTime = host.ManualCheckStatus ? DateTime.Now.AddSeconds(30) : DateTime.Now.AddMinutes(5),
                             CallBackType = MOMOPayConstants.MomoPayCallBackRequestType.TransferFromMerchant,
@@ -585,8 +584,7 @@ namespace SOLRANEX.PayLinkManagement
                 };
                 MomoPayCallBackRequestDBHelper.SaveMomoPayCallBackRequest(momoPayCallBackRequestTransferFromMasterMerchant);
 
-                ConcurrentDictionary<Guid, PendingRequest> myPendingRequests = MoMoPayCallBackManager.PendingRequests;
-                myPendingRequests.TryAdd(requestReferenceId, new PendingRequest()
+                MoMoPayCallBackManager.PendingRequests.TryAdd(requestReferenceId, new PendingRequest()
                 {
                     RunTime = DateTime.Now.AddMinutes(5),
                     CallBackType = MOMOPayConstants.MomoPayCallBackRequestType.TransferFromMasterMerchant,
@@ -644,10 +642,9 @@ namespace SOLRANEX.PayLinkManagement
         /// </summary>
         private void CallRefundForCardTransactionBeforeSettled(RefundMerchant item, MomoPaySettelmentAfterDelivery momoPaySettlmentAfterDeliveryTxn, MomoPayRefundTransferRes responseParameter)
         {
-            decimal refundtransactionSubMerchananmountHandel = item.Amount;
             CubeRefundReq cubeRefundReq = new CubeRefundReq
             {
-                TransactionAmount = long.Parse(AmountConverter.ConvertToPiaster(refundtransactionSubMerchananmountHandel, (int)decimalFraction).ToString()),
+                TransactionAmount = long.Parse(AmountConverter.ConvertToPiaster(item.Amount, (int)decimalFraction).ToString()),
                 TransactionDeliveryAmount = long.Parse(AmountConverter.ConvertToPiaster(item.DeliveryAmount ?? 0, (int)decimalFraction).ToString()),
                 MerchantId = long.Parse(requestMerchant.MerchantId.ToString()),
                 TerminalId = long.Parse(requestTerminal.TerminalId.ToString()),
