@@ -74,13 +74,13 @@ namespace SOLRANEX.PayLinkManagement
                 // amount gives 0, and text that cannot be parsed throws into the catch below.
                 responseParameter.Amount = Convert.ToDecimal(qrData.TransactionAmount, CultureInfo.InvariantCulture);
                 responseParameter.Currency = qrData.TransactionCurrency;
-                int temp = 0;
+                int currencyId = 0;
                 // A currency name is optional. If the code is not numeric or is missing from the
                 // cached list, CurrencyName stays unset.
                 if (!string.IsNullOrWhiteSpace(qrData.TransactionCurrency)
-                    && int.TryParse(qrData.TransactionCurrency, out temp))
+                    && int.TryParse(qrData.TransactionCurrency, out currencyId))
                 {
-                    Currency currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == temp);
+                    Currency currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == currencyId);
                     if (currency != null)
                     {
                         responseParameter.CurrencyName = currency.Describtion;
@@ -138,7 +138,7 @@ namespace SOLRANEX.PayLinkManagement
                         // editable. "02" and "03" give a fixed, read-only convenience fee.
                         if (qrData.TipOrConvenienceIndicator.Equals("01"))
                         {
-                            FeesField tipFeeFleld = new FeesField
+                            FeesField tipFeeField = new FeesField
                             {
                                 Name = QRConstants.Tips,
                                 DataType = QRConstants.EditText,
@@ -150,14 +150,14 @@ namespace SOLRANEX.PayLinkManagement
                                 IsDisabled = false,
                                 Id = feeFields.Count + 1
                             };
-                            feeFields.Add(tipFeeFleld);
+                            feeFields.Add(tipFeeField);
                         }
                         else if (qrData.TipOrConvenienceIndicator.Equals("02") || qrData.TipOrConvenienceIndicator.Equals("03"))
                         {
                             // "02" copies the fixed fee text as it is. "03" takes a percentage of
                             // the amount, for example 2.5 on 200 gives 2.5 / 100 * 200 = 5.000.
                             // Any other indicator adds no fee field.
-                            FeesField convenienceFeeFleld = new FeesField
+                            FeesField convenienceFeeField = new FeesField
                             {
                                 Name = QRConstants.ConvenienceFee,
                                 DataType = QRConstants.EditText,
@@ -170,7 +170,7 @@ namespace SOLRANEX.PayLinkManagement
                                 Id = feeFields.Count + 1,
                                 IsAmount = true
                             };
-                            feeFields.Add(convenienceFeeFleld);
+                            feeFields.Add(convenienceFeeField);
                         }
                     }
 
@@ -181,7 +181,7 @@ namespace SOLRANEX.PayLinkManagement
                         if (!string.IsNullOrWhiteSpace(qrData.AdditionalDataFieldTemplate.MobileNumber))
                         {
                             // The mobile field requires exactly 11 characters.
-                            FeesField mobileFeeFleld = new FeesField
+                            FeesField mobileFeeField = new FeesField
                             {
                                 Name = QRConstants.MobileNumber,
                                 DataType = QRConstants.EditText,
@@ -197,21 +197,21 @@ namespace SOLRANEX.PayLinkManagement
                             // read-only.
                             if (!qrData.AdditionalDataFieldTemplate.MobileNumber.Equals("***"))
                             {
-                                mobileFeeFleld.Value = qrData.AdditionalDataFieldTemplate.MobileNumber;
-                                mobileFeeFleld.IsDisabled = true;
+                                mobileFeeField.Value = qrData.AdditionalDataFieldTemplate.MobileNumber;
+                                mobileFeeField.IsDisabled = true;
                             }
                             else
                             {
-                                mobileFeeFleld.Value = string.Empty;
-                                mobileFeeFleld.IsDisabled = false;
+                                mobileFeeField.Value = string.Empty;
+                                mobileFeeField.IsDisabled = false;
                             }
-                            mobileFeeFleld.Id = feeFields.Count + 1;
-                            feeFields.Add(mobileFeeFleld);
+                            mobileFeeField.Id = feeFields.Count + 1;
+                            feeFields.Add(mobileFeeField);
                         }
                     }
                     if (!string.IsNullOrWhiteSpace(qrData.AdditionalDataFieldTemplate.LoyaltyNumber))
                     {
-                        FeesField loyaltyNumberFeeFleld = new FeesField
+                        FeesField loyaltyNumberFeeField = new FeesField
                         {
                             Name = QRConstants.LoyaltyNumber,
                             DataType = QRConstants.EditText,
@@ -222,20 +222,20 @@ namespace SOLRANEX.PayLinkManagement
                         };
                         if (!qrData.AdditionalDataFieldTemplate.LoyaltyNumber.Equals("***"))
                         {
-                            loyaltyNumberFeeFleld.Value = qrData.AdditionalDataFieldTemplate.LoyaltyNumber;
-                            loyaltyNumberFeeFleld.IsDisabled = true;
+                            loyaltyNumberFeeField.Value = qrData.AdditionalDataFieldTemplate.LoyaltyNumber;
+                            loyaltyNumberFeeField.IsDisabled = true;
                         }
                         else
                         {
-                            loyaltyNumberFeeFleld.Value = string.Empty;
-                            loyaltyNumberFeeFleld.IsDisabled = false;
+                            loyaltyNumberFeeField.Value = string.Empty;
+                            loyaltyNumberFeeField.IsDisabled = false;
                         }
-                        loyaltyNumberFeeFleld.Id = feeFields.Count + 1;
-                        feeFields.Add(loyaltyNumberFeeFleld);
+                        loyaltyNumberFeeField.Id = feeFields.Count + 1;
+                        feeFields.Add(loyaltyNumberFeeField);
                     }
                     if (!string.IsNullOrWhiteSpace(qrData.AdditionalDataFieldTemplate.CustomerLabel))
                     {
-                        FeesField customerLabelFeeFleld = new FeesField
+                        FeesField customerLabelFeeField = new FeesField
                         {
                             Name = QRConstants.CustomerLabel,
                             DataType = QRConstants.EditText,
@@ -246,20 +246,20 @@ namespace SOLRANEX.PayLinkManagement
                         };
                         if (!qrData.AdditionalDataFieldTemplate.CustomerLabel.Equals("***"))
                         {
-                            customerLabelFeeFleld.Value = qrData.AdditionalDataFieldTemplate.CustomerLabel;
-                            customerLabelFeeFleld.IsDisabled = true;
+                            customerLabelFeeField.Value = qrData.AdditionalDataFieldTemplate.CustomerLabel;
+                            customerLabelFeeField.IsDisabled = true;
                         }
                         else
                         {
-                            customerLabelFeeFleld.Value = string.Empty;
-                            customerLabelFeeFleld.IsDisabled = false;
+                            customerLabelFeeField.Value = string.Empty;
+                            customerLabelFeeField.IsDisabled = false;
                         }
-                        customerLabelFeeFleld.Id = feeFields.Count + 1;
-                        feeFields.Add(customerLabelFeeFleld);
+                        customerLabelFeeField.Id = feeFields.Count + 1;
+                        feeFields.Add(customerLabelFeeField);
                     }
                     if (!string.IsNullOrWhiteSpace(qrData.AdditionalDataFieldTemplate.PurposeOfTransaction))
                     {
-                        FeesField purposeFeeFleld = new FeesField
+                        FeesField purposeFeeField = new FeesField
                         {
                             Name = QRConstants.PurposeOfTransaction,
                             DataType = QRConstants.EditText,
@@ -272,21 +272,21 @@ namespace SOLRANEX.PayLinkManagement
                         // leaves ToMessage unset.
                         if (!qrData.AdditionalDataFieldTemplate.PurposeOfTransaction.Equals("***"))
                         {
-                            purposeFeeFleld.Value = qrData.AdditionalDataFieldTemplate.PurposeOfTransaction;
-                            purposeFeeFleld.IsDisabled = true;
+                            purposeFeeField.Value = qrData.AdditionalDataFieldTemplate.PurposeOfTransaction;
+                            purposeFeeField.IsDisabled = true;
                             responseParameter.ToMessage = qrData.AdditionalDataFieldTemplate.PurposeOfTransaction.Trim();
                         }
                         else
                         {
-                            purposeFeeFleld.Value = string.Empty;
-                            purposeFeeFleld.IsDisabled = false;
+                            purposeFeeField.Value = string.Empty;
+                            purposeFeeField.IsDisabled = false;
                         }
-                        purposeFeeFleld.Id = feeFields.Count + 1;
-                        feeFields.Add(purposeFeeFleld);
+                        purposeFeeField.Id = feeFields.Count + 1;
+                        feeFields.Add(purposeFeeField);
                     }
                     if (!string.IsNullOrWhiteSpace(qrData.AdditionalDataFieldTemplate.BillNumber))
                     {
-                        FeesField billFeeFleld = new FeesField
+                        FeesField billFeeField = new FeesField
                         {
                             Name = QRConstants.BillNumber,
                             DataType = QRConstants.EditText,
@@ -299,24 +299,24 @@ namespace SOLRANEX.PayLinkManagement
                         // field itself keeps the untrimmed value.
                         if (!qrData.AdditionalDataFieldTemplate.BillNumber.Equals("***"))
                         {
-                            billFeeFleld.Value = qrData.AdditionalDataFieldTemplate.BillNumber;
-                            billFeeFleld.IsDisabled = true;
+                            billFeeField.Value = qrData.AdditionalDataFieldTemplate.BillNumber;
+                            billFeeField.IsDisabled = true;
                             responseParameter.OrderId = qrData.AdditionalDataFieldTemplate.BillNumber.Trim();
                         }
                         else
                         {
-                            billFeeFleld.Value = string.Empty;
-                            billFeeFleld.IsDisabled = false;
+                            billFeeField.Value = string.Empty;
+                            billFeeField.IsDisabled = false;
                         }
-                        billFeeFleld.Id = feeFields.Count + 1;
-                        feeFields.Add(billFeeFleld);
+                        billFeeField.Id = feeFields.Count + 1;
+                        feeFields.Add(billFeeField);
                     }
 
                     if (!string.IsNullOrWhiteSpace(qrData.AdditionalDataFieldTemplate.StoreLabel))
                     {
                         // The store, reference and terminal fields are sent with IsDisplay false.
                         // They are carried in the list but marked as not shown.
-                        FeesField storeFeeFleld = new FeesField
+                        FeesField storeFeeField = new FeesField
                         {
                             Name = QRConstants.StoreLabel,
                             DataType = QRConstants.EditText,
@@ -329,20 +329,20 @@ namespace SOLRANEX.PayLinkManagement
                         {
                             // The store label is stored untrimmed as MerchantId, separate from
                             // MID, which comes from the merchant account info.
-                            storeFeeFleld.Value = responseParameter.MerchantId = qrData.AdditionalDataFieldTemplate.StoreLabel;
-                            storeFeeFleld.IsDisabled = true;
+                            storeFeeField.Value = responseParameter.MerchantId = qrData.AdditionalDataFieldTemplate.StoreLabel;
+                            storeFeeField.IsDisabled = true;
                         }
                         else
                         {
-                            storeFeeFleld.Value = string.Empty;
-                            storeFeeFleld.IsDisabled = false;
+                            storeFeeField.Value = string.Empty;
+                            storeFeeField.IsDisabled = false;
                         }
-                        storeFeeFleld.Id = feeFields.Count + 1;
-                        feeFields.Add(storeFeeFleld);
+                        storeFeeField.Id = feeFields.Count + 1;
+                        feeFields.Add(storeFeeField);
                     }
                     if (!string.IsNullOrWhiteSpace(qrData.AdditionalDataFieldTemplate.ReferenceLabel))
                     {
-                        FeesField referenceFeeFleld = new FeesField
+                        FeesField referenceFeeField = new FeesField
                         {
                             Name = QRConstants.ReferenceLabel,
                             DataType = QRConstants.EditText,
@@ -358,12 +358,12 @@ namespace SOLRANEX.PayLinkManagement
                         int refNo;
                         int.TryParse(qrData.AdditionalDataFieldTemplate.ReferenceLabel, out refNo);
                         responseParameter.TxnId = refNo;
-                        referenceFeeFleld.Id = feeFields.Count + 1;
-                        feeFields.Add(referenceFeeFleld);
+                        referenceFeeField.Id = feeFields.Count + 1;
+                        feeFields.Add(referenceFeeField);
                     }
                     if (!string.IsNullOrWhiteSpace(qrData.AdditionalDataFieldTemplate.TerminalLabel))
                     {
-                        FeesField terminalLabelFeeFleld = new FeesField
+                        FeesField terminalLabelFeeField = new FeesField
                         {
                             Name = QRConstants.TerminalLabel,
                             DataType = QRConstants.EditText,
@@ -375,7 +375,7 @@ namespace SOLRANEX.PayLinkManagement
                             IsDisabled = false,
                             Id = feeFields.Count + 1
                         };
-                        feeFields.Add(terminalLabelFeeFleld);
+                        feeFields.Add(terminalLabelFeeField);
                     }
                     responseParameter.AdditionalDataFields = feeFields;
                 }
