@@ -94,12 +94,12 @@ namespace SOLRANEX.PayLinkManagement
 
             // Only a transaction with response code 0 can be refunded; a missing code is rejected
             // as well.
-            if (masterTransaction.ResponseCode == null || masterTransaction.ResponseCode != 0)
+            if (masterTransaction.ResponseCode == null || masterTransaction.ResponseCode != (int)MwServerResponseCode.ValidRequest)
             {
                 throw new SOLRANEXBusinessException(MwServerConstants.TransactionIsNotValidToRefund);
             }
 
-            decimalFraction = Framework.Core.CurrencyManagement.GetDecimalFraction((int?)masterTransaction.CurrencyId);
+            decimalFraction = Framework.Core.CurrencyManagement.GetDecimalFraction(masterTransaction.CurrencyId);
 
             // The host is taken from the master transaction's HostRefId. Its MessageFormat later
             // decides between the mobile-money and card refund paths.
@@ -181,14 +181,14 @@ namespace SOLRANEX.PayLinkManagement
                     }
                     // Earlier refunds against this row, found by its Id. Their sums are what has
                     // already been given back.
-                    var momoPaySettlementAfterDeliveryOriginalTxn = MomoPaySettelmentAfterDeliveryDbHelper.GetSettelmentAfterDeliveryTransactionsByOriginalId(momoPaySettlementAfterDeliveryTxn.Id);
+                    var previousRefundTransactions = MomoPaySettelmentAfterDeliveryDbHelper.GetSettelmentAfterDeliveryTransactionsByOriginalId(momoPaySettlementAfterDeliveryTxn.Id);
                     {
                         // Remaining = original amount minus what was already refunded, compared in
                         // minor units with every entry of this sub-merchant in the request. Example
                         // with 2 decimals: original 10000 and refunded 3000 leave 7000, so a request
                         // of 80.00 (8000) is rejected.
                         var merchantItems = requestParameter.RefundMerchants.Where(x => x.MerchantId == item.MerchantId);
-                        var sumOfAmounts = momoPaySettlementAfterDeliveryOriginalTxn?.Sum(x => x.Amount) ?? 0;
+                        var sumOfAmounts = previousRefundTransactions?.Sum(x => x.Amount) ?? 0;
                         var converterAmount = AmountConverter.ConvertToPiaster(merchantItems.Sum(x => x.Amount), (int)decimalFraction);
                         if (converterAmount > (momoPaySettlementAfterDeliveryTxn.Amount - sumOfAmounts))
                         {
@@ -200,7 +200,7 @@ namespace SOLRANEX.PayLinkManagement
                         {
                             if (item.DeliveryAmount != null && item.DeliveryAmount > 0)
                             {
-                                var sumOfDeliveryAmounts = momoPaySettlementAfterDeliveryOriginalTxn?.Sum(x => x.DeliveryAmount) ?? 0;
+                                var sumOfDeliveryAmounts = previousRefundTransactions?.Sum(x => x.DeliveryAmount) ?? 0;
 
                                 var converterDeliveryAmount = AmountConverter.ConvertToPiaster(merchantItems.Sum(x => x.DeliveryAmount), (int)decimalFraction);
                                 if (converterDeliveryAmount > (momoPaySettlementAfterDeliveryTxn.DeliveryAmount - sumOfDeliveryAmounts))
@@ -210,7 +210,7 @@ namespace SOLRANEX.PayLinkManagement
                             }
                             if (item.LogisticFees != null && item.LogisticFees > 0)
                             {
-                                var sumOfLogisticFeesAmounts = momoPaySettlementAfterDeliveryOriginalTxn?.Sum(x => x.LogisticFeesAmount) ?? 0;
+                                var sumOfLogisticFeesAmounts = previousRefundTransactions?.Sum(x => x.LogisticFeesAmount) ?? 0;
 
                                 var converterLogisticFeesAmount = AmountConverter.ConvertToPiaster(merchantItems.Sum(x => x.LogisticFees), (int)decimalFraction);
                                 if (converterLogisticFeesAmount > (momoPaySettlementAfterDeliveryTxn.LogisticFeesAmount - sumOfLogisticFeesAmounts))
@@ -310,8 +310,8 @@ namespace SOLRANEX.PayLinkManagement
                     }
                     else
                     {
-                        var tGTransfer = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(momoPaySettlementAfterDeliveryTxn.TransactionId.GetValueOrDefault());
-                        if(tGTransfer!= null)
+                        var transferAfterDeliveryStatus = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(momoPaySettlementAfterDeliveryTxn.TransactionId.GetValueOrDefault());
+                        if(transferAfterDeliveryStatus!= null)
                         {
                             R2pFromSubMerchant(momoPaySettlementAfterDeliveryTxn, item, responseParameter, true);
                         }
@@ -339,7 +339,7 @@ namespace SOLRANEX.PayLinkManagement
                     throw new SOLRANEXBusinessException($"Master transaction not found for id: {momoPaySettelmentAfterDelivery.MasterTransactionId}");
                 }
 
-                var currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == (int?)masterTransaction.CurrencyId);
+                var currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == masterTransaction.CurrencyId);
                 if (currency == null)
                 {
                     throw new SOLRANEXBusinessException($"Currency not found for id: {masterTransaction.CurrencyId}");
@@ -348,7 +348,7 @@ namespace SOLRANEX.PayLinkManagement
                 // The refund carries the IdGuid of a non-failed callback of this master
                 // transaction as its R2P reference. Without such a callback, it throws before
                 // calling the refund service.
-                var callBackRequest = MomoPayCallBackRequestDBHelper.GetNotFailedMomoPayCallBackByTransactionIdAndCallBackType(momoPaySettelmentAfterDelivery.MasterTransactionId, 2);
+                var callBackRequest = MomoPayCallBackRequestDBHelper.GetNotFailedMomoPayCallBackByTransactionIdAndCallBackType(momoPaySettelmentAfterDelivery.MasterTransactionId, (int)MomoPayCallBackTypes.PayToMerchant);
                 if(callBackRequest==null)
                 {
                     throw new SOLRANEXBusinessException($"Callback request not found for transaction id: {momoPaySettelmentAfterDelivery.TransactionId} and type: R2P");
@@ -387,11 +387,11 @@ namespace SOLRANEX.PayLinkManagement
                     x.MasterTransactionId == requestParameter.TransactionId &&
                     x.IsRefund == false &&
                     x.DeliveryOriginalId != null);
-                var tGTransfer = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(momoPaySettlementAfterDeliveryTxn.TransactionId.GetValueOrDefault());
+                var transferAfterDeliveryStatus = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(momoPaySettlementAfterDeliveryTxn.TransactionId.GetValueOrDefault());
                 // A transfer to the customer happens only while the row is unsettled and no
                 // transfer-after-delivery record exists. Every other case asks the sub-merchant
                 // through a request-to-pay.
-                if (momoPaySettlementAfterDeliveryTxn.IsSettled==false && tGTransfer==null)
+                if (momoPaySettlementAfterDeliveryTxn.IsSettled==false && transferAfterDeliveryStatus==null)
                 {
                     //transfer
                     TransferFromMerchant(momoPaySettlementAfterDeliveryTxn, item, responseParameter);
@@ -421,7 +421,7 @@ namespace SOLRANEX.PayLinkManagement
 
             if (host != null)
             {
-                var currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == (int?)childTransaction.CurrencyId);
+                var currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == childTransaction.CurrencyId);
                 // This GUID is the provider reference, the callback row IdGuid and the
                 // pending-request key, so all three must stay the same value.
                 var requestReferenceId = Guid.NewGuid();
@@ -486,8 +486,7 @@ namespace SOLRANEX.PayLinkManagement
                         // the key is a fresh GUID.
                         MomoPayCallBackRequestDBHelper.SaveMomoPayCallBackRequest(momoPayCallBackRequest);
                         //prepare data to handle callBack
-                        ConcurrentDictionary<Guid, PendingRequest> myPendingRequests = MoMoPayCallBackManager.PendingRequests;
-                        myPendingRequests.TryAdd(requestReferenceId, new PendingRequest()
+                        MoMoPayCallBackManager.PendingRequests.TryAdd(requestReferenceId, new PendingRequest()
                         {
                             RunTime = host.ManualCheckStatus ? DateTime.Now.AddSeconds(30) : DateTime.Now.AddMinutes(5),
                             CallBackType = MOMOPayConstants.MomoPayCallBackRequestType.TransferFromMerchant,
@@ -516,12 +515,12 @@ namespace SOLRANEX.PayLinkManagement
         /// </summary>
         private void TransferFromMerchant(MomoPaySettelmentAfterDelivery momoPaySettelmentAfterDelivery, RefundMerchant item, R responseParameter)
         {
-            var masterTransaction = TransactionDBHelper.GetTransaction((long)momoPaySettelmentAfterDelivery.MasterTransactionId);
+            var masterTransaction = TransactionDBHelper.GetTransaction(momoPaySettelmentAfterDelivery.MasterTransactionId);
 
             HostsCommunicator host = MWServer.Instance.HostsFactory?.HostsList?.Where(s => s.MessageFormat == MessageFormat.MoMoPay)?.Where(s => s.BankId == requestMerchant.BankId)?.FirstOrDefault();
             if (host != null)
             {
-                var currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == (int?)masterTransaction.CurrencyId);
+                var currency = CacheManager.Instance.CurrencyList.FirstOrDefault(s => s.Id == masterTransaction.CurrencyId);
                 var requestReferenceId = Guid.NewGuid();
 
                
@@ -577,16 +576,15 @@ namespace SOLRANEX.PayLinkManagement
                     MobileNumber = masterTransaction.Mobile,
                     TransactionId = momoPaySettelmentAfterDelivery.TransactionId,
                     HostRefId = host.HostRefId,
-                    TransactionAmount = long.Parse(AmountConverter.ConvertToPiaster(amount, (int)currency.DecimalPlace).ToString()),
+                    TransactionAmount = long.Parse(AmountConverter.ConvertToPiaster(amount, currency.DecimalPlace).ToString()),
                     MasterTransactionId = masterTransaction.ID,
                     MerchantReference = masterTransaction.URN,
-                    TransactionLogisticFees = long.Parse(AmountConverter.ConvertToPiaster(item.LogisticFees, (int)currency.DecimalPlace).ToString()),
-                    TransactionDeliveryAmount = long.Parse(AmountConverter.ConvertToPiaster(item.DeliveryAmount, (int)currency.DecimalPlace).ToString()),
+                    TransactionLogisticFees = long.Parse(AmountConverter.ConvertToPiaster(item.LogisticFees, currency.DecimalPlace).ToString()),
+                    TransactionDeliveryAmount = long.Parse(AmountConverter.ConvertToPiaster(item.DeliveryAmount, currency.DecimalPlace).ToString()),
                 };
                 MomoPayCallBackRequestDBHelper.SaveMomoPayCallBackRequest(momoPayCallBackRequestTransferFromMasterMerchant);
 
-                ConcurrentDictionary<Guid, PendingRequest> myPendingRequests = MoMoPayCallBackManager.PendingRequests;
-                myPendingRequests.TryAdd(requestReferenceId, new PendingRequest()
+                MoMoPayCallBackManager.PendingRequests.TryAdd(requestReferenceId, new PendingRequest()
                 {
                     RunTime = DateTime.Now.AddMinutes(5),
                     CallBackType = MOMOPayConstants.MomoPayCallBackRequestType.TransferFromMasterMerchant,
@@ -615,16 +613,16 @@ namespace SOLRANEX.PayLinkManagement
             foreach (var item in requestParameter.RefundMerchants)
             {
                 var subMerchant = merchantList.FirstOrDefault(x => x.MerchantId == item.MerchantId);
-                var terminalSubMerchant = TerminalDBHelper.GetTerminalByTerminalId((decimal)item.TerminalId);
+                var terminalSubMerchant = TerminalDBHelper.GetTerminalByTerminalId(item.TerminalId);
                 var momoPaySettlementAfterDeliveryTxn = momoPaySettelmentAfterDeliveryTxns.FirstOrDefault(x =>
                          x.MerchantRefId == subMerchant.MerchantRefId &&
                          x.MasterTransactionId == requestParameter.TransactionId &&
                          x.IsRefund == false &&
                          x.DeliveryOriginalId != null);
-                var tGTransfer = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(momoPaySettlementAfterDeliveryTxn.TransactionId.GetValueOrDefault());
+                var transferAfterDeliveryStatus = MomoPayTransferAfterDeliveryStatusDbHelper.GetByTxnId(momoPaySettlementAfterDeliveryTxn.TransactionId.GetValueOrDefault());
                 // This is the mirror of the transfer rule: settled rows or rows with a transfer
                 // record use request-to-pay. Only untouched rows get a direct card refund.
-                if (momoPaySettlementAfterDeliveryTxn.IsSettled || tGTransfer!= null)
+                if (momoPaySettlementAfterDeliveryTxn.IsSettled || transferAfterDeliveryStatus!= null)
                 {
                     R2pFromSubMerchant(momoPaySettlementAfterDeliveryTxn, item, responseParameter);
                 }
@@ -644,10 +642,9 @@ namespace SOLRANEX.PayLinkManagement
         /// </summary>
         private void CallRefundForCardTransactionBeforeSettled(RefundMerchant item, MomoPaySettelmentAfterDelivery momoPaySettlmentAfterDeliveryTxn, MomoPayRefundTransferRes responseParameter)
         {
-            decimal refundtransactionSubMerchananmountHandel = item.Amount;
-            CubeRefundReq refundReqHandel = new CubeRefundReq
+            CubeRefundReq cubeRefundReq = new CubeRefundReq
             {
-                TransactionAmount = long.Parse(AmountConverter.ConvertToPiaster(refundtransactionSubMerchananmountHandel, (int)decimalFraction).ToString()),
+                TransactionAmount = long.Parse(AmountConverter.ConvertToPiaster(item.Amount, (int)decimalFraction).ToString()),
                 TransactionDeliveryAmount = long.Parse(AmountConverter.ConvertToPiaster(item.DeliveryAmount ?? 0, (int)decimalFraction).ToString()),
                 MerchantId = long.Parse(requestMerchant.MerchantId.ToString()),
                 TerminalId = long.Parse(requestTerminal.TerminalId.ToString()),
@@ -657,14 +654,14 @@ namespace SOLRANEX.PayLinkManagement
             };
 
             var cubeRefundTransaction = new CubeRefundTransaction();
-            var refundSubMerchanttxnResHandel = cubeRefundTransaction.ExecuteOperation(refundReqHandel);
+            var cubeRefundRes = cubeRefundTransaction.ExecuteOperation(cubeRefundReq);
             // Success requires the service's success flag and also the success action code.
             // Anything else reports failure without throwing.
-            if (refundSubMerchanttxnResHandel != null && refundSubMerchanttxnResHandel.Success && refundSubMerchanttxnResHandel.ActionCode == MiGSConstants.SuccessActionCode)
+            if (cubeRefundRes != null && cubeRefundRes.Success && cubeRefundRes.ActionCode == MiGSConstants.SuccessActionCode)
             {
                 responseParameter.Success = true;
                 responseParameter.Message = "Transaction Refunded Successfully";
-                responseParameter.TransactionId = refundSubMerchanttxnResHandel.TransactionId;
+                responseParameter.TransactionId = cubeRefundRes.TransactionId;
             }
             else
             {
